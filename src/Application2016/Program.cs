@@ -1,0 +1,849 @@
+using Microsoft.VisualBasic;
+using Microsoft.Win32;
+using Microsoft.Office.Interop.Outlook;
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.DirectoryServices.AccountManagement;
+using System.IO;
+using System.Management;
+using System.Runtime.InteropServices;
+using Exception = System.Exception;
+namespace PST_Mover_for_Outlook
+{
+    internal partial class Program
+    {
+        private static void CheckItem(Microsoft.Office.Interop.Outlook._PostItem mItem, ref Microsoft.Office.Interop.Outlook.MAPIFolder archiveCurrentFold, ref Microsoft.Office.Interop.Outlook.MAPIFolder pstSubFold)
+        {
+            try
+            {
+                if (mItem != null)
+                {
+                    if (mItem.MessageClass != null && CheckClass(mItem.MessageClass))
+                    {
+                        string classText = classAction.ToUpper();
+                        if (classText == "DELETE")
+                        {
+                            mItem.Delete();
+                        }
+                        return;
+                    }
+                    bool exists = false;
+                    if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
+                    {
+                        LoadCheckForExistingHashes(ref archiveCurrentFold);
+                        exists = CheckIfExists(CheckSumSHA(mItem.LastModificationTime.ToString() + mItem.LastModificationTime.Second + mItem.LastModificationTime.Millisecond + mItem.LastModificationTime.Ticks));
+                        if (exists)
+                        {
+                            hashItemSleep = hashItemSleepDefault;
+                            skipCopyStatusWrite = true;
+                        }
+                    }
+                    if (!exists && mItem.MessageClass != null && CheckRestrictForms(mItem.MessageClass))
+                    {
+                        try
+                        {
+                            if (itemDebug)
+                            {
+                                if (itemDebug && mItem.Subject != null && mItem.MessageClass != null)
+                                {
+                                    WriteLogEntry(logFilePath, "Item Debug", mItem.Subject + "-" + mItem.MessageClass, 0);
+                                }
+                                if (mItem.Size >= 0)
+                                {
+                                    try
+                                    {
+                                        currentMessageSize = mItem.Size;
+                                    }
+                                    catch (Exception ex)
+                                    {
+                                        WriteLogEntry(logFilePath, "Error in setting current message size.", ex.Message, 6);
+                                    }
+                                }
+                            }
+                        }
+                        catch (Exception ex2)
+                        {
+                            WriteLogEntry(logFilePath, "Error in reading subject or message class.", ex2.Message, 8);
+                        }
+                        string action = moveOrCopy.ToUpper();
+                        if (action == "MOVE")
+                        {
+                            mItem.Move(archiveCurrentFold);
+                            mItem.ReminderSet = false;
+                            if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
+                            {
+                                AddCheckForExistingHash(mItem);
+                            }
+                            Marshal.ReleaseComObject(mItem);
+                            mItem = null;
+                            itemCount += 1f;
+                            UpdateTrackingStatistics(1f, 0f, 0f);
+                            return;
+                        }
+                        if (!(action == "COPY"))
+                        {
+                            return;
+                        }
+                        _PostItem copiedItem = (mItem.Copy() as _PostItem);
+                        mItem.ReminderSet = false;
+                        copiedItem.Move(archiveCurrentFold);
+                        if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
+                        {
+                            AddCheckForExistingHash(mItem);
+                        }
+                        Marshal.ReleaseComObject(copiedItem);
+                        Marshal.ReleaseComObject(mItem);
+                        mItem = null;
+                        itemCount += 1f;
+                        UpdateTrackingStatistics(0f, 0f, 1f);
+                    }
+                }
+            }
+            catch (Exception ex3)
+            {
+                WriteLogEntry(logFilePath, "Error processing PostItem item", ex3.Message, 6);
+                errorCount++;
+                UpdateTrackingStatistics(0f, 1f, 0f);
+            }
+        }
+
+        private static void CheckItem(Microsoft.Office.Interop.Outlook._TaskRequestAcceptItem mItem, ref Microsoft.Office.Interop.Outlook.MAPIFolder archiveCurrentFold, ref Microsoft.Office.Interop.Outlook.MAPIFolder pstSubFold)
+        {
+            try
+            {
+                if (mItem != null)
+                {
+                    if (mItem.MessageClass != null && CheckClass(mItem.MessageClass))
+                    {
+                        string classText = classAction.ToUpper();
+                        if (classText == "DELETE")
+                        {
+                            mItem.Delete();
+                        }
+                        return;
+                    }
+                    bool exists = false;
+                    if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
+                    {
+                        LoadCheckForExistingHashes(ref archiveCurrentFold);
+                        exists = CheckIfExists(CheckSumSHA(mItem.LastModificationTime.ToString() + mItem.LastModificationTime.Second + mItem.LastModificationTime.Millisecond + mItem.LastModificationTime.Ticks));
+                        if (exists)
+                        {
+                            hashItemSleep = hashItemSleepDefault;
+                            skipCopyStatusWrite = true;
+                        }
+                    }
+                    if (!exists && mItem.MessageClass != null && CheckRestrictForms(mItem.MessageClass))
+                    {
+                        try
+                        {
+                            if (itemDebug)
+                            {
+                                if (itemDebug && mItem.Subject != null && mItem.MessageClass != null)
+                                {
+                                    WriteLogEntry(logFilePath, "Item Debug", mItem.Subject + "-" + mItem.MessageClass, 0);
+                                }
+                                if (mItem.Size >= 0)
+                                {
+                                    try
+                                    {
+                                        currentMessageSize = mItem.Size;
+                                    }
+                                    catch (Exception ex)
+                                    {
+                                        WriteLogEntry(logFilePath, "Error in setting current message size.", ex.Message, 6);
+                                    }
+                                }
+                            }
+                        }
+                        catch (Exception ex2)
+                        {
+                            WriteLogEntry(logFilePath, "Error in reading subject or message class.", ex2.Message, 8);
+                        }
+                        string action = moveOrCopy.ToUpper();
+                        if (action == "MOVE")
+                        {
+                            mItem.Move(archiveCurrentFold);
+                            if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
+                            {
+                                AddCheckForExistingHash(mItem);
+                            }
+                            Marshal.ReleaseComObject(mItem);
+                            mItem = null;
+                            itemCount += 1f;
+                            UpdateTrackingStatistics(1f, 0f, 0f);
+                            return;
+                        }
+                        if (!(action == "COPY"))
+                        {
+                            return;
+                        }
+                        _TaskRequestAcceptItem copiedItem = (mItem.Copy() as _TaskRequestAcceptItem);
+                        copiedItem.Move(archiveCurrentFold);
+                        if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
+                        {
+                            AddCheckForExistingHash(mItem);
+                        }
+                        Marshal.ReleaseComObject(copiedItem);
+                        Marshal.ReleaseComObject(mItem);
+                        mItem = null;
+                        itemCount += 1f;
+                        UpdateTrackingStatistics(0f, 0f, 1f);
+                    }
+                }
+            }
+            catch (Exception ex3)
+            {
+                WriteLogEntry(logFilePath, "Error processing TaskRequestAcceptItem item", ex3.Message, 6);
+                errorCount++;
+                UpdateTrackingStatistics(0f, 1f, 0f);
+            }
+        }
+
+        private static void CheckItem(Microsoft.Office.Interop.Outlook._TaskRequestDeclineItem mItem, ref Microsoft.Office.Interop.Outlook.MAPIFolder archiveCurrentFold, ref Microsoft.Office.Interop.Outlook.MAPIFolder pstSubFold)
+        {
+            try
+            {
+                if (mItem != null)
+                {
+                    if (mItem.MessageClass != null && CheckClass(mItem.MessageClass))
+                    {
+                        string classText = classAction.ToUpper();
+                        if (classText == "DELETE")
+                        {
+                            mItem.Delete();
+                        }
+                        return;
+                    }
+                    bool exists = false;
+                    if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
+                    {
+                        foreach (object folderItem in (IEnumerable)archiveCurrentFold.Items)
+                        {
+                            LoadCheckForExistingHashes(ref archiveCurrentFold);
+                            exists = CheckIfExists(CheckSumSHA(mItem.LastModificationTime.ToString() + mItem.LastModificationTime.Second + mItem.LastModificationTime.Millisecond + mItem.LastModificationTime.Ticks));
+                            if (exists)
+                            {
+                                hashItemSleep = hashItemSleepDefault;
+                                skipCopyStatusWrite = true;
+                            }
+                        }
+                    }
+                    if (!exists && mItem.MessageClass != null && CheckRestrictForms(mItem.MessageClass))
+                    {
+                        try
+                        {
+                            if (itemDebug)
+                            {
+                                if (itemDebug && mItem.Subject != null && mItem.MessageClass != null)
+                                {
+                                    WriteLogEntry(logFilePath, "Item Debug", mItem.Subject + "-" + mItem.MessageClass, 0);
+                                }
+                                if (mItem.Size >= 0)
+                                {
+                                    try
+                                    {
+                                        currentMessageSize = mItem.Size;
+                                    }
+                                    catch (Exception ex)
+                                    {
+                                        WriteLogEntry(logFilePath, "Error in setting current message size.", ex.Message, 6);
+                                    }
+                                }
+                            }
+                        }
+                        catch (Exception ex2)
+                        {
+                            WriteLogEntry(logFilePath, "Error in reading subject or message class.", ex2.Message, 8);
+                        }
+                        string action = moveOrCopy.ToUpper();
+                        if (action == "MOVE")
+                        {
+                            Marshal.ReleaseComObject(mItem.Move(archiveCurrentFold) as _TaskRequestDeclineItem);
+                            if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
+                            {
+                                AddCheckForExistingHash(mItem);
+                            }
+                            Marshal.ReleaseComObject(mItem);
+                            mItem = null;
+                            itemCount += 1f;
+                            UpdateTrackingStatistics(1f, 0f, 0f);
+                            return;
+                        }
+                        if (!(action == "COPY"))
+                        {
+                            return;
+                        }
+                        _TaskRequestDeclineItem copiedItem = (mItem.Copy() as _TaskRequestDeclineItem);
+                        Marshal.ReleaseComObject(copiedItem.Move(archiveCurrentFold) as _TaskRequestDeclineItem);
+                        itemCount += 1f;
+                        UpdateTrackingStatistics(0f, 0f, 1f);
+                        if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
+                        {
+                            AddCheckForExistingHash(mItem);
+                        }
+                        Marshal.ReleaseComObject(copiedItem);
+                        Marshal.ReleaseComObject(mItem);
+                        mItem = null;
+                    }
+                }
+            }
+            catch (Exception ex3)
+            {
+                WriteLogEntry(logFilePath, "Error in TaskRequestDeclineItem item processing", ex3.Message, 6);
+                errorCount++;
+                UpdateTrackingStatistics(0f, 1f, 0f);
+            }
+        }
+
+        private static void CheckItem(Microsoft.Office.Interop.Outlook._TaskRequestItem mItem, ref Microsoft.Office.Interop.Outlook.MAPIFolder archiveCurrentFold, ref Microsoft.Office.Interop.Outlook.MAPIFolder pstSubFold)
+        {
+            try
+            {
+                if (mItem != null)
+                {
+                    if (mItem.MessageClass != null && CheckClass(mItem.MessageClass))
+                    {
+                        string classText = classAction.ToUpper();
+                        if (classText == "DELETE")
+                        {
+                            mItem.Delete();
+                        }
+                        return;
+                    }
+                    bool exists = false;
+                    if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
+                    {
+                        LoadCheckForExistingHashes(ref archiveCurrentFold);
+                        exists = CheckIfExists(CheckSumSHA(mItem.LastModificationTime.ToString() + mItem.LastModificationTime.Second + mItem.LastModificationTime.Millisecond + mItem.LastModificationTime.Ticks));
+                        if (exists)
+                        {
+                            hashItemSleep = hashItemSleepDefault;
+                            skipCopyStatusWrite = true;
+                        }
+                    }
+                    if (!exists && mItem.MessageClass != null && CheckRestrictForms(mItem.MessageClass))
+                    {
+                        try
+                        {
+                            if (itemDebug)
+                            {
+                                if (itemDebug && mItem.Subject != null && mItem.MessageClass != null)
+                                {
+                                    WriteLogEntry(logFilePath, "Item Debug", mItem.Subject + "-" + mItem.MessageClass, 0);
+                                }
+                                if (mItem.Size >= 0)
+                                {
+                                    try
+                                    {
+                                        currentMessageSize = mItem.Size;
+                                    }
+                                    catch (Exception ex)
+                                    {
+                                        WriteLogEntry(logFilePath, "Error in setting current message size.", ex.Message, 6);
+                                    }
+                                }
+                            }
+                        }
+                        catch (Exception ex2)
+                        {
+                            WriteLogEntry(logFilePath, "Error in reading subject or message class.", ex2.Message, 8);
+                        }
+                        string action = moveOrCopy.ToUpper();
+                        if (action == "MOVE")
+                        {
+                            _TaskRequestItem movedItem = mItem.Move(archiveCurrentFold) as _TaskRequestItem;
+                            if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
+                            {
+                                AddCheckForExistingHash(mItem);
+                            }
+                            Marshal.ReleaseComObject(movedItem);
+                            Marshal.ReleaseComObject(mItem);
+                            mItem = null;
+                            itemCount += 1f;
+                            UpdateTrackingStatistics(1f, 0f, 0f);
+                            return;
+                        }
+                        if (!(action == "COPY"))
+                        {
+                            return;
+                        }
+                        _TaskRequestItem copiedItem = mItem.Copy() as _TaskRequestItem;
+                        Marshal.ReleaseComObject(copiedItem.Move(archiveCurrentFold) as _TaskRequestItem);
+                        itemCount += 1f;
+                        UpdateTrackingStatistics(0f, 0f, 1f);
+                        if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
+                        {
+                            AddCheckForExistingHash(mItem);
+                        }
+                        Marshal.ReleaseComObject(copiedItem);
+                        Marshal.ReleaseComObject(mItem);
+                        mItem = null;
+                    }
+                }
+            }
+            catch (Exception ex3)
+            {
+                WriteLogEntry(logFilePath, "Error in TaskRequestItem item processing", ex3.Message, 6);
+                errorCount++;
+                UpdateTrackingStatistics(0f, 1f, 0f);
+            }
+        }
+
+        private static void CheckItem(Microsoft.Office.Interop.Outlook._TaskRequestUpdateItem mItem, ref Microsoft.Office.Interop.Outlook.MAPIFolder archiveCurrentFold, ref Microsoft.Office.Interop.Outlook.MAPIFolder pstSubFold)
+        {
+            try
+            {
+                if (mItem != null)
+                {
+                    if (mItem.MessageClass != null && CheckClass(mItem.MessageClass))
+                    {
+                        string classText = classAction.ToUpper();
+                        if (classText == "DELETE")
+                        {
+                            mItem.Delete();
+                        }
+                        return;
+                    }
+                    bool exists = false;
+                    if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
+                    {
+                        LoadCheckForExistingHashes(ref archiveCurrentFold);
+                        exists = CheckIfExists(CheckSumSHA(mItem.LastModificationTime.ToString() + mItem.LastModificationTime.Second + mItem.LastModificationTime.Millisecond + mItem.LastModificationTime.Ticks));
+                        if (exists)
+                        {
+                            hashItemSleep = hashItemSleepDefault;
+                            skipCopyStatusWrite = true;
+                        }
+                    }
+                    if (!exists && mItem.MessageClass != null && CheckRestrictForms(mItem.MessageClass))
+                    {
+                        try
+                        {
+                            if (itemDebug)
+                            {
+                                if (itemDebug && mItem.Subject != null && mItem.MessageClass != null)
+                                {
+                                    WriteLogEntry(logFilePath, "Item Debug", mItem.Subject + "-" + mItem.MessageClass, 0);
+                                }
+                                if (mItem.Size >= 0)
+                                {
+                                    try
+                                    {
+                                        currentMessageSize = mItem.Size;
+                                    }
+                                    catch (Exception ex)
+                                    {
+                                        WriteLogEntry(logFilePath, "Error in setting current message size.", ex.Message, 6);
+                                    }
+                                }
+                            }
+                        }
+                        catch (Exception ex2)
+                        {
+                            WriteLogEntry(logFilePath, "Error in reading subject or message class.", ex2.Message, 8);
+                        }
+                        string action = moveOrCopy.ToUpper();
+                        if (action == "MOVE")
+                        {
+                            Marshal.ReleaseComObject(mItem.Move(archiveCurrentFold) as _TaskRequestUpdateItem);
+                            if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
+                            {
+                                AddCheckForExistingHash(mItem);
+                            }
+                            Marshal.ReleaseComObject(mItem);
+                            mItem = null;
+                            itemCount += 1f;
+                            UpdateTrackingStatistics(1f, 0f, 0f);
+                            return;
+                        }
+                        if (!(action == "COPY"))
+                        {
+                            return;
+                        }
+                        _TaskRequestUpdateItem copiedItem = mItem.Copy() as _TaskRequestUpdateItem;
+                        Marshal.ReleaseComObject(copiedItem.Move(archiveCurrentFold) as _TaskRequestUpdateItem);
+                        itemCount += 1f;
+                        UpdateTrackingStatistics(0f, 0f, 1f);
+                        if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
+                        {
+                            AddCheckForExistingHash(mItem);
+                        }
+                        Marshal.ReleaseComObject(copiedItem);
+                        Marshal.ReleaseComObject(mItem);
+                        mItem = null;
+                    }
+                }
+            }
+            catch (Exception ex3)
+            {
+                WriteLogEntry(logFilePath, "Error in TaskRequestUpdateItem item processing", ex3.Message, 6);
+                errorCount++;
+                UpdateTrackingStatistics(0f, 1f, 0f);
+            }
+        }
+
+        public static void DisplayDisconnect()
+        {
+            try
+            {
+                CompleteNotification();
+                try
+                {
+                    System.Windows.Forms.Application.EnableVisualStyles();
+                    System.Windows.Forms.Application.SetCompatibleTextRenderingDefault(false);
+                }
+                catch
+                {
+                }
+                CustomMessage customMessage = new CustomMessage();
+                customMessage.TopMost = true;
+                customMessage.ShowDialog();
+                disconnectClosed = true;
+            }
+            catch (Exception ex)
+            {
+                disconnectClosed = true;
+                WriteLogEntry(logFilePath, "Error displaying custom message", ex.Message, 5);
+            }
+        }
+
+        private static bool CheckFSFolder(string path)
+        {
+            try
+            {
+                bool missing = !Directory.Exists(path);
+                if (missing)
+                {
+                    Directory.CreateDirectory(path);
+                }
+            }
+            catch (Exception ex)
+            {
+                WriteLogEntry(logFilePath, "Error checking folder " + path + ".", ex.Message, 5);
+            }
+            return false;
+        }
+
+        private static bool ProcessDir(string path)
+        {
+            try
+            {
+                CheckPause();
+                bool pathAllowed = !CheckIgnorePSTFilePaths(path);
+                if (pathAllowed)
+                {
+                    DirectoryInfo dirPath = new DirectoryInfo(path);
+                    FileInfo[] files = dirPath.GetFiles("*.pst");
+                    foreach (FileInfo fileInfo in files)
+                    {
+                        try
+                        {
+                            bool validExtension = fileInfo.Extension.Length == 4;
+                            if (validExtension)
+                            {
+                                bool samePath = false;
+                                if (checkForSamePathPSTs)
+                                {
+                                    samePath = CheckForSamePathPST(fileInfo);
+                                }
+                                else
+                                {
+                                    samePath = false;
+                                }
+                                if (!samePath)
+                                {
+                                    OBRARO_PST_Track obraRo_PST_Track = CurrentTracking(fileInfo.FullName);
+                                    obraRo_PST_Track.LoggedInUser = loggedInUser;
+                                    obraRo_PST_Track.Computer = computer;
+                                    obraRo_PST_Track.LastFileSize = fileInfo.Length;
+                                    obraRo_PST_Track.FileTimeStamp = fileInfo.LastWriteTime;
+                                    obraRo_PST_Track.FAttributes = fileInfo.Attributes;
+                                    obraRo_PST_Track.SetAttributeList();
+                                    obraRo_PST_Track.ExcludedBy = RemoveExcludedText(obraRo_PST_Track.ExcludedBy, "ModifiedTimeStamp too new");
+                                    obraRo_PST_Track.ExcludedBy = RemoveExcludedText(obraRo_PST_Track.ExcludedBy, "ModifiedTimeStamp too old");
+                                    obraRo_PST_Track.ExcludedBy = RemoveExcludedText(obraRo_PST_Track.ExcludedBy, "Addressing not found");
+                                    obraRo_PST_Track.ExcludedBy = RemoveExcludedText(obraRo_PST_Track.ExcludedBy, "Read Items Error");
+                                    obraRo_PST_Track.ExcludedBy = RemoveExcludedText(obraRo_PST_Track.ExcludedBy, "PST Open Error");
+                                    obraRo_PST_Track.ExcludedBy = RemoveExcludedText(obraRo_PST_Track.ExcludedBy, "PST Name");
+                                    obraRo_PST_Track.ExcludedBy = RemoveExcludedText(obraRo_PST_Track.ExcludedBy, "Network PST");
+                                    bool noExclusions = obraRo_PST_Track.ExcludedBy.Length < 4;
+                                    if (noExclusions)
+                                    {
+                                        obraRo_PST_Track.Excluded = false;
+                                        obraRo_PST_Track.ExcludedBy = "";
+                                    }
+                                    bool noConnectionType = obraRo_PST_Track.ConnectionType == "";
+                                    if (noConnectionType)
+                                    {
+                                        obraRo_PST_Track.ConnectionType = "Disconnected";
+                                    }
+                                    bool shouldScan = fileInfo.Extension.ToUpper() == ".PST" && !CheckIgnorePSTFileNames(fileInfo.Name, ref obraRo_PST_Track) && !obraRo_PST_Track.Processed;
+                                    if (shouldScan)
+                                    {
+                                        string pstPath = fileInfo.FullName;
+                                        bool networkPath = IsNetworkPath(pstPath);
+                                        if (networkPath)
+                                        {
+                                            pstPath = GetRealPath(pstPath);
+                                        }
+                                        WriteLogEntry(logFilePath, "Scanning PST", pstPath, 0);
+                                        FoundPST foundPST = new FoundPST();
+                                        foundPST.CreatedTimeStamp = fileInfo.CreationTime;
+                                        foundPST.ModifiedTimeStamp = fileInfo.LastWriteTime;
+                                        foundPST.LastAccessTimeStamp = fileInfo.LastAccessTime;
+                                        foundPST.Size = fileInfo.Length;
+                                        foundPST.FilePath = pstPath;
+                                        bool notTooNew = fileInfo.LastWriteTime <= ignoreNewerDate;
+                                        if (notTooNew)
+                                        {
+                                            try
+                                            {
+                                                string mostUsedEmail = "";
+                                                GetEmailFromPST(pstPath, ref mostUsedEmail, ref obraRo_PST_Track);
+                                                foundPST.MostUsedEmail = mostUsedEmail;
+                                            }
+                                            catch (Exception ex)
+                                            {
+                                                foundPST.MostUsedEmail = "";
+                                                WriteLogEntry(logFilePath, "Error Getting Email from PST", ex.Message, 8);
+                                            }
+                                        }
+                                        else
+                                        {
+                                            WriteLogEntry(logFilePath, "PST offline scan skipped due to file being too new.", fileInfo.FullName, 0);
+                                        }
+                                        bool tooNew = fileInfo.LastWriteTime >= ignoreNewerDate && obraRo_PST_Track.ConnectionType == "Disconnected";
+                                        if (tooNew)
+                                        {
+                                            obraRo_PST_Track.Excluded = true;
+                                            obraRo_PST_Track.ExcludedBy = ExcludedText(obraRo_PST_Track.ExcludedBy, "ModifiedTimeStamp too new");
+                                        }
+                                        bool tooOld = fileInfo.LastWriteTime <= ignoreOlderDate;
+                                        if (tooOld)
+                                        {
+                                            obraRo_PST_Track.Excluded = true;
+                                            obraRo_PST_Track.ExcludedBy = ExcludedText(obraRo_PST_Track.ExcludedBy, "ModifiedTimeStamp too old");
+                                        }
+                                        if (itemDebug)
+                                        {
+                                            WriteLogEntry(logFilePath, "Adding PST information to file system list.", obraRo_PST_Track.Path, 0);
+                                        }
+                                        pstsInFileSystem.Add(foundPST);
+                                        if (itemDebug)
+                                        {
+                                            WriteLogEntry(logFilePath, "Adding PST to store list.", obraRo_PST_Track.Path, 0);
+                                        }
+                                        Store store = CurrentStore(FixPath(pstPath));
+                                        store.Computer = computer;
+                                        store.LoggedInUser = loggedInUser;
+                                        store.FileSize = fileInfo.Length;
+                                    }
+                                }
+                            }
+                            else
+                            {
+                                WriteLogEntry(logFilePath, "File extension longer than 3 characters.", fileInfo.FullName, 10);
+                            }
+                        }
+                        catch (Exception ex2)
+                        {
+                            WriteLogEntry(logFilePath, "Error Processing File.", ex2.Message, 8);
+                        }
+                    }
+                    DirectoryInfo[] directories = dirPath.GetDirectories("*.*");
+                    foreach (DirectoryInfo directoryInfo in directories)
+                    {
+                        bool hasName = directoryInfo.FullName.Length >= 1;
+                        if (hasName)
+                        {
+                            if (itemDebug)
+                            {
+                                WriteLogEntry(logFilePath, "Searching directory.", directoryInfo.FullName, 0);
+                            }
+                            ProcessDir(directoryInfo.FullName);
+                        }
+                    }
+                }
+            }
+            catch (Exception ex3)
+            {
+                WriteLogEntry(logFilePath, "Error Processing Folder", ex3.Message, 5);
+                Console.WriteLine(ex3.Message);
+            }
+            return false;
+        }
+
+        private static void FindFilePath(string path, string fileName, ref string foundPath)
+        {
+            try
+            {
+                CheckPause();
+                DirectoryInfo dirPath = new DirectoryInfo(path);
+                FileInfo[] files = dirPath.GetFiles(fileName);
+                foreach (FileInfo fileInfo in files)
+                {
+                    try
+                    {
+                        bool nameMatches = fileInfo.Name.ToUpper() == fileName.ToUpper();
+                        if (nameMatches)
+                        {
+                            WriteLogEntry(logFilePath, "File found: ", fileInfo.FullName, 0);
+                            foundPath = fileInfo.FullName;
+                            break;
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        WriteLogEntry(logFilePath, "Error searching for file.", ex.Message, 8);
+                    }
+                }
+                bool notFound = foundPath == "";
+                if (notFound)
+                {
+                    DirectoryInfo[] directories = dirPath.GetDirectories("*.*");
+                    foreach (DirectoryInfo directoryInfo in directories)
+                    {
+                        bool hasName = directoryInfo.FullName.Length >= 1;
+                        if (hasName)
+                        {
+                            if (itemDebug)
+                            {
+                                WriteLogEntry(logFilePath, "Searching directory for ScanPST.", directoryInfo.FullName, 0);
+                            }
+                            FindFilePath(directoryInfo.FullName, fileName, ref foundPath);
+                        }
+                    }
+                }
+            }
+            catch (Exception ex2)
+            {
+                WriteLogEntry(logFilePath, "Error Processing Folder", ex2.Message, 5);
+                Console.WriteLine(ex2.Message);
+            }
+        }
+
+        private static void ProcessOfflinePST(string path)
+        {
+            try
+            {
+                CheckPause();
+                bool pathAllowed = !CheckIgnorePSTFilePaths(path);
+                if (pathAllowed)
+                {
+                    DirectoryInfo dirPath = new DirectoryInfo(path);
+                    FileInfo[] files = dirPath.GetFiles("*.pst");
+                    foreach (FileInfo fileInfo in files)
+                    {
+                        try
+                        {
+                            bool validExtension = fileInfo.Extension.Length == 4;
+                            if (validExtension)
+                            {
+                                OBRARO_PST_Track obraRo_PST_Track = CurrentTracking(fileInfo.FullName);
+                                obraRo_PST_Track.LoggedInUser = loggedInUser;
+                                obraRo_PST_Track.Computer = computer;
+                                obraRo_PST_Track.LastFileSize = fileInfo.Length;
+                                obraRo_PST_Track.FileTimeStamp = fileInfo.LastWriteTime;
+                                obraRo_PST_Track.FAttributes = fileInfo.Attributes;
+                                obraRo_PST_Track.SetAttributeList();
+                                obraRo_PST_Track.ExcludedBy = RemoveExcludedText(obraRo_PST_Track.ExcludedBy, "ModifiedTimeStamp too new");
+                                obraRo_PST_Track.ExcludedBy = RemoveExcludedText(obraRo_PST_Track.ExcludedBy, "ModifiedTimeStamp too old");
+                                obraRo_PST_Track.ExcludedBy = RemoveExcludedText(obraRo_PST_Track.ExcludedBy, "Addressing not found");
+                                obraRo_PST_Track.ExcludedBy = RemoveExcludedText(obraRo_PST_Track.ExcludedBy, "Read Items Error");
+                                obraRo_PST_Track.ExcludedBy = RemoveExcludedText(obraRo_PST_Track.ExcludedBy, "PST Open Error");
+                                obraRo_PST_Track.ExcludedBy = RemoveExcludedText(obraRo_PST_Track.ExcludedBy, "PST Name");
+                                bool noExclusions = obraRo_PST_Track.ExcludedBy.Length < 4;
+                                if (noExclusions)
+                                {
+                                    obraRo_PST_Track.Excluded = false;
+                                }
+                                bool noConnectionType = obraRo_PST_Track.ConnectionType == "";
+                                if (noConnectionType)
+                                {
+                                    obraRo_PST_Track.ConnectionType = "Disconnected";
+                                }
+                                bool shouldScan = fileInfo.Extension.ToUpper() == ".PST" && !CheckIgnorePSTFileNames(fileInfo.Name, ref obraRo_PST_Track) && !obraRo_PST_Track.Processed;
+                                if (shouldScan)
+                                {
+                                    string pstPath = fileInfo.FullName;
+                                    bool networkPath = IsNetworkPath(pstPath);
+                                    if (networkPath)
+                                    {
+                                        pstPath = GetRealPath(pstPath);
+                                    }
+                                    WriteLogEntry(logFilePath, "Scanning PST", pstPath, 0);
+                                    FoundPST foundPST = new FoundPST();
+                                    foundPST.CreatedTimeStamp = fileInfo.CreationTime;
+                                    foundPST.ModifiedTimeStamp = fileInfo.LastWriteTime;
+                                    foundPST.LastAccessTimeStamp = fileInfo.LastAccessTime;
+                                    foundPST.Size = fileInfo.Length;
+                                    foundPST.FilePath = pstPath;
+                                    bool notTooNew = fileInfo.LastWriteTime <= ignoreNewerDate;
+                                    if (notTooNew)
+                                    {
+                                        try
+                                        {
+                                            string mostUsedEmail = "";
+                                            GetEmailFromPST(pstPath, ref mostUsedEmail, ref obraRo_PST_Track);
+                                            foundPST.MostUsedEmail = mostUsedEmail;
+                                        }
+                                        catch (Exception ex)
+                                        {
+                                            foundPST.MostUsedEmail = "";
+                                            WriteLogEntry(logFilePath, "Error Getting Email from PST", ex.Message, 8);
+                                        }
+                                    }
+                                    else
+                                    {
+                                        WriteLogEntry(logFilePath, "PST offline scan skipped due to file being too new.", fileInfo.FullName, 0);
+                                    }
+                                    bool tooNew = fileInfo.LastWriteTime >= ignoreNewerDate && obraRo_PST_Track.ConnectionType == "Disconnected";
+                                    if (tooNew)
+                                    {
+                                        obraRo_PST_Track.Excluded = true;
+                                        obraRo_PST_Track.ExcludedBy = ExcludedText(obraRo_PST_Track.ExcludedBy, "ModifiedTimeStamp too new");
+                                    }
+                                    bool tooOld = fileInfo.LastWriteTime <= ignoreOlderDate;
+                                    if (tooOld)
+                                    {
+                                        obraRo_PST_Track.Excluded = true;
+                                        obraRo_PST_Track.ExcludedBy = ExcludedText(obraRo_PST_Track.ExcludedBy, "ModifiedTimeStamp too old");
+                                    }
+                                    if (itemDebug)
+                                    {
+                                        WriteLogEntry(logFilePath, "Adding PST information to file system list.", obraRo_PST_Track.Path, 0);
+                                    }
+                                    pstsInFileSystem.Add(foundPST);
+                                    if (itemDebug)
+                                    {
+                                        WriteLogEntry(logFilePath, "Adding PST to store list.", obraRo_PST_Track.Path, 0);
+                                    }
+                                    Store store = CurrentStore(FixPath(pstPath));
+                                    store.Computer = computer;
+                                    store.LoggedInUser = loggedInUser;
+                                    store.FileSize = fileInfo.Length;
+                                }
+                            }
+                            else
+                            {
+                                WriteLogEntry(logFilePath, "File extension longer than 3 characters.", fileInfo.FullName, 10);
+                            }
+                        }
+                        catch (Exception ex2)
+                        {
+                            WriteLogEntry(logFilePath, "Error Processing File.", ex2.Message, 8);
+                        }
+                    }
+                }
+            }
+            catch (Exception ex3)
+            {
+                WriteLogEntry(logFilePath, "Error Processing Folder", ex3.Message, 5);
+                Console.WriteLine(ex3.Message);
+            }
+        }
+    }
+}

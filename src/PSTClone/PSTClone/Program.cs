@@ -1,0 +1,977 @@
+using System;
+using System.DirectoryServices;
+using System.DirectoryServices.AccountManagement;
+using System.Runtime.InteropServices;
+using System.Runtime.InteropServices.ComTypes;
+
+using OL = Microsoft.Office.Interop.Outlook;
+using MSOut = Microsoft.Office.Interop.Outlook;
+using System.Diagnostics;
+using System.Data.OleDb;
+using System.Windows.Forms;
+using System.Security.Cryptography;
+using Microsoft.Office;
+using System.Drawing;
+using System.Data.OleDb;
+using System.Data.SqlClient;
+using System.Management;
+using Microsoft.VisualBasic;
+
+namespace PST_Mover_for_Outlook
+{
+    partial class Program
+    {
+        #region Process Items Methods
+
+        static void CheckItem(MSOut._MeetingItem mItem, ref MSOut.MAPIFolder archiveCurrentFold, ref MSOut.MAPIFolder pstSubFold)
+        {
+            try
+            {
+                if (mItem != null)
+                {
+
+                    if (mItem.MessageClass != null && CheckClass(mItem.MessageClass))
+                    {
+                        switch (classAction.ToUpper())
+                        {
+                            case "IGNORE":
+                                break;
+                            case "DELETE":
+                                mItem.Delete();
+                                break;
+                        }
+                        return;
+                    }
+
+                    bool itemExists = false;
+                    if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
+                    {
+                        LoadCheckForExistingHashes(ref archiveCurrentFold);
+                        var hash1 = CheckSumSHA(mItem.ReceivedTime.ToString() + mItem.ReceivedTime.Second.ToString() 
+                            + mItem.ReceivedTime.Millisecond.ToString() + mItem.ReceivedTime.Ticks.ToString());
+                        itemExists = CheckIfExists(hash1);
+                        if (itemExists)
+                        {
+                            hashItemSleep = hashItemSleepDefault;
+                            skipCopyStatusWrite = true;
+                        }
+                    }
+                    if (!itemExists && (mItem.MessageClass != null && CheckRestrictForms(mItem.MessageClass)) && mItem != null)
+                    {
+                        try
+                        {
+                            if (itemDebug)
+                            {
+                                if (itemDebug && mItem.Subject != null && mItem.MessageClass != null)
+                                    WriteLogEntry(logFilePath, "Item Debug", (mItem.Subject + "-" + mItem.MessageClass), 0);
+
+                                if (mItem.Size >= 0)
+                                {
+                                    try
+                                    { currentMessageSize = mItem.Size; }
+                                    catch (System.Exception exSetCurrentMes)
+                                    { WriteLogEntry(logFilePath, "Error in setting current message size.", exSetCurrentMes.Message, 6); }
+                                }
+                            }
+
+                        }
+                        catch (System.Exception exSubject)
+                        { WriteLogEntry(logFilePath, "Error in reading subject or message class.", exSubject.Message, 8); }
+
+                        switch (moveOrCopy.ToUpper())
+                        {
+
+                            case "MOVE":
+                                mItem.Move(archiveCurrentFold);
+                                mItem.ReminderSet = false;
+                                if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
+                                {
+                                    AddCheckForExistingHash(mItem);
+                                }
+
+                                Marshal.ReleaseComObject(mItem);
+                                mItem = null;
+                                itemCount = itemCount + 1;
+                                UpdateTrackingStatistics(1, 0, 0);
+
+                                break;
+
+                            case "COPY":
+                                OL._MeetingItem copiedItem = (OL._MeetingItem)mItem.Copy();
+                                copiedItem.ReminderSet = false;
+                                copiedItem.Move(archiveCurrentFold);
+
+                                if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
+                                {
+                                    AddCheckForExistingHash(mItem);
+                                }
+
+                                Marshal.ReleaseComObject(copiedItem);
+                                Marshal.ReleaseComObject(mItem);
+                                mItem = null;
+                                itemCount = itemCount + 1;
+                                UpdateTrackingStatistics(0, 0, 1);
+                                break;
+
+                        }
+
+
+
+                    }
+                }
+            }
+            catch (System.Exception ex)
+            {
+                WriteLogEntry(logFilePath, "Error processing meeting item", ex.Message, 6);
+                errorCount++;
+                UpdateTrackingStatistics(0, 1, 0);
+            }
+        }
+
+        
+
+        static void CheckItem(MSOut._DistListItem mItem, ref MSOut.MAPIFolder archiveCurrentFold, ref MSOut.MAPIFolder pstSubFold)
+        {
+            try
+            {
+                if (mItem != null)
+                {
+
+                    if (mItem.MessageClass != null && CheckClass(mItem.MessageClass))
+                    {
+                        switch (classAction.ToUpper())
+                        {
+                            case "IGNORE":
+                                break;
+                            case "DELETE":
+                                mItem.Delete();
+                                break;
+                        }
+                        return;
+                    }
+                        
+                    
+                    bool itemExists = false;
+                    if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
+                    {
+                        LoadCheckForExistingHashes(ref archiveCurrentFold);
+                        itemExists = CheckIfExists(CheckSumSHA(mItem.LastModificationTime.ToString() + mItem.LastModificationTime.Second.ToString() 
+                            + mItem.LastModificationTime.Millisecond.ToString() + mItem.LastModificationTime.Ticks.ToString()));
+                        if (itemExists)
+                        {
+                            hashItemSleep = hashItemSleepDefault;
+                            skipCopyStatusWrite = true;
+                        }
+                    }
+                    if (!itemExists && (mItem.MessageClass != null && CheckRestrictForms(mItem.MessageClass)) && mItem != null)
+                    {
+                        try
+                        {
+                            if (itemDebug)
+                            {
+                                if (itemDebug && mItem.Subject != null && mItem.MessageClass != null)
+                                    WriteLogEntry(logFilePath, "Item Debug", (mItem.Subject + "-" + mItem.MessageClass), 0);
+
+                                if (mItem.Size >= 0)
+                                {
+                                    try
+                                    { currentMessageSize = mItem.Size; }
+                                    catch (System.Exception exSetCurrentMes)
+                                    { WriteLogEntry(logFilePath, "Error in setting current message size.", exSetCurrentMes.Message, 6); }
+                                }
+                            }
+
+                        }
+                        catch (System.Exception exSubject)
+                        { WriteLogEntry(logFilePath, "Error in reading subject or message class.", exSubject.Message, 8); }
+
+                        switch (moveOrCopy.ToUpper())
+                        {
+
+                            case "MOVE":
+                                mItem.Move(archiveCurrentFold);
+                                if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
+                                {
+                                    AddCheckForExistingHash(mItem);
+                                }
+
+                                Marshal.ReleaseComObject(mItem);
+                                mItem = null;
+                                itemCount = itemCount + 1;
+                                UpdateTrackingStatistics(1, 0, 0);
+
+                                break;
+
+                            case "COPY":
+                                OL._DistListItem copiedItem = mItem.Copy() as OL._DistListItem;
+                                copiedItem.Move(archiveCurrentFold);
+
+                                if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
+                                {
+                                    AddCheckForExistingHash(mItem);
+                                }
+
+                                Marshal.ReleaseComObject(copiedItem);
+                                Marshal.ReleaseComObject(mItem);
+                                mItem = null;
+                                itemCount = itemCount + 1;
+                                UpdateTrackingStatistics(0, 0, 1);
+                                break;
+
+                        }
+
+
+
+                    }
+
+                }
+
+            }
+            catch (System.Exception ex)
+            {
+                WriteLogEntry(logFilePath, "Error processing distribution group.", ex.Message, 6);
+                errorCount++;
+                UpdateTrackingStatistics(0, 1, 0);
+            }
+        }
+
+        static void CheckItem(MSOut._DocumentItem mItem, ref MSOut.MAPIFolder archiveCurrentFold, ref MSOut.MAPIFolder pstSubFold)
+        {
+            try
+            {
+
+                if (mItem != null)
+                {
+
+                    if (mItem.MessageClass != null && CheckClass(mItem.MessageClass))
+                    {
+                        switch (classAction.ToUpper())
+                        {
+                            case "IGNORE":
+                                break;
+                            case "DELETE":
+                                mItem.Delete();
+                                break;
+                        }
+                        return;
+                    }
+                        
+                    
+                    bool itemExists = false;
+                    if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
+                    {
+                        LoadCheckForExistingHashes(ref archiveCurrentFold);
+                        itemExists = CheckIfExists(CheckSumSHA(mItem.LastModificationTime.ToString() + mItem.LastModificationTime.Second.ToString() 
+                            + mItem.LastModificationTime.Millisecond.ToString() + mItem.LastModificationTime.Ticks.ToString()));
+                        if (itemExists)
+                        {
+                            hashItemSleep = hashItemSleepDefault;
+                            skipCopyStatusWrite = true;
+                        }
+                    }
+                    if (!itemExists && (mItem.MessageClass != null && CheckRestrictForms(mItem.MessageClass)) && mItem != null)
+                    {
+                        try
+                        {
+                            if (itemDebug)
+                            {
+                                if (itemDebug && mItem.Subject != null && mItem.MessageClass != null)
+                                    WriteLogEntry(logFilePath, "Item Debug", (mItem.Subject + "-" + mItem.MessageClass), 0);
+
+                                if (mItem.Size >= 0)
+                                {
+                                    try
+                                    { currentMessageSize = mItem.Size; }
+                                    catch (System.Exception exSetCurrentMes)
+                                    { WriteLogEntry(logFilePath, "Error in setting current message size.", exSetCurrentMes.Message, 6); }
+                                }
+                            }
+
+                        }
+                        catch (System.Exception exSubject)
+                        { WriteLogEntry(logFilePath, "Error in reading subject or message class.", exSubject.Message, 8); }
+
+                        switch (moveOrCopy.ToUpper())
+                        {
+
+                            case "MOVE":
+                                mItem.Move(archiveCurrentFold);
+                                if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
+                                {
+                                    AddCheckForExistingHash(mItem);
+                                }
+
+                                Marshal.ReleaseComObject(mItem);
+                                mItem = null;
+                                itemCount = itemCount + 1;
+                                UpdateTrackingStatistics(1, 0, 0);
+
+                                break;
+
+                            case "COPY":
+                                OL._DocumentItem copiedItem = mItem.Copy() as OL._DocumentItem;
+                                copiedItem.Move(archiveCurrentFold);
+
+                                if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
+                                {
+                                    AddCheckForExistingHash(mItem);
+                                }
+
+                                Marshal.ReleaseComObject(copiedItem);
+                                Marshal.ReleaseComObject(mItem);
+                                mItem = null;
+                                itemCount = itemCount + 1;
+                                UpdateTrackingStatistics(0, 0, 1);
+                                break;
+
+                        }
+
+
+
+                    }
+                }
+            }
+            catch (System.Exception ex)
+            {
+                WriteLogEntry(logFilePath, "Error processing document", ex.Message, 6);
+                errorCount++;
+                UpdateTrackingStatistics(0, 1, 0);
+            }
+        }
+
+        
+        static void CheckItem(MSOut._JournalItem mItem, ref MSOut.MAPIFolder archiveCurrentFold, ref MSOut.MAPIFolder pstSubFold)
+        {
+            try
+            {
+                if (mItem != null)
+                {
+
+                    if (mItem.MessageClass != null && CheckClass(mItem.MessageClass))
+                    {
+                        switch (classAction.ToUpper())
+                        {
+                            case "IGNORE":
+                                break;
+                            case "DELETE":
+                                mItem.Delete();
+                                break;
+                        }
+                        return;
+                    }
+                        
+                    
+                    bool itemExists = false;
+                    if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
+                    {
+                        LoadCheckForExistingHashes(ref archiveCurrentFold);
+                        itemExists = CheckIfExists(CheckSumSHA(mItem.LastModificationTime.ToString() + mItem.LastModificationTime.Second.ToString() 
+                            + mItem.LastModificationTime.Millisecond.ToString() + mItem.LastModificationTime.Ticks.ToString()));
+                        if (itemExists)
+                        {
+                            hashItemSleep = hashItemSleepDefault;
+                            skipCopyStatusWrite = true;
+                        }
+                    }
+                    if (!itemExists && (mItem.MessageClass != null && CheckRestrictForms(mItem.MessageClass)) && mItem != null)
+                    {
+                        try
+                        {
+                            if (itemDebug)
+                            {
+                                if (itemDebug && mItem.Subject != null && mItem.MessageClass != null)
+                                    WriteLogEntry(logFilePath, "Item Debug", (mItem.Subject + "-" + mItem.MessageClass), 0);
+
+                                if (mItem.Size >= 0)
+                                {
+                                    try
+                                    { currentMessageSize = mItem.Size; }
+                                    catch (System.Exception exSetCurrentMes)
+                                    { WriteLogEntry(logFilePath, "Error in setting current message size.", exSetCurrentMes.Message, 6); }
+                                }
+                            }
+
+                        }
+                        catch (System.Exception exSubject)
+                        { WriteLogEntry(logFilePath, "Error in reading subject or message class.", exSubject.Message, 8); }
+
+                        switch (moveOrCopy.ToUpper())
+                        {
+
+                            case "MOVE":
+                                mItem.Move(archiveCurrentFold);
+                                if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
+                                {
+                                    AddCheckForExistingHash(mItem);
+                                }
+
+                                Marshal.ReleaseComObject(mItem);
+                                mItem = null;
+                                itemCount = itemCount + 1;
+                                UpdateTrackingStatistics(1, 0, 0);
+
+                                break;
+
+                            case "COPY":
+                                OL._JournalItem copiedItem = mItem.Copy() as OL._JournalItem;
+                                copiedItem.Move(archiveCurrentFold);
+
+                                if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
+                                {
+                                    AddCheckForExistingHash(mItem);
+                                }
+
+                                Marshal.ReleaseComObject(copiedItem);
+                                Marshal.ReleaseComObject(mItem);
+                                mItem = null;
+                                itemCount = itemCount + 1;
+                                UpdateTrackingStatistics(0, 0, 1);
+                                break;
+
+                        }
+
+
+
+                    }
+                }
+            }
+            catch (System.Exception ex)
+            {
+                WriteLogEntry(logFilePath, "Error processing journal item", ex.Message, 6);
+                errorCount++;
+                UpdateTrackingStatistics(0, 1, 0);
+            }
+        }
+
+        static void CheckItem(MSOut._MobileItem mItem, ref MSOut.MAPIFolder archiveCurrentFold, ref MSOut.MAPIFolder pstSubFold)
+        {
+            try
+            {
+                if (mItem != null)
+                {
+                    if (mItem.MessageClass != null && CheckClass(mItem.MessageClass))
+                    {
+                        switch (classAction.ToUpper())
+                        {
+                            case "IGNORE":
+                                break;
+                            case "DELETE":
+                                mItem.Delete();
+                                break;
+                        }
+                        return;
+                    }
+                        
+                    
+                    bool itemExists = false;
+                    if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
+                    {
+                        LoadCheckForExistingHashes(ref archiveCurrentFold);
+                        itemExists = CheckIfExists(CheckSumSHA(mItem.LastModificationTime.ToString() + mItem.LastModificationTime.Second.ToString() 
+                            + mItem.LastModificationTime.Millisecond.ToString() + mItem.LastModificationTime.Ticks.ToString()));
+                        if (itemExists)
+                        {
+                            hashItemSleep = hashItemSleepDefault;
+                            skipCopyStatusWrite = true;
+                        }
+                    }
+                    if (!itemExists && (mItem.MessageClass != null && CheckRestrictForms(mItem.MessageClass)) && mItem != null)
+                    {
+                        try
+                        {
+                            if (itemDebug)
+                            {
+                                if (itemDebug && mItem.Subject != null && mItem.MessageClass != null)
+                                    WriteLogEntry(logFilePath, "Item Debug", (mItem.Subject + "-" + mItem.MessageClass), 0);
+
+                                if (mItem.Size >= 0)
+                                {
+                                    try
+                                    { currentMessageSize = mItem.Size; }
+                                    catch (System.Exception exSetCurrentMes)
+                                    { WriteLogEntry(logFilePath, "Error in setting current message size.", exSetCurrentMes.Message, 6); }
+                                }
+                            }
+
+                        }
+                        catch (System.Exception exSubject)
+                        { WriteLogEntry(logFilePath, "Error in reading subject or message class.", exSubject.Message, 8); }
+
+                        switch (moveOrCopy.ToUpper())
+                        {
+
+                            case "MOVE":
+                                mItem.Move(archiveCurrentFold);
+                                if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
+                                {
+                                    AddCheckForExistingHash(mItem);
+                                }
+
+                                Marshal.ReleaseComObject(mItem);
+                                mItem = null;
+                                itemCount = itemCount + 1;
+                                UpdateTrackingStatistics(1, 0, 0);
+
+                                break;
+
+                            case "COPY":
+                                OL._MobileItem copiedItem = mItem.Copy() as OL._MobileItem;
+                                copiedItem.Move(archiveCurrentFold);
+
+                                if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
+                                {
+                                    AddCheckForExistingHash(mItem);
+                                }
+
+                                Marshal.ReleaseComObject(copiedItem);
+                                Marshal.ReleaseComObject(mItem);
+                                mItem = null;
+                                itemCount = itemCount + 1;
+                                UpdateTrackingStatistics(0, 0, 1);
+                                break;
+
+                        }
+
+
+
+                    }
+                }
+            }
+            catch (System.Exception ex)
+            {
+                WriteLogEntry(logFilePath, "Error processing mobile item", ex.Message, 6);
+                errorCount++;
+                UpdateTrackingStatistics(0, 1, 0);
+            }
+        }
+
+        static void CheckItem(MSOut._NoteItem mItem, ref MSOut.MAPIFolder archiveCurrentFold, ref MSOut.MAPIFolder pstSubFold)
+        {
+            try
+            {
+                if (mItem != null)
+                {
+
+                    if (mItem.MessageClass != null && CheckClass(mItem.MessageClass))
+                    {
+                        switch (classAction.ToUpper())
+                        {
+                            case "IGNORE":
+                                break;
+                            case "DELETE":
+                                mItem.Delete();
+                                break;
+                        }
+                        return;
+                    }
+                        
+                    
+
+                    bool itemExists = false;
+                    if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
+                    {
+                        LoadCheckForExistingHashes(ref archiveCurrentFold);
+                        itemExists = CheckIfExists(CheckSumSHA(mItem.LastModificationTime.ToString() + mItem.LastModificationTime.Second.ToString() 
+                            + mItem.LastModificationTime.Millisecond.ToString() + mItem.LastModificationTime.Ticks.ToString()));
+                        if (itemExists)
+                        {
+                            hashItemSleep = hashItemSleepDefault;
+                            skipCopyStatusWrite = true;
+                        }
+                    }
+
+                    if (!itemExists && (mItem.MessageClass != null && CheckRestrictForms(mItem.MessageClass)) && mItem != null)
+                    {
+                        try
+                        {
+                            if (itemDebug)
+                            {
+                                if (itemDebug && mItem.Subject != null && mItem.MessageClass != null)
+                                    WriteLogEntry(logFilePath, "Item Debug", (mItem.Subject + "-" + mItem.MessageClass), 0);
+
+                                if (mItem.Size >= 0)
+                                {
+                                    try
+                                    { currentMessageSize = mItem.Size; }
+                                    catch (System.Exception exSetCurrentMes)
+                                    { WriteLogEntry(logFilePath, "Error in setting current message size.", exSetCurrentMes.Message, 6); }
+                                }
+                            }
+
+                        }
+                        catch (System.Exception exSubject)
+                        { WriteLogEntry(logFilePath, "Error in reading subject or message class.", exSubject.Message, 8); }
+
+                        switch (moveOrCopy.ToUpper())
+                        {
+
+                            case "MOVE":
+                                try
+                                {
+                                    mItem.Move(archiveCurrentFold);
+                                    itemCount = itemCount + 1;
+                                    UpdateTrackingStatistics(1, 0, 0);
+                                }
+                                catch (System.Exception exMove)
+                                { WriteLogEntry(logFilePath, "Error with Note move mitigation.", exMove.Message, 6); }
+
+                                if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
+                                {
+                                    AddCheckForExistingHash(mItem);
+                                }
+
+                                Marshal.ReleaseComObject(mItem);
+                                mItem = null;
+
+
+                                break;
+
+                            case "COPY":
+                                OL._NoteItem copiedItem = (OL._NoteItem)mItem.Copy();
+                                copiedItem.Move(archiveCurrentFold);
+
+                                if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
+                                {
+                                    AddCheckForExistingHash(mItem);
+                                }
+
+                                Marshal.ReleaseComObject(copiedItem);
+                                Marshal.ReleaseComObject(mItem);
+                                mItem = null;
+                                itemCount = itemCount + 1;
+                                UpdateTrackingStatistics(0, 0, 1);
+                                break;
+                        }
+
+
+
+                    }
+
+
+                }
+
+            }
+            catch (System.Exception ex)
+            {
+                WriteLogEntry(logFilePath, "Error processing note item", ex.Message, 6);
+                errorCount++;
+                UpdateTrackingStatistics(0, 1, 0);
+            }
+        }
+
+
+        static void CheckItem(MSOut._RemoteItem mItem, ref MSOut.MAPIFolder archiveCurrentFold, ref MSOut.MAPIFolder pstSubFold)
+        {
+            try
+            {
+                if (mItem != null)
+                {
+
+                    if (mItem.MessageClass != null && CheckClass(mItem.MessageClass))
+                    {
+                        switch (classAction.ToUpper())
+                        {
+                            case "IGNORE":
+                                break;
+                            case "DELETE":
+                                mItem.Delete();
+                                break;
+                        }
+                        return;
+                    }
+                        
+                    
+
+                    bool itemExists = false;
+                    if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
+                    {
+                        LoadCheckForExistingHashes(ref archiveCurrentFold);
+                        itemExists = CheckIfExists(CheckSumSHA(mItem.LastModificationTime.ToString() + mItem.LastModificationTime.Second.ToString() 
+                            + mItem.LastModificationTime.Millisecond.ToString() + mItem.LastModificationTime.Ticks.ToString()));
+                        if (itemExists)
+                        {
+                            hashItemSleep = hashItemSleepDefault;
+                            skipCopyStatusWrite = true;
+                        }
+                    }
+                    if (!itemExists && (mItem.MessageClass != null && CheckRestrictForms(mItem.MessageClass)) && mItem != null)
+                    {
+                        try
+                        {
+                            if (itemDebug)
+                            {
+                                if (itemDebug && mItem.Subject != null && mItem.MessageClass != null)
+                                    WriteLogEntry(logFilePath, "Item Debug", (mItem.Subject + "-" + mItem.MessageClass), 0);
+
+                                if (mItem.Size >= 0)
+                                {
+                                    try
+                                    { currentMessageSize = mItem.Size; }
+                                    catch (System.Exception exSetCurrentMes)
+                                    { WriteLogEntry(logFilePath, "Error in setting current message size.", exSetCurrentMes.Message, 6); }
+                                }
+                            }
+
+                        }
+                        catch (System.Exception exSubject)
+                        { WriteLogEntry(logFilePath, "Error in reading subject or message class.", exSubject.Message, 8); }
+
+                        switch (moveOrCopy.ToUpper())
+                        {
+
+                            case "MOVE":
+                                mItem.Move(archiveCurrentFold);
+                                if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
+                                {
+                                    AddCheckForExistingHash(mItem);
+                                }
+
+                                Marshal.ReleaseComObject(mItem);
+                                mItem = null;
+                                itemCount = itemCount + 1;
+                                UpdateTrackingStatistics(1, 0, 0);
+
+                                break;
+
+                            case "COPY":
+                                OL._RemoteItem copiedItem = mItem.Copy() as OL._RemoteItem;
+                                copiedItem.Move(archiveCurrentFold);
+
+                                if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
+                                {
+                                    AddCheckForExistingHash(mItem);
+                                }
+
+                                Marshal.ReleaseComObject(copiedItem);
+                                Marshal.ReleaseComObject(mItem);
+                                mItem = null;
+                                itemCount = itemCount + 1;
+                                UpdateTrackingStatistics(0, 0, 1);
+                                break;
+                        }
+
+                    }
+
+
+                }
+
+            }
+            catch (System.Exception ex)
+            {
+                WriteLogEntry(logFilePath, "Error processing remote item", ex.Message, 6);
+                errorCount++;
+                UpdateTrackingStatistics(0, 1, 0);
+            }
+        }
+
+        
+        static void CheckItem(MSOut._ReportItem mItem, ref MSOut.MAPIFolder archiveCurrentFold, ref MSOut.MAPIFolder pstSubFold)
+        {
+            try
+            {
+                if (mItem != null)
+                {
+
+                    if (mItem.MessageClass != null && CheckClass(mItem.MessageClass))
+                    {
+                        switch (classAction.ToUpper())
+                        {
+                            case "IGNORE":
+                                break;
+                            case "DELETE":
+                                mItem.Delete();
+                                break;
+                        }
+                        return;
+                    }
+                        
+                    
+                    bool itemExists = false;
+                    if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
+                    {
+                        LoadCheckForExistingHashes(ref archiveCurrentFold);
+                        itemExists = CheckIfExists(CheckSumSHA(mItem.LastModificationTime.ToString() + mItem.LastModificationTime.Second.ToString() 
+                            + mItem.LastModificationTime.Millisecond.ToString() + mItem.LastModificationTime.Ticks.ToString()));
+                        if (itemExists)
+                        {
+                            hashItemSleep = hashItemSleepDefault;
+                            skipCopyStatusWrite = true;
+                        }
+                    }
+                    if (!itemExists && (mItem.MessageClass != null && CheckRestrictForms(mItem.MessageClass)) && mItem != null)
+                    {
+                        try
+                        {
+                            if (itemDebug)
+                            {
+                                if (itemDebug && mItem.Subject != null && mItem.MessageClass != null)
+                                    WriteLogEntry(logFilePath, "Item Debug", (mItem.Subject + "-" + mItem.MessageClass), 0);
+
+                                if (mItem.Size >= 0)
+                                {
+                                    try
+                                    { currentMessageSize = mItem.Size; }
+                                    catch (System.Exception exSetCurrentMes)
+                                    { WriteLogEntry(logFilePath, "Error in setting current message size.", exSetCurrentMes.Message, 6); }
+                                }
+                            }
+
+                        }
+                        catch (System.Exception exSubject)
+                        { WriteLogEntry(logFilePath, "Error in reading subject or message class.", exSubject.Message, 8); }
+
+                        switch (moveOrCopy.ToUpper())
+                        {
+
+                            case "MOVE":
+                                mItem.Move(archiveCurrentFold);
+                                if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
+                                {
+                                    AddCheckForExistingHash(mItem);
+                                }
+
+                                Marshal.ReleaseComObject(mItem);
+                                mItem = null;
+                                itemCount = itemCount + 1;
+                                UpdateTrackingStatistics(1, 0, 0);
+
+                                break;
+
+                            case "COPY":
+                                OL._ReportItem copiedItem = (OL._ReportItem)mItem.Copy();
+                                copiedItem.Move(archiveCurrentFold);
+
+                                if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
+                                {
+                                    AddCheckForExistingHash(mItem);
+                                }
+
+                                Marshal.ReleaseComObject(copiedItem);
+                                Marshal.ReleaseComObject(mItem);
+                                mItem = null;
+                                itemCount = itemCount + 1;
+                                UpdateTrackingStatistics(0, 0, 1);
+                                break;
+                        }
+
+
+                    }
+                }
+            }
+            catch (System.Exception ex)
+            {
+                WriteLogEntry(logFilePath, "Error processing report item", ex.Message, 6);
+                errorCount++;
+                UpdateTrackingStatistics(0, 1, 0);
+            }
+        }
+
+
+        static void CheckItem(MSOut._SharingItem mItem, ref MSOut.MAPIFolder archiveCurrentFold, ref MSOut.MAPIFolder pstSubFold)
+        {
+            try
+            {
+                if (mItem != null)
+                {
+
+                    if (mItem.MessageClass != null && CheckClass(mItem.MessageClass))
+                    {
+                        switch (classAction.ToUpper())
+                        {
+                            case "IGNORE":
+                                break;
+                            case "DELETE":
+                                mItem.Delete();
+                                break;
+                        }
+                        return;
+                    }
+                        
+                    
+
+                    bool itemExists = false;
+                    if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
+                    {
+                        LoadCheckForExistingHashes(ref archiveCurrentFold);
+                        itemExists = CheckIfExists(CheckSumSHA(mItem.LastModificationTime.ToString() + mItem.LastModificationTime.Second.ToString() 
+                            + mItem.LastModificationTime.Millisecond.ToString() + mItem.LastModificationTime.Ticks.ToString()));
+                        if (itemExists)
+                        {
+                            hashItemSleep = hashItemSleepDefault;
+                            skipCopyStatusWrite = true;
+                        }
+                    }
+
+                    if (!itemExists && (mItem.MessageClass != null && CheckRestrictForms(mItem.MessageClass)) && mItem != null)
+                    {
+                        try
+                        {
+                            if (itemDebug)
+                            {
+                                if (itemDebug && mItem.Subject != null && mItem.MessageClass != null)
+                                    WriteLogEntry(logFilePath, "Item Debug", (mItem.Subject + "-" + mItem.MessageClass), 0);
+
+                                if (mItem.Size >= 0)
+                                {
+                                    try
+                                    { currentMessageSize = mItem.Size; }
+                                    catch (System.Exception exSetCurrentMes)
+                                    { WriteLogEntry(logFilePath, "Error in setting current message size.", exSetCurrentMes.Message, 6); }
+                                }
+                            }
+
+                        }
+                        catch (System.Exception exSubject)
+                        { WriteLogEntry(logFilePath, "Error in reading subject or message class.", exSubject.Message, 8); }
+
+                        switch (moveOrCopy.ToUpper())
+                        {
+                            case "MOVE":
+                                mItem.Move(archiveCurrentFold);
+                                if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
+                                {
+                                    AddCheckForExistingHash(mItem);
+                                }
+
+                                Marshal.ReleaseComObject(mItem);
+                                mItem = null;
+                                itemCount = itemCount + 1;
+                                UpdateTrackingStatistics(1, 0, 0);
+
+                                break;
+
+                            case "COPY":
+                                OL._SharingItem copiedItem = mItem.Copy() as OL._SharingItem;
+                                copiedItem.Move(archiveCurrentFold);
+
+                                if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
+                                {
+                                    AddCheckForExistingHash(mItem);
+                                }
+
+                                Marshal.ReleaseComObject(copiedItem);
+                                Marshal.ReleaseComObject(mItem);
+                                mItem = null;
+                                itemCount = itemCount + 1;
+                                UpdateTrackingStatistics(0, 0, 1);
+                                break;
+                        }
+
+                    }
+
+
+                }
+
+            }
+            catch (System.Exception ex)
+            {
+                WriteLogEntry(logFilePath, "Error processing sharing item", ex.Message, 6);
+                errorCount++;
+                UpdateTrackingStatistics(0, 1, 0);
+            }
+        }
+
+
+        #endregion
+    }
+}

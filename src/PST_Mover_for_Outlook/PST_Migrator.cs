@@ -1,0 +1,39 @@
+using System;
+using System.Windows.Forms;
+using Outlook = Microsoft.Office.Interop.Outlook;
+using System.IO;
+using System.Management;
+using System.Diagnostics.Eventing.Reader;
+using System.Collections.Generic;
+using System.Security.Cryptography.X509Certificates;
+using System.Security.Principal;
+using System.DirectoryServices.AccountManagement;
+using pst;
+using FBN;
+
+namespace PST_Mover_for_Outlook
+{
+    partial class Program
+    {
+    }
+
+    // Extended Classes
+    public class LAEPSTFile
+    {
+        private string path;
+        private DateTime disconnectTimeStamp;
+        private DateTime deleteTimeStamp;
+        private Boolean deleted;
+        private Boolean fileMove;
+
+        public string Path { get => path; set => path = value; }
+        public DateTime DisconnectTimeStamp { get => disconnectTimeStamp; set => disconnectTimeStamp = value; }
+        public DateTime DeleteTimeStamp { get => deleteTimeStamp; set => deleteTimeStamp = value; }
+        public bool Deleted { get => deleted; set => deleted = value; }
+        public bool FileMove { get => fileMove; set => fileMove = value; }
+    }
+    public class PSTFiles
+    {
+        public List<LAEPSTFile> pstFiles = new List<LAEPSTFile>();
+    }
+}

@@ -1,0 +1,534 @@
+using System;
+using System.Data;
+using System.Data.SqlClient;
+using System.Diagnostics;
+using System.IO;
+using System.Management;
+using System.Net.NetworkInformation;
+using System.Net.Sockets;
+using System.Runtime.InteropServices;
+using System.Security.AccessControl;
+using System.Security.Principal;
+using System.Threading;
+using System.Windows.Forms;
+using System.Xml.Serialization;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.DirectoryServices.ActiveDirectory;
+using System.DirectoryServices.AccountManagement;
+using desktop = Microsoft.Office.Interop.Outlook;
+using Microsoft.Office.Interop;
+using Microsoft.Win32;
+
+namespace PST_Mover_for_Outlook
+{
+    internal partial class Program
+    {
+        /*NOTICE: Some sleeps and DoEvents are used throughout to prevent popup "Outlook is not responding" messages and other issues with
+                  Outlook object errors like "Outlook has stopped working".*/
+
+        static void LoadCheckForExistingHashes(ref desktop.MAPIFolder archiveCurrentFold)
+        {
+            try
+            {
+                if (checkForExistingTargetFolder != archiveCurrentFold.FullFolderPath.ToString())
+                {
+                    var hashStartTime = DateTime.Now;
+                    WriteLogEntry(logFilePath, "Loading comparison table for check for existing.", archiveCurrentFold.FullFolderPath.ToString(), 0);
+                    if (itemDebug)
+                    {
+                        hashStartTime = DateTime.Now;
+                        WriteLogEntry(logFilePath, "Hash load start time:", DateTime.Now.ToString(), 0);
+                    }
+                    checkForExistingHashes.Clear();
+                    checkForExistingTargetFolder = archiveCurrentFold.FullFolderPath.ToString();
+                    for (int i = 1; i < archiveCurrentFold.Items.Count + 1; i++)
+                    {
+                        try
+                        {
+                            System.Threading.Thread.Sleep(hashItemSleep);
+                            CheckPause();
+                            object asd = archiveCurrentFold.Items[i];
+                            if (asd is desktop.MailItem)
+                            {
+                                var item = asd as desktop.MailItem;
+                                checkForExistingHashes.Add(CheckSumSHA(item.ReceivedTime.ToString() + item.ReceivedTime.Second.ToString() + item.ReceivedTime.Millisecond.ToString() + item.ReceivedTime.Ticks.ToString()));
+                                System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
+                                item = null;
+                            }
+                            else if (asd is desktop.MeetingItem)
+                            {
+                                var item = asd as desktop.MeetingItem;
+                                checkForExistingHashes.Add(CheckSumSHA(item.ReceivedTime.ToString() + item.ReceivedTime.Second.ToString() + item.ReceivedTime.Millisecond.ToString() + item.ReceivedTime.Ticks.ToString()));
+                                System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
+                                item = null;
+                            }
+                            else if (asd is desktop.AppointmentItem)
+                            {
+                                var item = asd as desktop.AppointmentItem;
+                                checkForExistingHashes.Add(CheckSumSHA(item.LastModificationTime.ToString() + item.LastModificationTime.Second.ToString() + item.LastModificationTime.Millisecond.ToString() + item.LastModificationTime.Ticks.ToString()));
+                                System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
+                                item = null;
+                            }
+                            else if (asd is desktop.ContactItem)
+                            {
+                                var item = asd as desktop.ContactItem;
+                                checkForExistingHashes.Add(CheckSumSHA(item.FirstName.ToString() + item.LastName.ToString() + item.FullNameAndCompany + item.Email1Address + item.BusinessTelephoneNumber));
+                                System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
+                                item = null;
+                            }
+                            else if (asd is desktop.TaskItem)
+                            {
+                                var item = asd as desktop.TaskItem;
+                                checkForExistingHashes.Add(CheckSumSHA(item.LastModificationTime.ToString() + item.LastModificationTime.Second.ToString() + item.LastModificationTime.Millisecond.ToString() + item.LastModificationTime.Ticks.ToString()));
+                                System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
+                                item = null;
+                            }
+                            else if (asd is desktop.DistListItem)
+                            {
+                                var item = asd as desktop.DistListItem;
+                                checkForExistingHashes.Add(CheckSumSHA(item.LastModificationTime.ToString() + item.LastModificationTime.Second.ToString() + item.LastModificationTime.Millisecond.ToString() + item.LastModificationTime.Ticks.ToString()));
+                                System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
+                                item = null;
+                            }
+                            else if (asd is desktop.DocumentItem)
+                            {
+                                var item = asd as desktop.DocumentItem;
+                                checkForExistingHashes.Add(CheckSumSHA(item.LastModificationTime.ToString() + item.LastModificationTime.Second.ToString() + item.LastModificationTime.Millisecond.ToString() + item.LastModificationTime.Ticks.ToString()));
+                                System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
+                                item = null;
+                            }
+                            else if (asd is desktop.JournalItem)
+                            {
+                                var item = asd as desktop.JournalItem;
+                                checkForExistingHashes.Add(CheckSumSHA(item.LastModificationTime.ToString() + item.LastModificationTime.Second.ToString() + item.LastModificationTime.Millisecond.ToString() + item.LastModificationTime.Ticks.ToString()));
+                                System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
+                                item = null;
+                            }
+                            else if (asd is desktop.MobileItem)
+                            {
+                                var item = asd as desktop.MobileItem;
+                                checkForExistingHashes.Add(CheckSumSHA(item.LastModificationTime.ToString() + item.LastModificationTime.Second.ToString() + item.LastModificationTime.Millisecond.ToString() + item.LastModificationTime.Ticks.ToString()));
+                                System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
+                                item = null;
+                            }
+                            else if (asd is desktop.NoteItem)
+                            {
+                                var item = asd as desktop.NoteItem;
+                                checkForExistingHashes.Add(CheckSumSHA(item.LastModificationTime.ToString() + item.LastModificationTime.Second.ToString() + item.LastModificationTime.Millisecond.ToString() + item.LastModificationTime.Ticks.ToString()));
+                                System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
+                                item = null;
+                            }
+                            else if (asd is desktop.RemoteItem)
+                            {
+                                var item = asd as desktop.RemoteItem;
+                                checkForExistingHashes.Add(CheckSumSHA(item.LastModificationTime.ToString() + item.LastModificationTime.Second.ToString() + item.LastModificationTime.Millisecond.ToString() + item.LastModificationTime.Ticks.ToString()));
+                                System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
+                                item = null;
+                            }
+                            else if (asd is desktop.ReportItem)
+                            {
+                                var item = asd as desktop.ReportItem;
+                                checkForExistingHashes.Add(CheckSumSHA(item.LastModificationTime.ToString() + item.LastModificationTime.Second.ToString() + item.LastModificationTime.Millisecond.ToString() + item.LastModificationTime.Ticks.ToString()));
+                                System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
+                                item = null;
+                            }
+                            else if (asd is desktop.SharingItem)
+                            {
+                                var item = asd as desktop.SharingItem;
+                                checkForExistingHashes.Add(CheckSumSHA(item.LastModificationTime.ToString() + item.LastModificationTime.Second.ToString() + item.LastModificationTime.Millisecond.ToString() + item.LastModificationTime.Ticks.ToString()));
+                                System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
+                                item = null;
+                            }
+                            else if (asd is desktop.PostItem)
+                            {
+                                var item = asd as desktop.PostItem;
+                                checkForExistingHashes.Add(CheckSumSHA(item.LastModificationTime.ToString() + item.LastModificationTime.Second.ToString() + item.LastModificationTime.Millisecond.ToString() + item.LastModificationTime.Ticks.ToString()));
+                                System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
+                                item = null;
+                            }
+                            else if (asd is desktop.TaskRequestAcceptItem)
+                            {
+                                var item = asd as desktop.TaskRequestAcceptItem;
+                                checkForExistingHashes.Add(CheckSumSHA(item.LastModificationTime.ToString() + item.LastModificationTime.Second.ToString() + item.LastModificationTime.Millisecond.ToString() + item.LastModificationTime.Ticks.ToString()));
+                                System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
+                                item = null;
+                            }
+                            else if (asd is desktop.TaskRequestDeclineItem)
+                            {
+                                var item = asd as desktop.TaskRequestDeclineItem;
+                                checkForExistingHashes.Add(CheckSumSHA(item.LastModificationTime.ToString() + item.LastModificationTime.Second.ToString() + item.LastModificationTime.Millisecond.ToString() + item.LastModificationTime.Ticks.ToString()));
+                                System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
+                                item = null;
+                            }
+                            else if (asd is desktop.TaskRequestItem)
+                            {
+                                var item = asd as desktop.TaskRequestItem;
+                                checkForExistingHashes.Add(CheckSumSHA(item.LastModificationTime.ToString() + item.LastModificationTime.Second.ToString() + item.LastModificationTime.Millisecond.ToString() + item.LastModificationTime.Ticks.ToString()));
+                                System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
+                                item = null;
+                            }
+                            else if (asd is desktop.TaskRequestUpdateItem)
+                            {
+                                var item = asd as desktop.TaskRequestUpdateItem;
+                                checkForExistingHashes.Add(CheckSumSHA(item.LastModificationTime.ToString() + item.LastModificationTime.Second.ToString() + item.LastModificationTime.Millisecond.ToString() + item.LastModificationTime.Ticks.ToString()));
+                                System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
+                                item = null;
+                            }
+                            System.Runtime.InteropServices.Marshal.ReleaseComObject(asd);
+                            asd = null;
+                        }
+                        catch (System.Exception ex)
+                        {
+                            WriteLogEntry(logFilePath, "Error creating hash for item.", ex.Message, 7);
+                        }
+                    }
+                    if (itemDebug)
+                    {
+                        var hashEndTime = DateTime.Now;
+                        WriteLogEntry(logFilePath, "Hash load end time:", DateTime.Now.ToString(), 0);
+                        WriteLogEntry(logFilePath, "Hash load total seconds:", (hashEndTime - hashStartTime).TotalSeconds.ToString(), 0);
+                    }
+                    checkForExistingTargetFolder = archiveCurrentFold.FullFolderPath.ToString();
+                    WriteLogEntry(logFilePath, "Comparison table for check for existing finished loading.", archiveCurrentFold.FullFolderPath.ToString(), 0);
+                }
+                else
+                {
+                    if (itemDebug)
+                    {
+                        WriteLogEntry(logFilePath, "Check for existing hash table not loaded.", "Folder already loaded", 10);
+                    }
+                    //do nothing folder already loaded
+                }
+            }
+            catch (System.Exception ex)
+            {
+                WriteLogEntry(logFilePath, "Error loading target folder hashes for check for existing.", ex.Message, 5);
+            }
+        }
+        static void AddCheckForExistingHash(object item)
+        {
+            if (checkForExisting.ToUpper() == "YES" | tempCheckForExisting == true)
+            {
+                try
+                {
+                    if (item is desktop.MailItem)
+                    {
+                        var item1 = item as desktop.MailItem;
+                        checkForExistingHashes.Add(CheckSumSHA(item1.ReceivedTime.ToString() + item1.ReceivedTime.Second.ToString() + item1.ReceivedTime.Millisecond.ToString() + item1.ReceivedTime.Ticks.ToString()));
+                        System.Runtime.InteropServices.Marshal.ReleaseComObject(item1);
+                        item1 = null;
+                    }
+                    else if (item is desktop.MeetingItem)
+                    {
+                        var item1 = item as desktop.MeetingItem;
+                        checkForExistingHashes.Add(CheckSumSHA(item1.ReceivedTime.ToString() + item1.ReceivedTime.Second.ToString() + item1.ReceivedTime.Millisecond.ToString() + item1.ReceivedTime.Ticks.ToString()));
+                        System.Runtime.InteropServices.Marshal.ReleaseComObject(item1);
+                        item1 = null;
+                    }
+                    else if (item is desktop.AppointmentItem)
+                    {
+                        var item1 = item as desktop.AppointmentItem;
+                        checkForExistingHashes.Add(CheckSumSHA(item1.LastModificationTime.ToString() + item1.LastModificationTime.Second.ToString() + item1.LastModificationTime.Millisecond.ToString() + item1.LastModificationTime.Ticks.ToString()));
+                        System.Runtime.InteropServices.Marshal.ReleaseComObject(item1);
+                        item1 = null;
+                    }
+                    else if (item is desktop.ContactItem)
+                    {
+                        var item1 = item as desktop.ContactItem;
+                        checkForExistingHashes.Add(CheckSumSHA(item1.FirstName.ToString() + item1.LastName.ToString() + item1.FullNameAndCompany + item1.Email1Address + item1.BusinessTelephoneNumber));
+                        System.Runtime.InteropServices.Marshal.ReleaseComObject(item1);
+                        item1 = null;
+                    }
+                    else if (item is desktop.TaskItem)
+                    {
+                        var item1 = item as desktop.TaskItem;
+                        checkForExistingHashes.Add(CheckSumSHA(item1.LastModificationTime.ToString() + item1.LastModificationTime.Second.ToString() + item1.LastModificationTime.Millisecond.ToString() + item1.LastModificationTime.Ticks.ToString()));
+                        System.Runtime.InteropServices.Marshal.ReleaseComObject(item1);
+                        item1 = null;
+                    }
+                    else if (item is desktop.DistListItem)
+                    {
+                        var item1 = item as desktop.DistListItem;
+                        checkForExistingHashes.Add(CheckSumSHA(item1.LastModificationTime.ToString() + item1.LastModificationTime.Second.ToString() + item1.LastModificationTime.Millisecond.ToString() + item1.LastModificationTime.Ticks.ToString()));
+                        System.Runtime.InteropServices.Marshal.ReleaseComObject(item1);
+                        item1 = null;
+                    }
+                    else if (item is desktop.DocumentItem)
+                    {
+                        var item1 = item as desktop.DocumentItem;
+                        checkForExistingHashes.Add(CheckSumSHA(item1.LastModificationTime.ToString() + item1.LastModificationTime.Second.ToString() + item1.LastModificationTime.Millisecond.ToString() + item1.LastModificationTime.Ticks.ToString()));
+                        System.Runtime.InteropServices.Marshal.ReleaseComObject(item1);
+                        item1 = null;
+                    }
+                    else if (item is desktop.JournalItem)
+                    {
+                        var item1 = item as desktop.JournalItem;
+                        checkForExistingHashes.Add(CheckSumSHA(item1.LastModificationTime.ToString() + item1.LastModificationTime.Second.ToString() + item1.LastModificationTime.Millisecond.ToString() + item1.LastModificationTime.Ticks.ToString()));
+                        System.Runtime.InteropServices.Marshal.ReleaseComObject(item1);
+                        item1 = null;
+                    }
+                    else if (item is desktop.MobileItem)
+                    {
+                        var item1 = item as desktop.MobileItem;
+                        checkForExistingHashes.Add(CheckSumSHA(item1.LastModificationTime.ToString() + item1.LastModificationTime.Second.ToString() + item1.LastModificationTime.Millisecond.ToString() + item1.LastModificationTime.Ticks.ToString()));
+                        System.Runtime.InteropServices.Marshal.ReleaseComObject(item1);
+                        item1 = null;
+                    }
+                    else if (item is desktop.NoteItem)
+                    {
+                        var item1 = item as desktop.NoteItem;
+                        checkForExistingHashes.Add(CheckSumSHA(item1.LastModificationTime.ToString() + item1.LastModificationTime.Second.ToString() + item1.LastModificationTime.Millisecond.ToString() + item1.LastModificationTime.Ticks.ToString()));
+                        System.Runtime.InteropServices.Marshal.ReleaseComObject(item1);
+                        item1 = null;
+                    }
+                    else if (item is desktop.RemoteItem)
+                    {
+                        var item1 = item as desktop.RemoteItem;
+                        checkForExistingHashes.Add(CheckSumSHA(item1.LastModificationTime.ToString() + item1.LastModificationTime.Second.ToString() + item1.LastModificationTime.Millisecond.ToString() + item1.LastModificationTime.Ticks.ToString()));
+                        System.Runtime.InteropServices.Marshal.ReleaseComObject(item1);
+                        item1 = null;
+                    }
+                    else if (item is desktop.ReportItem)
+                    {
+                        var item1 = item as desktop.ReportItem;
+                        checkForExistingHashes.Add(CheckSumSHA(item1.LastModificationTime.ToString() + item1.LastModificationTime.Second.ToString() + item1.LastModificationTime.Millisecond.ToString() + item1.LastModificationTime.Ticks.ToString()));
+                        System.Runtime.InteropServices.Marshal.ReleaseComObject(item1);
+                        item1 = null;
+                    }
+                    else if (item is desktop.SharingItem)
+                    {
+                        var item1 = item as desktop.SharingItem;
+                        checkForExistingHashes.Add(CheckSumSHA(item1.LastModificationTime.ToString() + item1.LastModificationTime.Second.ToString() + item1.LastModificationTime.Millisecond.ToString() + item1.LastModificationTime.Ticks.ToString()));
+                        System.Runtime.InteropServices.Marshal.ReleaseComObject(item1);
+                        item1 = null;
+                    }
+                    else if (item is desktop.PostItem)
+                    {
+                        var item1 = item as desktop.PostItem;
+                        checkForExistingHashes.Add(CheckSumSHA(item1.LastModificationTime.ToString() + item1.LastModificationTime.Second.ToString() + item1.LastModificationTime.Millisecond.ToString() + item1.LastModificationTime.Ticks.ToString()));
+                        System.Runtime.InteropServices.Marshal.ReleaseComObject(item1);
+                        item1 = null;
+                    }
+                    else if (item is desktop.TaskRequestAcceptItem)
+                    {
+                        var item1 = item as desktop.TaskRequestAcceptItem;
+                        checkForExistingHashes.Add(CheckSumSHA(item1.LastModificationTime.ToString() + item1.LastModificationTime.Second.ToString() + item1.LastModificationTime.Millisecond.ToString() + item1.LastModificationTime.Ticks.ToString()));
+                        System.Runtime.InteropServices.Marshal.ReleaseComObject(item1);
+                        item1 = null;
+                    }
+                    else if (item is desktop.TaskRequestDeclineItem)
+                    {
+                        var item1 = item as desktop.TaskRequestDeclineItem;
+                        checkForExistingHashes.Add(CheckSumSHA(item1.LastModificationTime.ToString() + item1.LastModificationTime.Second.ToString() + item1.LastModificationTime.Millisecond.ToString() + item1.LastModificationTime.Ticks.ToString()));
+                        System.Runtime.InteropServices.Marshal.ReleaseComObject(item1);
+                        item1 = null;
+                    }
+                    else if (item is desktop.TaskRequestItem)
+                    {
+                        var item1 = item as desktop.TaskRequestItem;
+                        checkForExistingHashes.Add(CheckSumSHA(item1.LastModificationTime.ToString() + item1.LastModificationTime.Second.ToString() + item1.LastModificationTime.Millisecond.ToString() + item1.LastModificationTime.Ticks.ToString()));
+                        System.Runtime.InteropServices.Marshal.ReleaseComObject(item1);
+                        item1 = null;
+                    }
+                    else if (item is desktop.TaskRequestUpdateItem)
+                    {
+                        var item1 = item as desktop.TaskRequestUpdateItem;
+                        checkForExistingHashes.Add(CheckSumSHA(item1.LastModificationTime.ToString() + item1.LastModificationTime.Second.ToString() + item1.LastModificationTime.Millisecond.ToString() + item1.LastModificationTime.Ticks.ToString()));
+                        System.Runtime.InteropServices.Marshal.ReleaseComObject(item1);
+                        item1 = null;
+                    }
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
+                    item = null;
+                }
+                catch (System.Exception ex)
+                {
+                    WriteLogEntry(logFilePath, "Error adding hash for check for existing.", ex.Message, 10);
+                }
+            }
+        }
+        static bool CheckIfExists(string hash)
+        {
+            try
+            {
+                if (checkForExistingHashes.Where(item => checkForExistingHashes.Contains(hash)).Count() > 0)
+                {
+                    return true;
+                }
+                else
+                {
+                    return false;
+                }
+            }
+            catch (System.Exception ex)
+            {
+                WriteLogEntry(logFilePath, "Error checking hash for current item.", ex.Message, 7);
+                return false;
+            }
+        }
+        public static void CompleteNotification()
+        {
+            try
+            {
+                string wndToastPowerShell =
+                " [Windows.UI.Notifications.ToastNotificationManager, Windows.UI.Notifications, ContentType = WindowsRuntime] > $null; " +
+                "$Template = [Windows.UI.Notifications.ToastNotificationManager]::GetTemplateContent([Windows.UI.Notifications.ToastTemplateType]::ToastText02);" +
+                "$RawXml = [xml] $Template.GetXml();" +
+                "($RawXml.toast.visual.binding.text|where {$_.id -eq \"1\"}).AppendChild($RawXml.CreateTextNode($ToastTitle)) > $null;" +
+                "($RawXml.toast.visual.binding.text|where {$_.id -eq \"2\"}).AppendChild($RawXml.CreateTextNode($ToastText)) > $null;" +
+                "$SerializedXml = New-Object Windows.Data.Xml.Dom.XmlDocument;" +
+                "$SerializedXml.LoadXml($RawXml.OuterXml); " +
+                "$Toast = [Windows.UI.Notifications.ToastNotification]::new($SerializedXml);    " +
+                "$Toast.Tag = \"" + "PST Migration Complete" + "\";    " +
+                "$Toast.Group = \"PST Migrator\";    " +
+                "$Toast.ExpirationTime = [DateTimeOffset]::Now.AddMinutes(1); " +
+                "$Notifier = [Windows.UI.Notifications.ToastNotificationManager]::CreateToastNotifier(\"" + "PST Migration Complete" + "\");" +
+                "$Notifier.Show($Toast);";
+                File.WriteAllText(executingFolder + @"\Notify.ps1", wndToastPowerShell);
+                ProcessStartInfo powerShellProcessInfo = new ProcessStartInfo();
+                powerShellProcessInfo.FileName = @"powershell.exe";
+                powerShellProcessInfo.Arguments = " -File \"" + executingFolder + @"\Notify.ps1" + "\"";
+                powerShellProcessInfo.RedirectStandardOutput = true;
+                powerShellProcessInfo.RedirectStandardError = true;
+                powerShellProcessInfo.UseShellExecute = false;
+                powerShellProcessInfo.CreateNoWindow = true;
+                Process powerShellProcess = new Process() { StartInfo = powerShellProcessInfo };
+                powerShellProcess.Start();
+                string powerShellProcessOutput = powerShellProcess.StandardOutput.ReadToEnd();
+                string powerShellProcessError = powerShellProcess.StandardError.ReadToEnd();
+                if (itemDebug)
+                {
+                    WriteLogEntry(logFilePath, "Finished. Notification Output (if any):", powerShellProcessOutput, 0);
+                    WriteLogEntry(logFilePath, "Finished. Notification Errors (if any):", powerShellProcessError, 0);
+                }
+                if (File.Exists(executingFolder + @"\Notify.ps1"))
+                {
+                    File.Delete(executingFolder + @"\Notify.ps1");
+                }
+            }
+            catch (System.Exception ex)
+            {
+                WriteLogEntry(logFilePath, "Error sending notification to Windows.", ex.Message, 7);
+            }
+        }
+        public static void UpdateProgressCounts()
+        {
+            try
+            {
+                if ((currentCountTrackPST != null) && (currentCountTrackPST.ItemsDiscovered > 0))
+                {
+                    if ((currentCountTrackPST.ItemsCopied > 0) || (currentCountTrackPST.ItemsMoved > 0))
+                    {
+                        if (currentCountTrackPST.ItemsCopied > 0)
+                        {
+                            var percentDone = System.Math.Round((double)(currentCountTrackPST.ItemsCopied / currentCountTrackPST.ItemsDiscovered * 100f), 0);
+                            if ((percentDone > 0) && (percentDone <= 100))
+                            {
+                                currentPSTPercentDone = Int32.Parse(percentDone.ToString());
+                            }
+
+                        }
+                        else if (currentCountTrackPST.ItemsMoved > 0)
+                        {
+                            var percentDone = System.Math.Round((double)(currentCountTrackPST.ItemsMoved / currentCountTrackPST.ItemsDiscovered * 100f), 0);
+                            if ((percentDone > 0) && (percentDone <= 100))
+                            {
+                                currentPSTPercentDone = Int32.Parse(percentDone.ToString());
+                            }
+                        }
+
+                    }
+                }
+            }
+            catch (System.Exception ex)
+            {
+                WriteLogEntry(logFilePath, "Error updating progress counts.", ex.Message, 7);
+            }
+        }
+        static void UpdateDuplicateExclusions(ref OBRARO_PST_Track dupCheckPST)
+        {
+            try
+            {
+                if (!dupCheckPST.ExcludedBy.Contains("Duplicate found"))
+                {
+                    if (dupCheckPST.ConnectionType == "Disconnected")
+                    {
+                        foreach (var line in pstTrack.obraroTrackPSTs)
+                        {
+                            if (line.ConnectionType == "Connected" && line.Path != dupCheckPST.Path && line.NameSizeHash == dupCheckPST.NameSizeHash)
+                            {
+                                WriteLogEntry(logFilePath, "NameSizeHashes in if.", line.NameSizeHash.ToString() + " - " + dupCheckPST.NameSizeHash.ToString(), 0);
+                                dupCheckPST.Excluded = true;
+                                dupCheckPST.ExcludedBy = ExcludedText(dupCheckPST.ExcludedBy, "Duplicate found");
+                            }
+                        }
+                    }
+                    if (excludeDetachedDuplicates == true && dupCheckPST.ConnectionType == "Disconnected")
+                    {
+                        foreach (var line in pstTrack.obraroTrackPSTs)
+                        {
+                            if (line.ConnectionType == "Disconnected" && line.Path != dupCheckPST.Path && line.SizeModifiedHash == dupCheckPST.SizeModifiedHash && !line.ExcludedBy.Contains("Duplicate found"))
+                            {
+                                dupCheckPST.Excluded = true;
+                                dupCheckPST.ExcludedBy = ExcludedText(dupCheckPST.ExcludedBy, "Duplicate found");
+                            }
+                        }
+                    }
+                }
+            }
+            catch (System.Exception ex)
+            {
+                WriteLogEntry(logFilePath, "Error updating duplicate exclusions.", ex.Message, 7);
+            }
+        }
+        public static string GetIPv4()
+        {
+            try
+            {
+                string output = "";
+                WriteLogEntry(logFilePath, "Getting IP address information.", "", 0);
+                runStatus = "Getting IP address information.";
+                foreach (System.Net.NetworkInformation.NetworkInterface item in System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces())
+                {
+                    if (item.OperationalStatus == System.Net.NetworkInformation.OperationalStatus.Up && item.IsReceiveOnly == false)
+                    {
+                        foreach (System.Net.NetworkInformation.UnicastIPAddressInformation ip in item.GetIPProperties().UnicastAddresses)
+                        {
+                            if (ip.Address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork && ip.IsDnsEligible == true && ip.Address.ToString().Length >= 8)
+                            {
+                                output = ip.Address.ToString();
+                            }
+                        }
+                    }
+                }
+                return output;
+            }
+            catch (System.Exception ex)
+            {
+                WriteLogEntry(logFilePath, "Error getting IPv4 address.", ex.Message, 7);
+                return "";
+            }
+        }
+        public static bool GetADData()
+        {
+            try
+            {
+                if (activeDirectorySite.Length < 2 | userPrincipalName.Length < 2)
+                {
+                    WriteLogEntry(logFilePath, "Getting Active Directory information.", "", 0);
+                    runStatus = "Getting Active Directory information.";
+                    activeDirectorySite = System.DirectoryServices.ActiveDirectory.ActiveDirectorySite.GetComputerSite().ToString();
+                    userPrincipalName = UserPrincipal.Current.UserPrincipalName;
+                    status.UserPrincipalName = userPrincipalName;
+                    status.ActiveDirectorySite = activeDirectorySite;
+                }
+                return true;
+            }
+            catch (System.Exception ex)
+            {
+                WriteLogEntry(logFilePath, "Error getting AD information.", ex.Message, 7);
+                return true;
+            }
+        }
+    }
+}
