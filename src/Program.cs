@@ -1,4 +1,3 @@
-using Disconnected_PST;
 using Microsoft.Office.Interop.Outlook; //must reference Microsoft Outlook Object Library in Solution Explorer - solution was to browse for file and pick "Outlook.exe" manually
 using System;
 using System.IO;
@@ -12,7 +11,6 @@ using System.Diagnostics;
 using System.Configuration;
 using System.DirectoryServices;
 using System.DirectoryServices.AccountManagement;
-using logMiner;
 
 namespace PST_Mover_for_Outlook
 {
@@ -551,7 +549,7 @@ namespace PST_Mover_for_Outlook
         }
 
 
-        public static bool WriteLogEntry(string path, string message, string data, int errorLevel)
+        public static bool WriteLogEntry(string path, string message, string data, int errorLevel = 0)
         {
             try
             {

@@ -1,5 +1,3 @@
-using CustomUIControls;
-using Disconnected_PST_Interop;
 using Microsoft.Office.Interop.Outlook;
 using Microsoft.Win32;
 using System;

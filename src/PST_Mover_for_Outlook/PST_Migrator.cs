@@ -9,7 +9,6 @@ using System.Security.Cryptography.X509Certificates;
 using System.Security.Principal;
 using System.DirectoryServices.AccountManagement;
 using pst;
-using FBN;
 
 namespace PST_Mover_for_Outlook
 {

@@ -5,9 +5,6 @@ using System.Linq;
 using System.Management;
 using System.Diagnostics;
 using mx = System.Runtime.InteropServices.Marshal;
-using ExceptionMegaHandle;
-using PSTProperties;
-using LogControl;
 
 namespace PST_Mover_for_Outlook
 {

@@ -7,7 +7,6 @@ using System.Management;
 using Microsoft.Win32;
 using System.Data;
 using System.Linq;
-using Disconnected_PST_Interop;
 using System.Net.Mail;
 using Mapi = Microsoft.Office.Interop.Outlook.Application;
 using System.Data.SqlClient;

@@ -7,7 +7,7 @@ namespace PST_Mover_for_Outlook
 {
     class XML_Tasks
     {
-        public string SerializeObject(object o)
+        public string SerializeObject<T>(T o)
         {
             XmlSerializer xmlSerializer = new XmlSerializer(o.GetType());
             StringWriter textWriter = new StringWriter();
