@@ -307,9 +307,9 @@ namespace PST_Mover_for_Outlook
                 {
                     case "ALL":
                         if ((emailAddresses.Contains(track.MatchedEmail, StringComparer.OrdinalIgnoreCase) &
-                             verifyOwnerTypeDisconnected.ToUpper() == "EMAIL")
+                             verifyOwnerTypeConnected.ToUpper() == "EMAIL")
                             | (emailNames.Contains(GetEmailName(track.MatchedEmail), StringComparer.OrdinalIgnoreCase) &
-                               verifyOwnerTypeDisconnected.ToUpper() == "NAME"))
+                               verifyOwnerTypeConnected.ToUpper() == "NAME"))
                         {
                             WriteLogEntry(logFilePath,
                                 "Email address, or Name, match found for connected PST in all addresses.",
@@ -322,9 +322,9 @@ namespace PST_Mover_for_Outlook
 
                     case "PRIMARY":
                         if (((primarySMTP.ToUpper() == track.MatchedEmail.ToUpper()) &
-                             verifyOwnerTypeDisconnected.ToUpper() == "EMAIL") |
+                             verifyOwnerTypeConnected.ToUpper() == "EMAIL") |
                             ((GetEmailName(primarySMTP.ToUpper()) == GetEmailName(track.MatchedEmail.ToUpper()) &
-                              verifyOwnerTypeDisconnected.ToUpper() == "NAME")))
+                              verifyOwnerTypeConnected.ToUpper() == "NAME")))
                         {
                             WriteLogEntry(logFilePath, "Primary email address, or Name, match found for connected PST.",
                                 track.MatchedEmail);
