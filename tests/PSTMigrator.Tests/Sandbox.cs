@@ -1,0 +1,104 @@
+// Test helpers: Program's static state reached by name (its members are private, as Main joins them), and a
+// sandbox per test: a lower-case temp folder (the program tracks paths in lower case, as on Windows), the
+// program's output paths and registry keys pointed into it, and a stand-in Outlook profile built from XML.
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Xml.Linq;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace PSTMigrator.Tests
+{
+    internal static class P
+    {
+        internal static readonly Type Program = typeof(PST_Mover_for_Outlook.StatusMessage).Assembly.GetType("PST_Mover_for_Outlook.Program");
+        const BindingFlags Any = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
+
+        // Calls Program's static method by name; ref/out arguments come back in args.
+        internal static object Call(string name, params object[] args)
+        {
+            var method = Program.GetMethods(Any).Single(m => m.Name == name && m.GetParameters().Length == args.Length);
+            try { return method.Invoke(null, args); }
+            catch (TargetInvocationException e) { throw e.InnerException; }
+        }
+
+        internal static void Set(string field, object value) { Program.GetField(field, Any).SetValue(null, value); }
+        internal static T Get<T>(string field) { return (T)Program.GetField(field, Any).GetValue(null); }
+    }
+
+    public class Sandbox : IDisposable
+    {
+        public readonly string Dir = Path.Combine(Path.GetTempPath(), "pstmigrator-tests", Guid.NewGuid().ToString("N"));
+        readonly string regRoot;
+
+        public Sandbox()
+        {
+            Directory.CreateDirectory(Dir);
+            regRoot = @"Software\PST Migrator Tests\" + Path.GetFileName(Dir);
+            P.Set("logFilePath", Path.Combine(Dir, "log.txt"));
+            P.Set("statusMessagePath", Path.Combine(Dir, "status"));
+            P.Set("nOIDMIFFolder", Path.Combine(Dir, "mif"));
+            P.Set("auditLogFolder", Path.Combine(Dir, "audit"));
+            P.Set("pstFilesRegPath", regRoot);
+            foreach (var key in new[] { "obraroPSTTrackRegPath", "obraroErrorTrackRegPath", "obraroCopyStatusRegPath", "relocateStatusRegPath", "statusMessageRegPath" })
+                P.Set(key, regRoot + @"\" + key);
+            P.Set("computer", Environment.MachineName);
+            P.Set("loggedInUser", Environment.UserName);
+            P.Set("trackingLoaded", true);
+            P.Set("itemSleep", 0);
+            P.Set("hashItemSleep", 0);
+            P.Set("auditFolderTimeout", 0);
+            // What Main's loop resets at its start.
+            foreach (var list in new[] { "accountStores", "accountStoreFilePaths", "pstPaths", "emailAddresses", "emailNames", "stores", "pstsInFileSystem", "allAddresses", "storeList" })
+                P.Set(list, Activator.CreateInstance(P.Program.GetField(list, BindingFlags.Static | BindingFlags.NonPublic).FieldType));
+            P.Set("pstTrack", new PST_Mover_for_Outlook.OBRARO_PST_Track_List());
+            P.Set("status", new PST_Mover_for_Outlook.StatusMessage());
+            P.Set("errorCount", 0);
+            P.Set("criticalErrorFound", false);
+            Environment.SetEnvironmentVariable("OUTLOOK_PROFILE", null);
+        }
+
+        public string File(string name) { return Path.Combine(Dir, name); }
+
+        // A file that the program writes as folder + "\" + name: on Linux one file beside the folder.
+        public string Output(string folderField, string name) { return P.Get<string>(folderField) + "\\" + name; }
+
+        // Writes a store file (see stubs/Outlook/StoreFile.cs) and returns its path.
+        public string Store(string fileName, string displayName, params XElement[] content)
+        {
+            var path = File(fileName);
+            new XElement("Store", new XAttribute("DisplayName", displayName), content).Save(path);
+            return path;
+        }
+
+        // Writes the stand-in's Outlook profile (stubs/Outlook/Profile.cs) with these stores open, and points
+        // OUTLOOK_PROFILE at it. The first account is an Office 365 one whose mailbox is the given mailbox store.
+        public void Profile(string mailboxPath, params string[] otherStores)
+        {
+            var path = File("profile.xml");
+            new XElement("Profile",
+                new XElement("Account", new XAttribute("SmtpAddress", "jane.doe@contoso.com"), new XAttribute("DeliveryStore", mailboxPath),
+                    new XElement("AutoDiscoverXml", "<Autodiscover><Server>outlook.office365.com</Server><AutoDiscoverSMTPAddress>jane.doe@contoso.com</AutoDiscoverSMTPAddress></Autodiscover>")),
+                new[] { mailboxPath }.Concat(otherStores).Select(s => new XElement("Store", new XAttribute("Path", s)))).Save(path);
+            Environment.SetEnvironmentVariable("OUTLOOK_PROFILE", path);
+        }
+
+        public static XElement Folder(string name, params object[] content) { return new XElement("Folder", new XAttribute("Name", name), content); }
+
+        public static XElement Mail(string subject, string from, string received)
+        {
+            return new XElement("Item", new XAttribute("MessageClass", "IPM.Note"), new XAttribute("Subject", subject),
+                new XAttribute("SenderEmailAddress", from), new XAttribute("ReceivedTime", received));
+        }
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("OUTLOOK_PROFILE", null);
+            Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(regRoot, false);
+            try { Directory.Delete(Dir, true); } catch (IOException) { }
+        }
+    }
+}
