@@ -998,6 +998,7 @@ namespace PST_Mover_for_Outlook
                 string notificationError = process.StandardError.ReadToEnd();
                 WriteLogEntry(logFilePath, "Finished Notification Output.", notificationOutput, 0);
                 WriteLogEntry(logFilePath, "Finished Notification Errors.", notificationError, 0);
+                process.WaitForExit();
                 exitCode = process.ExitCode;
 
                 while (exitCode == 99)
