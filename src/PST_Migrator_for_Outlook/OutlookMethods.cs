@@ -379,6 +379,7 @@ namespace PST_Mover_for_Outlook
                     try
                     {
                         var countBefore = itemCount;
+                        int sourceCountBefore = pstSubFold.Items.Count;
                         object item = pstSubFold.Items[i];
                         if (item is _MailItem)
                         {
@@ -408,6 +409,11 @@ namespace PST_Mover_for_Outlook
                         else
                         {
                             WriteLogEntry(logFilePath, "Item type not processed.", pstSubFold.FullFolderPath + " - Index " + i.ToString(), 8);
+                        }
+                        if (pstSubFold.Items.Count < sourceCountBefore)
+                        {
+                            i--;
+                            end--;
                         }
                         copyStatus.LastIndex = i;
                         if (!skipCopyStatusWrite && itemCount > countBefore)
