@@ -58,6 +58,9 @@ namespace PSTMigrator.Tests
             P.Set("status", new PST_Mover_for_Outlook.StatusMessage());
             P.Set("errorCount", 0);
             P.Set("criticalErrorFound", false);
+            // A fresh start: no target stores found yet (GetStoreInformation sets the online archive only while none is).
+            foreach (var store in new[] { "o365Store", "o365ArchiveStore", "onlineArchiveFolder" })
+                P.Set(store, null);
             Environment.SetEnvironmentVariable("OUTLOOK_PROFILE", null);
         }
 
@@ -66,8 +69,8 @@ namespace PSTMigrator.Tests
         // A file that the program writes as folder + "\" + name: on Linux one file beside the folder.
         public string Output(string folderField, string name) { return P.Get<string>(folderField) + "\\" + name; }
 
-        // Writes a store file (see stubs/Outlook/StoreFile.cs) and returns its path.
-        public string Store(string fileName, string displayName, params XElement[] content)
+        // Writes a store file (see stubs/Outlook/StoreFile.cs) and returns its path; content: folders and attributes.
+        public string Store(string fileName, string displayName, params object[] content)
         {
             var path = File(fileName);
             new XElement("Store", new XAttribute("DisplayName", displayName), content).Save(path);
@@ -75,13 +78,15 @@ namespace PSTMigrator.Tests
         }
 
         // Writes the stand-in's Outlook profile (stubs/Outlook/Profile.cs) with these stores open, and points
-        // OUTLOOK_PROFILE at it. The first account is an Office 365 one whose mailbox is the given mailbox store.
+        // OUTLOOK_PROFILE at it. The first account is an Office 365 one whose mailbox is the given mailbox store, and
+        // whose online archive is the store named "Online Archive - jane.doe@contoso.com" when one is open.
         public void Profile(string mailboxPath, params string[] otherStores)
         {
             var path = File("profile.xml");
             new XElement("Profile",
                 new XElement("Account", new XAttribute("SmtpAddress", "jane.doe@contoso.com"), new XAttribute("DeliveryStore", mailboxPath),
-                    new XElement("AutoDiscoverXml", "<Autodiscover><Server>outlook.office365.com</Server><AutoDiscoverSMTPAddress>jane.doe@contoso.com</AutoDiscoverSMTPAddress></Autodiscover>")),
+                    new XElement("AutoDiscoverXml", "<Autodiscover><Server>outlook.office365.com</Server><AutoDiscoverSMTPAddress>jane.doe@contoso.com</AutoDiscoverSMTPAddress>" +
+                        "<AlternativeMailbox><Type>Archive</Type><DisplayName>Online Archive - jane.doe@contoso.com</DisplayName></AlternativeMailbox></Autodiscover>")),
                 new[] { mailboxPath }.Concat(otherStores).Select(s => new XElement("Store", new XAttribute("Path", s)))).Save(path);
             Environment.SetEnvironmentVariable("OUTLOOK_PROFILE", path);
         }
