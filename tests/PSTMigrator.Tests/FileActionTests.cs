@@ -1,0 +1,111 @@
+// The jobs on PST files that Main runs behind CheckRegistration (no licence here, so the tests begin behind it):
+// FileMove/DirectFolder's PSTAction, relocation (CheckRelocate), instant cleanup's RecycleFile and the repair
+// step of CheckRepairPSTs (ScanPST with the Inbox Repair Tool stand-in).
+using System;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using PST_Mover_for_Outlook;
+using Xunit;
+
+namespace PSTMigrator.Tests
+{
+    public class FileActionTests
+    {
+        [Fact]
+        public void PSTAction_CopiesTheDetachedPstIntoThePstFileStoreUnderTheOwnersAddress()
+        {
+            using (var box = new Sandbox())
+            {
+                // PSTAction takes the file name after the last "\" of the PST's (Windows) path; here a file named so.
+                var pst = box.Store(@"data\personal.pst", "Personal Folders", Sandbox.Folder("Inbox", Sandbox.Mail("Hello", "jane.doe@contoso.com", "2021-03-04T10:00:00")));
+                P.Set("primarySMTP", "jane.doe@contoso.com");
+                P.Set("pstFileStorePath", box.File("store"));
+                var args = new object[] { pst, false, P.Call("CurrentTracking", pst) };
+
+                P.Call("PSTAction", args);
+
+                var track = (OBRARO_PST_Track)args[2];
+                Assert.True((bool)args[1]);
+                Assert.Equal(File.ReadAllText(pst), File.ReadAllText(box.File("store") + @"\jane.doe@contoso.com_personal.pst"));
+                Assert.Equal("COPY", track.FileAction);
+                Assert.True(track.FileActionCompleted && track.Processed);
+            }
+        }
+
+        [Fact]
+        public void CheckRelocate_MovesAnAttachedPstToRelocateToAndAttachesItThere()
+        {
+            using (var box = new Sandbox())
+            {
+                var mailbox = box.Store("mailbox.ost", "jane.doe@contoso.com", Sandbox.Folder("Inbox"));
+                Directory.CreateDirectory(box.File("from"));
+                var pst = box.Store("from/personal.pst", "Personal Folders", Sandbox.Folder("Inbox"));
+                var moved = box.File("to/personal.pst");
+                box.Profile(mailbox, pst);
+                P.Set("relocateFrom", box.File("from"));
+                P.Set("relocateTo", box.File("to"));
+                P.Set("relocateCheckSpace", true);
+                P.Set("relocateExclude", false);
+                P.Set("useRobocopy", false);
+                DirectItemTests.Connect();
+                var args = new object[] { P.Get<OBRARO_PST_Track_List>("pstTrack").obraroTrackPSTs, false };
+
+                P.Call("CheckRelocate", args);
+                P.Call("WriteCurrentRelocateStatus");
+
+                Assert.True((bool)args[1]);
+                Assert.False(File.Exists(pst));
+                Assert.Equal(moved, P.Get<OBRARO_PST_Track_List>("pstTrack").obraroTrackPSTs.Single().Path);
+                Assert.Equal(new[] { mailbox, moved }, XDocument.Load(box.File("profile.xml")).Root.Elements("Store").Select(s => (string)s.Attribute("Path")));
+                var status = XDocument.Parse(File.ReadAllText(box.Output("statusMessagePath", Environment.MachineName + "." + Environment.UserName + ".RelocatePSTStatus.xml")))
+                    .Descendants("RelocatePST").Single(r => (string)r.Element("SourcePath") == pst);
+                Assert.Equal(new[] { "true", "true", "true", "true", "true" },
+                    new[] { "FoundAttached", "DetachCompleted", "MoveCompleted", "TrackingUpdated", "ReAttachedCompleted" }.Select(e => (string)status.Element(e)));
+            }
+        }
+
+        [Fact]
+        public void RecycleFile_SendsThePstToTheTrashAndMarksItDeleted()
+        {
+            using (var box = new Sandbox())
+            {
+                var pst = box.Store("sharepoint lists.pst", "SharePoint Lists");
+                var track = (OBRARO_PST_Track)P.Call("CurrentTracking", pst);
+                Environment.SetEnvironmentVariable("XDG_DATA_HOME", box.File("data"));
+                try
+                {
+                    P.Call("RecycleFile", pst, box.File("temp"), track);
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("XDG_DATA_HOME", null);
+                }
+
+                Assert.False(File.Exists(pst));
+                Assert.True(File.Exists(box.File("data/Trash/files/sharepoint lists.pst")));
+                Assert.True(track.Deleted);
+            }
+        }
+
+        [Fact]
+        public void ScanPST_RunsTheInboxRepairToolWithABackupAndReadsItsLog()
+        {
+            using (var box = new Sandbox())
+            {
+                var pst = box.Store("personal.pst", "Personal Folders", Sandbox.Folder("Inbox"));
+                var track = (OBRARO_PST_Track)P.Call("CurrentTracking", pst);
+                var status = P.Get<StatusMessage>("status");
+                status.ScanPSTPath = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs/scanpst/bin/Debug/net48/scanpst.exe"));
+                // As CheckRepairPSTs calls it (ScanPSTBackup=YES, rescan count as shipped).
+                var args = new object[] { track.Path, status.ScanPSTPath, track.FileName(), true, track.Path.Replace(".pst", ".bak"), true, "", 10, true };
+
+                Assert.True((bool)P.Call("ScanPST", args));
+
+                Assert.False((bool)args[8]);
+                Assert.Contains("Finished Repairing", (string)args[6]);
+                Assert.Equal(File.ReadAllText(pst), File.ReadAllText(box.File("personal.bak")));
+            }
+        }
+    }
+}
