@@ -43,7 +43,7 @@ namespace PST_Mover_for_Outlook
         {
             if (Program.minimizeUserStatusAtStart)
             {
-                MinimizeWindow();
+                BeginInvoke((MethodInvoker)MinimizeWindow);
             }
         }
 
