@@ -2,6 +2,7 @@
 // sandbox per test: a lower-case temp folder (the program tracks paths in lower case, as on Windows), the
 // program's output paths and registry keys pointed into it, and a stand-in Outlook profile built from XML.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -33,6 +34,9 @@ namespace PSTMigrator.Tests
     {
         public readonly string Dir = Path.Combine(Path.GetTempPath(), "pstmigrator-tests", Guid.NewGuid().ToString("N"));
         readonly string regRoot;
+        // Program's settings as they were before the test, put back after it, so that no test's settings reach another.
+        readonly Dictionary<FieldInfo, object> before = P.Program.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)
+            .Where(f => !f.IsInitOnly && !f.IsLiteral).ToDictionary(f => f, f => f.GetValue(null));
 
         public Sandbox()
         {
@@ -86,6 +90,22 @@ namespace PSTMigrator.Tests
             Environment.SetEnvironmentVariable("OUTLOOK_PROFILE", path);
         }
 
+        // Writes a store file as a PST under the folder "search", last written daysOld days ago, and points the file
+        // system search there, with the age limits as Main sets them (IgnoreRecentFilesDays 2, IgnoreOldFilesDays 365).
+        public string SearchPST(string fileName, int daysOld, params XElement[] content)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(File(Path.Combine("search", fileName))));
+            var path = Store(Path.Combine("search", fileName), Path.GetFileNameWithoutExtension(fileName), content);
+            System.IO.File.SetLastWriteTime(path, DateTime.Now.AddDays(-daysOld));
+            P.Set("searchPath", File("search"));
+            P.Set("ignoreNewerDate", DateTime.Now.AddDays(-2));
+            P.Set("ignoreOlderDate", DateTime.Now.AddDays(-365));
+            return path;
+        }
+
+        // The tracking entry of this path.
+        public static PST_Mover_for_Outlook.OBRARO_PST_Track Tracked(string path) { return P.Get<PST_Mover_for_Outlook.OBRARO_PST_Track_List>("pstTrack").obraroTrackPSTs.Single(t => t.Path == path); }
+
         public static XElement Folder(string name, params object[] content) { return new XElement("Folder", new XAttribute("Name", name), content); }
 
         public static XElement Mail(string subject, string from, string received)
@@ -96,6 +116,7 @@ namespace PSTMigrator.Tests
 
         public void Dispose()
         {
+            foreach (var field in before) field.Key.SetValue(null, field.Value);
             Environment.SetEnvironmentVariable("OUTLOOK_PROFILE", null);
             Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(regRoot, false);
             try { Directory.Delete(Dir, true); } catch (IOException) { }
