@@ -42,5 +42,38 @@ namespace PSTMigrator.Tests
                 Assert.Contains("Value = \"" + pst + "\"", File.ReadAllText(box.Output("nOIDMIFFolder", "PSTMigratorNewOutlookIssues.mif")));
             }
         }
+
+        [Fact]
+        public void PSTsWhoseMessagesHoldAnSSNOrACardNumberAreCountedInTheStatusAndNOIDMIF()
+        {
+            using (var box = new Sandbox())
+            {
+                P.Set("searchForSensitiveInformation", true);
+                P.Set("writeConfigurationManagerNOIDMIF", true);
+                P.Set("nOIDMIFVersion", 3);
+                P.Set("nOIDMIFFolder", Directory.CreateDirectory(box.File("mif")).FullName + "/");
+                box.SearchPST("both.pst", 30, Sandbox.Folder("Sent Items", SentWith("SSN 123-45-6789, card 4111 1111 1111 1111")));
+                box.SearchPST("card.pst", 30, Sandbox.Folder("Sent Items", SentWith("card 4111-1111-1111-1111")));
+                box.SearchPST("neither.pst", 30, Sandbox.Folder("Sent Items", SentWith("nothing to see here")));
+
+                P.Call("FindFileSystemPSTs");
+                P.Call("WriteRegLAEPSTTrack", P.Get<string>("obraroPSTTrackRegPath"));
+                P.Call("WriteNOIDMIF");
+
+                var status = P.Get<StatusMessage>("status");
+                Assert.Equal(1, status.PstsWithSSNInfo);
+                Assert.Equal(2, status.PstsWithCCInfo);
+                string mif = File.ReadAllText(box.Output("nOIDMIFFolder", "PSTMigrator.mif"));
+                Assert.Contains("\"PstsWithCCInfo\"\r\nID = 47\r\nType = String(25)\r\nValue = \"2\"", mif);
+                Assert.Contains("\"PstsWithSSNInfo\"\r\nID = 48\r\nType = String(25)\r\nValue = \"1\"", mif);
+            }
+        }
+
+        static System.Xml.Linq.XElement SentWith(string body)
+        {
+            var mail = Sandbox.Mail("Details", "jane.doe@contoso.com", "2016-03-14T10:30:00");
+            mail.SetAttributeValue("Body", body);
+            return mail;
+        }
     }
 }

@@ -93,6 +93,8 @@ namespace PST_Mover_for_Outlook
 						PSTCountMigrated = pstTrack.obraroTrackPSTs.Count(x => x.Processed);
 						PSTsSizeMigrated = pstTrack.obraroTrackPSTs.Where(x => x.Processed).Sum(x => x.InitialFileSize);
 						if (PSTsSizeMigrated > 0) { PSTsSizeMigrated = Math.Round(PSTsSizeMigrated / 1024 / 1024 / 1024, 4); }
+						status.PstsWithSSNInfo = pstTrack.obraroTrackPSTs.Count(x => x.SSNMessagesDiscovered > 0);
+						status.PstsWithCCInfo = pstTrack.obraroTrackPSTs.Count(x => x.CCPatternMessagesDiscovered > 0);
 					}
 					catch (Exception ex)
 					{
