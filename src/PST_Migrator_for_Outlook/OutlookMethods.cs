@@ -176,11 +176,12 @@ namespace PST_Mover_for_Outlook
                         }
                         if (acc.AutoDiscoverXml != null)
                         {
-                            foundAddresses.Add(GetAutoDiscoverSMTPText(acc.AutoDiscoverXml));
+                            string autoDiscoverSMTP = GetAutoDiscoverSMTPText(acc.AutoDiscoverXml);
+                            foundAddresses.Add(autoDiscoverSMTP);
                             if (acc.AutoDiscoverXml.ToUpper().Contains(ConfigurationManager.AppSettings["MicrosoftOnlineDiscoverXMLText"].ToUpper()))
                             {
                                 accountPrimarySMTP = acc.SmtpAddress ?? "";
-                                accountSecondarySMTP = GetAutoDiscoverSMTPText(acc.AutoDiscoverXml);
+                                accountSecondarySMTP = autoDiscoverSMTP;
                             }
                         }
                     }
@@ -215,9 +216,10 @@ namespace PST_Mover_for_Outlook
                         if (address.Contains("@"))
                         {
                             emailAddresses.Add(address);
-                            if (!emailNames.Contains(GetEmailName(address), StringComparer.OrdinalIgnoreCase))
+                            string emailName = GetEmailName(address);
+                            if (!emailNames.Contains(emailName, StringComparer.OrdinalIgnoreCase))
                             {
-                                emailNames.Add(GetEmailName(address));
+                                emailNames.Add(emailName);
                             }
                         }
                     }
@@ -520,7 +522,8 @@ namespace PST_Mover_for_Outlook
                     OBRARO_PST_Track track = tracks[t];
                     try
                     {
-                        if (track.Processed || track.Deleted || !ContainsPath(FixPath(track.Path), relocateFrom) || ContainsPath(FixPath(track.Path), relocateTo) || !File.Exists(FixPath(track.Path)))
+                        string pstPath = FixPath(track.Path);
+                        if (track.Processed || track.Deleted || !ContainsPath(pstPath, relocateFrom) || ContainsPath(pstPath, relocateTo) || !File.Exists(pstPath))
                         {
                             continue;
                         }
@@ -529,7 +532,7 @@ namespace PST_Mover_for_Outlook
                             WriteLogEntry(logFilePath, "Relocation skipped for excluded PST.", track.Path, 0);
                             continue;
                         }
-                        var relocate = CurrentRelocateStatus(FixPath(track.Path));
+                        var relocate = CurrentRelocateStatus(pstPath);
                         _Store attachedStore = null;
                         for (int i = 1; session != null && i <= session.Stores.Count; i++)
                         {
@@ -539,7 +542,7 @@ namespace PST_Mover_for_Outlook
                             {
                                 storePath = GetRealPath(storePath);
                             }
-                            if (storePath != null && storePath.ToUpper() == FixPath(track.Path).ToUpper())
+                            if (storePath != null && storePath.ToUpper() == pstPath.ToUpper())
                             {
                                 attachedStore = store;
                             }
