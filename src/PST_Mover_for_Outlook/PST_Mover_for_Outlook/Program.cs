@@ -538,8 +538,8 @@ namespace PST_Mover_for_Outlook
                     regUpdateCount = regUpdateCount + 1;
                 }
 
-                DateTime outlookCheckDateCreate = System.DateTime.Now.AddMinutes(30);
-                if (lastOutlookConnection > outlookCheckDateCreate)
+                DateTime outlookCheckDateCreate = System.DateTime.Now.AddMinutes(-30);
+                if (lastOutlookConnection < outlookCheckDateCreate)
                 {
                     RefreshOutlookConnection();
                 }
