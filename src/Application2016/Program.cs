@@ -70,8 +70,8 @@ namespace PST_Mover_for_Outlook
                         string action = moveOrCopy.ToUpper();
                         if (action == "MOVE")
                         {
-                            mItem.Move(archiveCurrentFold);
                             mItem.ReminderSet = false;
+                            Marshal.ReleaseComObject(mItem.Move(archiveCurrentFold));
                             if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
                             {
                                 AddCheckForExistingHash(mItem);
@@ -87,8 +87,8 @@ namespace PST_Mover_for_Outlook
                             return;
                         }
                         _PostItem copiedItem = (mItem.Copy() as _PostItem);
-                        mItem.ReminderSet = false;
-                        copiedItem.Move(archiveCurrentFold);
+                        copiedItem.ReminderSet = false;
+                        Marshal.ReleaseComObject(copiedItem.Move(archiveCurrentFold));
                         if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
                         {
                             AddCheckForExistingHash(mItem);
@@ -165,7 +165,7 @@ namespace PST_Mover_for_Outlook
                         string action = moveOrCopy.ToUpper();
                         if (action == "MOVE")
                         {
-                            mItem.Move(archiveCurrentFold);
+                            Marshal.ReleaseComObject(mItem.Move(archiveCurrentFold));
                             if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
                             {
                                 AddCheckForExistingHash(mItem);
@@ -181,7 +181,7 @@ namespace PST_Mover_for_Outlook
                             return;
                         }
                         _TaskRequestAcceptItem copiedItem = (mItem.Copy() as _TaskRequestAcceptItem);
-                        copiedItem.Move(archiveCurrentFold);
+                        Marshal.ReleaseComObject(copiedItem.Move(archiveCurrentFold));
                         if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
                         {
                             AddCheckForExistingHash(mItem);

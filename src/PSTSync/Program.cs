@@ -426,8 +426,8 @@ namespace PST_Mover_for_Outlook
                                             {
                                                 try
                                                 {
-                                                    Outlook.View newView = archiveCurrentFold.Views.Add(pstView.Name + " - " + pstSubFold.Name, pstSubFold.CurrentView.ViewType, Microsoft.Office.Interop.Outlook.OlViewSaveOption.olViewSaveOptionThisFolderEveryone);
-                                                    newView.XML = pstSubFold.CurrentView.XML;
+                                                    Outlook.View newView = archiveCurrentFold.Views.Add(pstView.Name + " - " + pstSubFold.Name, pstView.ViewType, Microsoft.Office.Interop.Outlook.OlViewSaveOption.olViewSaveOptionThisFolderEveryone);
+                                                    newView.XML = pstView.XML;
                                                     newView.Save();
                                                     newView.Apply();
                                                 }
@@ -517,7 +517,7 @@ namespace PST_Mover_for_Outlook
             {
 
             
-            string returnText = "";
+            string returnText = text;
             if (text.Contains("<viewtime>") && text.Contains("</viewtime>"))
             {
                 string[] splitText1 = Regex.Split(text, "<viewtime>");
@@ -634,8 +634,8 @@ namespace PST_Mover_for_Outlook
                                     case "MOVE":
                                         try
                                         {
-                                            mItem.Move(archiveCurrentFold);
                                             mItem.ReminderSet = false;
+                                            Marshal.ReleaseComObject(mItem.Move(archiveCurrentFold) as _MailItem);
                                             UpdateTrackingStatistics(1, 0, 0);
                                         }
                                         catch (Exception e)
@@ -787,7 +787,7 @@ namespace PST_Mover_for_Outlook
                                 {
                                     case "MOVE":
                                         mItem.ReminderSet = false;
-                                        mItem.Move(archiveCurrentFold);
+                                        Marshal.ReleaseComObject(mItem.Move(archiveCurrentFold));
 
                                         if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
                                         {
@@ -897,7 +897,7 @@ namespace PST_Mover_for_Outlook
                                     switch (moveOrCopy.ToUpper())
                                     {
                                         case "MOVE":
-                                            mItem.Move(archiveCurrentFold);
+                                            Marshal.ReleaseComObject(mItem.Move(archiveCurrentFold));
 
                                             if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
                                             {
@@ -910,7 +910,7 @@ namespace PST_Mover_for_Outlook
                                             break;
                                         case "COPY":
                                             _ContactItem contCopy = (_ContactItem)mItem.Copy();
-                                            contCopy.Move(archiveCurrentFold);
+                                            Marshal.ReleaseComObject(contCopy.Move(archiveCurrentFold));
                                             if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
                                             {
                                                 AddCheckForExistingHash(mItem);
@@ -1009,7 +1009,7 @@ namespace PST_Mover_for_Outlook
                                 switch (moveOrCopy.ToUpper())
                                 {
                                     case "MOVE":
-                                        mItem.Move(archiveCurrentFold);
+                                        Marshal.ReleaseComObject(mItem.Move(archiveCurrentFold));
                                         if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
                                         {
                                             AddCheckForExistingHash(mItem);
@@ -1021,7 +1021,7 @@ namespace PST_Mover_for_Outlook
                                         break;
                                     case "COPY":
                                         _TaskItem taskCopy = (_TaskItem)mItem.Copy();
-                                        taskCopy.Move(archiveCurrentFold);
+                                        Marshal.ReleaseComObject(taskCopy.Move(archiveCurrentFold));
                                         if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
                                         {
                                             AddCheckForExistingHash(mItem);

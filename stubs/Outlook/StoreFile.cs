@@ -167,14 +167,17 @@ namespace Microsoft.Office.Interop.Outlook
             return (AppointmentItem)Wrap(copy);
         }
 
+        // Move: the moved item is a new item, which Move returns; this reference keeps the item as it was and no
+        // longer reaches any store, so a change made through it after the move is lost, as in Outlook.
         public object Move(MAPIFolder DestFldr)
         {
             var from = StoreImpl.Of(e);
+            var moved = new XElement(e);
             e.Remove();
-            ((FolderImpl)DestFldr).E.Add(e);
+            ((FolderImpl)DestFldr).E.Add(moved);
             from.Write();
-            if (StoreImpl.Of(e) != from) StoreImpl.Of(e).Write();
-            return this;
+            if (StoreImpl.Of(moved) != from) StoreImpl.Of(moved).Write();
+            return Wrap(moved);
         }
 
         public void Delete()

@@ -24,6 +24,11 @@ namespace PSTMigrator.Tests
                 new XAttribute("LastModificationTime", time.Value));
         }
 
+        static XElement View(string name, string viewType, string saveOption, string xml)
+        {
+            return new XElement("View", new XAttribute("Name", name), new XAttribute("ViewType", viewType), new XAttribute("SaveOption", saveOption), xml);
+        }
+
         static string Mailbox(Sandbox box, params XElement[] folders)
         {
             return box.Store("mailbox.ost", "jane.doe@contoso.com", new XAttribute("ExchangeStoreType", "olPrimaryExchangeMailbox"), Sandbox.Folder("Inbox"), folders);
@@ -107,11 +112,19 @@ namespace PSTMigrator.Tests
         {
             using (var box = new Sandbox())
             {
-                var mailbox = Mailbox(box);
-                var pst = box.Store("personal.pst", "Personal Folders", Sandbox.Folder("Inbox", ItemClasses.Select((c, n) => Item(c, c, n))));
+                // The PST's Inbox shows its own table view and has a card view "Messages"; the target Inbox has a
+                // "Messages" view shared by all its mail folders, which CopyFolderView keeps and adds beside it
+                // a "Messages - Inbox" view for this folder.
+                var compact = View("Compact", "olTableView", "olViewSaveOptionThisFolderEveryone", "<view><viewtime>1</viewtime>compact</view>");
+                compact.SetAttributeValue("Current", true);
+                var messages = View("Messages", "olCardView", "olViewSaveOptionThisFolderEveryone", "<view><viewtime>2</viewtime>messages</view>");
+                var mailbox = Mailbox(box, Sandbox.Folder("Personal Folders", Sandbox.Folder("Inbox",
+                    View("Messages", "olTableView", "olViewSaveOptionAllFoldersOfType", "<view><viewtime>3</viewtime>shared</view>"))));
+                var pst = box.Store("personal.pst", "Personal Folders", Sandbox.Folder("Inbox", ItemClasses.Select((c, n) => Item(c, c, n)), compact, messages));
                 box.Profile(mailbox, pst);
                 Settings("COPY");
                 P.Set("usePSTNameAsSubFolder", true);
+                P.Set("copyFolderViews", true);
 
                 var track = MigrateAttachedPst();
 
@@ -122,6 +135,15 @@ namespace PSTMigrator.Tests
                 Assert.Equal(ItemClasses.Length, copyStatus.CopiedCount);
                 Assert.Equal(ItemClasses.Length, track.ItemsDiscovered);
                 Assert.Equal(ItemClasses.Length, track.ItemsCopied);
+                var views = XDocument.Load(mailbox).Descendants("Folder").Single(f => (string)f.Attribute("Name") == "Inbox" && (string)f.Parent.Attribute("Name") == "Personal Folders").Elements("View");
+                var folderView = views.Single(v => (string)v.Attribute("Name") == "Messages - Inbox");
+                Assert.Equal(new[] { "olCardView", messages.Value }, new[] { (string)folderView.Attribute("ViewType"), folderView.Value });
+                Assert.Equal(compact.Value, views.Single(v => (string)v.Attribute("Name") == "Compact").Value);
+
+                // Counting an item over a connection to Outlook older than 30 minutes connects afresh.
+                P.Set("lastOutlookConnection", System.DateTime.Now.AddHours(-1));
+                P.Call("UpdateTrackingStatistics", 0f, 0f, 1f);
+                Assert.True(P.Get<System.DateTime>("lastOutlookConnection") > System.DateTime.Now.AddMinutes(-1));
             }
         }
 
@@ -133,7 +155,10 @@ namespace PSTMigrator.Tests
                 var mailbox = Mailbox(box);
                 var archive = box.Store("archive.xml", "Online Archive - jane.doe@contoso.com",
                     new XAttribute("ExchangeStoreType", "olExchangeMailbox"), new XAttribute("IsDataFileStore", false));
-                var pst = box.Store("old-mail.pst", "Personal Folders", Sandbox.Folder("Inbox", Item("IPM.Note", "first", 1), Item("IPM.Note", "second", 2)));
+                // Items with a reminder: the moved ones keep none.
+                var items = new[] { Item("IPM.Note", "first", 1), Item("IPM.Note", "second", 2), Item("IPM.Schedule.Meeting.Request", "meeting", 3) };
+                foreach (var item in items) item.SetAttributeValue("ReminderSet", true);
+                var pst = box.Store("old-mail.pst", "Personal Folders", Sandbox.Folder("Inbox", items));
                 box.Profile(mailbox, archive, pst);
                 Settings("MOVE");
                 P.Set("useOnlineArchive", true);
@@ -141,10 +166,11 @@ namespace PSTMigrator.Tests
 
                 var track = MigrateAttachedPst();
 
-                Assert.Equal(new[] { "second", "first" }, Subjects(archive, @"old-mail\Inbox"));
+                Assert.Equal(new[] { "meeting", "second", "first" }, Subjects(archive, @"old-mail\Inbox"));
+                Assert.All(XDocument.Load(archive).Descendants("Item"), i => Assert.False((bool?)i.Attribute("ReminderSet") ?? false));
                 Assert.Empty(Subjects(pst, "Inbox"));
                 Assert.Empty(Subjects(mailbox, "Inbox"));
-                Assert.Equal(2, track.ItemsMoved);
+                Assert.Equal(3, track.ItemsMoved);
             }
         }
 

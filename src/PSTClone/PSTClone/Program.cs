@@ -82,8 +82,8 @@ namespace PST_Mover_for_Outlook
                         {
 
                             case "MOVE":
-                                mItem.Move(archiveCurrentFold);
                                 mItem.ReminderSet = false;
+                                Marshal.ReleaseComObject(mItem.Move(archiveCurrentFold));
                                 if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
                                 {
                                     AddCheckForExistingHash(mItem);
@@ -99,7 +99,7 @@ namespace PST_Mover_for_Outlook
                             case "COPY":
                                 OL._MeetingItem copiedItem = (OL._MeetingItem)mItem.Copy();
                                 copiedItem.ReminderSet = false;
-                                copiedItem.Move(archiveCurrentFold);
+                                Marshal.ReleaseComObject(copiedItem.Move(archiveCurrentFold));
 
                                 if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
                                 {
@@ -189,7 +189,7 @@ namespace PST_Mover_for_Outlook
                         {
 
                             case "MOVE":
-                                mItem.Move(archiveCurrentFold);
+                                Marshal.ReleaseComObject(mItem.Move(archiveCurrentFold));
                                 if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
                                 {
                                     AddCheckForExistingHash(mItem);
@@ -204,7 +204,7 @@ namespace PST_Mover_for_Outlook
 
                             case "COPY":
                                 OL._DistListItem copiedItem = mItem.Copy() as OL._DistListItem;
-                                copiedItem.Move(archiveCurrentFold);
+                                Marshal.ReleaseComObject(copiedItem.Move(archiveCurrentFold));
 
                                 if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
                                 {
@@ -295,7 +295,7 @@ namespace PST_Mover_for_Outlook
                         {
 
                             case "MOVE":
-                                mItem.Move(archiveCurrentFold);
+                                Marshal.ReleaseComObject(mItem.Move(archiveCurrentFold));
                                 if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
                                 {
                                     AddCheckForExistingHash(mItem);
@@ -310,7 +310,7 @@ namespace PST_Mover_for_Outlook
 
                             case "COPY":
                                 OL._DocumentItem copiedItem = mItem.Copy() as OL._DocumentItem;
-                                copiedItem.Move(archiveCurrentFold);
+                                Marshal.ReleaseComObject(copiedItem.Move(archiveCurrentFold));
 
                                 if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
                                 {
@@ -399,7 +399,7 @@ namespace PST_Mover_for_Outlook
                         {
 
                             case "MOVE":
-                                mItem.Move(archiveCurrentFold);
+                                Marshal.ReleaseComObject(mItem.Move(archiveCurrentFold));
                                 if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
                                 {
                                     AddCheckForExistingHash(mItem);
@@ -414,7 +414,7 @@ namespace PST_Mover_for_Outlook
 
                             case "COPY":
                                 OL._JournalItem copiedItem = mItem.Copy() as OL._JournalItem;
-                                copiedItem.Move(archiveCurrentFold);
+                                Marshal.ReleaseComObject(copiedItem.Move(archiveCurrentFold));
 
                                 if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
                                 {
@@ -501,7 +501,7 @@ namespace PST_Mover_for_Outlook
                         {
 
                             case "MOVE":
-                                mItem.Move(archiveCurrentFold);
+                                Marshal.ReleaseComObject(mItem.Move(archiveCurrentFold));
                                 if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
                                 {
                                     AddCheckForExistingHash(mItem);
@@ -516,7 +516,7 @@ namespace PST_Mover_for_Outlook
 
                             case "COPY":
                                 OL._MobileItem copiedItem = mItem.Copy() as OL._MobileItem;
-                                copiedItem.Move(archiveCurrentFold);
+                                Marshal.ReleaseComObject(copiedItem.Move(archiveCurrentFold));
 
                                 if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
                                 {
@@ -608,7 +608,7 @@ namespace PST_Mover_for_Outlook
                             case "MOVE":
                                 try
                                 {
-                                    mItem.Move(archiveCurrentFold);
+                                    Marshal.ReleaseComObject(mItem.Move(archiveCurrentFold));
                                     itemCount = itemCount + 1;
                                     UpdateTrackingStatistics(1, 0, 0);
                                 }
@@ -628,7 +628,7 @@ namespace PST_Mover_for_Outlook
 
                             case "COPY":
                                 OL._NoteItem copiedItem = (OL._NoteItem)mItem.Copy();
-                                copiedItem.Move(archiveCurrentFold);
+                                Marshal.ReleaseComObject(copiedItem.Move(archiveCurrentFold));
 
                                 if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
                                 {
@@ -720,7 +720,7 @@ namespace PST_Mover_for_Outlook
                         {
 
                             case "MOVE":
-                                mItem.Move(archiveCurrentFold);
+                                Marshal.ReleaseComObject(mItem.Move(archiveCurrentFold));
                                 if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
                                 {
                                     AddCheckForExistingHash(mItem);
@@ -735,7 +735,7 @@ namespace PST_Mover_for_Outlook
 
                             case "COPY":
                                 OL._RemoteItem copiedItem = mItem.Copy() as OL._RemoteItem;
-                                copiedItem.Move(archiveCurrentFold);
+                                Marshal.ReleaseComObject(copiedItem.Move(archiveCurrentFold));
 
                                 if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
                                 {
@@ -824,7 +824,7 @@ namespace PST_Mover_for_Outlook
                         {
 
                             case "MOVE":
-                                mItem.Move(archiveCurrentFold);
+                                Marshal.ReleaseComObject(mItem.Move(archiveCurrentFold));
                                 if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
                                 {
                                     AddCheckForExistingHash(mItem);
@@ -839,7 +839,7 @@ namespace PST_Mover_for_Outlook
 
                             case "COPY":
                                 OL._ReportItem copiedItem = (OL._ReportItem)mItem.Copy();
-                                copiedItem.Move(archiveCurrentFold);
+                                Marshal.ReleaseComObject(copiedItem.Move(archiveCurrentFold));
 
                                 if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
                                 {
@@ -927,7 +927,7 @@ namespace PST_Mover_for_Outlook
                         switch (moveOrCopy.ToUpper())
                         {
                             case "MOVE":
-                                mItem.Move(archiveCurrentFold);
+                                Marshal.ReleaseComObject(mItem.Move(archiveCurrentFold));
                                 if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
                                 {
                                     AddCheckForExistingHash(mItem);
@@ -942,7 +942,7 @@ namespace PST_Mover_for_Outlook
 
                             case "COPY":
                                 OL._SharingItem copiedItem = mItem.Copy() as OL._SharingItem;
-                                copiedItem.Move(archiveCurrentFold);
+                                Marshal.ReleaseComObject(copiedItem.Move(archiveCurrentFold));
 
                                 if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
                                 {
