@@ -95,12 +95,12 @@ namespace PST_Mover_for_Outlook
                                             }
                                         }
                                     }
-                                    if (msg.GetProperty(pstExtract.MAPIProperties.PidTagSenderEmailAddress).Value.Value.ToUnicode().Contains("@") == false)
+                                    if (msg.GetProperty(pstExtract.MAPIProperties.PidTagSenderEmailAddress).HasValue == true && msg.GetProperty(pstExtract.MAPIProperties.PidTagSenderEmailAddress).Value.Value.ToUnicode().Contains("@") == false)
                                     {
                                         if (msg.GetProperty(pstExtract.MAPIProperties.PidTagSenderEmailAddress).Value.Value.ToUnicode().ToUpper().Contains("Microsoft Exchange".ToUpper()) == false)
                                         {
                                             exfound = true;
-                                            if (msg.GetProperty(pstExtract.MAPIProperties.PidLidInternetAccountName).Value.Value.ToUnicode().ToUpper().Contains("O="))
+                                            if (msg.GetProperty(pstExtract.MAPIProperties.PidTagSenderEmailAddress).Value.Value.ToUnicode().ToUpper().Contains("O="))
                                             {
                                                 try
                                                 {
@@ -451,6 +451,7 @@ namespace PST_Mover_for_Outlook
                                                     {
                                                         Email = msg.GetProperty(pstExtract.MAPIProperties.PidTagSenderEmailAddress).Value.Value.ToUnicode()
                                                     };
+                                                    fnd.FoundCount += 1;
                                                     sentFoundNonSentItemsFolder.Add(fnd);
                                                 }
                                             }
@@ -460,6 +461,7 @@ namespace PST_Mover_for_Outlook
                                                 {
                                                     Email = msg.GetProperty(pstExtract.MAPIProperties.PidTagSenderEmailAddress).Value.Value.ToUnicode()
                                                 };
+                                                fnd.FoundCount += 1;
                                                 sentFoundNonSentItemsFolder.Add(fnd);
                                             }
                                         }
@@ -628,8 +630,9 @@ namespace PST_Mover_for_Outlook
                     return false;
                 }
             }
-            catch
+            catch (Exception exmsg)
             {
+                WriteLogEntry(logFilePath, "Error checking PST file name against IgnorePSTFileNames.", exmsg.Message, 8);
                 return false;
             }
         }

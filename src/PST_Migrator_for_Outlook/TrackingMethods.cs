@@ -492,7 +492,7 @@ namespace PST_Mover_for_Outlook
                 }
                 mostUsedEmail = GetMostUsedEmail(sentFoundSMTP, receivedFoundSMTP);
                 dPSTTrack.MatchedEmail = mostUsedEmail;
-                dPSTTrack.EmailMatched = countExceeded && mostUsedEmail.Length > 0;
+                dPSTTrack.EmailMatched = mostUsedEmail.Length > 0;
                 dPSTTrack.Primaryx500 = GetMostUsedEmail(sentFoundx500, receivedFoundx500);
                 dPSTTrack.PrimaryNonSMTP = GetMostUsedEmail(sentFoundx500, sentFoundNonSMTP, receivedFoundx500, receivedFoundNonSMTP);
                 dPSTTrack.DisconnectedElementCount = elementCount;

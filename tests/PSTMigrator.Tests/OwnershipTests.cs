@@ -34,6 +34,7 @@ namespace PSTMigrator.Tests
             using (var box = new Sandbox())
             {
                 var pst = box.SearchPST("old-mail.pst", 30, SentItems("jane.doe@contoso.com", 2));
+                var oneSent = box.SearchPST("one-sent.pst", 30, SentItems("jane.doe@contoso.com", 1));
                 P.Call("FindFileSystemPSTs");
                 ConnectAs(box);
 
@@ -42,6 +43,7 @@ namespace PSTMigrator.Tests
                 Assert.Equal("jane.doe@contoso.com", Sandbox.Tracked(pst).MatchedEmail);
                 Assert.True(Sandbox.Tracked(pst).EmailMatched);
                 Assert.False(Sandbox.Tracked(pst).Excluded);
+                Assert.True(Sandbox.Tracked(oneSent).EmailMatched);
             }
         }
 
@@ -51,9 +53,7 @@ namespace PSTMigrator.Tests
             using (var box = new Sandbox())
             {
                 var other = box.SearchPST("other.pst", 30, SentItems("tom.lee@fabrikam.com", 2));
-                var sentUnderX500 = SentItems(X500, 2);
-                foreach (var item in sentUnderX500.Elements("Item")) item.SetAttributeValue("InternetAccountName", X500);
-                var x500 = box.SearchPST("x500.pst", 30, sentUnderX500);
+                var x500 = box.SearchPST("x500.pst", 30, SentItems(X500, 2));
                 P.Call("FindFileSystemPSTs");
                 ConnectAs(box);
 
