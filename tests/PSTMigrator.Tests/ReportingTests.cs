@@ -22,6 +22,11 @@ namespace PSTMigrator.Tests
                 P.Set("newOutIssues", new NewOutlookIssue_List());
                 var pst = box.SearchPST("old-mail.pst", 30, Sandbox.Folder("Inbox"));
                 P.Call("FindFileSystemPSTs");
+                // An attached PST with 100000 items to go at 2 s an item: 55 h 33 min 20 s left.
+                var attached = (OBRARO_PST_Track)P.Call("CurrentTracking", box.File("attached.pst"));
+                attached.ConnectionType = "Connected";
+                attached.ItemsDiscovered = 100000;
+                P.Set("perItemTransferTimeStandard", 2.0);
 
                 // Main's status updates at the end of a run.
                 P.Call("EvaluatePSTForNewOutlook", pst, "");
@@ -38,6 +43,7 @@ namespace PSTMigrator.Tests
                 Assert.Contains("<FileSystemSearchCompleted>true</FileSystemSearchCompleted>", File.ReadAllText(box.Output("statusMessagePath", "jane.doe@contoso.com.xml")));
                 Assert.Contains("<FilePath>" + pst + "</FilePath>", File.ReadAllText(box.Output("auditLogFolder", user + ".Audit.xml")));
                 Assert.Contains("Value = \"" + pst + "\"", File.ReadAllText(box.Output("nOIDMIFFolder", "PSTMigratorPSTs.mif")));
+                Assert.Contains("\"EstimatedRemainingRunTimeConnected\"\r\nID = 5\r\nType = String(100)\r\nValue = \"55h:33m:20s:000ms\"", File.ReadAllText(box.Output("nOIDMIFFolder", "PSTMigrator.mif")));
                 Assert.Contains("\"FileSystemTotalSize\"\r\nID = 8\r\nType = String(50)\r\nValue = \"" + new FileInfo(pst).Length + "\"", File.ReadAllText(box.Output("nOIDMIFFolder", "PSTMigrator.mif")));
                 Assert.Contains("Value = \"" + pst + "\"", File.ReadAllText(box.Output("nOIDMIFFolder", "PSTMigratorNewOutlookIssues.mif")));
             }

@@ -24,7 +24,7 @@ namespace PST_Mover_for_Outlook {
                             secondsLeft = Math.Round(pstsToConnect.Sum(x => x.ItemsToGo) * timePerItem, 0);
                             if (secondsLeft > 0 & secondsLeft < 3153600000) { // 100 years
                                 TimeSpan t = TimeSpan.FromSeconds(secondsLeft);
-                                timeLeft = string.Format("{0:D2}h:{1:D2}m:{2:D2}s:{3:D3}ms", t.Hours, t.Minutes, t.Seconds, t.Milliseconds);
+                                timeLeft = string.Format("{0:D2}h:{1:D2}m:{2:D2}s:{3:D3}ms", (int)t.TotalHours, t.Minutes, t.Seconds, t.Milliseconds);
                             }
                         } else {
                             timeLeft = "00h:00m:00s:000ms";

@@ -50,7 +50,7 @@ namespace PST_Mover_for_Outlook
 							if (seconds > 0 && seconds < 3.1536E+09)
 							{
 								var t = TimeSpan.FromSeconds(seconds);
-								timeLeft = string.Format("{0:D2}h:{1:D2}m:{2:D2}s:{3:D3}ms", t.Hours, t.Minutes, t.Seconds, t.Milliseconds);
+								timeLeft = string.Format("{0:D2}h:{1:D2}m:{2:D2}s:{3:D3}ms", (int)t.TotalHours, t.Minutes, t.Seconds, t.Milliseconds);
 								myReg.RegWriteString(obraroPSTTrackRegPathSub, "EstimatedRemainingRunTimeConnected", timeLeft);
 							}
 						}
@@ -161,7 +161,7 @@ namespace PST_Mover_for_Outlook
 							if (seconds > 0 && seconds < 3.1536E+09)
 							{
 								var t = TimeSpan.FromSeconds(seconds);
-								timeLeft = string.Format("{0:D2}h:{1:D2}m:{2:D2}s:{3:D3}ms", t.Hours, t.Minutes, t.Seconds, t.Milliseconds);
+								timeLeft = string.Format("{0:D2}h:{1:D2}m:{2:D2}s:{3:D3}ms", (int)t.TotalHours, t.Minutes, t.Seconds, t.Milliseconds);
 								myReg.RegWriteStringHKLM(obraroPSTTrackRegPathSub, "EstimatedRemainingRunTimeConnected", timeLeft);
 							}
 						}
