@@ -323,7 +323,7 @@ namespace PST_Mover_for_Outlook
                                     catch (System.Exception e)
                                     {
                                         Program.WriteLogEntry(logFilePath, "Error creating subfolder. Increasing error count by max value.", e.Message, 4);
-                                        errorCount = errorCount + 1 + Int32.Parse(ConfigurationManager.AppSettings["AllowedErrorCount"]);
+                                        errorCount = errorCount + 1 + allowedErrorCount;
                                     }
                                 }
 
@@ -339,13 +339,13 @@ namespace PST_Mover_for_Outlook
                                     else
                                     {
                                         Program.WriteLogEntry(Program.logFilePath, "Folder names did not match.  Increasing error count by max value.", pstSubSubFolder.Name, 4);
-                                        errorCount = errorCount + 1 + Int32.Parse(ConfigurationManager.AppSettings["AllowedErrorCount"]);
+                                        errorCount = errorCount + 1 + allowedErrorCount;
                                     }
                                 }
                                 else
                                 {
                                     Program.WriteLogEntry(Program.logFilePath, "Could not create folder.  Increasing error count by max value.", pstSubSubFolder.Name, 4);
-                                    errorCount = errorCount + 1 + Int32.Parse(ConfigurationManager.AppSettings["AllowedErrorCount"]);
+                                    errorCount = errorCount + 1 + allowedErrorCount;
                                 }
                                 System.Threading.Thread.Sleep(itemSleep);
                             }
@@ -359,7 +359,7 @@ namespace PST_Mover_for_Outlook
                     else
                     {
                         WriteLogEntry(logFilePath, "Folder names did not match in item processing.  Increasing error count by max value.", pstSubFold.Name, 4);
-                        errorCount = errorCount + 1 + Int32.Parse(ConfigurationManager.AppSettings["AllowedErrorCount"]);
+                        errorCount = errorCount + 1 + allowedErrorCount;
                     }
                 }
             }

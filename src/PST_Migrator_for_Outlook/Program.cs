@@ -1937,6 +1937,7 @@ namespace PST_Mover_for_Outlook
                             allowedRunSchedule = "";
                         }
                         WriteLogEntry(logFilePath, @"AllowedRunSchedule set.", @"value = " + allowedRunSchedule, 0);
+                        allowedRunTimeList.Clear();
                         if (allowedRunSchedule != null && allowedRunSchedule.Length >= 3)
                         {
                             if (allowedRunSchedule.Contains(@"|"))
@@ -3234,7 +3235,7 @@ namespace PST_Mover_for_Outlook
                                                                     MAPIFolder olFolder = store.GetRootFolder();
                                                                     currentCountTrackPST.ErrorCount = 0;
                                                                     CopyToArchive(olFolder, archiveFolder, true, FixPath(currentPath));
-                                                                    if (Int32.Parse(ConfigurationManager.AppSettings["AllowedErrorCount"]) > errorCount && o365Store != null && !criticalErrorFound && !outlookProcessingError)
+                                                                    if (allowedErrorCount > errorCount && o365Store != null && !criticalErrorFound && !outlookProcessingError)
                                                                     {
                                                                         pstProcessed = true;
                                                                         currentCountTrackPST.Processed = true;
@@ -3456,7 +3457,7 @@ namespace PST_Mover_for_Outlook
                                                                                                     MAPIFolder olFolder = storedPST.GetRootFolder();
                                                                                                     currentCountTrackPST.ErrorCount = 0;
                                                                                                     CopyToArchive(olFolder, archiveFolder, true, FixPath(storedPST.FilePath));
-                                                                                                    if (Int32.Parse(ConfigurationManager.AppSettings["AllowedErrorCount"]) >= errorCount && o365Store != null && !criticalErrorFound && !outlookProcessingError)
+                                                                                                    if (allowedErrorCount >= errorCount && o365Store != null && !criticalErrorFound && !outlookProcessingError)
                                                                                                     {
                                                                                                         pstProcessed = true;
                                                                                                         currentCountTrackPST.Processed = true;
@@ -3485,6 +3486,7 @@ namespace PST_Mover_for_Outlook
                                                                                                     {
                                                                                                         archiveFolder = ogArchiveFolder;
                                                                                                     }
+                                                                                                    archiveFolder = archiveFolderNoUserChange;
                                                                                                 }
                                                                                                 else
                                                                                                 {
@@ -3554,7 +3556,7 @@ namespace PST_Mover_for_Outlook
                                             criticalErrorFound = true;
                                         }
                                         CheckPause();
-                                        if (ConfigurationManager.AppSettings["DisconnectWhenDone"].ToUpper() == "YES" && Int32.Parse(ConfigurationManager.AppSettings["AllowedErrorCount"]) >= errorCount && o365Store != null && pstProcessed == true && criticalErrorFound == false)
+                                        if (ConfigurationManager.AppSettings["DisconnectWhenDone"].ToUpper() == "YES" && allowedErrorCount >= errorCount && o365Store != null && pstProcessed == true && criticalErrorFound == false)
                                         {
                                             if (moveOrCopy.ToUpper() == "COPY")
                                             {
@@ -3600,7 +3602,7 @@ namespace PST_Mover_for_Outlook
                                             {
                                                 WriteLogEntry(logFilePath, @"Disconnect skipped due to configuration.", @"DisconnectWhenDone Setting = " + ConfigurationManager.AppSettings["DisconnectWhenDone"].ToUpper(), 0);
                                             }
-                                            if (Int32.Parse(ConfigurationManager.AppSettings["AllowedErrorCount"]) <= errorCount)
+                                            if (allowedErrorCount <= errorCount)
                                             {
                                                 WriteLogEntry(logFilePath, @"Disconnect skipped due to session error count.", @"Session Item Error Count = " + errorCount.ToString(), 4);
                                             }

@@ -811,7 +811,7 @@ namespace PST_Mover_for_Outlook
                     {
                         WriteLogEntry(logFilePath, "Configuration set to use online archive but a valid archive was not found.", "", 3);
                         WriteLogEntry(logFilePath, "Critical Error", "Increasing error count by adding max number.", 1);
-                        errorCount = errorCount + Int32.Parse(ConfigurationManager.AppSettings["AllowedErrorCount"]); //This prevents us from doing any actions against a folder without valid archive if configured to use online archives.
+                        errorCount = errorCount + allowedErrorCount; //This prevents us from doing any actions against a folder without valid archive if configured to use online archives.
                         return null;
                     }
                 }
@@ -896,7 +896,7 @@ namespace PST_Mover_for_Outlook
                     WriteLogEntry(logFilePath, "Possible resolution - ", "This error is seen when there is a folder under the mailbox that is not accessible due to broken integration.  Commonly seen with InfoPath.  Check each mailbox sub folder to see if you can see the contents.", 9);
                 }
                 WriteLogEntry(logFilePath, "Critical Error", "Increasing error count by adding max number.", 1);
-                errorCount = errorCount + Int32.Parse(ConfigurationManager.AppSettings["AllowedErrorCount"]); //This prevents us from doing any actions against a folder without valid archive if configured to use online archives.
+                errorCount = errorCount + allowedErrorCount; //This prevents us from doing any actions against a folder without valid archive if configured to use online archives.
                 return null;
             }
         }
@@ -920,7 +920,7 @@ namespace PST_Mover_for_Outlook
             {
                 WriteLogEntry(logFilePath, "Error setting target folder - " + pstName, ex.Message, 4);
                 WriteLogEntry(logFilePath, "Critical Error", "Increasing error count by adding max number.", 1);
-                errorCount = errorCount + Int32.Parse(ConfigurationManager.AppSettings["AllowedErrorCount"]); //This prevents us from doing any actions against a folder without valid archive if configured to use online archives.
+                errorCount = errorCount + allowedErrorCount; //This prevents us from doing any actions against a folder without valid archive if configured to use online archives.
                 return mFolder;
 
             }
