@@ -1019,13 +1019,13 @@ namespace PST_Mover_for_Outlook
                 if (exitCode <= 10)
                 {
                     //5.1 track if repair required - confirmed output
-                    WriteLogEntry(logFilePath, "File Exists", File.Exists(pstPath.Replace(".pst", ".log")).ToString(), 0);
+                    WriteLogEntry(logFilePath, "File Exists", File.Exists(Path.ChangeExtension(pstPath, ".log")).ToString(), 0);
                     System.Threading.Thread.Sleep(5000);
-                    if (File.Exists(pstPath.Replace(".pst", ".log")))
+                    if (File.Exists(Path.ChangeExtension(pstPath, ".log")))
                     {
                         try
                         {
-                            string[] logLines = File.ReadAllLines(pstPath.Replace(".pst", ".log"));
+                            string[] logLines = File.ReadAllLines(Path.ChangeExtension(pstPath, ".log"));
                             if (logLines.Count() > 0)
                             {
                                 foreach (string rawLine in logLines)

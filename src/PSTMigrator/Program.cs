@@ -627,7 +627,7 @@ namespace PST_Mover_for_Outlook
                                 string repairResult = "";
                                 bool hadIssues = true;
                                 WriteLogEntry(logFilePath, "Attempting repair of PST.", track.Path, 0);
-                                bool repairSuccess = ScanPST(track.Path, status.ScanPSTPath, track.FileName(), scanPSTBackup, track.Path.Replace(".pst", ".bak"), true, ref repairResult, scanPSTRescanCount, ref hadIssues);
+                                bool repairSuccess = ScanPST(track.Path, status.ScanPSTPath, track.FileName(), scanPSTBackup, Path.ChangeExtension(track.Path, ".bak"), true, ref repairResult, scanPSTRescanCount, ref hadIssues);
                                 track.RepairAttempted = true;
 
                                 if (!repairSuccess | hadIssues)

@@ -219,7 +219,7 @@ namespace PST_Mover_for_Outlook
                         fileLocationPath = fileLocationPath + sectionN + "\\";
                     }
 
-                    if (primarySMTP == null || primarySMTP.Length < 4 && trackPST.PrimarySMTP.Length >= 4)
+                    if ((primarySMTP == null || primarySMTP.Length < 4) && trackPST.PrimarySMTP.Length >= 4)
                     {
                         fileName = trackPST.PrimarySMTP + ConfigurationManager.AppSettings["File_Name_Separator"] + stringSeparators.Last();
                     }
@@ -292,19 +292,19 @@ namespace PST_Mover_for_Outlook
                                 completed = false;
                                 trackPST.FileActionCompleted = false;
                                 trackPST.Processed = false;
-                                WriteLogEntry(Program.logFilePath, "Removing failed robocopy file.", pstFileStorePath + "\\" + fileName, 0);
+                                WriteLogEntry(Program.logFilePath, "Removing failed robocopy file.", pstFileStorePath + "\\" + PSTName, 0);
                                 if (File.Exists(filePath))
                                 {
 
-                                    if (File.Exists(pstFileStorePath + "\\" + fileName))
+                                    if (File.Exists(pstFileStorePath + "\\" + PSTName))
                                     {
                                         try
                                         {
-                                            File.Delete(pstFileStorePath + "\\" + fileName);
+                                            File.Delete(pstFileStorePath + "\\" + PSTName);
                                         }
                                         catch
                                         {
-                                            WriteLogEntry(Program.logFilePath, "Error removing failed robocopy file.", pstFileStorePath + "\\" + fileName, 0);
+                                            WriteLogEntry(Program.logFilePath, "Error removing failed robocopy file.", pstFileStorePath + "\\" + PSTName, 0);
                                         }
                                     }
                                 }

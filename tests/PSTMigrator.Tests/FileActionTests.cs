@@ -30,6 +30,13 @@ namespace PSTMigrator.Tests
                 Assert.Equal(File.ReadAllText(pst), File.ReadAllText(box.File("store") + @"\jane.doe@contoso.com_personal.pst"));
                 Assert.Equal("COPY", track.FileAction);
                 Assert.True(track.FileActionCompleted && track.Processed);
+
+                // A later transfer through robocopy that fails (there is none here) leaves that copy in place.
+                P.Set("useRobocopy", true);
+                args = new object[] { pst, true, track };
+                P.Call("PSTAction", args);
+                Assert.False((bool)args[1] || track.FileActionCompleted);
+                Assert.Equal(File.ReadAllText(pst), File.ReadAllText(box.File("store") + @"\jane.doe@contoso.com_personal.pst"));
             }
         }
 
@@ -98,13 +105,21 @@ namespace PSTMigrator.Tests
                 var status = P.Get<StatusMessage>("status");
                 status.ScanPSTPath = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs/scanpst/bin/Debug/net48/scanpst.exe"));
                 // As CheckRepairPSTs calls it (ScanPSTBackup=YES, rescan count as shipped).
-                var args = new object[] { track.Path, status.ScanPSTPath, track.FileName(), true, track.Path.Replace(".pst", ".bak"), true, "", 10, true };
+                var args = new object[] { track.Path, status.ScanPSTPath, track.FileName(), true, Path.ChangeExtension(track.Path, ".bak"), true, "", 10, true };
 
                 Assert.True((bool)P.Call("ScanPST", args));
 
                 Assert.False((bool)args[8]);
                 Assert.Contains("Finished Repairing", (string)args[6]);
                 Assert.Equal(File.ReadAllText(pst), File.ReadAllText(box.File("personal.bak")));
+
+                // A PST in a folder whose name holds ".pst": its log is still the one beside it.
+                Directory.CreateDirectory(box.File("old.pst files"));
+                var inFolder = box.Store("old.pst files/personal.pst", "Personal Folders", Sandbox.Folder("Inbox"));
+                args = new object[] { inFolder, status.ScanPSTPath, "personal.pst", false, "", true, "", 10, true };
+                Assert.True((bool)P.Call("ScanPST", args));
+                Assert.False((bool)args[8]);
+                Assert.Contains("Finished Repairing", (string)args[6]);
             }
         }
     }
