@@ -78,6 +78,7 @@ namespace PST_Mover_for_Outlook
                     WriteLogEntry(logFilePath, "Finished Notification Output.", notificationOutput, 0);
                     WriteLogEntry(logFilePath, "Finished Notification Errors.", notificationError, 0);
                 }
+                process.WaitForExit();
                 exitCode = process.ExitCode;
 
                 while (exitCode == 99)
@@ -92,6 +93,7 @@ namespace PST_Mover_for_Outlook
                 {
                     WriteLogEntry(logFilePath, "Exit Code", process.ExitCode.ToString(), 0);
                 }
+                process.Dispose();
 
                 if (notificationOutput.Contains("100%"))
                 {
@@ -1008,6 +1010,7 @@ namespace PST_Mover_for_Outlook
                 }
 
                 WriteLogEntry(logFilePath, "ScanPST Exit Code", process.ExitCode.ToString(), 0);
+                process.Dispose();
 
                 /*
                 0: - There is no error that needed fix.

@@ -388,8 +388,10 @@ namespace PST_Mover_for_Outlook
                         folderCount++;
                         System.Threading.Thread.Sleep(itemSleep);
                     }
-                    catch
+                    catch (System.Exception e)
                     {
+                        WriteLogEntry(logFilePath, "Error copying PST folder", e.Message, 4);
+                        errorCount = errorCount + 1;
                     }
                 }
             }

@@ -73,7 +73,7 @@ namespace PST_Mover_for_Outlook
                             else if (asd is desktop.ContactItem)
                             {
                                 var item = asd as desktop.ContactItem;
-                                checkForExistingHashes.Add(CheckSumSHA(item.FirstName.ToString() + item.LastName.ToString() + item.FullNameAndCompany + item.Email1Address + item.BusinessTelephoneNumber));
+                                checkForExistingHashes.Add(CheckSumSHA(item.FirstName + item.LastName + item.FullNameAndCompany + item.Email1Address + item.BusinessTelephoneNumber));
                                 System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
                                 item = null;
                             }
@@ -236,7 +236,7 @@ namespace PST_Mover_for_Outlook
                     else if (item is desktop.ContactItem)
                     {
                         var item1 = item as desktop.ContactItem;
-                        checkForExistingHashes.Add(CheckSumSHA(item1.FirstName.ToString() + item1.LastName.ToString() + item1.FullNameAndCompany + item1.Email1Address + item1.BusinessTelephoneNumber));
+                        checkForExistingHashes.Add(CheckSumSHA(item1.FirstName + item1.LastName + item1.FullNameAndCompany + item1.Email1Address + item1.BusinessTelephoneNumber));
                         System.Runtime.InteropServices.Marshal.ReleaseComObject(item1);
                         item1 = null;
                     }
@@ -374,6 +374,7 @@ namespace PST_Mover_for_Outlook
                 " [Windows.UI.Notifications.ToastNotificationManager, Windows.UI.Notifications, ContentType = WindowsRuntime] > $null; " +
                 "$Template = [Windows.UI.Notifications.ToastNotificationManager]::GetTemplateContent([Windows.UI.Notifications.ToastTemplateType]::ToastText02);" +
                 "$RawXml = [xml] $Template.GetXml();" +
+                "$ToastTitle = \"PST Migration Complete\"; $ToastText = \"PST Migrator has finished migrating your PST files.\";" +
                 "($RawXml.toast.visual.binding.text|where {$_.id -eq \"1\"}).AppendChild($RawXml.CreateTextNode($ToastTitle)) > $null;" +
                 "($RawXml.toast.visual.binding.text|where {$_.id -eq \"2\"}).AppendChild($RawXml.CreateTextNode($ToastText)) > $null;" +
                 "$SerializedXml = New-Object Windows.Data.Xml.Dom.XmlDocument;" +
@@ -396,6 +397,7 @@ namespace PST_Mover_for_Outlook
                 powerShellProcess.Start();
                 string powerShellProcessOutput = powerShellProcess.StandardOutput.ReadToEnd();
                 string powerShellProcessError = powerShellProcess.StandardError.ReadToEnd();
+                powerShellProcess.Dispose();
                 if (itemDebug)
                 {
                     WriteLogEntry(logFilePath, "Finished. Notification Output (if any):", powerShellProcessOutput, 0);

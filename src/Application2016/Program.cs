@@ -615,7 +615,7 @@ namespace PST_Mover_for_Outlook
                                         {
                                             WriteLogEntry(logFilePath, "PST offline scan skipped due to file being too new.", fileInfo.FullName, 0);
                                         }
-                                        bool tooNew = fileInfo.LastWriteTime >= ignoreNewerDate && obraRo_PST_Track.ConnectionType == "Disconnected";
+                                        bool tooNew = fileInfo.LastWriteTime > ignoreNewerDate && obraRo_PST_Track.ConnectionType == "Disconnected";
                                         if (tooNew)
                                         {
                                             obraRo_PST_Track.Excluded = true;
@@ -714,6 +714,7 @@ namespace PST_Mover_for_Outlook
                                 WriteLogEntry(logFilePath, "Searching directory for ScanPST.", directoryInfo.FullName, 0);
                             }
                             FindFilePath(directoryInfo.FullName, fileName, ref foundPath);
+                            if (foundPath != "") break;
                         }
                     }
                 }
@@ -800,7 +801,7 @@ namespace PST_Mover_for_Outlook
                                     {
                                         WriteLogEntry(logFilePath, "PST offline scan skipped due to file being too new.", fileInfo.FullName, 0);
                                     }
-                                    bool tooNew = fileInfo.LastWriteTime >= ignoreNewerDate && obraRo_PST_Track.ConnectionType == "Disconnected";
+                                    bool tooNew = fileInfo.LastWriteTime > ignoreNewerDate && obraRo_PST_Track.ConnectionType == "Disconnected";
                                     if (tooNew)
                                     {
                                         obraRo_PST_Track.Excluded = true;

@@ -402,6 +402,7 @@ namespace PST_Mover_for_Outlook
                 {
                     current = current.Replace(removeText, "");
                 }
+                if (current.StartsWith(" & ")) current = current.Remove(0, 3);
 
                 return current;
             }

@@ -855,7 +855,7 @@ namespace PST_Mover_for_Outlook
                         if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
                         {
                             LoadCheckForExistingHashes(ref archiveCurrentFold);
-                            exists = CheckIfExists(CheckSumSHA(mItem.FirstName.ToString() + mItem.LastName.ToString() + mItem.FullNameAndCompany + mItem.Email1Address + mItem.BusinessTelephoneNumber));//means we just need to sleep to allow the backoffice to sync
+                            exists = CheckIfExists(CheckSumSHA(mItem.FirstName + mItem.LastName + mItem.FullNameAndCompany + mItem.Email1Address + mItem.BusinessTelephoneNumber));//means we just need to sleep to allow the backoffice to sync
                             if (exists)
                             {
                                 hashItemSleep = hashItemSleepDefault; //set hash item sleep countdonw to max

@@ -339,6 +339,7 @@ namespace PST_Mover_for_Outlook
                             form.TopMost = true;
                            
                             DialogResult dialogResult = System.Windows.Forms.MessageBox.Show(form, validateMessage, Caption, System.Windows.Forms.MessageBoxButtons.YesNoCancel, System.Windows.Forms.MessageBoxIcon.Question);
+                            form.Dispose();
                             switch (dialogResult)
                             {
                                 case DialogResult.Yes:
@@ -436,6 +437,7 @@ namespace PST_Mover_for_Outlook
                             form.TopMost = true;
 
                             DialogResult dialogResult = System.Windows.Forms.MessageBox.Show(form, validateMessage, Caption, System.Windows.Forms.MessageBoxButtons.YesNoCancel, System.Windows.Forms.MessageBoxIcon.Question);
+                            form.Dispose();
                             switch (dialogResult)
                             {
                                 case DialogResult.Yes:

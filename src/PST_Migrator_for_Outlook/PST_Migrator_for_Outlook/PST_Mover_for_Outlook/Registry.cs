@@ -169,6 +169,7 @@ namespace PST_Mover_for_Outlook
             {
                 RegistryKey HKCURegKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(strRegKey);
                 HKCURegKey.DeleteValue(strRegValue);
+                HKCURegKey.Close();
             }
             catch (Exception ex)
             {
@@ -268,12 +269,14 @@ namespace PST_Mover_for_Outlook
                             if (parentKey != null)
                             {
                                 returnString = returnString + RenameSubKey(parentKey, keyName, keyName + "-Renamed") + "  \r\n";
+                                parentKey.Close();
                             }
                         }
                         else
                         {
                             returnString = returnString + originalKey.Name + " contains values within tree and will not be renamed.  ";
                         }
+                        originalKey.Close();
                     }
                 }
                 #endregion
@@ -308,6 +311,7 @@ namespace PST_Mover_for_Outlook
                     {
                         CheckKey(key.OpenSubKey(keySubKeyName), ref valueCount, ref keyCount);
                     }
+                    key.Close();
                 }
                 #endregion
                 return retString;
@@ -337,6 +341,8 @@ namespace PST_Mover_for_Outlook
             RegistryKey oKey = pKey.CreateSubKey(destKey);
             RegistryKey sKey = pKey.OpenSubKey(srcKey);
             RecurseCopyKey(sKey, oKey);
+            sKey.Close();
+            oKey.Close();
             return true;
         }
 
@@ -355,6 +361,8 @@ namespace PST_Mover_for_Outlook
                 RegistryKey sourceChild = sKey.OpenSubKey(sName);
                 RegistryKey destChild = destKey.CreateSubKey(sName);
                 RecurseCopyKey(sourceChild, destChild);
+                sourceChild.Close();
+                destChild.Close();
             }
         }
     }
