@@ -62,8 +62,8 @@ namespace PST_Mover_for_Outlook
             }
             catch (Exception ex)
             {
-                WriteLogEntry(Program.logFilePath, "Error updating ItemSleep - Using default of " + (useOnlineArchive ? "1200" : "800"), ex.Message, 8);
                 itemSleep = useOnlineArchive ? 1200 : 800;
+                WriteLogEntry(Program.logFilePath, "Error updating ItemSleep - Using default of " + itemSleep.ToString(), ex.Message, 8);
             }
 
             #endregion
