@@ -2710,7 +2710,7 @@ namespace PST_Mover_for_Outlook
                         {
                             subThread = new Thread(
                             new ThreadStart(() =>
-                            Application.Run(new Form1())));
+                            Application.Run(new UserStatusForm())));
                             subThread.SetApartmentState(ApartmentState.STA);
                             subThread.Start();
                             userStatusFormStarted = true;

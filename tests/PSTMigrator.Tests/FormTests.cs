@@ -9,15 +9,15 @@ using Xunit;
 
 namespace PSTMigrator.Tests
 {
-    // The user status window (Form1) as Main starts it, driven through its controls as a user would.
+    // The user status window (UserStatusForm) as Main starts it, driven through its controls as a user would.
     public class FormTests
     {
-        static Form1 ShowForm(string tab)
+        static UserStatusForm ShowForm(string tab)
         {
             P.Set("formClosed", false);
             P.Set("paused", false);
             P.Set("minimizeUserStatusAtStart", false);
-            var form = new Form1();
+            var form = new UserStatusForm();
             form.Show();
             ((TabControl)Find(form, "tabControl1")).SelectedTab = (TabPage)Find(form, tab);
             Application.DoEvents();

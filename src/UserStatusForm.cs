@@ -7,12 +7,12 @@ using System.Windows.Forms;
 
 namespace PST_Mover_for_Outlook
 {
-    public partial class Form1 : Form
+    public partial class UserStatusForm : Form
     {
         private BindingList<ChangePSTSettingItem> settingItems = new BindingList<ChangePSTSettingItem>();
         private BindingList<DetailGridItem> detailItems = new BindingList<DetailGridItem>();
 
-        public Form1()
+        public UserStatusForm()
         {
             InitializeComponent();
             CustomSettings();
@@ -39,7 +39,7 @@ namespace PST_Mover_for_Outlook
             timer1.Start();
         }
 
-        private void Form1_Shown(object sender, EventArgs e)
+        private void UserStatusForm_Shown(object sender, EventArgs e)
         {
             if (Program.minimizeUserStatusAtStart)
             {
@@ -47,7 +47,7 @@ namespace PST_Mover_for_Outlook
             }
         }
 
-        private void Form1_Resize(object sender, EventArgs e)
+        private void UserStatusForm_Resize(object sender, EventArgs e)
         {
             if (WindowState == FormWindowState.Minimized)
             {
@@ -75,7 +75,7 @@ namespace PST_Mover_for_Outlook
             notifyIcon1.Visible = false;
         }
 
-        private void Form1_FormClosing(object sender, FormClosingEventArgs e)
+        private void UserStatusForm_FormClosing(object sender, FormClosingEventArgs e)
         {
             if (e.CloseReason == CloseReason.UserClosing && !Program.allowExit && !Program.programExit)
             {
@@ -84,7 +84,7 @@ namespace PST_Mover_for_Outlook
             }
         }
 
-        private void Form1_FormClosed(object sender, FormClosedEventArgs e)
+        private void UserStatusForm_FormClosed(object sender, FormClosedEventArgs e)
         {
             Program.formClosed = true;
             Program.needUserInteraction = false;

@@ -1,6 +1,6 @@
 namespace PST_Mover_for_Outlook
 {
-    partial class Form1
+    partial class UserStatusForm
     {
         private System.ComponentModel.IContainer components = null;
 
@@ -280,18 +280,18 @@ namespace PST_Mover_for_Outlook
             this.notifyIcon1.Text = "PST Migrator for Outlook";
             this.notifyIcon1.DoubleClick += new System.EventHandler(this.notifyIcon1_DoubleClick);
             // 
-            // Form1
+            // UserStatusForm
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.ClientSize = new System.Drawing.Size(784, 461);
             this.Controls.Add(this.tabControl1);
-            this.Name = "Form1";
+            this.Name = "UserStatusForm";
             this.Text = "PST Migrator for Outlook";
-            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.Form1_FormClosing);
-            this.FormClosed += new System.Windows.Forms.FormClosedEventHandler(this.Form1_FormClosed);
-            this.Shown += new System.EventHandler(this.Form1_Shown);
-            this.Resize += new System.EventHandler(this.Form1_Resize);
+            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.UserStatusForm_FormClosing);
+            this.FormClosed += new System.Windows.Forms.FormClosedEventHandler(this.UserStatusForm_FormClosed);
+            this.Shown += new System.EventHandler(this.UserStatusForm_Shown);
+            this.Resize += new System.EventHandler(this.UserStatusForm_Resize);
             this.tabControl1.ResumeLayout(false);
             this.tabPageStatus.ResumeLayout(false);
             this.tabPageStatus.PerformLayout();
