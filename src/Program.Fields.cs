@@ -37,7 +37,7 @@ namespace PST_Mover_for_Outlook
         internal static double autoRemoveDeploymentDays = 0;
         internal static bool autoRepair = false;
         internal static bool calculateTotalCounts = false;
-        internal static OutlookForm_List cfl = new OutlookForm_List();
+        internal static OutlookForm_List customForms = new OutlookForm_List();
         internal static bool changesSaved = false;
         internal static int checkFolderDelayMin = 1;
         internal static int checkFolderRetryMin = 0;
@@ -246,7 +246,7 @@ namespace PST_Mover_for_Outlook
         internal static Stores storeListObj = new Stores();
         internal static List<_Store> stores = new List<_Store>();
         internal static string subFolderName = "";
-        internal static Thread subThread;
+        internal static Thread userStatusThread;
         internal static bool supersedeDetachedChecks = false;
         internal static string supersedePaths = "%USERPROFILE%";
         internal static bool tagPSTImportFolderWithPolicy = false;

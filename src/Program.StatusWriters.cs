@@ -372,16 +372,16 @@ namespace PST_Mover_for_Outlook
 		{
 			try
 			{
-				if (cfl.obraroCustomForms.Count >= 0)
+				if (customForms.obraroCustomForms.Count >= 0)
 				{
-					status.CustomFormCount = cfl.obraroCustomForms.Count;
+					status.CustomFormCount = customForms.obraroCustomForms.Count;
 					Registry myReg = new Registry();
 					myReg.LogFilePath = logFilePath;
 					//write out the object xml to the registry
 					var xmlTasks = new XML_Tasks();
-					myReg.RegWriteString(statusMessageRegPath, customFormsRegText, xmlTasks.SerializeObject(cfl));
+					myReg.RegWriteString(statusMessageRegPath, customFormsRegText, xmlTasks.SerializeObject(customForms));
 					CheckFSFolder(statusMessagePath);
-					File.WriteAllText(statusMessagePath + "\\" + computer + "." + loggedInUser + ".CustomForms.xml", xmlTasks.SerializeObject(cfl));
+					File.WriteAllText(statusMessagePath + "\\" + computer + "." + loggedInUser + ".CustomForms.xml", xmlTasks.SerializeObject(customForms));
 				}
 				else
 				{

@@ -814,7 +814,7 @@ namespace PST_Mover_for_Outlook
 
                                 bool formExists = false;
 
-                                foreach (OutlookForm form in cfl.obraroCustomForms)
+                                foreach (OutlookForm form in customForms.obraroCustomForms)
                                 {
                                     if (form.Name == formParts[1] & form.Type == "Installed")
                                     {
@@ -829,7 +829,7 @@ namespace PST_Mover_for_Outlook
                                     curForm.Name = formParts[1];
                                     curForm.Type = "Installed";
                                     curForm.LastDiscovery = System.DateTime.Now;
-                                    cfl.obraroCustomForms.Add(curForm);
+                                    customForms.obraroCustomForms.Add(curForm);
                                     WriteLogEntry(logFilePath, "Added installed form to custom form list.", formParts[1], 0);
 
                                 }
@@ -866,7 +866,7 @@ namespace PST_Mover_for_Outlook
 
                                 bool formExists = false;
 
-                                foreach (OutlookForm form in cfl.obraroCustomForms)
+                                foreach (OutlookForm form in customForms.obraroCustomForms)
                                 {
                                     if (formNamePersonal.Length > 0)
                                     {
@@ -884,7 +884,7 @@ namespace PST_Mover_for_Outlook
                                     curForm.Name = formNamePersonal;
                                     curForm.Type = "Personal";
                                     curForm.LastDiscovery = System.DateTime.Now;
-                                    cfl.obraroCustomForms.Add(curForm);
+                                    customForms.obraroCustomForms.Add(curForm);
                                     WriteLogEntry(logFilePath, "Added personal form to custom form list.", formNamePersonal, 0);
 
                                 }

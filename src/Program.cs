@@ -2708,11 +2708,11 @@ namespace PST_Mover_for_Outlook
                     {
                         try
                         {
-                            subThread = new Thread(
+                            userStatusThread = new Thread(
                             new ThreadStart(() =>
                             Application.Run(new UserStatusForm())));
-                            subThread.SetApartmentState(ApartmentState.STA);
-                            subThread.Start();
+                            userStatusThread.SetApartmentState(ApartmentState.STA);
+                            userStatusThread.Start();
                             userStatusFormStarted = true;
                         }
                         catch (Exception ex)
@@ -4057,8 +4057,8 @@ namespace PST_Mover_for_Outlook
                 if (userStatusFormStarted == true)
                 {
                     Thread.Sleep(statusInterval + 2000);
-                    subThread.Abort(300);
-                    subThread.Join();
+                    userStatusThread.Abort(300);
+                    userStatusThread.Join();
                 }
             }
             catch (Exception ex)
