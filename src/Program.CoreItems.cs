@@ -167,7 +167,7 @@ namespace PST_Mover_for_Outlook
 
             try
             {
-                addIns = xt.DeSerializeAddInns(reg.RegReadString(statusMessageRegPath, addinsRegText));
+                addIns = xt.DeSerializeAddIns(reg.RegReadString(statusMessageRegPath, addinsRegText));
             }
             catch (Exception e)
             {
@@ -180,7 +180,7 @@ namespace PST_Mover_for_Outlook
                     if (statusMessagePath.Length >= 2)
                     {
                         fileText = File.ReadAllText(fq_data_file);
-                        addIns = xt.DeSerializeAddInns(fileText);
+                        addIns = xt.DeSerializeAddIns(fileText);
                     }
                     else
                     {

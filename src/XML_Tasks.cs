@@ -83,7 +83,7 @@ namespace PST_Mover_for_Outlook
             textReader.Close();
             return itemList;
         }
-        public OutlookAddin_List DeSerializeAddInns(string xml)
+        public OutlookAddin_List DeSerializeAddIns(string xml)
         {
             XmlSerializer xmlSerializer = new XmlSerializer(typeof(OutlookAddin_List));
             StringReader textReader = new StringReader(xml);
