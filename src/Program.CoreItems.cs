@@ -21,11 +21,11 @@ namespace PST_Mover_for_Outlook
         {
             Registry reg = new Registry();
             reg.LogFilePath = logFilePath;
-            XML_Tasks xt = new XML_Tasks();
+            XML_Tasks xmlTasks = new XML_Tasks();
 
             try
             {
-                pstFileRoot = xt.DeSerializePSTFiles(reg.RegReadString(pstFilesRegPath, pstFilesRegText));
+                pstFileRoot = xmlTasks.DeSerializePSTFiles(reg.RegReadString(pstFilesRegPath, pstFilesRegText));
             }
             catch (Exception e)
             {
@@ -33,16 +33,15 @@ namespace PST_Mover_for_Outlook
                 {
                     Program.CheckFSFolder(statusMessagePath);
                     string fileText = "";
-                    string fq_data_file = "";
-                    fq_data_file = statusMessagePath + @"\" + computer + "." + loggedInUser + ".PSTFiles" + ".xml";
+                    string dataFilePath = statusMessagePath + @"\" + computer + "." + loggedInUser + ".PSTFiles" + ".xml";
                     if (statusMessagePath.Length >= 2)
                     {
-                        fileText = File.ReadAllText(fq_data_file);
-                        pstFileRoot = xt.DeSerializePSTFiles(fileText);
+                        fileText = File.ReadAllText(dataFilePath);
+                        pstFileRoot = xmlTasks.DeSerializePSTFiles(fileText);
                     }
                     else
                     {
-                        Program.WriteLogEntry(Program.logFilePath, "Tracking data file path too short.", fq_data_file, 6);
+                        Program.WriteLogEntry(Program.logFilePath, "Tracking data file path too short.", dataFilePath, 6);
                     }
                     
                 }
@@ -52,7 +51,7 @@ namespace PST_Mover_for_Outlook
                     try
                     {
                         pstFileRoot = new PSTFiles();
-                        reg.RegWriteString(pstFilesRegPath, pstFilesRegText, xt.SerializeObject(pstFileRoot));
+                        reg.RegWriteString(pstFilesRegPath, pstFilesRegText, xmlTasks.SerializeObject(pstFileRoot));
                     }
                     catch (Exception pe)
                     {
@@ -70,8 +69,8 @@ namespace PST_Mover_for_Outlook
             {
                 Registry reg = new Registry();
                 reg.LogFilePath = logFilePath;
-                XML_Tasks xt = new XML_Tasks();
-                reg.RegWriteString(statusMessageRegPath, statusMessageRegText, xt.SerializeObject(status));
+                XML_Tasks xmlTasks = new XML_Tasks();
+                reg.RegWriteString(statusMessageRegPath, statusMessageRegText, xmlTasks.SerializeObject(status));
 
             }
             catch (Exception e)
@@ -87,11 +86,11 @@ namespace PST_Mover_for_Outlook
 
             Registry reg = new Registry();
             reg.LogFilePath = logFilePath;
-            XML_Tasks xt = new XML_Tasks();
+            XML_Tasks xmlTasks = new XML_Tasks();
 
             try
             {
-                StatusMessage tempStatus = xt.DeSerializeStatusMessage(reg.RegReadString(statusMessageRegPath, statusMessageRegText));
+                StatusMessage tempStatus = xmlTasks.DeSerializeStatusMessage(reg.RegReadString(statusMessageRegPath, statusMessageRegText));
 
                 status.FileSystemSearchCompleted = tempStatus.FileSystemSearchCompleted;
                 status.FirstProcessCompletion = tempStatus.FirstProcessCompletion;
@@ -118,12 +117,11 @@ namespace PST_Mover_for_Outlook
                 {
                     Program.CheckFSFolder(statusMessagePath);
                     string fileText = "";
-                    string fq_data_file = "";
-                    fq_data_file = statusMessagePath + @"\" + primarySMTP + ".xml";
+                    string dataFilePath = statusMessagePath + @"\" + primarySMTP + ".xml";
                     if (statusMessagePath.Length >= 2)
                     {
-                        fileText = File.ReadAllText(fq_data_file);
-                        StatusMessage tempStatus = xt.DeSerializeStatusMessage(fileText);
+                        fileText = File.ReadAllText(dataFilePath);
+                        StatusMessage tempStatus = xmlTasks.DeSerializeStatusMessage(fileText);
                         
                         status.FileSystemSearchCompleted = tempStatus.FileSystemSearchCompleted;
                         status.FirstProcessCompletion = tempStatus.FirstProcessCompletion;
@@ -145,7 +143,7 @@ namespace PST_Mover_for_Outlook
                     }
                     else
                     {
-                        Program.WriteLogEntry(Program.logFilePath, "Tracking data file path too short.", fq_data_file, 8);
+                        Program.WriteLogEntry(Program.logFilePath, "Tracking data file path too short.", dataFilePath, 8);
                     }
                 }
                 catch
@@ -163,11 +161,11 @@ namespace PST_Mover_for_Outlook
         {
             Registry reg = new Registry();
             reg.LogFilePath = logFilePath;
-            XML_Tasks xt = new XML_Tasks();
+            XML_Tasks xmlTasks = new XML_Tasks();
 
             try
             {
-                addIns = xt.DeSerializeAddIns(reg.RegReadString(statusMessageRegPath, addinsRegText));
+                addIns = xmlTasks.DeSerializeAddIns(reg.RegReadString(statusMessageRegPath, addinsRegText));
             }
             catch (Exception e)
             {
@@ -175,16 +173,15 @@ namespace PST_Mover_for_Outlook
                 {
                     Program.CheckFSFolder(statusMessagePath);
                     string fileText = "";
-                    string fq_data_file = "";
-                    fq_data_file = statusMessagePath + @"\" + computer + "." + loggedInUser + ".AddIns" + ".xml";
+                    string dataFilePath = statusMessagePath + @"\" + computer + "." + loggedInUser + ".AddIns" + ".xml";
                     if (statusMessagePath.Length >= 2)
                     {
-                        fileText = File.ReadAllText(fq_data_file);
-                        addIns = xt.DeSerializeAddIns(fileText);
+                        fileText = File.ReadAllText(dataFilePath);
+                        addIns = xmlTasks.DeSerializeAddIns(fileText);
                     }
                     else
                     {
-                        Program.WriteLogEntry(Program.logFilePath, "Addin data file path too short.", fq_data_file, 8);
+                        Program.WriteLogEntry(Program.logFilePath, "Addin data file path too short.", dataFilePath, 8);
                     }
                 }
                 catch
@@ -199,11 +196,11 @@ namespace PST_Mover_for_Outlook
         {
             Registry reg = new Registry();
             reg.LogFilePath = logFilePath;
-            XML_Tasks xt = new XML_Tasks();
+            XML_Tasks xmlTasks = new XML_Tasks();
 
             try
             {
-                newOutIssues = xt.DeSerializeNewOutlookIssues(reg.RegReadString(statusMessageRegPath, issuesRegText));
+                newOutIssues = xmlTasks.DeSerializeNewOutlookIssues(reg.RegReadString(statusMessageRegPath, issuesRegText));
             }
             catch (Exception e)
             {
@@ -211,16 +208,15 @@ namespace PST_Mover_for_Outlook
                 {
                     Program.CheckFSFolder(statusMessagePath);
                     string fileText = "";
-                    string fq_data_file = "";
-                    fq_data_file = statusMessagePath + @"\" + computer + "." + loggedInUser + ".NewOutlookIssues" + ".xml";
+                    string dataFilePath = statusMessagePath + @"\" + computer + "." + loggedInUser + ".NewOutlookIssues" + ".xml";
                     if (statusMessagePath.Length >= 2)
                     {
-                        fileText = File.ReadAllText(fq_data_file);
-                        newOutIssues = xt.DeSerializeNewOutlookIssues(fileText);
+                        fileText = File.ReadAllText(dataFilePath);
+                        newOutIssues = xmlTasks.DeSerializeNewOutlookIssues(fileText);
                     }
                     else
                     {
-                        Program.WriteLogEntry(Program.logFilePath, "New Outlook data file path too short.", fq_data_file, 8);
+                        Program.WriteLogEntry(Program.logFilePath, "New Outlook data file path too short.", dataFilePath, 8);
                     }
                 }
                 catch
@@ -418,9 +414,9 @@ namespace PST_Mover_for_Outlook
                                             && (RemoveViewUpdateText(archiveView.XML) != RemoveViewUpdateText(pstView.XML).Replace(pstView.Name, pstView.Name + " - " + pstSubFold.Name))))
                                         {
                                             bool exists = false;
-                                            foreach (Outlook.View a in archiveCurrentFold.Views)
+                                            foreach (Outlook.View existingView in archiveCurrentFold.Views)
                                             {
-                                                if (a.Name == pstView.Name + " - " + pstSubFold.Name) { exists = true; }
+                                                if (existingView.Name == pstView.Name + " - " + pstSubFold.Name) { exists = true; }
                                             }
                                             if (!exists)
                                             {
@@ -520,10 +516,10 @@ namespace PST_Mover_for_Outlook
             string returnText = text;
             if (text.Contains("<viewtime>") && text.Contains("</viewtime>"))
             {
-                string[] splitText1 = Regex.Split(text, "<viewtime>");
-                string[] splitText2 = Regex.Split(splitText1[1], "</viewtime>");
+                string[] splitAtViewTimeStart = Regex.Split(text, "<viewtime>");
+                string[] splitAtViewTimeEnd = Regex.Split(splitAtViewTimeStart[1], "</viewtime>");
 
-                returnText = splitText1[0] + splitText2[1];
+                returnText = splitAtViewTimeStart[0] + splitAtViewTimeEnd[1];
             }
             return returnText;
 
@@ -541,18 +537,18 @@ namespace PST_Mover_for_Outlook
             {
                 if (foundFold == null)
                 {
-                    foreach (MAPIFolder s in subFold.Folders)
+                    foreach (MAPIFolder childFold in subFold.Folders)
                     {
                         if (itemDebug)
                         {
-                            Program.WriteLogEntry(logFilePath, "Searching Folder.", s.FullFolderPath, 0);
+                            Program.WriteLogEntry(logFilePath, "Searching Folder.", childFold.FullFolderPath, 0);
                         }
-                        if (s.FullFolderPath == fullFolderPath)
+                        if (childFold.FullFolderPath == fullFolderPath)
                         {
-                            foundFold = s;
+                            foundFold = childFold;
                             return;
                         }
-                        Program.GetFolder(s, fullFolderPath, ref foundFold);
+                        Program.GetFolder(childFold, fullFolderPath, ref foundFold);
                     }
                 }
             }
