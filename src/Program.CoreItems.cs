@@ -32,12 +32,10 @@ namespace PST_Mover_for_Outlook
                 try
                 {
                     Program.CheckFSFolder(statusMessagePath);
-                    string fileText = "";
                     string dataFilePath = statusMessagePath + @"\" + computer + "." + loggedInUser + ".PSTFiles" + ".xml";
                     if (statusMessagePath.Length >= 2)
                     {
-                        fileText = File.ReadAllText(dataFilePath);
-                        pstFileRoot = xmlTasks.DeSerializePSTFiles(fileText);
+                        pstFileRoot = xmlTasks.DeSerializePSTFiles(File.ReadAllText(dataFilePath));
                     }
                     else
                     {
@@ -116,12 +114,10 @@ namespace PST_Mover_for_Outlook
                 try
                 {
                     Program.CheckFSFolder(statusMessagePath);
-                    string fileText = "";
                     string dataFilePath = statusMessagePath + @"\" + primarySMTP + ".xml";
                     if (statusMessagePath.Length >= 2)
                     {
-                        fileText = File.ReadAllText(dataFilePath);
-                        StatusMessage tempStatus = xmlTasks.DeSerializeStatusMessage(fileText);
+                        StatusMessage tempStatus = xmlTasks.DeSerializeStatusMessage(File.ReadAllText(dataFilePath));
                         
                         status.FileSystemSearchCompleted = tempStatus.FileSystemSearchCompleted;
                         status.FirstProcessCompletion = tempStatus.FirstProcessCompletion;
@@ -172,12 +168,10 @@ namespace PST_Mover_for_Outlook
                 try
                 {
                     Program.CheckFSFolder(statusMessagePath);
-                    string fileText = "";
                     string dataFilePath = statusMessagePath + @"\" + computer + "." + loggedInUser + ".AddIns" + ".xml";
                     if (statusMessagePath.Length >= 2)
                     {
-                        fileText = File.ReadAllText(dataFilePath);
-                        addIns = xmlTasks.DeSerializeAddIns(fileText);
+                        addIns = xmlTasks.DeSerializeAddIns(File.ReadAllText(dataFilePath));
                     }
                     else
                     {
@@ -207,12 +201,10 @@ namespace PST_Mover_for_Outlook
                 try
                 {
                     Program.CheckFSFolder(statusMessagePath);
-                    string fileText = "";
                     string dataFilePath = statusMessagePath + @"\" + computer + "." + loggedInUser + ".NewOutlookIssues" + ".xml";
                     if (statusMessagePath.Length >= 2)
                     {
-                        fileText = File.ReadAllText(dataFilePath);
-                        newOutIssues = xmlTasks.DeSerializeNewOutlookIssues(fileText);
+                        newOutIssues = xmlTasks.DeSerializeNewOutlookIssues(File.ReadAllText(dataFilePath));
                     }
                     else
                     {
@@ -292,8 +284,7 @@ namespace PST_Mover_for_Outlook
                     FileInfo fileInfo = new FileInfo(file);
                     if (Regex.IsMatch(fileInfo.Name, logName, RegexOptions.IgnoreCase))
                     {
-                        DateTime fileAge = fileInfo.LastWriteTime;
-                        if (fileAge < DateTime.Now.AddDays(-logCleanupDays))
+                        if (fileInfo.LastWriteTime < DateTime.Now.AddDays(-logCleanupDays))
                         {
                             fileInfo.Delete();
                         }
