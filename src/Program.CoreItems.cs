@@ -243,7 +243,7 @@ namespace PST_Mover_for_Outlook
                     try
                     {
                         //could return an error if the user has more than one account and one is set incorrectly.
-                        _Account acc = (_Account)session.Accounts[i];
+                        _Account acc = session.Accounts[i];
                         if (acc.AutoDiscoverXml != null)
                         {
                             if (acc.AutoDiscoverXml.ToUpper().Contains(System.Configuration.ConfigurationManager.AppSettings["MicrosoftOnlineDiscoverXMLText"].ToUpper()))
