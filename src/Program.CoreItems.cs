@@ -592,7 +592,7 @@ namespace PST_Mover_for_Outlook
                                 {
                                     if (itemDebug)
                                     {
-                                        if (itemDebug && mItem.Subject != null && mItem.MessageClass != null)
+                                        if (mItem.Subject != null && mItem.MessageClass != null)
                                         {
                                             Program.WriteLogEntry(Program.logFilePath, "Item Debug", mItem.Subject + @" - " + mItem.MessageClass, 0);
                                         }
@@ -604,10 +604,7 @@ namespace PST_Mover_for_Outlook
                                             }
                                             catch (Exception fe)
                                             {
-                                                if (itemDebug)
-                                                {
-                                                    Program.WriteLogEntry(Program.logFilePath, "Error in setting current message size.", fe.Message, 8);
-                                                }
+                                                Program.WriteLogEntry(Program.logFilePath, "Error in setting current message size.", fe.Message, 8);
                                             }
                                         }
                                     }
@@ -749,7 +746,7 @@ namespace PST_Mover_for_Outlook
                                 {
                                     if (itemDebug)
                                     {
-                                        if (itemDebug && mItem.Subject != null && mItem.MessageClass != null)
+                                        if (mItem.Subject != null && mItem.MessageClass != null)
                                         {
                                             WriteLogEntry(logFilePath, "Item Debug", mItem.Subject + "-" + mItem.MessageClass, 0);
                                         }
@@ -855,7 +852,7 @@ namespace PST_Mover_for_Outlook
                             {
                                 if (itemDebug)
                                 {
-                                    if (itemDebug && mItem.FileAs != null)
+                                    if (mItem.FileAs != null)
                                     {
                                         WriteLogEntry(logFilePath, "Item Debug", mItem.FileAs, 0);
                                     }
@@ -972,7 +969,7 @@ namespace PST_Mover_for_Outlook
                                 {
                                     if (itemDebug)
                                     {
-                                        if (itemDebug && mItem.Subject != null && mItem.MessageClass != null)
+                                        if (mItem.Subject != null && mItem.MessageClass != null)
                                         {
                                             WriteLogEntry(logFilePath, "Item Debug", mItem.Subject + "-" + mItem.MessageClass, 0);
                                         }
