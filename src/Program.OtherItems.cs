@@ -4,15 +4,13 @@ using System.DirectoryServices.AccountManagement;
 using System.Runtime.InteropServices;
 using System.Runtime.InteropServices.ComTypes;
 
-using OL = Microsoft.Office.Interop.Outlook;
-using MSOut = Microsoft.Office.Interop.Outlook;
+using Outlook = Microsoft.Office.Interop.Outlook;
 using System.Diagnostics;
 using System.Data.OleDb;
 using System.Windows.Forms;
 using System.Security.Cryptography;
 using Microsoft.Office;
 using System.Drawing;
-using System.Data.OleDb;
 using System.Data.SqlClient;
 using System.Management;
 using Microsoft.VisualBasic;
@@ -23,7 +21,7 @@ namespace PST_Mover_for_Outlook
     {
         #region Process Items Methods
 
-        static void CheckItem(MSOut._MeetingItem mItem, ref MSOut.MAPIFolder archiveCurrentFold, ref MSOut.MAPIFolder pstSubFold)
+        static void CheckItem(Outlook._MeetingItem mItem, ref Outlook.MAPIFolder archiveCurrentFold, ref Outlook.MAPIFolder pstSubFold)
         {
             try
             {
@@ -97,7 +95,7 @@ namespace PST_Mover_for_Outlook
                                 break;
 
                             case "COPY":
-                                OL._MeetingItem copiedItem = (OL._MeetingItem)mItem.Copy();
+                                Outlook._MeetingItem copiedItem = (Outlook._MeetingItem)mItem.Copy();
                                 copiedItem.ReminderSet = false;
                                 Marshal.ReleaseComObject(copiedItem.Move(archiveCurrentFold));
 
@@ -130,7 +128,7 @@ namespace PST_Mover_for_Outlook
 
         
 
-        static void CheckItem(MSOut._DistListItem mItem, ref MSOut.MAPIFolder archiveCurrentFold, ref MSOut.MAPIFolder pstSubFold)
+        static void CheckItem(Outlook._DistListItem mItem, ref Outlook.MAPIFolder archiveCurrentFold, ref Outlook.MAPIFolder pstSubFold)
         {
             try
             {
@@ -203,7 +201,7 @@ namespace PST_Mover_for_Outlook
                                 break;
 
                             case "COPY":
-                                OL._DistListItem copiedItem = mItem.Copy() as OL._DistListItem;
+                                Outlook._DistListItem copiedItem = mItem.Copy() as Outlook._DistListItem;
                                 Marshal.ReleaseComObject(copiedItem.Move(archiveCurrentFold));
 
                                 if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
@@ -235,7 +233,7 @@ namespace PST_Mover_for_Outlook
             }
         }
 
-        static void CheckItem(MSOut._DocumentItem mItem, ref MSOut.MAPIFolder archiveCurrentFold, ref MSOut.MAPIFolder pstSubFold)
+        static void CheckItem(Outlook._DocumentItem mItem, ref Outlook.MAPIFolder archiveCurrentFold, ref Outlook.MAPIFolder pstSubFold)
         {
             try
             {
@@ -309,7 +307,7 @@ namespace PST_Mover_for_Outlook
                                 break;
 
                             case "COPY":
-                                OL._DocumentItem copiedItem = mItem.Copy() as OL._DocumentItem;
+                                Outlook._DocumentItem copiedItem = mItem.Copy() as Outlook._DocumentItem;
                                 Marshal.ReleaseComObject(copiedItem.Move(archiveCurrentFold));
 
                                 if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
@@ -340,7 +338,7 @@ namespace PST_Mover_for_Outlook
         }
 
         
-        static void CheckItem(MSOut._JournalItem mItem, ref MSOut.MAPIFolder archiveCurrentFold, ref MSOut.MAPIFolder pstSubFold)
+        static void CheckItem(Outlook._JournalItem mItem, ref Outlook.MAPIFolder archiveCurrentFold, ref Outlook.MAPIFolder pstSubFold)
         {
             try
             {
@@ -413,7 +411,7 @@ namespace PST_Mover_for_Outlook
                                 break;
 
                             case "COPY":
-                                OL._JournalItem copiedItem = mItem.Copy() as OL._JournalItem;
+                                Outlook._JournalItem copiedItem = mItem.Copy() as Outlook._JournalItem;
                                 Marshal.ReleaseComObject(copiedItem.Move(archiveCurrentFold));
 
                                 if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
@@ -443,7 +441,7 @@ namespace PST_Mover_for_Outlook
             }
         }
 
-        static void CheckItem(MSOut._MobileItem mItem, ref MSOut.MAPIFolder archiveCurrentFold, ref MSOut.MAPIFolder pstSubFold)
+        static void CheckItem(Outlook._MobileItem mItem, ref Outlook.MAPIFolder archiveCurrentFold, ref Outlook.MAPIFolder pstSubFold)
         {
             try
             {
@@ -515,7 +513,7 @@ namespace PST_Mover_for_Outlook
                                 break;
 
                             case "COPY":
-                                OL._MobileItem copiedItem = mItem.Copy() as OL._MobileItem;
+                                Outlook._MobileItem copiedItem = mItem.Copy() as Outlook._MobileItem;
                                 Marshal.ReleaseComObject(copiedItem.Move(archiveCurrentFold));
 
                                 if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
@@ -545,7 +543,7 @@ namespace PST_Mover_for_Outlook
             }
         }
 
-        static void CheckItem(MSOut._NoteItem mItem, ref MSOut.MAPIFolder archiveCurrentFold, ref MSOut.MAPIFolder pstSubFold)
+        static void CheckItem(Outlook._NoteItem mItem, ref Outlook.MAPIFolder archiveCurrentFold, ref Outlook.MAPIFolder pstSubFold)
         {
             try
             {
@@ -627,7 +625,7 @@ namespace PST_Mover_for_Outlook
                                 break;
 
                             case "COPY":
-                                OL._NoteItem copiedItem = (OL._NoteItem)mItem.Copy();
+                                Outlook._NoteItem copiedItem = (Outlook._NoteItem)mItem.Copy();
                                 Marshal.ReleaseComObject(copiedItem.Move(archiveCurrentFold));
 
                                 if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
@@ -660,7 +658,7 @@ namespace PST_Mover_for_Outlook
         }
 
 
-        static void CheckItem(MSOut._RemoteItem mItem, ref MSOut.MAPIFolder archiveCurrentFold, ref MSOut.MAPIFolder pstSubFold)
+        static void CheckItem(Outlook._RemoteItem mItem, ref Outlook.MAPIFolder archiveCurrentFold, ref Outlook.MAPIFolder pstSubFold)
         {
             try
             {
@@ -734,7 +732,7 @@ namespace PST_Mover_for_Outlook
                                 break;
 
                             case "COPY":
-                                OL._RemoteItem copiedItem = mItem.Copy() as OL._RemoteItem;
+                                Outlook._RemoteItem copiedItem = mItem.Copy() as Outlook._RemoteItem;
                                 Marshal.ReleaseComObject(copiedItem.Move(archiveCurrentFold));
 
                                 if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
@@ -765,7 +763,7 @@ namespace PST_Mover_for_Outlook
         }
 
         
-        static void CheckItem(MSOut._ReportItem mItem, ref MSOut.MAPIFolder archiveCurrentFold, ref MSOut.MAPIFolder pstSubFold)
+        static void CheckItem(Outlook._ReportItem mItem, ref Outlook.MAPIFolder archiveCurrentFold, ref Outlook.MAPIFolder pstSubFold)
         {
             try
             {
@@ -838,7 +836,7 @@ namespace PST_Mover_for_Outlook
                                 break;
 
                             case "COPY":
-                                OL._ReportItem copiedItem = (OL._ReportItem)mItem.Copy();
+                                Outlook._ReportItem copiedItem = (Outlook._ReportItem)mItem.Copy();
                                 Marshal.ReleaseComObject(copiedItem.Move(archiveCurrentFold));
 
                                 if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
@@ -867,7 +865,7 @@ namespace PST_Mover_for_Outlook
         }
 
 
-        static void CheckItem(MSOut._SharingItem mItem, ref MSOut.MAPIFolder archiveCurrentFold, ref MSOut.MAPIFolder pstSubFold)
+        static void CheckItem(Outlook._SharingItem mItem, ref Outlook.MAPIFolder archiveCurrentFold, ref Outlook.MAPIFolder pstSubFold)
         {
             try
             {
@@ -941,7 +939,7 @@ namespace PST_Mover_for_Outlook
                                 break;
 
                             case "COPY":
-                                OL._SharingItem copiedItem = mItem.Copy() as OL._SharingItem;
+                                Outlook._SharingItem copiedItem = mItem.Copy() as Outlook._SharingItem;
                                 Marshal.ReleaseComObject(copiedItem.Move(archiveCurrentFold));
 
                                 if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
