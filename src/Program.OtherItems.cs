@@ -45,9 +45,8 @@ namespace PST_Mover_for_Outlook
                     if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
                     {
                         LoadCheckForExistingHashes(ref archiveCurrentFold);
-                        var hash1 = CheckSumSHA(mItem.ReceivedTime.ToString() + mItem.ReceivedTime.Second.ToString() 
-                            + mItem.ReceivedTime.Millisecond.ToString() + mItem.ReceivedTime.Ticks.ToString());
-                        itemExists = CheckIfExists(hash1);
+                        itemExists = CheckIfExists(CheckSumSHA(mItem.ReceivedTime.ToString() + mItem.ReceivedTime.Second.ToString() 
+                            + mItem.ReceivedTime.Millisecond.ToString() + mItem.ReceivedTime.Ticks.ToString()));
                         if (itemExists)
                         {
                             hashItemSleep = hashItemSleepDefault;
