@@ -53,13 +53,13 @@ namespace PST_Mover_for_Outlook
                             skipCopyStatusWrite = true;
                         }
                     }
-                    if (!itemExists && (mItem.MessageClass != null && CheckRestrictForms(mItem.MessageClass)) && mItem != null)
+                    if (!itemExists && (mItem.MessageClass != null && CheckRestrictForms(mItem.MessageClass)))
                     {
                         try
                         {
                             if (itemDebug)
                             {
-                                if (itemDebug && mItem.Subject != null && mItem.MessageClass != null)
+                                if (mItem.Subject != null && mItem.MessageClass != null)
                                     WriteLogEntry(logFilePath, "Item Debug", (mItem.Subject + "-" + mItem.MessageClass), 0);
 
                                 if (mItem.Size >= 0)
@@ -160,13 +160,13 @@ namespace PST_Mover_for_Outlook
                             skipCopyStatusWrite = true;
                         }
                     }
-                    if (!itemExists && (mItem.MessageClass != null && CheckRestrictForms(mItem.MessageClass)) && mItem != null)
+                    if (!itemExists && (mItem.MessageClass != null && CheckRestrictForms(mItem.MessageClass)))
                     {
                         try
                         {
                             if (itemDebug)
                             {
-                                if (itemDebug && mItem.Subject != null && mItem.MessageClass != null)
+                                if (mItem.Subject != null && mItem.MessageClass != null)
                                     WriteLogEntry(logFilePath, "Item Debug", (mItem.Subject + "-" + mItem.MessageClass), 0);
 
                                 if (mItem.Size >= 0)
@@ -266,13 +266,13 @@ namespace PST_Mover_for_Outlook
                             skipCopyStatusWrite = true;
                         }
                     }
-                    if (!itemExists && (mItem.MessageClass != null && CheckRestrictForms(mItem.MessageClass)) && mItem != null)
+                    if (!itemExists && (mItem.MessageClass != null && CheckRestrictForms(mItem.MessageClass)))
                     {
                         try
                         {
                             if (itemDebug)
                             {
-                                if (itemDebug && mItem.Subject != null && mItem.MessageClass != null)
+                                if (mItem.Subject != null && mItem.MessageClass != null)
                                     WriteLogEntry(logFilePath, "Item Debug", (mItem.Subject + "-" + mItem.MessageClass), 0);
 
                                 if (mItem.Size >= 0)
@@ -370,13 +370,13 @@ namespace PST_Mover_for_Outlook
                             skipCopyStatusWrite = true;
                         }
                     }
-                    if (!itemExists && (mItem.MessageClass != null && CheckRestrictForms(mItem.MessageClass)) && mItem != null)
+                    if (!itemExists && (mItem.MessageClass != null && CheckRestrictForms(mItem.MessageClass)))
                     {
                         try
                         {
                             if (itemDebug)
                             {
-                                if (itemDebug && mItem.Subject != null && mItem.MessageClass != null)
+                                if (mItem.Subject != null && mItem.MessageClass != null)
                                     WriteLogEntry(logFilePath, "Item Debug", (mItem.Subject + "-" + mItem.MessageClass), 0);
 
                                 if (mItem.Size >= 0)
@@ -472,13 +472,13 @@ namespace PST_Mover_for_Outlook
                             skipCopyStatusWrite = true;
                         }
                     }
-                    if (!itemExists && (mItem.MessageClass != null && CheckRestrictForms(mItem.MessageClass)) && mItem != null)
+                    if (!itemExists && (mItem.MessageClass != null && CheckRestrictForms(mItem.MessageClass)))
                     {
                         try
                         {
                             if (itemDebug)
                             {
-                                if (itemDebug && mItem.Subject != null && mItem.MessageClass != null)
+                                if (mItem.Subject != null && mItem.MessageClass != null)
                                     WriteLogEntry(logFilePath, "Item Debug", (mItem.Subject + "-" + mItem.MessageClass), 0);
 
                                 if (mItem.Size >= 0)
@@ -577,13 +577,13 @@ namespace PST_Mover_for_Outlook
                         }
                     }
 
-                    if (!itemExists && (mItem.MessageClass != null && CheckRestrictForms(mItem.MessageClass)) && mItem != null)
+                    if (!itemExists && (mItem.MessageClass != null && CheckRestrictForms(mItem.MessageClass)))
                     {
                         try
                         {
                             if (itemDebug)
                             {
-                                if (itemDebug && mItem.Subject != null && mItem.MessageClass != null)
+                                if (mItem.Subject != null && mItem.MessageClass != null)
                                     WriteLogEntry(logFilePath, "Item Debug", (mItem.Subject + "-" + mItem.MessageClass), 0);
 
                                 if (mItem.Size >= 0)
@@ -691,13 +691,13 @@ namespace PST_Mover_for_Outlook
                             skipCopyStatusWrite = true;
                         }
                     }
-                    if (!itemExists && (mItem.MessageClass != null && CheckRestrictForms(mItem.MessageClass)) && mItem != null)
+                    if (!itemExists && (mItem.MessageClass != null && CheckRestrictForms(mItem.MessageClass)))
                     {
                         try
                         {
                             if (itemDebug)
                             {
-                                if (itemDebug && mItem.Subject != null && mItem.MessageClass != null)
+                                if (mItem.Subject != null && mItem.MessageClass != null)
                                     WriteLogEntry(logFilePath, "Item Debug", (mItem.Subject + "-" + mItem.MessageClass), 0);
 
                                 if (mItem.Size >= 0)
@@ -795,13 +795,13 @@ namespace PST_Mover_for_Outlook
                             skipCopyStatusWrite = true;
                         }
                     }
-                    if (!itemExists && (mItem.MessageClass != null && CheckRestrictForms(mItem.MessageClass)) && mItem != null)
+                    if (!itemExists && (mItem.MessageClass != null && CheckRestrictForms(mItem.MessageClass)))
                     {
                         try
                         {
                             if (itemDebug)
                             {
-                                if (itemDebug && mItem.Subject != null && mItem.MessageClass != null)
+                                if (mItem.Subject != null && mItem.MessageClass != null)
                                     WriteLogEntry(logFilePath, "Item Debug", (mItem.Subject + "-" + mItem.MessageClass), 0);
 
                                 if (mItem.Size >= 0)
@@ -899,13 +899,13 @@ namespace PST_Mover_for_Outlook
                         }
                     }
 
-                    if (!itemExists && (mItem.MessageClass != null && CheckRestrictForms(mItem.MessageClass)) && mItem != null)
+                    if (!itemExists && (mItem.MessageClass != null && CheckRestrictForms(mItem.MessageClass)))
                     {
                         try
                         {
                             if (itemDebug)
                             {
-                                if (itemDebug && mItem.Subject != null && mItem.MessageClass != null)
+                                if (mItem.Subject != null && mItem.MessageClass != null)
                                     WriteLogEntry(logFilePath, "Item Debug", (mItem.Subject + "-" + mItem.MessageClass), 0);
 
                                 if (mItem.Size >= 0)
