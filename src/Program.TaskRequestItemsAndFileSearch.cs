@@ -63,9 +63,9 @@ namespace PST_Mover_for_Outlook
                                 }
                             }
                         }
-                        catch (Exception ex2)
+                        catch (Exception ex)
                         {
-                            WriteLogEntry(logFilePath, "Error in reading subject or message class.", ex2.Message, 8);
+                            WriteLogEntry(logFilePath, "Error in reading subject or message class.", ex.Message, 8);
                         }
                         string action = moveOrCopy.ToUpper();
                         if (action == "MOVE")
@@ -101,9 +101,9 @@ namespace PST_Mover_for_Outlook
                     }
                 }
             }
-            catch (Exception ex3)
+            catch (Exception ex)
             {
-                WriteLogEntry(logFilePath, "Error processing PostItem item", ex3.Message, 6);
+                WriteLogEntry(logFilePath, "Error processing PostItem item", ex.Message, 6);
                 errorCount++;
                 UpdateTrackingStatistics(0f, 1f, 0f);
             }
@@ -158,9 +158,9 @@ namespace PST_Mover_for_Outlook
                                 }
                             }
                         }
-                        catch (Exception ex2)
+                        catch (Exception ex)
                         {
-                            WriteLogEntry(logFilePath, "Error in reading subject or message class.", ex2.Message, 8);
+                            WriteLogEntry(logFilePath, "Error in reading subject or message class.", ex.Message, 8);
                         }
                         string action = moveOrCopy.ToUpper();
                         if (action == "MOVE")
@@ -194,9 +194,9 @@ namespace PST_Mover_for_Outlook
                     }
                 }
             }
-            catch (Exception ex3)
+            catch (Exception ex)
             {
-                WriteLogEntry(logFilePath, "Error processing TaskRequestAcceptItem item", ex3.Message, 6);
+                WriteLogEntry(logFilePath, "Error processing TaskRequestAcceptItem item", ex.Message, 6);
                 errorCount++;
                 UpdateTrackingStatistics(0f, 1f, 0f);
             }
@@ -254,9 +254,9 @@ namespace PST_Mover_for_Outlook
                                 }
                             }
                         }
-                        catch (Exception ex2)
+                        catch (Exception ex)
                         {
-                            WriteLogEntry(logFilePath, "Error in reading subject or message class.", ex2.Message, 8);
+                            WriteLogEntry(logFilePath, "Error in reading subject or message class.", ex.Message, 8);
                         }
                         string action = moveOrCopy.ToUpper();
                         if (action == "MOVE")
@@ -290,9 +290,9 @@ namespace PST_Mover_for_Outlook
                     }
                 }
             }
-            catch (Exception ex3)
+            catch (Exception ex)
             {
-                WriteLogEntry(logFilePath, "Error in TaskRequestDeclineItem item processing", ex3.Message, 6);
+                WriteLogEntry(logFilePath, "Error in TaskRequestDeclineItem item processing", ex.Message, 6);
                 errorCount++;
                 UpdateTrackingStatistics(0f, 1f, 0f);
             }
@@ -347,9 +347,9 @@ namespace PST_Mover_for_Outlook
                                 }
                             }
                         }
-                        catch (Exception ex2)
+                        catch (Exception ex)
                         {
-                            WriteLogEntry(logFilePath, "Error in reading subject or message class.", ex2.Message, 8);
+                            WriteLogEntry(logFilePath, "Error in reading subject or message class.", ex.Message, 8);
                         }
                         string action = moveOrCopy.ToUpper();
                         if (action == "MOVE")
@@ -384,9 +384,9 @@ namespace PST_Mover_for_Outlook
                     }
                 }
             }
-            catch (Exception ex3)
+            catch (Exception ex)
             {
-                WriteLogEntry(logFilePath, "Error in TaskRequestItem item processing", ex3.Message, 6);
+                WriteLogEntry(logFilePath, "Error in TaskRequestItem item processing", ex.Message, 6);
                 errorCount++;
                 UpdateTrackingStatistics(0f, 1f, 0f);
             }
@@ -441,9 +441,9 @@ namespace PST_Mover_for_Outlook
                                 }
                             }
                         }
-                        catch (Exception ex2)
+                        catch (Exception ex)
                         {
-                            WriteLogEntry(logFilePath, "Error in reading subject or message class.", ex2.Message, 8);
+                            WriteLogEntry(logFilePath, "Error in reading subject or message class.", ex.Message, 8);
                         }
                         string action = moveOrCopy.ToUpper();
                         if (action == "MOVE")
@@ -477,9 +477,9 @@ namespace PST_Mover_for_Outlook
                     }
                 }
             }
-            catch (Exception ex3)
+            catch (Exception ex)
             {
-                WriteLogEntry(logFilePath, "Error in TaskRequestUpdateItem item processing", ex3.Message, 6);
+                WriteLogEntry(logFilePath, "Error in TaskRequestUpdateItem item processing", ex.Message, 6);
                 errorCount++;
                 UpdateTrackingStatistics(0f, 1f, 0f);
             }
@@ -555,32 +555,32 @@ namespace PST_Mover_for_Outlook
                                 }
                                 if (!samePath)
                                 {
-                                    OBRARO_PST_Track obraRo_PST_Track = CurrentTracking(fileInfo.FullName);
-                                    obraRo_PST_Track.LoggedInUser = loggedInUser;
-                                    obraRo_PST_Track.Computer = computer;
-                                    obraRo_PST_Track.LastFileSize = fileInfo.Length;
-                                    obraRo_PST_Track.FileTimeStamp = fileInfo.LastWriteTime;
-                                    obraRo_PST_Track.FAttributes = fileInfo.Attributes;
-                                    obraRo_PST_Track.SetAttributeList();
-                                    obraRo_PST_Track.ExcludedBy = RemoveExcludedText(obraRo_PST_Track.ExcludedBy, "ModifiedTimeStamp too new");
-                                    obraRo_PST_Track.ExcludedBy = RemoveExcludedText(obraRo_PST_Track.ExcludedBy, "ModifiedTimeStamp too old");
-                                    obraRo_PST_Track.ExcludedBy = RemoveExcludedText(obraRo_PST_Track.ExcludedBy, "Addressing not found");
-                                    obraRo_PST_Track.ExcludedBy = RemoveExcludedText(obraRo_PST_Track.ExcludedBy, "Read Items Error");
-                                    obraRo_PST_Track.ExcludedBy = RemoveExcludedText(obraRo_PST_Track.ExcludedBy, "PST Open Error");
-                                    obraRo_PST_Track.ExcludedBy = RemoveExcludedText(obraRo_PST_Track.ExcludedBy, "PST Name");
-                                    obraRo_PST_Track.ExcludedBy = RemoveExcludedText(obraRo_PST_Track.ExcludedBy, "Network PST");
-                                    bool noExclusions = obraRo_PST_Track.ExcludedBy.Length < 4;
+                                    OBRARO_PST_Track track = CurrentTracking(fileInfo.FullName);
+                                    track.LoggedInUser = loggedInUser;
+                                    track.Computer = computer;
+                                    track.LastFileSize = fileInfo.Length;
+                                    track.FileTimeStamp = fileInfo.LastWriteTime;
+                                    track.FAttributes = fileInfo.Attributes;
+                                    track.SetAttributeList();
+                                    track.ExcludedBy = RemoveExcludedText(track.ExcludedBy, "ModifiedTimeStamp too new");
+                                    track.ExcludedBy = RemoveExcludedText(track.ExcludedBy, "ModifiedTimeStamp too old");
+                                    track.ExcludedBy = RemoveExcludedText(track.ExcludedBy, "Addressing not found");
+                                    track.ExcludedBy = RemoveExcludedText(track.ExcludedBy, "Read Items Error");
+                                    track.ExcludedBy = RemoveExcludedText(track.ExcludedBy, "PST Open Error");
+                                    track.ExcludedBy = RemoveExcludedText(track.ExcludedBy, "PST Name");
+                                    track.ExcludedBy = RemoveExcludedText(track.ExcludedBy, "Network PST");
+                                    bool noExclusions = track.ExcludedBy.Length < 4;
                                     if (noExclusions)
                                     {
-                                        obraRo_PST_Track.Excluded = false;
-                                        obraRo_PST_Track.ExcludedBy = "";
+                                        track.Excluded = false;
+                                        track.ExcludedBy = "";
                                     }
-                                    bool noConnectionType = obraRo_PST_Track.ConnectionType == "";
+                                    bool noConnectionType = track.ConnectionType == "";
                                     if (noConnectionType)
                                     {
-                                        obraRo_PST_Track.ConnectionType = "Disconnected";
+                                        track.ConnectionType = "Disconnected";
                                     }
-                                    bool shouldScan = fileInfo.Extension.ToUpper() == ".PST" && !CheckIgnorePSTFileNames(fileInfo.Name, ref obraRo_PST_Track) && !obraRo_PST_Track.Processed;
+                                    bool shouldScan = fileInfo.Extension.ToUpper() == ".PST" && !CheckIgnorePSTFileNames(fileInfo.Name, ref track) && !track.Processed;
                                     if (shouldScan)
                                     {
                                         string pstPath = fileInfo.FullName;
@@ -602,7 +602,7 @@ namespace PST_Mover_for_Outlook
                                             try
                                             {
                                                 string mostUsedEmail = "";
-                                                GetEmailFromPST(pstPath, ref mostUsedEmail, ref obraRo_PST_Track);
+                                                GetEmailFromPST(pstPath, ref mostUsedEmail, ref track);
                                                 foundPST.MostUsedEmail = mostUsedEmail;
                                             }
                                             catch (Exception ex)
@@ -615,26 +615,26 @@ namespace PST_Mover_for_Outlook
                                         {
                                             WriteLogEntry(logFilePath, "PST offline scan skipped due to file being too new.", fileInfo.FullName, 0);
                                         }
-                                        bool tooNew = fileInfo.LastWriteTime > ignoreNewerDate && obraRo_PST_Track.ConnectionType == "Disconnected";
+                                        bool tooNew = fileInfo.LastWriteTime > ignoreNewerDate && track.ConnectionType == "Disconnected";
                                         if (tooNew)
                                         {
-                                            obraRo_PST_Track.Excluded = true;
-                                            obraRo_PST_Track.ExcludedBy = ExcludedText(obraRo_PST_Track.ExcludedBy, "ModifiedTimeStamp too new");
+                                            track.Excluded = true;
+                                            track.ExcludedBy = ExcludedText(track.ExcludedBy, "ModifiedTimeStamp too new");
                                         }
                                         bool tooOld = fileInfo.LastWriteTime <= ignoreOlderDate;
                                         if (tooOld)
                                         {
-                                            obraRo_PST_Track.Excluded = true;
-                                            obraRo_PST_Track.ExcludedBy = ExcludedText(obraRo_PST_Track.ExcludedBy, "ModifiedTimeStamp too old");
+                                            track.Excluded = true;
+                                            track.ExcludedBy = ExcludedText(track.ExcludedBy, "ModifiedTimeStamp too old");
                                         }
                                         if (itemDebug)
                                         {
-                                            WriteLogEntry(logFilePath, "Adding PST information to file system list.", obraRo_PST_Track.Path, 0);
+                                            WriteLogEntry(logFilePath, "Adding PST information to file system list.", track.Path, 0);
                                         }
                                         pstsInFileSystem.Add(foundPST);
                                         if (itemDebug)
                                         {
-                                            WriteLogEntry(logFilePath, "Adding PST to store list.", obraRo_PST_Track.Path, 0);
+                                            WriteLogEntry(logFilePath, "Adding PST to store list.", track.Path, 0);
                                         }
                                         Store store = CurrentStore(FixPath(pstPath));
                                         store.Computer = computer;
@@ -648,9 +648,9 @@ namespace PST_Mover_for_Outlook
                                 WriteLogEntry(logFilePath, "File extension longer than 3 characters.", fileInfo.FullName, 10);
                             }
                         }
-                        catch (Exception ex2)
+                        catch (Exception ex)
                         {
-                            WriteLogEntry(logFilePath, "Error Processing File.", ex2.Message, 8);
+                            WriteLogEntry(logFilePath, "Error Processing File.", ex.Message, 8);
                         }
                     }
                     DirectoryInfo[] directories = dirPath.GetDirectories("*.*");
@@ -668,10 +668,10 @@ namespace PST_Mover_for_Outlook
                     }
                 }
             }
-            catch (Exception ex3)
+            catch (Exception ex)
             {
-                WriteLogEntry(logFilePath, "Error Processing Folder", ex3.Message, 5);
-                Console.WriteLine(ex3.Message);
+                WriteLogEntry(logFilePath, "Error Processing Folder", ex.Message, 5);
+                Console.WriteLine(ex.Message);
             }
             return false;
         }
@@ -719,10 +719,10 @@ namespace PST_Mover_for_Outlook
                     }
                 }
             }
-            catch (Exception ex2)
+            catch (Exception ex)
             {
-                WriteLogEntry(logFilePath, "Error Processing Folder", ex2.Message, 5);
-                Console.WriteLine(ex2.Message);
+                WriteLogEntry(logFilePath, "Error Processing Folder", ex.Message, 5);
+                Console.WriteLine(ex.Message);
             }
         }
 
@@ -743,30 +743,30 @@ namespace PST_Mover_for_Outlook
                             bool validExtension = fileInfo.Extension.Length == 4;
                             if (validExtension)
                             {
-                                OBRARO_PST_Track obraRo_PST_Track = CurrentTracking(fileInfo.FullName);
-                                obraRo_PST_Track.LoggedInUser = loggedInUser;
-                                obraRo_PST_Track.Computer = computer;
-                                obraRo_PST_Track.LastFileSize = fileInfo.Length;
-                                obraRo_PST_Track.FileTimeStamp = fileInfo.LastWriteTime;
-                                obraRo_PST_Track.FAttributes = fileInfo.Attributes;
-                                obraRo_PST_Track.SetAttributeList();
-                                obraRo_PST_Track.ExcludedBy = RemoveExcludedText(obraRo_PST_Track.ExcludedBy, "ModifiedTimeStamp too new");
-                                obraRo_PST_Track.ExcludedBy = RemoveExcludedText(obraRo_PST_Track.ExcludedBy, "ModifiedTimeStamp too old");
-                                obraRo_PST_Track.ExcludedBy = RemoveExcludedText(obraRo_PST_Track.ExcludedBy, "Addressing not found");
-                                obraRo_PST_Track.ExcludedBy = RemoveExcludedText(obraRo_PST_Track.ExcludedBy, "Read Items Error");
-                                obraRo_PST_Track.ExcludedBy = RemoveExcludedText(obraRo_PST_Track.ExcludedBy, "PST Open Error");
-                                obraRo_PST_Track.ExcludedBy = RemoveExcludedText(obraRo_PST_Track.ExcludedBy, "PST Name");
-                                bool noExclusions = obraRo_PST_Track.ExcludedBy.Length < 4;
+                                OBRARO_PST_Track track = CurrentTracking(fileInfo.FullName);
+                                track.LoggedInUser = loggedInUser;
+                                track.Computer = computer;
+                                track.LastFileSize = fileInfo.Length;
+                                track.FileTimeStamp = fileInfo.LastWriteTime;
+                                track.FAttributes = fileInfo.Attributes;
+                                track.SetAttributeList();
+                                track.ExcludedBy = RemoveExcludedText(track.ExcludedBy, "ModifiedTimeStamp too new");
+                                track.ExcludedBy = RemoveExcludedText(track.ExcludedBy, "ModifiedTimeStamp too old");
+                                track.ExcludedBy = RemoveExcludedText(track.ExcludedBy, "Addressing not found");
+                                track.ExcludedBy = RemoveExcludedText(track.ExcludedBy, "Read Items Error");
+                                track.ExcludedBy = RemoveExcludedText(track.ExcludedBy, "PST Open Error");
+                                track.ExcludedBy = RemoveExcludedText(track.ExcludedBy, "PST Name");
+                                bool noExclusions = track.ExcludedBy.Length < 4;
                                 if (noExclusions)
                                 {
-                                    obraRo_PST_Track.Excluded = false;
+                                    track.Excluded = false;
                                 }
-                                bool noConnectionType = obraRo_PST_Track.ConnectionType == "";
+                                bool noConnectionType = track.ConnectionType == "";
                                 if (noConnectionType)
                                 {
-                                    obraRo_PST_Track.ConnectionType = "Disconnected";
+                                    track.ConnectionType = "Disconnected";
                                 }
-                                bool shouldScan = fileInfo.Extension.ToUpper() == ".PST" && !CheckIgnorePSTFileNames(fileInfo.Name, ref obraRo_PST_Track) && !obraRo_PST_Track.Processed;
+                                bool shouldScan = fileInfo.Extension.ToUpper() == ".PST" && !CheckIgnorePSTFileNames(fileInfo.Name, ref track) && !track.Processed;
                                 if (shouldScan)
                                 {
                                     string pstPath = fileInfo.FullName;
@@ -788,7 +788,7 @@ namespace PST_Mover_for_Outlook
                                         try
                                         {
                                             string mostUsedEmail = "";
-                                            GetEmailFromPST(pstPath, ref mostUsedEmail, ref obraRo_PST_Track);
+                                            GetEmailFromPST(pstPath, ref mostUsedEmail, ref track);
                                             foundPST.MostUsedEmail = mostUsedEmail;
                                         }
                                         catch (Exception ex)
@@ -801,26 +801,26 @@ namespace PST_Mover_for_Outlook
                                     {
                                         WriteLogEntry(logFilePath, "PST offline scan skipped due to file being too new.", fileInfo.FullName, 0);
                                     }
-                                    bool tooNew = fileInfo.LastWriteTime > ignoreNewerDate && obraRo_PST_Track.ConnectionType == "Disconnected";
+                                    bool tooNew = fileInfo.LastWriteTime > ignoreNewerDate && track.ConnectionType == "Disconnected";
                                     if (tooNew)
                                     {
-                                        obraRo_PST_Track.Excluded = true;
-                                        obraRo_PST_Track.ExcludedBy = ExcludedText(obraRo_PST_Track.ExcludedBy, "ModifiedTimeStamp too new");
+                                        track.Excluded = true;
+                                        track.ExcludedBy = ExcludedText(track.ExcludedBy, "ModifiedTimeStamp too new");
                                     }
                                     bool tooOld = fileInfo.LastWriteTime <= ignoreOlderDate;
                                     if (tooOld)
                                     {
-                                        obraRo_PST_Track.Excluded = true;
-                                        obraRo_PST_Track.ExcludedBy = ExcludedText(obraRo_PST_Track.ExcludedBy, "ModifiedTimeStamp too old");
+                                        track.Excluded = true;
+                                        track.ExcludedBy = ExcludedText(track.ExcludedBy, "ModifiedTimeStamp too old");
                                     }
                                     if (itemDebug)
                                     {
-                                        WriteLogEntry(logFilePath, "Adding PST information to file system list.", obraRo_PST_Track.Path, 0);
+                                        WriteLogEntry(logFilePath, "Adding PST information to file system list.", track.Path, 0);
                                     }
                                     pstsInFileSystem.Add(foundPST);
                                     if (itemDebug)
                                     {
-                                        WriteLogEntry(logFilePath, "Adding PST to store list.", obraRo_PST_Track.Path, 0);
+                                        WriteLogEntry(logFilePath, "Adding PST to store list.", track.Path, 0);
                                     }
                                     Store store = CurrentStore(FixPath(pstPath));
                                     store.Computer = computer;
@@ -833,17 +833,17 @@ namespace PST_Mover_for_Outlook
                                 WriteLogEntry(logFilePath, "File extension longer than 3 characters.", fileInfo.FullName, 10);
                             }
                         }
-                        catch (Exception ex2)
+                        catch (Exception ex)
                         {
-                            WriteLogEntry(logFilePath, "Error Processing File.", ex2.Message, 8);
+                            WriteLogEntry(logFilePath, "Error Processing File.", ex.Message, 8);
                         }
                     }
                 }
             }
-            catch (Exception ex3)
+            catch (Exception ex)
             {
-                WriteLogEntry(logFilePath, "Error Processing Folder", ex3.Message, 5);
-                Console.WriteLine(ex3.Message);
+                WriteLogEntry(logFilePath, "Error Processing Folder", ex.Message, 5);
+                Console.WriteLine(ex.Message);
             }
         }
     }
