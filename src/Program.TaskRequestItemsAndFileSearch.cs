@@ -2,7 +2,6 @@ using Microsoft.VisualBasic;
 using Microsoft.Win32;
 using Microsoft.Office.Interop.Outlook;
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.DirectoryServices.AccountManagement;
@@ -220,7 +219,7 @@ namespace PST_Mover_for_Outlook
                     bool exists = false;
                     if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
                     {
-                        foreach (object folderItem in (IEnumerable)archiveCurrentFold.Items)
+                        foreach (object folderItem in archiveCurrentFold.Items)
                         {
                             LoadCheckForExistingHashes(ref archiveCurrentFold);
                             exists = CheckIfExists(CheckSumSHA(mItem.LastModificationTime.ToString() + mItem.LastModificationTime.Second + mItem.LastModificationTime.Millisecond + mItem.LastModificationTime.Ticks));
