@@ -21,8 +21,7 @@ namespace PST_Mover_for_Outlook
                 {
                     if (mItem.MessageClass != null && CheckClass(mItem.MessageClass))
                     {
-                        string classText = classAction.ToUpper();
-                        if (classText == "DELETE")
+                        if (classAction.ToUpper() == "DELETE")
                         {
                             mItem.Delete();
                         }
@@ -116,8 +115,7 @@ namespace PST_Mover_for_Outlook
                 {
                     if (mItem.MessageClass != null && CheckClass(mItem.MessageClass))
                     {
-                        string classText = classAction.ToUpper();
-                        if (classText == "DELETE")
+                        if (classAction.ToUpper() == "DELETE")
                         {
                             mItem.Delete();
                         }
@@ -209,8 +207,7 @@ namespace PST_Mover_for_Outlook
                 {
                     if (mItem.MessageClass != null && CheckClass(mItem.MessageClass))
                     {
-                        string classText = classAction.ToUpper();
-                        if (classText == "DELETE")
+                        if (classAction.ToUpper() == "DELETE")
                         {
                             mItem.Delete();
                         }
@@ -305,8 +302,7 @@ namespace PST_Mover_for_Outlook
                 {
                     if (mItem.MessageClass != null && CheckClass(mItem.MessageClass))
                     {
-                        string classText = classAction.ToUpper();
-                        if (classText == "DELETE")
+                        if (classAction.ToUpper() == "DELETE")
                         {
                             mItem.Delete();
                         }
@@ -399,8 +395,7 @@ namespace PST_Mover_for_Outlook
                 {
                     if (mItem.MessageClass != null && CheckClass(mItem.MessageClass))
                     {
-                        string classText = classAction.ToUpper();
-                        if (classText == "DELETE")
+                        if (classAction.ToUpper() == "DELETE")
                         {
                             mItem.Delete();
                         }
@@ -513,8 +508,7 @@ namespace PST_Mover_for_Outlook
         {
             try
             {
-                bool missing = !Directory.Exists(path);
-                if (missing)
+                if (!Directory.Exists(path))
                 {
                     Directory.CreateDirectory(path);
                 }
@@ -531,8 +525,7 @@ namespace PST_Mover_for_Outlook
             try
             {
                 CheckPause();
-                bool pathAllowed = !CheckIgnorePSTFilePaths(path);
-                if (pathAllowed)
+                if (!CheckIgnorePSTFilePaths(path))
                 {
                     DirectoryInfo dirPath = new DirectoryInfo(path);
                     FileInfo[] files = dirPath.GetFiles("*.pst");
@@ -540,8 +533,7 @@ namespace PST_Mover_for_Outlook
                     {
                         try
                         {
-                            bool validExtension = fileInfo.Extension.Length == 4;
-                            if (validExtension)
+                            if (fileInfo.Extension.Length == 4)
                             {
                                 bool samePath = false;
                                 if (checkForSamePathPSTs)
@@ -568,23 +560,19 @@ namespace PST_Mover_for_Outlook
                                     track.ExcludedBy = RemoveExcludedText(track.ExcludedBy, "PST Open Error");
                                     track.ExcludedBy = RemoveExcludedText(track.ExcludedBy, "PST Name");
                                     track.ExcludedBy = RemoveExcludedText(track.ExcludedBy, "Network PST");
-                                    bool noExclusions = track.ExcludedBy.Length < 4;
-                                    if (noExclusions)
+                                    if (track.ExcludedBy.Length < 4)
                                     {
                                         track.Excluded = false;
                                         track.ExcludedBy = "";
                                     }
-                                    bool noConnectionType = track.ConnectionType == "";
-                                    if (noConnectionType)
+                                    if (track.ConnectionType == "")
                                     {
                                         track.ConnectionType = "Disconnected";
                                     }
-                                    bool shouldScan = fileInfo.Extension.ToUpper() == ".PST" && !CheckIgnorePSTFileNames(fileInfo.Name, ref track) && !track.Processed;
-                                    if (shouldScan)
+                                    if (fileInfo.Extension.ToUpper() == ".PST" && !CheckIgnorePSTFileNames(fileInfo.Name, ref track) && !track.Processed)
                                     {
                                         string pstPath = fileInfo.FullName;
-                                        bool networkPath = IsNetworkPath(pstPath);
-                                        if (networkPath)
+                                        if (IsNetworkPath(pstPath))
                                         {
                                             pstPath = GetRealPath(pstPath);
                                         }
@@ -595,8 +583,7 @@ namespace PST_Mover_for_Outlook
                                         foundPST.LastAccessTimeStamp = fileInfo.LastAccessTime;
                                         foundPST.Size = fileInfo.Length;
                                         foundPST.FilePath = pstPath;
-                                        bool notTooNew = fileInfo.LastWriteTime <= ignoreNewerDate;
-                                        if (notTooNew)
+                                        if (fileInfo.LastWriteTime <= ignoreNewerDate)
                                         {
                                             try
                                             {
@@ -614,14 +601,12 @@ namespace PST_Mover_for_Outlook
                                         {
                                             WriteLogEntry(logFilePath, "PST offline scan skipped due to file being too new.", fileInfo.FullName, 0);
                                         }
-                                        bool tooNew = fileInfo.LastWriteTime > ignoreNewerDate && track.ConnectionType == "Disconnected";
-                                        if (tooNew)
+                                        if (fileInfo.LastWriteTime > ignoreNewerDate && track.ConnectionType == "Disconnected")
                                         {
                                             track.Excluded = true;
                                             track.ExcludedBy = ExcludedText(track.ExcludedBy, "ModifiedTimeStamp too new");
                                         }
-                                        bool tooOld = fileInfo.LastWriteTime <= ignoreOlderDate;
-                                        if (tooOld)
+                                        if (fileInfo.LastWriteTime <= ignoreOlderDate)
                                         {
                                             track.Excluded = true;
                                             track.ExcludedBy = ExcludedText(track.ExcludedBy, "ModifiedTimeStamp too old");
@@ -655,8 +640,7 @@ namespace PST_Mover_for_Outlook
                     DirectoryInfo[] directories = dirPath.GetDirectories("*.*");
                     foreach (DirectoryInfo directoryInfo in directories)
                     {
-                        bool hasName = directoryInfo.FullName.Length >= 1;
-                        if (hasName)
+                        if (directoryInfo.FullName.Length >= 1)
                         {
                             if (itemDebug)
                             {
@@ -686,8 +670,7 @@ namespace PST_Mover_for_Outlook
                 {
                     try
                     {
-                        bool nameMatches = fileInfo.Name.ToUpper() == fileName.ToUpper();
-                        if (nameMatches)
+                        if (fileInfo.Name.ToUpper() == fileName.ToUpper())
                         {
                             WriteLogEntry(logFilePath, "File found: ", fileInfo.FullName, 0);
                             foundPath = fileInfo.FullName;
@@ -699,14 +682,12 @@ namespace PST_Mover_for_Outlook
                         WriteLogEntry(logFilePath, "Error searching for file.", ex.Message, 8);
                     }
                 }
-                bool notFound = foundPath == "";
-                if (notFound)
+                if (foundPath == "")
                 {
                     DirectoryInfo[] directories = dirPath.GetDirectories("*.*");
                     foreach (DirectoryInfo directoryInfo in directories)
                     {
-                        bool hasName = directoryInfo.FullName.Length >= 1;
-                        if (hasName)
+                        if (directoryInfo.FullName.Length >= 1)
                         {
                             if (itemDebug)
                             {
@@ -730,8 +711,7 @@ namespace PST_Mover_for_Outlook
             try
             {
                 CheckPause();
-                bool pathAllowed = !CheckIgnorePSTFilePaths(path);
-                if (pathAllowed)
+                if (!CheckIgnorePSTFilePaths(path))
                 {
                     DirectoryInfo dirPath = new DirectoryInfo(path);
                     FileInfo[] files = dirPath.GetFiles("*.pst");
@@ -739,8 +719,7 @@ namespace PST_Mover_for_Outlook
                     {
                         try
                         {
-                            bool validExtension = fileInfo.Extension.Length == 4;
-                            if (validExtension)
+                            if (fileInfo.Extension.Length == 4)
                             {
                                 OBRARO_PST_Track track = CurrentTracking(fileInfo.FullName);
                                 track.LoggedInUser = loggedInUser;
@@ -755,22 +734,18 @@ namespace PST_Mover_for_Outlook
                                 track.ExcludedBy = RemoveExcludedText(track.ExcludedBy, "Read Items Error");
                                 track.ExcludedBy = RemoveExcludedText(track.ExcludedBy, "PST Open Error");
                                 track.ExcludedBy = RemoveExcludedText(track.ExcludedBy, "PST Name");
-                                bool noExclusions = track.ExcludedBy.Length < 4;
-                                if (noExclusions)
+                                if (track.ExcludedBy.Length < 4)
                                 {
                                     track.Excluded = false;
                                 }
-                                bool noConnectionType = track.ConnectionType == "";
-                                if (noConnectionType)
+                                if (track.ConnectionType == "")
                                 {
                                     track.ConnectionType = "Disconnected";
                                 }
-                                bool shouldScan = fileInfo.Extension.ToUpper() == ".PST" && !CheckIgnorePSTFileNames(fileInfo.Name, ref track) && !track.Processed;
-                                if (shouldScan)
+                                if (fileInfo.Extension.ToUpper() == ".PST" && !CheckIgnorePSTFileNames(fileInfo.Name, ref track) && !track.Processed)
                                 {
                                     string pstPath = fileInfo.FullName;
-                                    bool networkPath = IsNetworkPath(pstPath);
-                                    if (networkPath)
+                                    if (IsNetworkPath(pstPath))
                                     {
                                         pstPath = GetRealPath(pstPath);
                                     }
@@ -781,8 +756,7 @@ namespace PST_Mover_for_Outlook
                                     foundPST.LastAccessTimeStamp = fileInfo.LastAccessTime;
                                     foundPST.Size = fileInfo.Length;
                                     foundPST.FilePath = pstPath;
-                                    bool notTooNew = fileInfo.LastWriteTime <= ignoreNewerDate;
-                                    if (notTooNew)
+                                    if (fileInfo.LastWriteTime <= ignoreNewerDate)
                                     {
                                         try
                                         {
@@ -800,14 +774,12 @@ namespace PST_Mover_for_Outlook
                                     {
                                         WriteLogEntry(logFilePath, "PST offline scan skipped due to file being too new.", fileInfo.FullName, 0);
                                     }
-                                    bool tooNew = fileInfo.LastWriteTime > ignoreNewerDate && track.ConnectionType == "Disconnected";
-                                    if (tooNew)
+                                    if (fileInfo.LastWriteTime > ignoreNewerDate && track.ConnectionType == "Disconnected")
                                     {
                                         track.Excluded = true;
                                         track.ExcludedBy = ExcludedText(track.ExcludedBy, "ModifiedTimeStamp too new");
                                     }
-                                    bool tooOld = fileInfo.LastWriteTime <= ignoreOlderDate;
-                                    if (tooOld)
+                                    if (fileInfo.LastWriteTime <= ignoreOlderDate)
                                     {
                                         track.Excluded = true;
                                         track.ExcludedBy = ExcludedText(track.ExcludedBy, "ModifiedTimeStamp too old");
