@@ -44,7 +44,7 @@ namespace PST_Mover_for_Outlook
                         {
                             if (itemDebug)
                             {
-                                if (itemDebug && mItem.Subject != null && mItem.MessageClass != null)
+                                if (mItem.Subject != null && mItem.MessageClass != null)
                                 {
                                     WriteLogEntry(logFilePath, "Item Debug", mItem.Subject + "-" + mItem.MessageClass, 0);
                                 }
@@ -80,7 +80,7 @@ namespace PST_Mover_for_Outlook
                             UpdateTrackingStatistics(1f, 0f, 0f);
                             return;
                         }
-                        if (!(action == "COPY"))
+                        if (action != "COPY")
                         {
                             return;
                         }
@@ -138,7 +138,7 @@ namespace PST_Mover_for_Outlook
                         {
                             if (itemDebug)
                             {
-                                if (itemDebug && mItem.Subject != null && mItem.MessageClass != null)
+                                if (mItem.Subject != null && mItem.MessageClass != null)
                                 {
                                     WriteLogEntry(logFilePath, "Item Debug", mItem.Subject + "-" + mItem.MessageClass, 0);
                                 }
@@ -173,7 +173,7 @@ namespace PST_Mover_for_Outlook
                             UpdateTrackingStatistics(1f, 0f, 0f);
                             return;
                         }
-                        if (!(action == "COPY"))
+                        if (action != "COPY")
                         {
                             return;
                         }
@@ -233,7 +233,7 @@ namespace PST_Mover_for_Outlook
                         {
                             if (itemDebug)
                             {
-                                if (itemDebug && mItem.Subject != null && mItem.MessageClass != null)
+                                if (mItem.Subject != null && mItem.MessageClass != null)
                                 {
                                     WriteLogEntry(logFilePath, "Item Debug", mItem.Subject + "-" + mItem.MessageClass, 0);
                                 }
@@ -268,7 +268,7 @@ namespace PST_Mover_for_Outlook
                             UpdateTrackingStatistics(1f, 0f, 0f);
                             return;
                         }
-                        if (!(action == "COPY"))
+                        if (action != "COPY")
                         {
                             return;
                         }
@@ -325,7 +325,7 @@ namespace PST_Mover_for_Outlook
                         {
                             if (itemDebug)
                             {
-                                if (itemDebug && mItem.Subject != null && mItem.MessageClass != null)
+                                if (mItem.Subject != null && mItem.MessageClass != null)
                                 {
                                     WriteLogEntry(logFilePath, "Item Debug", mItem.Subject + "-" + mItem.MessageClass, 0);
                                 }
@@ -361,7 +361,7 @@ namespace PST_Mover_for_Outlook
                             UpdateTrackingStatistics(1f, 0f, 0f);
                             return;
                         }
-                        if (!(action == "COPY"))
+                        if (action != "COPY")
                         {
                             return;
                         }
@@ -418,7 +418,7 @@ namespace PST_Mover_for_Outlook
                         {
                             if (itemDebug)
                             {
-                                if (itemDebug && mItem.Subject != null && mItem.MessageClass != null)
+                                if (mItem.Subject != null && mItem.MessageClass != null)
                                 {
                                     WriteLogEntry(logFilePath, "Item Debug", mItem.Subject + "-" + mItem.MessageClass, 0);
                                 }
@@ -453,7 +453,7 @@ namespace PST_Mover_for_Outlook
                             UpdateTrackingStatistics(1f, 0f, 0f);
                             return;
                         }
-                        if (!(action == "COPY"))
+                        if (action != "COPY")
                         {
                             return;
                         }
@@ -539,10 +539,6 @@ namespace PST_Mover_for_Outlook
                                 if (checkForSamePathPSTs)
                                 {
                                     samePath = CheckForSamePathPST(fileInfo);
-                                }
-                                else
-                                {
-                                    samePath = false;
                                 }
                                 if (!samePath)
                                 {
