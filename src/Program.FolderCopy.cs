@@ -22,7 +22,7 @@ namespace PST_Mover_for_Outlook
             {
                 UpdateCurrentFolders(pstSubFold, archiveCurrentFold);
 
-                MAPIFolder folderListAddFolder = null;
+                MAPIFolder archiveSubFolder = null;
 
                 if (!Program.IgnoreFolder(pstSubFold.Name))
                 {
@@ -36,19 +36,19 @@ namespace PST_Mover_for_Outlook
                         switch (moveOrCopy.ToUpper())
                         {
                             case "MOVE":
-                                double ctr = Program.itemCount;
+                                double startItemCount = Program.itemCount;
                                 bool exit = false;
                                 do
                                 {
                                     if (pstSubFold.Items.Count == 0 || exit)
                                         break;
 
-                                    CopyStatus nullStatus = new CopyStatus();
-                                    Program.ProcessItems(pstSubFold, archiveCurrentFold, ref exit, ref nullStatus);
-                                    nullStatus = null;
+                                    CopyStatus moveStatus = new CopyStatus();
+                                    Program.ProcessItems(pstSubFold, archiveCurrentFold, ref exit, ref moveStatus);
+                                    moveStatus = null;
                                     Program.Wait();
                                     GC.Collect();
-                                } while (Program.itemCount - ctr <= ((double)tempSourceCount) + 1);
+                                } while (Program.itemCount - startItemCount <= ((double)tempSourceCount) + 1);
                                 break;
                             case "COPY":
                                 CopyStatus status = Program.CurrentCopyStatus(pstFilePath, pstSubFold.FullFolderPath);
@@ -170,7 +170,7 @@ namespace PST_Mover_for_Outlook
                                 {
                                     if (currentSubsArchiveFolder.Name.ToUpper() == pstSubSubFolder.Name.ToUpper())
                                     {
-                                        folderListAddFolder = currentSubsArchiveFolder;
+                                        archiveSubFolder = currentSubsArchiveFolder;
                                         tempFoundFolder = true;
                                     }
                                 }
@@ -183,141 +183,141 @@ namespace PST_Mover_for_Outlook
                                         {
                                             try
                                             {
-                                                folderListAddFolder = archiveCurrentFold.Folders.Add(pstSubSubFolder.Name, OlDefaultFolders.olFolderCalendar);
+                                                archiveSubFolder = archiveCurrentFold.Folders.Add(pstSubSubFolder.Name, OlDefaultFolders.olFolderCalendar);
                                             }
                                             catch
                                             {
-                                                folderListAddFolder = archiveCurrentFold.Folders.Add(pstSubSubFolder.Name, Type.Missing);
+                                                archiveSubFolder = archiveCurrentFold.Folders.Add(pstSubSubFolder.Name, Type.Missing);
                                             }
                                         }
                                         else if (pstSubSubFolder.Name.ToUpper() == "Sent Items".ToUpper())
                                         {
                                             try
                                             {
-                                                folderListAddFolder = archiveCurrentFold.Folders.Add(pstSubSubFolder.Name, OlDefaultFolders.olFolderSentMail);
+                                                archiveSubFolder = archiveCurrentFold.Folders.Add(pstSubSubFolder.Name, OlDefaultFolders.olFolderSentMail);
                                             }
                                             catch
                                             {
-                                                folderListAddFolder = archiveCurrentFold.Folders.Add(pstSubSubFolder.Name, Type.Missing);
+                                                archiveSubFolder = archiveCurrentFold.Folders.Add(pstSubSubFolder.Name, Type.Missing);
                                             }
                                         }
                                         else if (pstSubSubFolder.Name.ToUpper() == "Suggested Contacts".ToUpper())
                                         {
                                             try
                                             {
-                                                folderListAddFolder = archiveCurrentFold.Folders.Add(pstSubSubFolder.Name, OlDefaultFolders.olFolderSuggestedContacts);
+                                                archiveSubFolder = archiveCurrentFold.Folders.Add(pstSubSubFolder.Name, OlDefaultFolders.olFolderSuggestedContacts);
                                             }
                                             catch
                                             {
-                                                folderListAddFolder = archiveCurrentFold.Folders.Add(pstSubSubFolder.Name, Type.Missing);
+                                                archiveSubFolder = archiveCurrentFold.Folders.Add(pstSubSubFolder.Name, Type.Missing);
                                             }
                                         }
                                         else if (pstSubSubFolder.Name.ToUpper() == "DRAFTS")
                                         {
                                             try
                                             {
-                                                folderListAddFolder = archiveCurrentFold.Folders.Add(pstSubSubFolder.Name, OlDefaultFolders.olFolderDrafts);
+                                                archiveSubFolder = archiveCurrentFold.Folders.Add(pstSubSubFolder.Name, OlDefaultFolders.olFolderDrafts);
                                             }
                                             catch
                                             {
-                                                folderListAddFolder = archiveCurrentFold.Folders.Add(pstSubSubFolder.Name, Type.Missing);
+                                                archiveSubFolder = archiveCurrentFold.Folders.Add(pstSubSubFolder.Name, Type.Missing);
                                             }
                                         }
                                         else if (pstSubSubFolder.Name.ToUpper() == "OUTBOX")
                                         {
                                             try
                                             {
-                                                folderListAddFolder = archiveCurrentFold.Folders.Add(pstSubSubFolder.Name, OlDefaultFolders.olFolderOutbox);
+                                                archiveSubFolder = archiveCurrentFold.Folders.Add(pstSubSubFolder.Name, OlDefaultFolders.olFolderOutbox);
                                             }
                                             catch
                                             {
-                                                folderListAddFolder = archiveCurrentFold.Folders.Add(pstSubSubFolder.Name, Type.Missing);
+                                                archiveSubFolder = archiveCurrentFold.Folders.Add(pstSubSubFolder.Name, Type.Missing);
                                             }
                                         }
                                         else if (pstSubSubFolder.Name.ToUpper() == "INBOX")
                                         {
                                             try
                                             {
-                                                folderListAddFolder = archiveCurrentFold.Folders.Add(pstSubSubFolder.Name, OlDefaultFolders.olFolderInbox);
+                                                archiveSubFolder = archiveCurrentFold.Folders.Add(pstSubSubFolder.Name, OlDefaultFolders.olFolderInbox);
                                             }
                                             catch
                                             {
-                                                folderListAddFolder = archiveCurrentFold.Folders.Add(pstSubSubFolder.Name, Type.Missing);
+                                                archiveSubFolder = archiveCurrentFold.Folders.Add(pstSubSubFolder.Name, Type.Missing);
                                             }
                                         }
                                         else if (pstSubSubFolder.Name.ToUpper() == "SENT ITEMS")
                                         {
                                             try
                                             {
-                                                folderListAddFolder = archiveCurrentFold.Folders.Add(pstSubSubFolder.Name, OlDefaultFolders.olFolderSentMail);
+                                                archiveSubFolder = archiveCurrentFold.Folders.Add(pstSubSubFolder.Name, OlDefaultFolders.olFolderSentMail);
                                             }
                                             catch
                                             {
-                                                folderListAddFolder = archiveCurrentFold.Folders.Add(pstSubSubFolder.Name, Type.Missing);
+                                                archiveSubFolder = archiveCurrentFold.Folders.Add(pstSubSubFolder.Name, Type.Missing);
                                             }
                                         }
                                         else if (pstSubSubFolder.DefaultItemType == OlItemType.olContactItem)
                                         {
                                             try
                                             {
-                                                folderListAddFolder = archiveCurrentFold.Folders.Add(pstSubSubFolder.Name, OlDefaultFolders.olFolderContacts);
+                                                archiveSubFolder = archiveCurrentFold.Folders.Add(pstSubSubFolder.Name, OlDefaultFolders.olFolderContacts);
                                             }
                                             catch
                                             {
-                                                folderListAddFolder = archiveCurrentFold.Folders.Add(pstSubSubFolder.Name, Type.Missing);
+                                                archiveSubFolder = archiveCurrentFold.Folders.Add(pstSubSubFolder.Name, Type.Missing);
                                             }
                                         }
                                         else if (pstSubSubFolder.DefaultItemType == OlItemType.olJournalItem)
                                         {
                                             try
                                             {
-                                                folderListAddFolder = archiveCurrentFold.Folders.Add(pstSubSubFolder.Name, OlDefaultFolders.olFolderJournal);
+                                                archiveSubFolder = archiveCurrentFold.Folders.Add(pstSubSubFolder.Name, OlDefaultFolders.olFolderJournal);
                                             }
                                             catch
                                             {
-                                                folderListAddFolder = archiveCurrentFold.Folders.Add(pstSubSubFolder.Name, Type.Missing);
+                                                archiveSubFolder = archiveCurrentFold.Folders.Add(pstSubSubFolder.Name, Type.Missing);
                                             }
                                         }
                                         else if (pstSubSubFolder.DefaultItemType == OlItemType.olTaskItem)
                                         {
                                             try
                                             {
-                                                folderListAddFolder = archiveCurrentFold.Folders.Add(pstSubSubFolder.Name, OlDefaultFolders.olFolderTasks);
+                                                archiveSubFolder = archiveCurrentFold.Folders.Add(pstSubSubFolder.Name, OlDefaultFolders.olFolderTasks);
                                             }
                                             catch
                                             {
-                                                folderListAddFolder = archiveCurrentFold.Folders.Add(pstSubSubFolder.Name, Type.Missing);
+                                                archiveSubFolder = archiveCurrentFold.Folders.Add(pstSubSubFolder.Name, Type.Missing);
                                             }
                                         }
                                         else if (pstSubSubFolder.DefaultItemType == OlItemType.olNoteItem)
                                         {
                                             try
                                             {
-                                                folderListAddFolder = archiveCurrentFold.Folders.Add(pstSubSubFolder.Name, OlDefaultFolders.olFolderNotes);
+                                                archiveSubFolder = archiveCurrentFold.Folders.Add(pstSubSubFolder.Name, OlDefaultFolders.olFolderNotes);
                                             }
                                             catch
                                             {
-                                                folderListAddFolder = archiveCurrentFold.Folders.Add(pstSubSubFolder.Name, Type.Missing);
+                                                archiveSubFolder = archiveCurrentFold.Folders.Add(pstSubSubFolder.Name, Type.Missing);
                                             }
                                         }
                                         else if (pstSubSubFolder.DefaultItemType == OlItemType.olPostItem)
                                         {
                                             try
                                             {
-                                                folderListAddFolder = archiveCurrentFold.Folders.Add(pstSubSubFolder.Name, OlDefaultFolders.olFolderRssFeeds);
+                                                archiveSubFolder = archiveCurrentFold.Folders.Add(pstSubSubFolder.Name, OlDefaultFolders.olFolderRssFeeds);
                                             }
                                             catch
                                             {
-                                                folderListAddFolder = archiveCurrentFold.Folders.Add(pstSubSubFolder.Name, Type.Missing);
+                                                archiveSubFolder = archiveCurrentFold.Folders.Add(pstSubSubFolder.Name, Type.Missing);
                                             }
                                         }
                                         else if (pstSubSubFolder.Name.ToUpper().Contains("DELETED ITEMS".ToUpper()))
                                         {
-                                            folderListAddFolder = archiveCurrentFold.Folders.Add(pstSubSubFolder.Name, Type.Missing);
+                                            archiveSubFolder = archiveCurrentFold.Folders.Add(pstSubSubFolder.Name, Type.Missing);
                                         }
                                         else
                                         {
-                                            folderListAddFolder = archiveCurrentFold.Folders.Add(pstSubSubFolder.Name, Type.Missing);
+                                            archiveSubFolder = archiveCurrentFold.Folders.Add(pstSubSubFolder.Name, Type.Missing);
                                         }
                                     }
                                     catch (System.Exception e)
@@ -327,13 +327,13 @@ namespace PST_Mover_for_Outlook
                                     }
                                 }
 
-                                if (!(folderListAddFolder is null))
+                                if (!(archiveSubFolder is null))
                                 {
-                                    if (pstSubSubFolder.Name.ToUpper() == folderListAddFolder.Name.ToUpper())
+                                    if (pstSubSubFolder.Name.ToUpper() == archiveSubFolder.Name.ToUpper())
                                     {
                                         if (!Program.IgnoreFolder(pstSubSubFolder.Name))
                                         {
-                                            CopyToArchive(pstSubSubFolder, folderListAddFolder, false, pstFilePath);
+                                            CopyToArchive(pstSubSubFolder, archiveSubFolder, false, pstFilePath);
                                         }
                                     }
                                     else
@@ -413,9 +413,9 @@ namespace PST_Mover_for_Outlook
             {
                 ManagementObjectSearcher query = new ManagementObjectSearcher(scope, "SELECT * FROM AntiVirusProduct");
 
-                foreach (ManagementObject AV_Checker in query.Get())
+                foreach (ManagementObject antivirusProduct in query.Get())
                 {
-                    string state = int.Parse(AV_Checker["productState"].ToString()).ToString("X");
+                    string state = int.Parse(antivirusProduct["productState"].ToString()).ToString("X");
                     if (state.Substring(state.Length - 2, 2) == "00")
                     {
                         WriteLogEntry(logFilePath, "AntiVirus Check", "Up to date", 0);
@@ -431,9 +431,9 @@ namespace PST_Mover_for_Outlook
 
                 ManagementObjectSearcher query2 = new ManagementObjectSearcher(scope, "SELECT * FROM AntiVirusProduct");
 
-                foreach (ManagementObject AV_Checker in query2.Get())
+                foreach (ManagementObject antivirusProduct in query2.Get())
                 {
-                    string state = int.Parse(AV_Checker["productState"].ToString()).ToString("X");
+                    string state = int.Parse(antivirusProduct["productState"].ToString()).ToString("X");
                     if (state.Substring(state.Length - 2, 2) == "00")
                     {
                         WriteLogEntry(logFilePath, "AntiVirus Check", "Up to date", 0);
@@ -596,8 +596,8 @@ namespace PST_Mover_for_Outlook
             {
                 if (System.Text.RegularExpressions.Regex.IsMatch(xml, "<AlternativeMailbox>", System.Text.RegularExpressions.RegexOptions.IgnoreCase))
                 {
-                    string[] newLine = System.Text.RegularExpressions.Regex.Split(xml, "<AlternativeMailbox>", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-                    foreach (var item in newLine)
+                    string[] mailboxParts = System.Text.RegularExpressions.Regex.Split(xml, "<AlternativeMailbox>", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+                    foreach (var item in mailboxParts)
                     {
                         if (System.Text.RegularExpressions.Regex.IsMatch(item, "</AlternativeMailbox>", System.Text.RegularExpressions.RegexOptions.IgnoreCase))
                         {
@@ -623,8 +623,8 @@ namespace PST_Mover_for_Outlook
             {
                 if (System.Text.RegularExpressions.Regex.IsMatch(xml, "<AlternativeMailbox>", System.Text.RegularExpressions.RegexOptions.IgnoreCase))
                 {
-                    string[] newLine = System.Text.RegularExpressions.Regex.Split(xml, "<AlternativeMailbox>", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-                    foreach (var item in newLine)
+                    string[] mailboxParts = System.Text.RegularExpressions.Regex.Split(xml, "<AlternativeMailbox>", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+                    foreach (var item in mailboxParts)
                     {
                         if (System.Text.RegularExpressions.Regex.IsMatch(item, "</AlternativeMailbox>", System.Text.RegularExpressions.RegexOptions.IgnoreCase))
                         {
@@ -650,15 +650,15 @@ namespace PST_Mover_for_Outlook
             {
                 if (System.Text.RegularExpressions.Regex.IsMatch(xml, "<AutoDiscoverSMTPAddress>", System.Text.RegularExpressions.RegexOptions.IgnoreCase))
                 {
-                    string[] newLine = System.Text.RegularExpressions.Regex.Split(xml, "<AutoDiscoverSMTPAddress>", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-                    foreach (var item in newLine)
+                    string[] addressParts = System.Text.RegularExpressions.Regex.Split(xml, "<AutoDiscoverSMTPAddress>", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+                    foreach (var item in addressParts)
                     {
                         if (System.Text.RegularExpressions.Regex.IsMatch(item, "</AutoDiscoverSMTPAddress>", System.Text.RegularExpressions.RegexOptions.IgnoreCase))
                         {
-                            string[] tempAutoDiscoverAddy = System.Text.RegularExpressions.Regex.Split(item, "</AutoDiscoverSMTPAddress>", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-                            if (tempAutoDiscoverAddy[0].Contains("@"))
+                            string[] tempAutoDiscoverAddress = System.Text.RegularExpressions.Regex.Split(item, "</AutoDiscoverSMTPAddress>", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+                            if (tempAutoDiscoverAddress[0].Contains("@"))
                             {
-                                return tempAutoDiscoverAddy[0];
+                                return tempAutoDiscoverAddress[0];
                             }
                         }
                     }
@@ -677,13 +677,13 @@ namespace PST_Mover_for_Outlook
                 {
                     Registry reg = new Registry();
                     reg.LogFilePath = Program.logFilePath;
-                    XML_Tasks xT = new XML_Tasks();
-                    reg.RegWriteString(pstFilesRegPath, pstFilesRegText, xT.SerializeObject(pstFileRoot));
+                    XML_Tasks xmlTasks = new XML_Tasks();
+                    reg.RegWriteString(pstFilesRegPath, pstFilesRegText, xmlTasks.SerializeObject(pstFileRoot));
                 }
             }
-            catch (System.Exception v)
+            catch (System.Exception e)
             {
-                Program.WriteLogEntry(Program.logFilePath, "Error writing PST files registry information.", v.Message + v.StackTrace, 4);
+                Program.WriteLogEntry(Program.logFilePath, "Error writing PST files registry information.", e.Message + e.StackTrace, 4);
             }
             return false;
         }
