@@ -108,7 +108,7 @@ namespace PST_Mover_for_Outlook
                                             else
                                             {
                                                 Program.ProcessItems(pstSubFold, archiveCurrentFold, tempStart, tempSourceCount + 1, ref status);
-                                                tempStart = ((tempSourceCount + 1) - tempStart) + tempStart;
+                                                tempStart = tempSourceCount + 1;
                                                 Program.Wait();
                                                 GC.Collect();
                                             }
