@@ -83,7 +83,7 @@ namespace PST_Mover_for_Outlook
                 {
                     try
                     {
-                        _Account acc = (_Account)session.Accounts[i];
+                        _Account acc = session.Accounts[i];
                         if (acc.AutoDiscoverXml != null && acc.AutoDiscoverXml.ToUpper().Contains(ConfigurationManager.AppSettings["MicrosoftOnlineDiscoverXMLText"].ToUpper()))
                         {
                             o365Store = acc.DeliveryStore;
@@ -165,7 +165,7 @@ namespace PST_Mover_for_Outlook
                 {
                     try
                     {
-                        _Account acc = (_Account)session.Accounts[i];
+                        _Account acc = session.Accounts[i];
                         if (acc.SmtpAddress != null)
                         {
                             foundAddresses.Add(acc.SmtpAddress);
@@ -191,7 +191,7 @@ namespace PST_Mover_for_Outlook
                     }
                     try
                     {
-                        Recipient currentUser = ((_Account)session.Accounts[i]).CurrentUser;
+                        Recipient currentUser = session.Accounts[i].CurrentUser;
                         foundAddresses.Add(currentUser.Address);
                         foreach (object proxyAddress in (System.Collections.IEnumerable)currentUser.AddressEntry.PropertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x800F101F"))
                         {
