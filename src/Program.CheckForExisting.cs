@@ -16,7 +16,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.DirectoryServices.ActiveDirectory;
 using System.DirectoryServices.AccountManagement;
-using desktop = Microsoft.Office.Interop.Outlook;
+using Outlook = Microsoft.Office.Interop.Outlook;
 using Microsoft.Office.Interop;
 using Microsoft.Win32;
 
@@ -27,7 +27,7 @@ namespace PST_Mover_for_Outlook
         /*NOTICE: Some sleeps and DoEvents are used throughout to prevent popup "Outlook is not responding" messages and other issues with
                   Outlook object errors like "Outlook has stopped working".*/
 
-        static void LoadCheckForExistingHashes(ref desktop.MAPIFolder archiveCurrentFold)
+        static void LoadCheckForExistingHashes(ref Outlook.MAPIFolder archiveCurrentFold)
         {
             try
             {
@@ -49,128 +49,128 @@ namespace PST_Mover_for_Outlook
                             System.Threading.Thread.Sleep(hashItemSleep);
                             CheckPause();
                             object asd = archiveCurrentFold.Items[i];
-                            if (asd is desktop.MailItem)
+                            if (asd is Outlook.MailItem)
                             {
-                                var item = asd as desktop.MailItem;
+                                var item = asd as Outlook.MailItem;
                                 checkForExistingHashes.Add(CheckSumSHA(item.ReceivedTime.ToString() + item.ReceivedTime.Second.ToString() + item.ReceivedTime.Millisecond.ToString() + item.ReceivedTime.Ticks.ToString()));
                                 System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
                                 item = null;
                             }
-                            else if (asd is desktop.MeetingItem)
+                            else if (asd is Outlook.MeetingItem)
                             {
-                                var item = asd as desktop.MeetingItem;
+                                var item = asd as Outlook.MeetingItem;
                                 checkForExistingHashes.Add(CheckSumSHA(item.ReceivedTime.ToString() + item.ReceivedTime.Second.ToString() + item.ReceivedTime.Millisecond.ToString() + item.ReceivedTime.Ticks.ToString()));
                                 System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
                                 item = null;
                             }
-                            else if (asd is desktop.AppointmentItem)
+                            else if (asd is Outlook.AppointmentItem)
                             {
-                                var item = asd as desktop.AppointmentItem;
+                                var item = asd as Outlook.AppointmentItem;
                                 checkForExistingHashes.Add(CheckSumSHA(item.LastModificationTime.ToString() + item.LastModificationTime.Second.ToString() + item.LastModificationTime.Millisecond.ToString() + item.LastModificationTime.Ticks.ToString()));
                                 System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
                                 item = null;
                             }
-                            else if (asd is desktop.ContactItem)
+                            else if (asd is Outlook.ContactItem)
                             {
-                                var item = asd as desktop.ContactItem;
+                                var item = asd as Outlook.ContactItem;
                                 checkForExistingHashes.Add(CheckSumSHA(item.FirstName + item.LastName + item.FullNameAndCompany + item.Email1Address + item.BusinessTelephoneNumber));
                                 System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
                                 item = null;
                             }
-                            else if (asd is desktop.TaskItem)
+                            else if (asd is Outlook.TaskItem)
                             {
-                                var item = asd as desktop.TaskItem;
+                                var item = asd as Outlook.TaskItem;
                                 checkForExistingHashes.Add(CheckSumSHA(item.LastModificationTime.ToString() + item.LastModificationTime.Second.ToString() + item.LastModificationTime.Millisecond.ToString() + item.LastModificationTime.Ticks.ToString()));
                                 System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
                                 item = null;
                             }
-                            else if (asd is desktop.DistListItem)
+                            else if (asd is Outlook.DistListItem)
                             {
-                                var item = asd as desktop.DistListItem;
+                                var item = asd as Outlook.DistListItem;
                                 checkForExistingHashes.Add(CheckSumSHA(item.LastModificationTime.ToString() + item.LastModificationTime.Second.ToString() + item.LastModificationTime.Millisecond.ToString() + item.LastModificationTime.Ticks.ToString()));
                                 System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
                                 item = null;
                             }
-                            else if (asd is desktop.DocumentItem)
+                            else if (asd is Outlook.DocumentItem)
                             {
-                                var item = asd as desktop.DocumentItem;
+                                var item = asd as Outlook.DocumentItem;
                                 checkForExistingHashes.Add(CheckSumSHA(item.LastModificationTime.ToString() + item.LastModificationTime.Second.ToString() + item.LastModificationTime.Millisecond.ToString() + item.LastModificationTime.Ticks.ToString()));
                                 System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
                                 item = null;
                             }
-                            else if (asd is desktop.JournalItem)
+                            else if (asd is Outlook.JournalItem)
                             {
-                                var item = asd as desktop.JournalItem;
+                                var item = asd as Outlook.JournalItem;
                                 checkForExistingHashes.Add(CheckSumSHA(item.LastModificationTime.ToString() + item.LastModificationTime.Second.ToString() + item.LastModificationTime.Millisecond.ToString() + item.LastModificationTime.Ticks.ToString()));
                                 System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
                                 item = null;
                             }
-                            else if (asd is desktop.MobileItem)
+                            else if (asd is Outlook.MobileItem)
                             {
-                                var item = asd as desktop.MobileItem;
+                                var item = asd as Outlook.MobileItem;
                                 checkForExistingHashes.Add(CheckSumSHA(item.LastModificationTime.ToString() + item.LastModificationTime.Second.ToString() + item.LastModificationTime.Millisecond.ToString() + item.LastModificationTime.Ticks.ToString()));
                                 System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
                                 item = null;
                             }
-                            else if (asd is desktop.NoteItem)
+                            else if (asd is Outlook.NoteItem)
                             {
-                                var item = asd as desktop.NoteItem;
+                                var item = asd as Outlook.NoteItem;
                                 checkForExistingHashes.Add(CheckSumSHA(item.LastModificationTime.ToString() + item.LastModificationTime.Second.ToString() + item.LastModificationTime.Millisecond.ToString() + item.LastModificationTime.Ticks.ToString()));
                                 System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
                                 item = null;
                             }
-                            else if (asd is desktop.RemoteItem)
+                            else if (asd is Outlook.RemoteItem)
                             {
-                                var item = asd as desktop.RemoteItem;
+                                var item = asd as Outlook.RemoteItem;
                                 checkForExistingHashes.Add(CheckSumSHA(item.LastModificationTime.ToString() + item.LastModificationTime.Second.ToString() + item.LastModificationTime.Millisecond.ToString() + item.LastModificationTime.Ticks.ToString()));
                                 System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
                                 item = null;
                             }
-                            else if (asd is desktop.ReportItem)
+                            else if (asd is Outlook.ReportItem)
                             {
-                                var item = asd as desktop.ReportItem;
+                                var item = asd as Outlook.ReportItem;
                                 checkForExistingHashes.Add(CheckSumSHA(item.LastModificationTime.ToString() + item.LastModificationTime.Second.ToString() + item.LastModificationTime.Millisecond.ToString() + item.LastModificationTime.Ticks.ToString()));
                                 System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
                                 item = null;
                             }
-                            else if (asd is desktop.SharingItem)
+                            else if (asd is Outlook.SharingItem)
                             {
-                                var item = asd as desktop.SharingItem;
+                                var item = asd as Outlook.SharingItem;
                                 checkForExistingHashes.Add(CheckSumSHA(item.LastModificationTime.ToString() + item.LastModificationTime.Second.ToString() + item.LastModificationTime.Millisecond.ToString() + item.LastModificationTime.Ticks.ToString()));
                                 System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
                                 item = null;
                             }
-                            else if (asd is desktop.PostItem)
+                            else if (asd is Outlook.PostItem)
                             {
-                                var item = asd as desktop.PostItem;
+                                var item = asd as Outlook.PostItem;
                                 checkForExistingHashes.Add(CheckSumSHA(item.LastModificationTime.ToString() + item.LastModificationTime.Second.ToString() + item.LastModificationTime.Millisecond.ToString() + item.LastModificationTime.Ticks.ToString()));
                                 System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
                                 item = null;
                             }
-                            else if (asd is desktop.TaskRequestAcceptItem)
+                            else if (asd is Outlook.TaskRequestAcceptItem)
                             {
-                                var item = asd as desktop.TaskRequestAcceptItem;
+                                var item = asd as Outlook.TaskRequestAcceptItem;
                                 checkForExistingHashes.Add(CheckSumSHA(item.LastModificationTime.ToString() + item.LastModificationTime.Second.ToString() + item.LastModificationTime.Millisecond.ToString() + item.LastModificationTime.Ticks.ToString()));
                                 System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
                                 item = null;
                             }
-                            else if (asd is desktop.TaskRequestDeclineItem)
+                            else if (asd is Outlook.TaskRequestDeclineItem)
                             {
-                                var item = asd as desktop.TaskRequestDeclineItem;
+                                var item = asd as Outlook.TaskRequestDeclineItem;
                                 checkForExistingHashes.Add(CheckSumSHA(item.LastModificationTime.ToString() + item.LastModificationTime.Second.ToString() + item.LastModificationTime.Millisecond.ToString() + item.LastModificationTime.Ticks.ToString()));
                                 System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
                                 item = null;
                             }
-                            else if (asd is desktop.TaskRequestItem)
+                            else if (asd is Outlook.TaskRequestItem)
                             {
-                                var item = asd as desktop.TaskRequestItem;
+                                var item = asd as Outlook.TaskRequestItem;
                                 checkForExistingHashes.Add(CheckSumSHA(item.LastModificationTime.ToString() + item.LastModificationTime.Second.ToString() + item.LastModificationTime.Millisecond.ToString() + item.LastModificationTime.Ticks.ToString()));
                                 System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
                                 item = null;
                             }
-                            else if (asd is desktop.TaskRequestUpdateItem)
+                            else if (asd is Outlook.TaskRequestUpdateItem)
                             {
-                                var item = asd as desktop.TaskRequestUpdateItem;
+                                var item = asd as Outlook.TaskRequestUpdateItem;
                                 checkForExistingHashes.Add(CheckSumSHA(item.LastModificationTime.ToString() + item.LastModificationTime.Second.ToString() + item.LastModificationTime.Millisecond.ToString() + item.LastModificationTime.Ticks.ToString()));
                                 System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
                                 item = null;
@@ -212,128 +212,128 @@ namespace PST_Mover_for_Outlook
             {
                 try
                 {
-                    if (item is desktop.MailItem)
+                    if (item is Outlook.MailItem)
                     {
-                        var item1 = item as desktop.MailItem;
+                        var item1 = item as Outlook.MailItem;
                         checkForExistingHashes.Add(CheckSumSHA(item1.ReceivedTime.ToString() + item1.ReceivedTime.Second.ToString() + item1.ReceivedTime.Millisecond.ToString() + item1.ReceivedTime.Ticks.ToString()));
                         System.Runtime.InteropServices.Marshal.ReleaseComObject(item1);
                         item1 = null;
                     }
-                    else if (item is desktop.MeetingItem)
+                    else if (item is Outlook.MeetingItem)
                     {
-                        var item1 = item as desktop.MeetingItem;
+                        var item1 = item as Outlook.MeetingItem;
                         checkForExistingHashes.Add(CheckSumSHA(item1.ReceivedTime.ToString() + item1.ReceivedTime.Second.ToString() + item1.ReceivedTime.Millisecond.ToString() + item1.ReceivedTime.Ticks.ToString()));
                         System.Runtime.InteropServices.Marshal.ReleaseComObject(item1);
                         item1 = null;
                     }
-                    else if (item is desktop.AppointmentItem)
+                    else if (item is Outlook.AppointmentItem)
                     {
-                        var item1 = item as desktop.AppointmentItem;
+                        var item1 = item as Outlook.AppointmentItem;
                         checkForExistingHashes.Add(CheckSumSHA(item1.LastModificationTime.ToString() + item1.LastModificationTime.Second.ToString() + item1.LastModificationTime.Millisecond.ToString() + item1.LastModificationTime.Ticks.ToString()));
                         System.Runtime.InteropServices.Marshal.ReleaseComObject(item1);
                         item1 = null;
                     }
-                    else if (item is desktop.ContactItem)
+                    else if (item is Outlook.ContactItem)
                     {
-                        var item1 = item as desktop.ContactItem;
+                        var item1 = item as Outlook.ContactItem;
                         checkForExistingHashes.Add(CheckSumSHA(item1.FirstName + item1.LastName + item1.FullNameAndCompany + item1.Email1Address + item1.BusinessTelephoneNumber));
                         System.Runtime.InteropServices.Marshal.ReleaseComObject(item1);
                         item1 = null;
                     }
-                    else if (item is desktop.TaskItem)
+                    else if (item is Outlook.TaskItem)
                     {
-                        var item1 = item as desktop.TaskItem;
+                        var item1 = item as Outlook.TaskItem;
                         checkForExistingHashes.Add(CheckSumSHA(item1.LastModificationTime.ToString() + item1.LastModificationTime.Second.ToString() + item1.LastModificationTime.Millisecond.ToString() + item1.LastModificationTime.Ticks.ToString()));
                         System.Runtime.InteropServices.Marshal.ReleaseComObject(item1);
                         item1 = null;
                     }
-                    else if (item is desktop.DistListItem)
+                    else if (item is Outlook.DistListItem)
                     {
-                        var item1 = item as desktop.DistListItem;
+                        var item1 = item as Outlook.DistListItem;
                         checkForExistingHashes.Add(CheckSumSHA(item1.LastModificationTime.ToString() + item1.LastModificationTime.Second.ToString() + item1.LastModificationTime.Millisecond.ToString() + item1.LastModificationTime.Ticks.ToString()));
                         System.Runtime.InteropServices.Marshal.ReleaseComObject(item1);
                         item1 = null;
                     }
-                    else if (item is desktop.DocumentItem)
+                    else if (item is Outlook.DocumentItem)
                     {
-                        var item1 = item as desktop.DocumentItem;
+                        var item1 = item as Outlook.DocumentItem;
                         checkForExistingHashes.Add(CheckSumSHA(item1.LastModificationTime.ToString() + item1.LastModificationTime.Second.ToString() + item1.LastModificationTime.Millisecond.ToString() + item1.LastModificationTime.Ticks.ToString()));
                         System.Runtime.InteropServices.Marshal.ReleaseComObject(item1);
                         item1 = null;
                     }
-                    else if (item is desktop.JournalItem)
+                    else if (item is Outlook.JournalItem)
                     {
-                        var item1 = item as desktop.JournalItem;
+                        var item1 = item as Outlook.JournalItem;
                         checkForExistingHashes.Add(CheckSumSHA(item1.LastModificationTime.ToString() + item1.LastModificationTime.Second.ToString() + item1.LastModificationTime.Millisecond.ToString() + item1.LastModificationTime.Ticks.ToString()));
                         System.Runtime.InteropServices.Marshal.ReleaseComObject(item1);
                         item1 = null;
                     }
-                    else if (item is desktop.MobileItem)
+                    else if (item is Outlook.MobileItem)
                     {
-                        var item1 = item as desktop.MobileItem;
+                        var item1 = item as Outlook.MobileItem;
                         checkForExistingHashes.Add(CheckSumSHA(item1.LastModificationTime.ToString() + item1.LastModificationTime.Second.ToString() + item1.LastModificationTime.Millisecond.ToString() + item1.LastModificationTime.Ticks.ToString()));
                         System.Runtime.InteropServices.Marshal.ReleaseComObject(item1);
                         item1 = null;
                     }
-                    else if (item is desktop.NoteItem)
+                    else if (item is Outlook.NoteItem)
                     {
-                        var item1 = item as desktop.NoteItem;
+                        var item1 = item as Outlook.NoteItem;
                         checkForExistingHashes.Add(CheckSumSHA(item1.LastModificationTime.ToString() + item1.LastModificationTime.Second.ToString() + item1.LastModificationTime.Millisecond.ToString() + item1.LastModificationTime.Ticks.ToString()));
                         System.Runtime.InteropServices.Marshal.ReleaseComObject(item1);
                         item1 = null;
                     }
-                    else if (item is desktop.RemoteItem)
+                    else if (item is Outlook.RemoteItem)
                     {
-                        var item1 = item as desktop.RemoteItem;
+                        var item1 = item as Outlook.RemoteItem;
                         checkForExistingHashes.Add(CheckSumSHA(item1.LastModificationTime.ToString() + item1.LastModificationTime.Second.ToString() + item1.LastModificationTime.Millisecond.ToString() + item1.LastModificationTime.Ticks.ToString()));
                         System.Runtime.InteropServices.Marshal.ReleaseComObject(item1);
                         item1 = null;
                     }
-                    else if (item is desktop.ReportItem)
+                    else if (item is Outlook.ReportItem)
                     {
-                        var item1 = item as desktop.ReportItem;
+                        var item1 = item as Outlook.ReportItem;
                         checkForExistingHashes.Add(CheckSumSHA(item1.LastModificationTime.ToString() + item1.LastModificationTime.Second.ToString() + item1.LastModificationTime.Millisecond.ToString() + item1.LastModificationTime.Ticks.ToString()));
                         System.Runtime.InteropServices.Marshal.ReleaseComObject(item1);
                         item1 = null;
                     }
-                    else if (item is desktop.SharingItem)
+                    else if (item is Outlook.SharingItem)
                     {
-                        var item1 = item as desktop.SharingItem;
+                        var item1 = item as Outlook.SharingItem;
                         checkForExistingHashes.Add(CheckSumSHA(item1.LastModificationTime.ToString() + item1.LastModificationTime.Second.ToString() + item1.LastModificationTime.Millisecond.ToString() + item1.LastModificationTime.Ticks.ToString()));
                         System.Runtime.InteropServices.Marshal.ReleaseComObject(item1);
                         item1 = null;
                     }
-                    else if (item is desktop.PostItem)
+                    else if (item is Outlook.PostItem)
                     {
-                        var item1 = item as desktop.PostItem;
+                        var item1 = item as Outlook.PostItem;
                         checkForExistingHashes.Add(CheckSumSHA(item1.LastModificationTime.ToString() + item1.LastModificationTime.Second.ToString() + item1.LastModificationTime.Millisecond.ToString() + item1.LastModificationTime.Ticks.ToString()));
                         System.Runtime.InteropServices.Marshal.ReleaseComObject(item1);
                         item1 = null;
                     }
-                    else if (item is desktop.TaskRequestAcceptItem)
+                    else if (item is Outlook.TaskRequestAcceptItem)
                     {
-                        var item1 = item as desktop.TaskRequestAcceptItem;
+                        var item1 = item as Outlook.TaskRequestAcceptItem;
                         checkForExistingHashes.Add(CheckSumSHA(item1.LastModificationTime.ToString() + item1.LastModificationTime.Second.ToString() + item1.LastModificationTime.Millisecond.ToString() + item1.LastModificationTime.Ticks.ToString()));
                         System.Runtime.InteropServices.Marshal.ReleaseComObject(item1);
                         item1 = null;
                     }
-                    else if (item is desktop.TaskRequestDeclineItem)
+                    else if (item is Outlook.TaskRequestDeclineItem)
                     {
-                        var item1 = item as desktop.TaskRequestDeclineItem;
+                        var item1 = item as Outlook.TaskRequestDeclineItem;
                         checkForExistingHashes.Add(CheckSumSHA(item1.LastModificationTime.ToString() + item1.LastModificationTime.Second.ToString() + item1.LastModificationTime.Millisecond.ToString() + item1.LastModificationTime.Ticks.ToString()));
                         System.Runtime.InteropServices.Marshal.ReleaseComObject(item1);
                         item1 = null;
                     }
-                    else if (item is desktop.TaskRequestItem)
+                    else if (item is Outlook.TaskRequestItem)
                     {
-                        var item1 = item as desktop.TaskRequestItem;
+                        var item1 = item as Outlook.TaskRequestItem;
                         checkForExistingHashes.Add(CheckSumSHA(item1.LastModificationTime.ToString() + item1.LastModificationTime.Second.ToString() + item1.LastModificationTime.Millisecond.ToString() + item1.LastModificationTime.Ticks.ToString()));
                         System.Runtime.InteropServices.Marshal.ReleaseComObject(item1);
                         item1 = null;
                     }
-                    else if (item is desktop.TaskRequestUpdateItem)
+                    else if (item is Outlook.TaskRequestUpdateItem)
                     {
-                        var item1 = item as desktop.TaskRequestUpdateItem;
+                        var item1 = item as Outlook.TaskRequestUpdateItem;
                         checkForExistingHashes.Add(CheckSumSHA(item1.LastModificationTime.ToString() + item1.LastModificationTime.Second.ToString() + item1.LastModificationTime.Millisecond.ToString() + item1.LastModificationTime.Ticks.ToString()));
                         System.Runtime.InteropServices.Marshal.ReleaseComObject(item1);
                         item1 = null;
