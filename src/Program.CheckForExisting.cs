@@ -48,135 +48,135 @@ namespace PST_Mover_for_Outlook
                         {
                             System.Threading.Thread.Sleep(hashItemSleep);
                             CheckPause();
-                            object asd = archiveCurrentFold.Items[i];
-                            if (asd is Outlook.MailItem)
+                            object archiveItem = archiveCurrentFold.Items[i];
+                            if (archiveItem is Outlook.MailItem)
                             {
-                                var item = asd as Outlook.MailItem;
+                                var item = archiveItem as Outlook.MailItem;
                                 checkForExistingHashes.Add(CheckSumSHA(item.ReceivedTime.ToString() + item.ReceivedTime.Second.ToString() + item.ReceivedTime.Millisecond.ToString() + item.ReceivedTime.Ticks.ToString()));
                                 System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
                                 item = null;
                             }
-                            else if (asd is Outlook.MeetingItem)
+                            else if (archiveItem is Outlook.MeetingItem)
                             {
-                                var item = asd as Outlook.MeetingItem;
+                                var item = archiveItem as Outlook.MeetingItem;
                                 checkForExistingHashes.Add(CheckSumSHA(item.ReceivedTime.ToString() + item.ReceivedTime.Second.ToString() + item.ReceivedTime.Millisecond.ToString() + item.ReceivedTime.Ticks.ToString()));
                                 System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
                                 item = null;
                             }
-                            else if (asd is Outlook.AppointmentItem)
+                            else if (archiveItem is Outlook.AppointmentItem)
                             {
-                                var item = asd as Outlook.AppointmentItem;
+                                var item = archiveItem as Outlook.AppointmentItem;
                                 checkForExistingHashes.Add(CheckSumSHA(item.LastModificationTime.ToString() + item.LastModificationTime.Second.ToString() + item.LastModificationTime.Millisecond.ToString() + item.LastModificationTime.Ticks.ToString()));
                                 System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
                                 item = null;
                             }
-                            else if (asd is Outlook.ContactItem)
+                            else if (archiveItem is Outlook.ContactItem)
                             {
-                                var item = asd as Outlook.ContactItem;
+                                var item = archiveItem as Outlook.ContactItem;
                                 checkForExistingHashes.Add(CheckSumSHA(item.FirstName + item.LastName + item.FullNameAndCompany + item.Email1Address + item.BusinessTelephoneNumber));
                                 System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
                                 item = null;
                             }
-                            else if (asd is Outlook.TaskItem)
+                            else if (archiveItem is Outlook.TaskItem)
                             {
-                                var item = asd as Outlook.TaskItem;
+                                var item = archiveItem as Outlook.TaskItem;
                                 checkForExistingHashes.Add(CheckSumSHA(item.LastModificationTime.ToString() + item.LastModificationTime.Second.ToString() + item.LastModificationTime.Millisecond.ToString() + item.LastModificationTime.Ticks.ToString()));
                                 System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
                                 item = null;
                             }
-                            else if (asd is Outlook.DistListItem)
+                            else if (archiveItem is Outlook.DistListItem)
                             {
-                                var item = asd as Outlook.DistListItem;
+                                var item = archiveItem as Outlook.DistListItem;
                                 checkForExistingHashes.Add(CheckSumSHA(item.LastModificationTime.ToString() + item.LastModificationTime.Second.ToString() + item.LastModificationTime.Millisecond.ToString() + item.LastModificationTime.Ticks.ToString()));
                                 System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
                                 item = null;
                             }
-                            else if (asd is Outlook.DocumentItem)
+                            else if (archiveItem is Outlook.DocumentItem)
                             {
-                                var item = asd as Outlook.DocumentItem;
+                                var item = archiveItem as Outlook.DocumentItem;
                                 checkForExistingHashes.Add(CheckSumSHA(item.LastModificationTime.ToString() + item.LastModificationTime.Second.ToString() + item.LastModificationTime.Millisecond.ToString() + item.LastModificationTime.Ticks.ToString()));
                                 System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
                                 item = null;
                             }
-                            else if (asd is Outlook.JournalItem)
+                            else if (archiveItem is Outlook.JournalItem)
                             {
-                                var item = asd as Outlook.JournalItem;
+                                var item = archiveItem as Outlook.JournalItem;
                                 checkForExistingHashes.Add(CheckSumSHA(item.LastModificationTime.ToString() + item.LastModificationTime.Second.ToString() + item.LastModificationTime.Millisecond.ToString() + item.LastModificationTime.Ticks.ToString()));
                                 System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
                                 item = null;
                             }
-                            else if (asd is Outlook.MobileItem)
+                            else if (archiveItem is Outlook.MobileItem)
                             {
-                                var item = asd as Outlook.MobileItem;
+                                var item = archiveItem as Outlook.MobileItem;
                                 checkForExistingHashes.Add(CheckSumSHA(item.LastModificationTime.ToString() + item.LastModificationTime.Second.ToString() + item.LastModificationTime.Millisecond.ToString() + item.LastModificationTime.Ticks.ToString()));
                                 System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
                                 item = null;
                             }
-                            else if (asd is Outlook.NoteItem)
+                            else if (archiveItem is Outlook.NoteItem)
                             {
-                                var item = asd as Outlook.NoteItem;
+                                var item = archiveItem as Outlook.NoteItem;
                                 checkForExistingHashes.Add(CheckSumSHA(item.LastModificationTime.ToString() + item.LastModificationTime.Second.ToString() + item.LastModificationTime.Millisecond.ToString() + item.LastModificationTime.Ticks.ToString()));
                                 System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
                                 item = null;
                             }
-                            else if (asd is Outlook.RemoteItem)
+                            else if (archiveItem is Outlook.RemoteItem)
                             {
-                                var item = asd as Outlook.RemoteItem;
+                                var item = archiveItem as Outlook.RemoteItem;
                                 checkForExistingHashes.Add(CheckSumSHA(item.LastModificationTime.ToString() + item.LastModificationTime.Second.ToString() + item.LastModificationTime.Millisecond.ToString() + item.LastModificationTime.Ticks.ToString()));
                                 System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
                                 item = null;
                             }
-                            else if (asd is Outlook.ReportItem)
+                            else if (archiveItem is Outlook.ReportItem)
                             {
-                                var item = asd as Outlook.ReportItem;
+                                var item = archiveItem as Outlook.ReportItem;
                                 checkForExistingHashes.Add(CheckSumSHA(item.LastModificationTime.ToString() + item.LastModificationTime.Second.ToString() + item.LastModificationTime.Millisecond.ToString() + item.LastModificationTime.Ticks.ToString()));
                                 System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
                                 item = null;
                             }
-                            else if (asd is Outlook.SharingItem)
+                            else if (archiveItem is Outlook.SharingItem)
                             {
-                                var item = asd as Outlook.SharingItem;
+                                var item = archiveItem as Outlook.SharingItem;
                                 checkForExistingHashes.Add(CheckSumSHA(item.LastModificationTime.ToString() + item.LastModificationTime.Second.ToString() + item.LastModificationTime.Millisecond.ToString() + item.LastModificationTime.Ticks.ToString()));
                                 System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
                                 item = null;
                             }
-                            else if (asd is Outlook.PostItem)
+                            else if (archiveItem is Outlook.PostItem)
                             {
-                                var item = asd as Outlook.PostItem;
+                                var item = archiveItem as Outlook.PostItem;
                                 checkForExistingHashes.Add(CheckSumSHA(item.LastModificationTime.ToString() + item.LastModificationTime.Second.ToString() + item.LastModificationTime.Millisecond.ToString() + item.LastModificationTime.Ticks.ToString()));
                                 System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
                                 item = null;
                             }
-                            else if (asd is Outlook.TaskRequestAcceptItem)
+                            else if (archiveItem is Outlook.TaskRequestAcceptItem)
                             {
-                                var item = asd as Outlook.TaskRequestAcceptItem;
+                                var item = archiveItem as Outlook.TaskRequestAcceptItem;
                                 checkForExistingHashes.Add(CheckSumSHA(item.LastModificationTime.ToString() + item.LastModificationTime.Second.ToString() + item.LastModificationTime.Millisecond.ToString() + item.LastModificationTime.Ticks.ToString()));
                                 System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
                                 item = null;
                             }
-                            else if (asd is Outlook.TaskRequestDeclineItem)
+                            else if (archiveItem is Outlook.TaskRequestDeclineItem)
                             {
-                                var item = asd as Outlook.TaskRequestDeclineItem;
+                                var item = archiveItem as Outlook.TaskRequestDeclineItem;
                                 checkForExistingHashes.Add(CheckSumSHA(item.LastModificationTime.ToString() + item.LastModificationTime.Second.ToString() + item.LastModificationTime.Millisecond.ToString() + item.LastModificationTime.Ticks.ToString()));
                                 System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
                                 item = null;
                             }
-                            else if (asd is Outlook.TaskRequestItem)
+                            else if (archiveItem is Outlook.TaskRequestItem)
                             {
-                                var item = asd as Outlook.TaskRequestItem;
+                                var item = archiveItem as Outlook.TaskRequestItem;
                                 checkForExistingHashes.Add(CheckSumSHA(item.LastModificationTime.ToString() + item.LastModificationTime.Second.ToString() + item.LastModificationTime.Millisecond.ToString() + item.LastModificationTime.Ticks.ToString()));
                                 System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
                                 item = null;
                             }
-                            else if (asd is Outlook.TaskRequestUpdateItem)
+                            else if (archiveItem is Outlook.TaskRequestUpdateItem)
                             {
-                                var item = asd as Outlook.TaskRequestUpdateItem;
+                                var item = archiveItem as Outlook.TaskRequestUpdateItem;
                                 checkForExistingHashes.Add(CheckSumSHA(item.LastModificationTime.ToString() + item.LastModificationTime.Second.ToString() + item.LastModificationTime.Millisecond.ToString() + item.LastModificationTime.Ticks.ToString()));
                                 System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
                                 item = null;
                             }
-                            System.Runtime.InteropServices.Marshal.ReleaseComObject(asd);
-                            asd = null;
+                            System.Runtime.InteropServices.Marshal.ReleaseComObject(archiveItem);
+                            archiveItem = null;
                         }
                         catch (System.Exception ex)
                         {
@@ -214,129 +214,129 @@ namespace PST_Mover_for_Outlook
                 {
                     if (item is Outlook.MailItem)
                     {
-                        var item1 = item as Outlook.MailItem;
-                        checkForExistingHashes.Add(CheckSumSHA(item1.ReceivedTime.ToString() + item1.ReceivedTime.Second.ToString() + item1.ReceivedTime.Millisecond.ToString() + item1.ReceivedTime.Ticks.ToString()));
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(item1);
-                        item1 = null;
+                        var typedItem = item as Outlook.MailItem;
+                        checkForExistingHashes.Add(CheckSumSHA(typedItem.ReceivedTime.ToString() + typedItem.ReceivedTime.Second.ToString() + typedItem.ReceivedTime.Millisecond.ToString() + typedItem.ReceivedTime.Ticks.ToString()));
+                        System.Runtime.InteropServices.Marshal.ReleaseComObject(typedItem);
+                        typedItem = null;
                     }
                     else if (item is Outlook.MeetingItem)
                     {
-                        var item1 = item as Outlook.MeetingItem;
-                        checkForExistingHashes.Add(CheckSumSHA(item1.ReceivedTime.ToString() + item1.ReceivedTime.Second.ToString() + item1.ReceivedTime.Millisecond.ToString() + item1.ReceivedTime.Ticks.ToString()));
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(item1);
-                        item1 = null;
+                        var typedItem = item as Outlook.MeetingItem;
+                        checkForExistingHashes.Add(CheckSumSHA(typedItem.ReceivedTime.ToString() + typedItem.ReceivedTime.Second.ToString() + typedItem.ReceivedTime.Millisecond.ToString() + typedItem.ReceivedTime.Ticks.ToString()));
+                        System.Runtime.InteropServices.Marshal.ReleaseComObject(typedItem);
+                        typedItem = null;
                     }
                     else if (item is Outlook.AppointmentItem)
                     {
-                        var item1 = item as Outlook.AppointmentItem;
-                        checkForExistingHashes.Add(CheckSumSHA(item1.LastModificationTime.ToString() + item1.LastModificationTime.Second.ToString() + item1.LastModificationTime.Millisecond.ToString() + item1.LastModificationTime.Ticks.ToString()));
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(item1);
-                        item1 = null;
+                        var typedItem = item as Outlook.AppointmentItem;
+                        checkForExistingHashes.Add(CheckSumSHA(typedItem.LastModificationTime.ToString() + typedItem.LastModificationTime.Second.ToString() + typedItem.LastModificationTime.Millisecond.ToString() + typedItem.LastModificationTime.Ticks.ToString()));
+                        System.Runtime.InteropServices.Marshal.ReleaseComObject(typedItem);
+                        typedItem = null;
                     }
                     else if (item is Outlook.ContactItem)
                     {
-                        var item1 = item as Outlook.ContactItem;
-                        checkForExistingHashes.Add(CheckSumSHA(item1.FirstName + item1.LastName + item1.FullNameAndCompany + item1.Email1Address + item1.BusinessTelephoneNumber));
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(item1);
-                        item1 = null;
+                        var typedItem = item as Outlook.ContactItem;
+                        checkForExistingHashes.Add(CheckSumSHA(typedItem.FirstName + typedItem.LastName + typedItem.FullNameAndCompany + typedItem.Email1Address + typedItem.BusinessTelephoneNumber));
+                        System.Runtime.InteropServices.Marshal.ReleaseComObject(typedItem);
+                        typedItem = null;
                     }
                     else if (item is Outlook.TaskItem)
                     {
-                        var item1 = item as Outlook.TaskItem;
-                        checkForExistingHashes.Add(CheckSumSHA(item1.LastModificationTime.ToString() + item1.LastModificationTime.Second.ToString() + item1.LastModificationTime.Millisecond.ToString() + item1.LastModificationTime.Ticks.ToString()));
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(item1);
-                        item1 = null;
+                        var typedItem = item as Outlook.TaskItem;
+                        checkForExistingHashes.Add(CheckSumSHA(typedItem.LastModificationTime.ToString() + typedItem.LastModificationTime.Second.ToString() + typedItem.LastModificationTime.Millisecond.ToString() + typedItem.LastModificationTime.Ticks.ToString()));
+                        System.Runtime.InteropServices.Marshal.ReleaseComObject(typedItem);
+                        typedItem = null;
                     }
                     else if (item is Outlook.DistListItem)
                     {
-                        var item1 = item as Outlook.DistListItem;
-                        checkForExistingHashes.Add(CheckSumSHA(item1.LastModificationTime.ToString() + item1.LastModificationTime.Second.ToString() + item1.LastModificationTime.Millisecond.ToString() + item1.LastModificationTime.Ticks.ToString()));
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(item1);
-                        item1 = null;
+                        var typedItem = item as Outlook.DistListItem;
+                        checkForExistingHashes.Add(CheckSumSHA(typedItem.LastModificationTime.ToString() + typedItem.LastModificationTime.Second.ToString() + typedItem.LastModificationTime.Millisecond.ToString() + typedItem.LastModificationTime.Ticks.ToString()));
+                        System.Runtime.InteropServices.Marshal.ReleaseComObject(typedItem);
+                        typedItem = null;
                     }
                     else if (item is Outlook.DocumentItem)
                     {
-                        var item1 = item as Outlook.DocumentItem;
-                        checkForExistingHashes.Add(CheckSumSHA(item1.LastModificationTime.ToString() + item1.LastModificationTime.Second.ToString() + item1.LastModificationTime.Millisecond.ToString() + item1.LastModificationTime.Ticks.ToString()));
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(item1);
-                        item1 = null;
+                        var typedItem = item as Outlook.DocumentItem;
+                        checkForExistingHashes.Add(CheckSumSHA(typedItem.LastModificationTime.ToString() + typedItem.LastModificationTime.Second.ToString() + typedItem.LastModificationTime.Millisecond.ToString() + typedItem.LastModificationTime.Ticks.ToString()));
+                        System.Runtime.InteropServices.Marshal.ReleaseComObject(typedItem);
+                        typedItem = null;
                     }
                     else if (item is Outlook.JournalItem)
                     {
-                        var item1 = item as Outlook.JournalItem;
-                        checkForExistingHashes.Add(CheckSumSHA(item1.LastModificationTime.ToString() + item1.LastModificationTime.Second.ToString() + item1.LastModificationTime.Millisecond.ToString() + item1.LastModificationTime.Ticks.ToString()));
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(item1);
-                        item1 = null;
+                        var typedItem = item as Outlook.JournalItem;
+                        checkForExistingHashes.Add(CheckSumSHA(typedItem.LastModificationTime.ToString() + typedItem.LastModificationTime.Second.ToString() + typedItem.LastModificationTime.Millisecond.ToString() + typedItem.LastModificationTime.Ticks.ToString()));
+                        System.Runtime.InteropServices.Marshal.ReleaseComObject(typedItem);
+                        typedItem = null;
                     }
                     else if (item is Outlook.MobileItem)
                     {
-                        var item1 = item as Outlook.MobileItem;
-                        checkForExistingHashes.Add(CheckSumSHA(item1.LastModificationTime.ToString() + item1.LastModificationTime.Second.ToString() + item1.LastModificationTime.Millisecond.ToString() + item1.LastModificationTime.Ticks.ToString()));
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(item1);
-                        item1 = null;
+                        var typedItem = item as Outlook.MobileItem;
+                        checkForExistingHashes.Add(CheckSumSHA(typedItem.LastModificationTime.ToString() + typedItem.LastModificationTime.Second.ToString() + typedItem.LastModificationTime.Millisecond.ToString() + typedItem.LastModificationTime.Ticks.ToString()));
+                        System.Runtime.InteropServices.Marshal.ReleaseComObject(typedItem);
+                        typedItem = null;
                     }
                     else if (item is Outlook.NoteItem)
                     {
-                        var item1 = item as Outlook.NoteItem;
-                        checkForExistingHashes.Add(CheckSumSHA(item1.LastModificationTime.ToString() + item1.LastModificationTime.Second.ToString() + item1.LastModificationTime.Millisecond.ToString() + item1.LastModificationTime.Ticks.ToString()));
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(item1);
-                        item1 = null;
+                        var typedItem = item as Outlook.NoteItem;
+                        checkForExistingHashes.Add(CheckSumSHA(typedItem.LastModificationTime.ToString() + typedItem.LastModificationTime.Second.ToString() + typedItem.LastModificationTime.Millisecond.ToString() + typedItem.LastModificationTime.Ticks.ToString()));
+                        System.Runtime.InteropServices.Marshal.ReleaseComObject(typedItem);
+                        typedItem = null;
                     }
                     else if (item is Outlook.RemoteItem)
                     {
-                        var item1 = item as Outlook.RemoteItem;
-                        checkForExistingHashes.Add(CheckSumSHA(item1.LastModificationTime.ToString() + item1.LastModificationTime.Second.ToString() + item1.LastModificationTime.Millisecond.ToString() + item1.LastModificationTime.Ticks.ToString()));
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(item1);
-                        item1 = null;
+                        var typedItem = item as Outlook.RemoteItem;
+                        checkForExistingHashes.Add(CheckSumSHA(typedItem.LastModificationTime.ToString() + typedItem.LastModificationTime.Second.ToString() + typedItem.LastModificationTime.Millisecond.ToString() + typedItem.LastModificationTime.Ticks.ToString()));
+                        System.Runtime.InteropServices.Marshal.ReleaseComObject(typedItem);
+                        typedItem = null;
                     }
                     else if (item is Outlook.ReportItem)
                     {
-                        var item1 = item as Outlook.ReportItem;
-                        checkForExistingHashes.Add(CheckSumSHA(item1.LastModificationTime.ToString() + item1.LastModificationTime.Second.ToString() + item1.LastModificationTime.Millisecond.ToString() + item1.LastModificationTime.Ticks.ToString()));
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(item1);
-                        item1 = null;
+                        var typedItem = item as Outlook.ReportItem;
+                        checkForExistingHashes.Add(CheckSumSHA(typedItem.LastModificationTime.ToString() + typedItem.LastModificationTime.Second.ToString() + typedItem.LastModificationTime.Millisecond.ToString() + typedItem.LastModificationTime.Ticks.ToString()));
+                        System.Runtime.InteropServices.Marshal.ReleaseComObject(typedItem);
+                        typedItem = null;
                     }
                     else if (item is Outlook.SharingItem)
                     {
-                        var item1 = item as Outlook.SharingItem;
-                        checkForExistingHashes.Add(CheckSumSHA(item1.LastModificationTime.ToString() + item1.LastModificationTime.Second.ToString() + item1.LastModificationTime.Millisecond.ToString() + item1.LastModificationTime.Ticks.ToString()));
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(item1);
-                        item1 = null;
+                        var typedItem = item as Outlook.SharingItem;
+                        checkForExistingHashes.Add(CheckSumSHA(typedItem.LastModificationTime.ToString() + typedItem.LastModificationTime.Second.ToString() + typedItem.LastModificationTime.Millisecond.ToString() + typedItem.LastModificationTime.Ticks.ToString()));
+                        System.Runtime.InteropServices.Marshal.ReleaseComObject(typedItem);
+                        typedItem = null;
                     }
                     else if (item is Outlook.PostItem)
                     {
-                        var item1 = item as Outlook.PostItem;
-                        checkForExistingHashes.Add(CheckSumSHA(item1.LastModificationTime.ToString() + item1.LastModificationTime.Second.ToString() + item1.LastModificationTime.Millisecond.ToString() + item1.LastModificationTime.Ticks.ToString()));
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(item1);
-                        item1 = null;
+                        var typedItem = item as Outlook.PostItem;
+                        checkForExistingHashes.Add(CheckSumSHA(typedItem.LastModificationTime.ToString() + typedItem.LastModificationTime.Second.ToString() + typedItem.LastModificationTime.Millisecond.ToString() + typedItem.LastModificationTime.Ticks.ToString()));
+                        System.Runtime.InteropServices.Marshal.ReleaseComObject(typedItem);
+                        typedItem = null;
                     }
                     else if (item is Outlook.TaskRequestAcceptItem)
                     {
-                        var item1 = item as Outlook.TaskRequestAcceptItem;
-                        checkForExistingHashes.Add(CheckSumSHA(item1.LastModificationTime.ToString() + item1.LastModificationTime.Second.ToString() + item1.LastModificationTime.Millisecond.ToString() + item1.LastModificationTime.Ticks.ToString()));
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(item1);
-                        item1 = null;
+                        var typedItem = item as Outlook.TaskRequestAcceptItem;
+                        checkForExistingHashes.Add(CheckSumSHA(typedItem.LastModificationTime.ToString() + typedItem.LastModificationTime.Second.ToString() + typedItem.LastModificationTime.Millisecond.ToString() + typedItem.LastModificationTime.Ticks.ToString()));
+                        System.Runtime.InteropServices.Marshal.ReleaseComObject(typedItem);
+                        typedItem = null;
                     }
                     else if (item is Outlook.TaskRequestDeclineItem)
                     {
-                        var item1 = item as Outlook.TaskRequestDeclineItem;
-                        checkForExistingHashes.Add(CheckSumSHA(item1.LastModificationTime.ToString() + item1.LastModificationTime.Second.ToString() + item1.LastModificationTime.Millisecond.ToString() + item1.LastModificationTime.Ticks.ToString()));
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(item1);
-                        item1 = null;
+                        var typedItem = item as Outlook.TaskRequestDeclineItem;
+                        checkForExistingHashes.Add(CheckSumSHA(typedItem.LastModificationTime.ToString() + typedItem.LastModificationTime.Second.ToString() + typedItem.LastModificationTime.Millisecond.ToString() + typedItem.LastModificationTime.Ticks.ToString()));
+                        System.Runtime.InteropServices.Marshal.ReleaseComObject(typedItem);
+                        typedItem = null;
                     }
                     else if (item is Outlook.TaskRequestItem)
                     {
-                        var item1 = item as Outlook.TaskRequestItem;
-                        checkForExistingHashes.Add(CheckSumSHA(item1.LastModificationTime.ToString() + item1.LastModificationTime.Second.ToString() + item1.LastModificationTime.Millisecond.ToString() + item1.LastModificationTime.Ticks.ToString()));
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(item1);
-                        item1 = null;
+                        var typedItem = item as Outlook.TaskRequestItem;
+                        checkForExistingHashes.Add(CheckSumSHA(typedItem.LastModificationTime.ToString() + typedItem.LastModificationTime.Second.ToString() + typedItem.LastModificationTime.Millisecond.ToString() + typedItem.LastModificationTime.Ticks.ToString()));
+                        System.Runtime.InteropServices.Marshal.ReleaseComObject(typedItem);
+                        typedItem = null;
                     }
                     else if (item is Outlook.TaskRequestUpdateItem)
                     {
-                        var item1 = item as Outlook.TaskRequestUpdateItem;
-                        checkForExistingHashes.Add(CheckSumSHA(item1.LastModificationTime.ToString() + item1.LastModificationTime.Second.ToString() + item1.LastModificationTime.Millisecond.ToString() + item1.LastModificationTime.Ticks.ToString()));
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(item1);
-                        item1 = null;
+                        var typedItem = item as Outlook.TaskRequestUpdateItem;
+                        checkForExistingHashes.Add(CheckSumSHA(typedItem.LastModificationTime.ToString() + typedItem.LastModificationTime.Second.ToString() + typedItem.LastModificationTime.Millisecond.ToString() + typedItem.LastModificationTime.Ticks.ToString()));
+                        System.Runtime.InteropServices.Marshal.ReleaseComObject(typedItem);
+                        typedItem = null;
                     }
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
                     item = null;
@@ -370,7 +370,7 @@ namespace PST_Mover_for_Outlook
         {
             try
             {
-                string wndToastPowerShell =
+                string toastScript =
                 " [Windows.UI.Notifications.ToastNotificationManager, Windows.UI.Notifications, ContentType = WindowsRuntime] > $null; " +
                 "$Template = [Windows.UI.Notifications.ToastNotificationManager]::GetTemplateContent([Windows.UI.Notifications.ToastTemplateType]::ToastText02);" +
                 "$RawXml = [xml] $Template.GetXml();" +
@@ -385,7 +385,7 @@ namespace PST_Mover_for_Outlook
                 "$Toast.ExpirationTime = [DateTimeOffset]::Now.AddMinutes(1); " +
                 "$Notifier = [Windows.UI.Notifications.ToastNotificationManager]::CreateToastNotifier(\"" + "PST Migration Complete" + "\");" +
                 "$Notifier.Show($Toast);";
-                File.WriteAllText(executingFolder + @"\Notify.ps1", wndToastPowerShell);
+                File.WriteAllText(executingFolder + @"\Notify.ps1", toastScript);
                 ProcessStartInfo powerShellProcessInfo = new ProcessStartInfo();
                 powerShellProcessInfo.FileName = @"powershell.exe";
                 powerShellProcessInfo.Arguments = " -File \"" + executingFolder + @"\Notify.ps1" + "\"";
@@ -455,11 +455,11 @@ namespace PST_Mover_for_Outlook
                 {
                     if (dupCheckPST.ConnectionType == "Disconnected")
                     {
-                        foreach (var line in pstTrack.obraroTrackPSTs)
+                        foreach (var trackedPST in pstTrack.obraroTrackPSTs)
                         {
-                            if (line.ConnectionType == "Connected" && line.Path != dupCheckPST.Path && line.NameSizeHash == dupCheckPST.NameSizeHash)
+                            if (trackedPST.ConnectionType == "Connected" && trackedPST.Path != dupCheckPST.Path && trackedPST.NameSizeHash == dupCheckPST.NameSizeHash)
                             {
-                                WriteLogEntry(logFilePath, "NameSizeHashes in if.", line.NameSizeHash.ToString() + " - " + dupCheckPST.NameSizeHash.ToString(), 0);
+                                WriteLogEntry(logFilePath, "NameSizeHashes in if.", trackedPST.NameSizeHash.ToString() + " - " + dupCheckPST.NameSizeHash.ToString(), 0);
                                 dupCheckPST.Excluded = true;
                                 dupCheckPST.ExcludedBy = ExcludedText(dupCheckPST.ExcludedBy, "Duplicate found");
                             }
@@ -467,9 +467,9 @@ namespace PST_Mover_for_Outlook
                     }
                     if (excludeDetachedDuplicates == true && dupCheckPST.ConnectionType == "Disconnected")
                     {
-                        foreach (var line in pstTrack.obraroTrackPSTs)
+                        foreach (var trackedPST in pstTrack.obraroTrackPSTs)
                         {
-                            if (line.ConnectionType == "Disconnected" && line.Path != dupCheckPST.Path && line.SizeModifiedHash == dupCheckPST.SizeModifiedHash && !line.ExcludedBy.Contains("Duplicate found"))
+                            if (trackedPST.ConnectionType == "Disconnected" && trackedPST.Path != dupCheckPST.Path && trackedPST.SizeModifiedHash == dupCheckPST.SizeModifiedHash && !trackedPST.ExcludedBy.Contains("Duplicate found"))
                             {
                                 dupCheckPST.Excluded = true;
                                 dupCheckPST.ExcludedBy = ExcludedText(dupCheckPST.ExcludedBy, "Duplicate found");
