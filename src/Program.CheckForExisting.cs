@@ -423,7 +423,7 @@ namespace PST_Mover_for_Outlook
                     {
                         if (currentCountTrackPST.ItemsCopied > 0)
                         {
-                            var percentDone = System.Math.Round((double)(currentCountTrackPST.ItemsCopied / currentCountTrackPST.ItemsDiscovered * 100f), 0);
+                            var percentDone = System.Math.Round(currentCountTrackPST.ItemsCopied / currentCountTrackPST.ItemsDiscovered * 100f, 0);
                             if ((percentDone > 0) && (percentDone <= 100))
                             {
                                 currentPSTPercentDone = Int32.Parse(percentDone.ToString());
@@ -432,7 +432,7 @@ namespace PST_Mover_for_Outlook
                         }
                         else if (currentCountTrackPST.ItemsMoved > 0)
                         {
-                            var percentDone = System.Math.Round((double)(currentCountTrackPST.ItemsMoved / currentCountTrackPST.ItemsDiscovered * 100f), 0);
+                            var percentDone = System.Math.Round(currentCountTrackPST.ItemsMoved / currentCountTrackPST.ItemsDiscovered * 100f, 0);
                             if ((percentDone > 0) && (percentDone <= 100))
                             {
                                 currentPSTPercentDone = Int32.Parse(percentDone.ToString());
