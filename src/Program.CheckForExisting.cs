@@ -31,17 +31,17 @@ namespace PST_Mover_for_Outlook
         {
             try
             {
-                if (checkForExistingTargetFolder != archiveCurrentFold.FullFolderPath.ToString())
+                if (checkForExistingTargetFolder != archiveCurrentFold.FullFolderPath)
                 {
                     var hashStartTime = DateTime.Now;
-                    WriteLogEntry(logFilePath, "Loading comparison table for check for existing.", archiveCurrentFold.FullFolderPath.ToString(), 0);
+                    WriteLogEntry(logFilePath, "Loading comparison table for check for existing.", archiveCurrentFold.FullFolderPath, 0);
                     if (itemDebug)
                     {
                         hashStartTime = DateTime.Now;
                         WriteLogEntry(logFilePath, "Hash load start time:", DateTime.Now.ToString(), 0);
                     }
                     checkForExistingHashes.Clear();
-                    checkForExistingTargetFolder = archiveCurrentFold.FullFolderPath.ToString();
+                    checkForExistingTargetFolder = archiveCurrentFold.FullFolderPath;
                     for (int i = 1; i < archiveCurrentFold.Items.Count + 1; i++)
                     {
                         try
@@ -189,8 +189,8 @@ namespace PST_Mover_for_Outlook
                         WriteLogEntry(logFilePath, "Hash load end time:", DateTime.Now.ToString(), 0);
                         WriteLogEntry(logFilePath, "Hash load total seconds:", (hashEndTime - hashStartTime).TotalSeconds.ToString(), 0);
                     }
-                    checkForExistingTargetFolder = archiveCurrentFold.FullFolderPath.ToString();
-                    WriteLogEntry(logFilePath, "Comparison table for check for existing finished loading.", archiveCurrentFold.FullFolderPath.ToString(), 0);
+                    checkForExistingTargetFolder = archiveCurrentFold.FullFolderPath;
+                    WriteLogEntry(logFilePath, "Comparison table for check for existing finished loading.", archiveCurrentFold.FullFolderPath, 0);
                 }
                 else
                 {
