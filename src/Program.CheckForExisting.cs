@@ -351,7 +351,7 @@ namespace PST_Mover_for_Outlook
         {
             try
             {
-                if (checkForExistingHashes.Where(item => checkForExistingHashes.Contains(hash)).Count() > 0)
+                if (checkForExistingHashes.Contains(hash))
                 {
                     return true;
                 }
