@@ -107,25 +107,25 @@ namespace Microsoft.Office.Interop.Outlook
         // The item type follows the MessageClass, as in Outlook.
         internal static object Wrap(XElement e)
         {
-            var c = ((string)e.Attribute("MessageClass") ?? "IPM.Note").ToUpperInvariant() + ".";
-            Func<string, bool> k = prefix => c.StartsWith(prefix.ToUpperInvariant() + ".");
-            ItemImpl item = k("IPM.Note.Mobile") ? new MobileItemImpl()
-                : k("IPM.Appointment") ? new AppointmentItemImpl()
-                : k("IPM.Contact") ? new ContactItemImpl()
-                : k("IPM.DistList") ? new DistListItemImpl()
-                : k("IPM.Activity") ? new JournalItemImpl()
-                : k("IPM.StickyNote") ? new NoteItemImpl()
-                : k("IPM.Post") ? new PostItemImpl()
-                : k("IPM.Schedule.Meeting") ? new MeetingItemImpl()
-                : k("IPM.TaskRequest.Accept") ? new TaskRequestAcceptItemImpl()
-                : k("IPM.TaskRequest.Decline") ? new TaskRequestDeclineItemImpl()
-                : k("IPM.TaskRequest.Update") ? new TaskRequestUpdateItemImpl()
-                : k("IPM.TaskRequest") ? new TaskRequestItemImpl()
-                : k("IPM.Task") ? new TaskItemImpl()
-                : c.StartsWith("IPM.SHARING") ? new SharingItemImpl()
-                : k("IPM.Remote") ? new RemoteItemImpl()
-                : c.StartsWith("IPM.DOCUMENT.") ? new DocumentItemImpl()
-                : c.StartsWith("REPORT.") ? new ReportItemImpl()
+            var messageClass = ((string)e.Attribute("MessageClass") ?? "IPM.Note").ToUpperInvariant() + ".";
+            Func<string, bool> isOfClass = prefix => messageClass.StartsWith(prefix.ToUpperInvariant() + ".");
+            ItemImpl item = isOfClass("IPM.Note.Mobile") ? new MobileItemImpl()
+                : isOfClass("IPM.Appointment") ? new AppointmentItemImpl()
+                : isOfClass("IPM.Contact") ? new ContactItemImpl()
+                : isOfClass("IPM.DistList") ? new DistListItemImpl()
+                : isOfClass("IPM.Activity") ? new JournalItemImpl()
+                : isOfClass("IPM.StickyNote") ? new NoteItemImpl()
+                : isOfClass("IPM.Post") ? new PostItemImpl()
+                : isOfClass("IPM.Schedule.Meeting") ? new MeetingItemImpl()
+                : isOfClass("IPM.TaskRequest.Accept") ? new TaskRequestAcceptItemImpl()
+                : isOfClass("IPM.TaskRequest.Decline") ? new TaskRequestDeclineItemImpl()
+                : isOfClass("IPM.TaskRequest.Update") ? new TaskRequestUpdateItemImpl()
+                : isOfClass("IPM.TaskRequest") ? new TaskRequestItemImpl()
+                : isOfClass("IPM.Task") ? new TaskItemImpl()
+                : messageClass.StartsWith("IPM.SHARING") ? new SharingItemImpl()
+                : isOfClass("IPM.Remote") ? new RemoteItemImpl()
+                : messageClass.StartsWith("IPM.DOCUMENT.") ? new DocumentItemImpl()
+                : messageClass.StartsWith("REPORT.") ? new ReportItemImpl()
                 : (ItemImpl)new MailItemImpl();
             item.e = e;
             return item;
