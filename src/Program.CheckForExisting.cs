@@ -16,7 +16,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.DirectoryServices.ActiveDirectory;
 using System.DirectoryServices.AccountManagement;
-using desktop = Microsoft.Office.Interop.Outlook;
+using Outlook = Microsoft.Office.Interop.Outlook;
 using Microsoft.Office.Interop;
 using Microsoft.Win32;
 
@@ -27,156 +27,156 @@ namespace PST_Mover_for_Outlook
         /*NOTICE: Some sleeps and DoEvents are used throughout to prevent popup "Outlook is not responding" messages and other issues with
                   Outlook object errors like "Outlook has stopped working".*/
 
-        static void LoadCheckForExistingHashes(ref desktop.MAPIFolder archiveCurrentFold)
+        static void LoadCheckForExistingHashes(ref Outlook.MAPIFolder archiveCurrentFold)
         {
             try
             {
-                if (checkForExistingTargetFolder != archiveCurrentFold.FullFolderPath.ToString())
+                if (checkForExistingTargetFolder != archiveCurrentFold.FullFolderPath)
                 {
                     var hashStartTime = DateTime.Now;
-                    WriteLogEntry(logFilePath, "Loading comparison table for check for existing.", archiveCurrentFold.FullFolderPath.ToString(), 0);
+                    WriteLogEntry(logFilePath, "Loading comparison table for check for existing.", archiveCurrentFold.FullFolderPath, 0);
                     if (itemDebug)
                     {
                         hashStartTime = DateTime.Now;
                         WriteLogEntry(logFilePath, "Hash load start time:", DateTime.Now.ToString(), 0);
                     }
                     checkForExistingHashes.Clear();
-                    checkForExistingTargetFolder = archiveCurrentFold.FullFolderPath.ToString();
+                    checkForExistingTargetFolder = archiveCurrentFold.FullFolderPath;
                     for (int i = 1; i < archiveCurrentFold.Items.Count + 1; i++)
                     {
                         try
                         {
                             System.Threading.Thread.Sleep(hashItemSleep);
                             CheckPause();
-                            object asd = archiveCurrentFold.Items[i];
-                            if (asd is desktop.MailItem)
+                            object archiveItem = archiveCurrentFold.Items[i];
+                            if (archiveItem is Outlook.MailItem)
                             {
-                                var item = asd as desktop.MailItem;
+                                var item = archiveItem as Outlook.MailItem;
                                 checkForExistingHashes.Add(CheckSumSHA(item.ReceivedTime.ToString() + item.ReceivedTime.Second.ToString() + item.ReceivedTime.Millisecond.ToString() + item.ReceivedTime.Ticks.ToString()));
                                 System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
                                 item = null;
                             }
-                            else if (asd is desktop.MeetingItem)
+                            else if (archiveItem is Outlook.MeetingItem)
                             {
-                                var item = asd as desktop.MeetingItem;
+                                var item = archiveItem as Outlook.MeetingItem;
                                 checkForExistingHashes.Add(CheckSumSHA(item.ReceivedTime.ToString() + item.ReceivedTime.Second.ToString() + item.ReceivedTime.Millisecond.ToString() + item.ReceivedTime.Ticks.ToString()));
                                 System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
                                 item = null;
                             }
-                            else if (asd is desktop.AppointmentItem)
+                            else if (archiveItem is Outlook.AppointmentItem)
                             {
-                                var item = asd as desktop.AppointmentItem;
+                                var item = archiveItem as Outlook.AppointmentItem;
                                 checkForExistingHashes.Add(CheckSumSHA(item.LastModificationTime.ToString() + item.LastModificationTime.Second.ToString() + item.LastModificationTime.Millisecond.ToString() + item.LastModificationTime.Ticks.ToString()));
                                 System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
                                 item = null;
                             }
-                            else if (asd is desktop.ContactItem)
+                            else if (archiveItem is Outlook.ContactItem)
                             {
-                                var item = asd as desktop.ContactItem;
+                                var item = archiveItem as Outlook.ContactItem;
                                 checkForExistingHashes.Add(CheckSumSHA(item.FirstName + item.LastName + item.FullNameAndCompany + item.Email1Address + item.BusinessTelephoneNumber));
                                 System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
                                 item = null;
                             }
-                            else if (asd is desktop.TaskItem)
+                            else if (archiveItem is Outlook.TaskItem)
                             {
-                                var item = asd as desktop.TaskItem;
+                                var item = archiveItem as Outlook.TaskItem;
                                 checkForExistingHashes.Add(CheckSumSHA(item.LastModificationTime.ToString() + item.LastModificationTime.Second.ToString() + item.LastModificationTime.Millisecond.ToString() + item.LastModificationTime.Ticks.ToString()));
                                 System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
                                 item = null;
                             }
-                            else if (asd is desktop.DistListItem)
+                            else if (archiveItem is Outlook.DistListItem)
                             {
-                                var item = asd as desktop.DistListItem;
+                                var item = archiveItem as Outlook.DistListItem;
                                 checkForExistingHashes.Add(CheckSumSHA(item.LastModificationTime.ToString() + item.LastModificationTime.Second.ToString() + item.LastModificationTime.Millisecond.ToString() + item.LastModificationTime.Ticks.ToString()));
                                 System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
                                 item = null;
                             }
-                            else if (asd is desktop.DocumentItem)
+                            else if (archiveItem is Outlook.DocumentItem)
                             {
-                                var item = asd as desktop.DocumentItem;
+                                var item = archiveItem as Outlook.DocumentItem;
                                 checkForExistingHashes.Add(CheckSumSHA(item.LastModificationTime.ToString() + item.LastModificationTime.Second.ToString() + item.LastModificationTime.Millisecond.ToString() + item.LastModificationTime.Ticks.ToString()));
                                 System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
                                 item = null;
                             }
-                            else if (asd is desktop.JournalItem)
+                            else if (archiveItem is Outlook.JournalItem)
                             {
-                                var item = asd as desktop.JournalItem;
+                                var item = archiveItem as Outlook.JournalItem;
                                 checkForExistingHashes.Add(CheckSumSHA(item.LastModificationTime.ToString() + item.LastModificationTime.Second.ToString() + item.LastModificationTime.Millisecond.ToString() + item.LastModificationTime.Ticks.ToString()));
                                 System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
                                 item = null;
                             }
-                            else if (asd is desktop.MobileItem)
+                            else if (archiveItem is Outlook.MobileItem)
                             {
-                                var item = asd as desktop.MobileItem;
+                                var item = archiveItem as Outlook.MobileItem;
                                 checkForExistingHashes.Add(CheckSumSHA(item.LastModificationTime.ToString() + item.LastModificationTime.Second.ToString() + item.LastModificationTime.Millisecond.ToString() + item.LastModificationTime.Ticks.ToString()));
                                 System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
                                 item = null;
                             }
-                            else if (asd is desktop.NoteItem)
+                            else if (archiveItem is Outlook.NoteItem)
                             {
-                                var item = asd as desktop.NoteItem;
+                                var item = archiveItem as Outlook.NoteItem;
                                 checkForExistingHashes.Add(CheckSumSHA(item.LastModificationTime.ToString() + item.LastModificationTime.Second.ToString() + item.LastModificationTime.Millisecond.ToString() + item.LastModificationTime.Ticks.ToString()));
                                 System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
                                 item = null;
                             }
-                            else if (asd is desktop.RemoteItem)
+                            else if (archiveItem is Outlook.RemoteItem)
                             {
-                                var item = asd as desktop.RemoteItem;
+                                var item = archiveItem as Outlook.RemoteItem;
                                 checkForExistingHashes.Add(CheckSumSHA(item.LastModificationTime.ToString() + item.LastModificationTime.Second.ToString() + item.LastModificationTime.Millisecond.ToString() + item.LastModificationTime.Ticks.ToString()));
                                 System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
                                 item = null;
                             }
-                            else if (asd is desktop.ReportItem)
+                            else if (archiveItem is Outlook.ReportItem)
                             {
-                                var item = asd as desktop.ReportItem;
+                                var item = archiveItem as Outlook.ReportItem;
                                 checkForExistingHashes.Add(CheckSumSHA(item.LastModificationTime.ToString() + item.LastModificationTime.Second.ToString() + item.LastModificationTime.Millisecond.ToString() + item.LastModificationTime.Ticks.ToString()));
                                 System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
                                 item = null;
                             }
-                            else if (asd is desktop.SharingItem)
+                            else if (archiveItem is Outlook.SharingItem)
                             {
-                                var item = asd as desktop.SharingItem;
+                                var item = archiveItem as Outlook.SharingItem;
                                 checkForExistingHashes.Add(CheckSumSHA(item.LastModificationTime.ToString() + item.LastModificationTime.Second.ToString() + item.LastModificationTime.Millisecond.ToString() + item.LastModificationTime.Ticks.ToString()));
                                 System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
                                 item = null;
                             }
-                            else if (asd is desktop.PostItem)
+                            else if (archiveItem is Outlook.PostItem)
                             {
-                                var item = asd as desktop.PostItem;
+                                var item = archiveItem as Outlook.PostItem;
                                 checkForExistingHashes.Add(CheckSumSHA(item.LastModificationTime.ToString() + item.LastModificationTime.Second.ToString() + item.LastModificationTime.Millisecond.ToString() + item.LastModificationTime.Ticks.ToString()));
                                 System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
                                 item = null;
                             }
-                            else if (asd is desktop.TaskRequestAcceptItem)
+                            else if (archiveItem is Outlook.TaskRequestAcceptItem)
                             {
-                                var item = asd as desktop.TaskRequestAcceptItem;
+                                var item = archiveItem as Outlook.TaskRequestAcceptItem;
                                 checkForExistingHashes.Add(CheckSumSHA(item.LastModificationTime.ToString() + item.LastModificationTime.Second.ToString() + item.LastModificationTime.Millisecond.ToString() + item.LastModificationTime.Ticks.ToString()));
                                 System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
                                 item = null;
                             }
-                            else if (asd is desktop.TaskRequestDeclineItem)
+                            else if (archiveItem is Outlook.TaskRequestDeclineItem)
                             {
-                                var item = asd as desktop.TaskRequestDeclineItem;
+                                var item = archiveItem as Outlook.TaskRequestDeclineItem;
                                 checkForExistingHashes.Add(CheckSumSHA(item.LastModificationTime.ToString() + item.LastModificationTime.Second.ToString() + item.LastModificationTime.Millisecond.ToString() + item.LastModificationTime.Ticks.ToString()));
                                 System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
                                 item = null;
                             }
-                            else if (asd is desktop.TaskRequestItem)
+                            else if (archiveItem is Outlook.TaskRequestItem)
                             {
-                                var item = asd as desktop.TaskRequestItem;
+                                var item = archiveItem as Outlook.TaskRequestItem;
                                 checkForExistingHashes.Add(CheckSumSHA(item.LastModificationTime.ToString() + item.LastModificationTime.Second.ToString() + item.LastModificationTime.Millisecond.ToString() + item.LastModificationTime.Ticks.ToString()));
                                 System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
                                 item = null;
                             }
-                            else if (asd is desktop.TaskRequestUpdateItem)
+                            else if (archiveItem is Outlook.TaskRequestUpdateItem)
                             {
-                                var item = asd as desktop.TaskRequestUpdateItem;
+                                var item = archiveItem as Outlook.TaskRequestUpdateItem;
                                 checkForExistingHashes.Add(CheckSumSHA(item.LastModificationTime.ToString() + item.LastModificationTime.Second.ToString() + item.LastModificationTime.Millisecond.ToString() + item.LastModificationTime.Ticks.ToString()));
                                 System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
                                 item = null;
                             }
-                            System.Runtime.InteropServices.Marshal.ReleaseComObject(asd);
-                            asd = null;
+                            System.Runtime.InteropServices.Marshal.ReleaseComObject(archiveItem);
+                            archiveItem = null;
                         }
                         catch (System.Exception ex)
                         {
@@ -189,8 +189,8 @@ namespace PST_Mover_for_Outlook
                         WriteLogEntry(logFilePath, "Hash load end time:", DateTime.Now.ToString(), 0);
                         WriteLogEntry(logFilePath, "Hash load total seconds:", (hashEndTime - hashStartTime).TotalSeconds.ToString(), 0);
                     }
-                    checkForExistingTargetFolder = archiveCurrentFold.FullFolderPath.ToString();
-                    WriteLogEntry(logFilePath, "Comparison table for check for existing finished loading.", archiveCurrentFold.FullFolderPath.ToString(), 0);
+                    checkForExistingTargetFolder = archiveCurrentFold.FullFolderPath;
+                    WriteLogEntry(logFilePath, "Comparison table for check for existing finished loading.", archiveCurrentFold.FullFolderPath, 0);
                 }
                 else
                 {
@@ -212,131 +212,131 @@ namespace PST_Mover_for_Outlook
             {
                 try
                 {
-                    if (item is desktop.MailItem)
+                    if (item is Outlook.MailItem)
                     {
-                        var item1 = item as desktop.MailItem;
-                        checkForExistingHashes.Add(CheckSumSHA(item1.ReceivedTime.ToString() + item1.ReceivedTime.Second.ToString() + item1.ReceivedTime.Millisecond.ToString() + item1.ReceivedTime.Ticks.ToString()));
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(item1);
-                        item1 = null;
+                        var typedItem = item as Outlook.MailItem;
+                        checkForExistingHashes.Add(CheckSumSHA(typedItem.ReceivedTime.ToString() + typedItem.ReceivedTime.Second.ToString() + typedItem.ReceivedTime.Millisecond.ToString() + typedItem.ReceivedTime.Ticks.ToString()));
+                        System.Runtime.InteropServices.Marshal.ReleaseComObject(typedItem);
+                        typedItem = null;
                     }
-                    else if (item is desktop.MeetingItem)
+                    else if (item is Outlook.MeetingItem)
                     {
-                        var item1 = item as desktop.MeetingItem;
-                        checkForExistingHashes.Add(CheckSumSHA(item1.ReceivedTime.ToString() + item1.ReceivedTime.Second.ToString() + item1.ReceivedTime.Millisecond.ToString() + item1.ReceivedTime.Ticks.ToString()));
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(item1);
-                        item1 = null;
+                        var typedItem = item as Outlook.MeetingItem;
+                        checkForExistingHashes.Add(CheckSumSHA(typedItem.ReceivedTime.ToString() + typedItem.ReceivedTime.Second.ToString() + typedItem.ReceivedTime.Millisecond.ToString() + typedItem.ReceivedTime.Ticks.ToString()));
+                        System.Runtime.InteropServices.Marshal.ReleaseComObject(typedItem);
+                        typedItem = null;
                     }
-                    else if (item is desktop.AppointmentItem)
+                    else if (item is Outlook.AppointmentItem)
                     {
-                        var item1 = item as desktop.AppointmentItem;
-                        checkForExistingHashes.Add(CheckSumSHA(item1.LastModificationTime.ToString() + item1.LastModificationTime.Second.ToString() + item1.LastModificationTime.Millisecond.ToString() + item1.LastModificationTime.Ticks.ToString()));
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(item1);
-                        item1 = null;
+                        var typedItem = item as Outlook.AppointmentItem;
+                        checkForExistingHashes.Add(CheckSumSHA(typedItem.LastModificationTime.ToString() + typedItem.LastModificationTime.Second.ToString() + typedItem.LastModificationTime.Millisecond.ToString() + typedItem.LastModificationTime.Ticks.ToString()));
+                        System.Runtime.InteropServices.Marshal.ReleaseComObject(typedItem);
+                        typedItem = null;
                     }
-                    else if (item is desktop.ContactItem)
+                    else if (item is Outlook.ContactItem)
                     {
-                        var item1 = item as desktop.ContactItem;
-                        checkForExistingHashes.Add(CheckSumSHA(item1.FirstName + item1.LastName + item1.FullNameAndCompany + item1.Email1Address + item1.BusinessTelephoneNumber));
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(item1);
-                        item1 = null;
+                        var typedItem = item as Outlook.ContactItem;
+                        checkForExistingHashes.Add(CheckSumSHA(typedItem.FirstName + typedItem.LastName + typedItem.FullNameAndCompany + typedItem.Email1Address + typedItem.BusinessTelephoneNumber));
+                        System.Runtime.InteropServices.Marshal.ReleaseComObject(typedItem);
+                        typedItem = null;
                     }
-                    else if (item is desktop.TaskItem)
+                    else if (item is Outlook.TaskItem)
                     {
-                        var item1 = item as desktop.TaskItem;
-                        checkForExistingHashes.Add(CheckSumSHA(item1.LastModificationTime.ToString() + item1.LastModificationTime.Second.ToString() + item1.LastModificationTime.Millisecond.ToString() + item1.LastModificationTime.Ticks.ToString()));
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(item1);
-                        item1 = null;
+                        var typedItem = item as Outlook.TaskItem;
+                        checkForExistingHashes.Add(CheckSumSHA(typedItem.LastModificationTime.ToString() + typedItem.LastModificationTime.Second.ToString() + typedItem.LastModificationTime.Millisecond.ToString() + typedItem.LastModificationTime.Ticks.ToString()));
+                        System.Runtime.InteropServices.Marshal.ReleaseComObject(typedItem);
+                        typedItem = null;
                     }
-                    else if (item is desktop.DistListItem)
+                    else if (item is Outlook.DistListItem)
                     {
-                        var item1 = item as desktop.DistListItem;
-                        checkForExistingHashes.Add(CheckSumSHA(item1.LastModificationTime.ToString() + item1.LastModificationTime.Second.ToString() + item1.LastModificationTime.Millisecond.ToString() + item1.LastModificationTime.Ticks.ToString()));
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(item1);
-                        item1 = null;
+                        var typedItem = item as Outlook.DistListItem;
+                        checkForExistingHashes.Add(CheckSumSHA(typedItem.LastModificationTime.ToString() + typedItem.LastModificationTime.Second.ToString() + typedItem.LastModificationTime.Millisecond.ToString() + typedItem.LastModificationTime.Ticks.ToString()));
+                        System.Runtime.InteropServices.Marshal.ReleaseComObject(typedItem);
+                        typedItem = null;
                     }
-                    else if (item is desktop.DocumentItem)
+                    else if (item is Outlook.DocumentItem)
                     {
-                        var item1 = item as desktop.DocumentItem;
-                        checkForExistingHashes.Add(CheckSumSHA(item1.LastModificationTime.ToString() + item1.LastModificationTime.Second.ToString() + item1.LastModificationTime.Millisecond.ToString() + item1.LastModificationTime.Ticks.ToString()));
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(item1);
-                        item1 = null;
+                        var typedItem = item as Outlook.DocumentItem;
+                        checkForExistingHashes.Add(CheckSumSHA(typedItem.LastModificationTime.ToString() + typedItem.LastModificationTime.Second.ToString() + typedItem.LastModificationTime.Millisecond.ToString() + typedItem.LastModificationTime.Ticks.ToString()));
+                        System.Runtime.InteropServices.Marshal.ReleaseComObject(typedItem);
+                        typedItem = null;
                     }
-                    else if (item is desktop.JournalItem)
+                    else if (item is Outlook.JournalItem)
                     {
-                        var item1 = item as desktop.JournalItem;
-                        checkForExistingHashes.Add(CheckSumSHA(item1.LastModificationTime.ToString() + item1.LastModificationTime.Second.ToString() + item1.LastModificationTime.Millisecond.ToString() + item1.LastModificationTime.Ticks.ToString()));
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(item1);
-                        item1 = null;
+                        var typedItem = item as Outlook.JournalItem;
+                        checkForExistingHashes.Add(CheckSumSHA(typedItem.LastModificationTime.ToString() + typedItem.LastModificationTime.Second.ToString() + typedItem.LastModificationTime.Millisecond.ToString() + typedItem.LastModificationTime.Ticks.ToString()));
+                        System.Runtime.InteropServices.Marshal.ReleaseComObject(typedItem);
+                        typedItem = null;
                     }
-                    else if (item is desktop.MobileItem)
+                    else if (item is Outlook.MobileItem)
                     {
-                        var item1 = item as desktop.MobileItem;
-                        checkForExistingHashes.Add(CheckSumSHA(item1.LastModificationTime.ToString() + item1.LastModificationTime.Second.ToString() + item1.LastModificationTime.Millisecond.ToString() + item1.LastModificationTime.Ticks.ToString()));
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(item1);
-                        item1 = null;
+                        var typedItem = item as Outlook.MobileItem;
+                        checkForExistingHashes.Add(CheckSumSHA(typedItem.LastModificationTime.ToString() + typedItem.LastModificationTime.Second.ToString() + typedItem.LastModificationTime.Millisecond.ToString() + typedItem.LastModificationTime.Ticks.ToString()));
+                        System.Runtime.InteropServices.Marshal.ReleaseComObject(typedItem);
+                        typedItem = null;
                     }
-                    else if (item is desktop.NoteItem)
+                    else if (item is Outlook.NoteItem)
                     {
-                        var item1 = item as desktop.NoteItem;
-                        checkForExistingHashes.Add(CheckSumSHA(item1.LastModificationTime.ToString() + item1.LastModificationTime.Second.ToString() + item1.LastModificationTime.Millisecond.ToString() + item1.LastModificationTime.Ticks.ToString()));
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(item1);
-                        item1 = null;
+                        var typedItem = item as Outlook.NoteItem;
+                        checkForExistingHashes.Add(CheckSumSHA(typedItem.LastModificationTime.ToString() + typedItem.LastModificationTime.Second.ToString() + typedItem.LastModificationTime.Millisecond.ToString() + typedItem.LastModificationTime.Ticks.ToString()));
+                        System.Runtime.InteropServices.Marshal.ReleaseComObject(typedItem);
+                        typedItem = null;
                     }
-                    else if (item is desktop.RemoteItem)
+                    else if (item is Outlook.RemoteItem)
                     {
-                        var item1 = item as desktop.RemoteItem;
-                        checkForExistingHashes.Add(CheckSumSHA(item1.LastModificationTime.ToString() + item1.LastModificationTime.Second.ToString() + item1.LastModificationTime.Millisecond.ToString() + item1.LastModificationTime.Ticks.ToString()));
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(item1);
-                        item1 = null;
+                        var typedItem = item as Outlook.RemoteItem;
+                        checkForExistingHashes.Add(CheckSumSHA(typedItem.LastModificationTime.ToString() + typedItem.LastModificationTime.Second.ToString() + typedItem.LastModificationTime.Millisecond.ToString() + typedItem.LastModificationTime.Ticks.ToString()));
+                        System.Runtime.InteropServices.Marshal.ReleaseComObject(typedItem);
+                        typedItem = null;
                     }
-                    else if (item is desktop.ReportItem)
+                    else if (item is Outlook.ReportItem)
                     {
-                        var item1 = item as desktop.ReportItem;
-                        checkForExistingHashes.Add(CheckSumSHA(item1.LastModificationTime.ToString() + item1.LastModificationTime.Second.ToString() + item1.LastModificationTime.Millisecond.ToString() + item1.LastModificationTime.Ticks.ToString()));
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(item1);
-                        item1 = null;
+                        var typedItem = item as Outlook.ReportItem;
+                        checkForExistingHashes.Add(CheckSumSHA(typedItem.LastModificationTime.ToString() + typedItem.LastModificationTime.Second.ToString() + typedItem.LastModificationTime.Millisecond.ToString() + typedItem.LastModificationTime.Ticks.ToString()));
+                        System.Runtime.InteropServices.Marshal.ReleaseComObject(typedItem);
+                        typedItem = null;
                     }
-                    else if (item is desktop.SharingItem)
+                    else if (item is Outlook.SharingItem)
                     {
-                        var item1 = item as desktop.SharingItem;
-                        checkForExistingHashes.Add(CheckSumSHA(item1.LastModificationTime.ToString() + item1.LastModificationTime.Second.ToString() + item1.LastModificationTime.Millisecond.ToString() + item1.LastModificationTime.Ticks.ToString()));
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(item1);
-                        item1 = null;
+                        var typedItem = item as Outlook.SharingItem;
+                        checkForExistingHashes.Add(CheckSumSHA(typedItem.LastModificationTime.ToString() + typedItem.LastModificationTime.Second.ToString() + typedItem.LastModificationTime.Millisecond.ToString() + typedItem.LastModificationTime.Ticks.ToString()));
+                        System.Runtime.InteropServices.Marshal.ReleaseComObject(typedItem);
+                        typedItem = null;
                     }
-                    else if (item is desktop.PostItem)
+                    else if (item is Outlook.PostItem)
                     {
-                        var item1 = item as desktop.PostItem;
-                        checkForExistingHashes.Add(CheckSumSHA(item1.LastModificationTime.ToString() + item1.LastModificationTime.Second.ToString() + item1.LastModificationTime.Millisecond.ToString() + item1.LastModificationTime.Ticks.ToString()));
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(item1);
-                        item1 = null;
+                        var typedItem = item as Outlook.PostItem;
+                        checkForExistingHashes.Add(CheckSumSHA(typedItem.LastModificationTime.ToString() + typedItem.LastModificationTime.Second.ToString() + typedItem.LastModificationTime.Millisecond.ToString() + typedItem.LastModificationTime.Ticks.ToString()));
+                        System.Runtime.InteropServices.Marshal.ReleaseComObject(typedItem);
+                        typedItem = null;
                     }
-                    else if (item is desktop.TaskRequestAcceptItem)
+                    else if (item is Outlook.TaskRequestAcceptItem)
                     {
-                        var item1 = item as desktop.TaskRequestAcceptItem;
-                        checkForExistingHashes.Add(CheckSumSHA(item1.LastModificationTime.ToString() + item1.LastModificationTime.Second.ToString() + item1.LastModificationTime.Millisecond.ToString() + item1.LastModificationTime.Ticks.ToString()));
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(item1);
-                        item1 = null;
+                        var typedItem = item as Outlook.TaskRequestAcceptItem;
+                        checkForExistingHashes.Add(CheckSumSHA(typedItem.LastModificationTime.ToString() + typedItem.LastModificationTime.Second.ToString() + typedItem.LastModificationTime.Millisecond.ToString() + typedItem.LastModificationTime.Ticks.ToString()));
+                        System.Runtime.InteropServices.Marshal.ReleaseComObject(typedItem);
+                        typedItem = null;
                     }
-                    else if (item is desktop.TaskRequestDeclineItem)
+                    else if (item is Outlook.TaskRequestDeclineItem)
                     {
-                        var item1 = item as desktop.TaskRequestDeclineItem;
-                        checkForExistingHashes.Add(CheckSumSHA(item1.LastModificationTime.ToString() + item1.LastModificationTime.Second.ToString() + item1.LastModificationTime.Millisecond.ToString() + item1.LastModificationTime.Ticks.ToString()));
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(item1);
-                        item1 = null;
+                        var typedItem = item as Outlook.TaskRequestDeclineItem;
+                        checkForExistingHashes.Add(CheckSumSHA(typedItem.LastModificationTime.ToString() + typedItem.LastModificationTime.Second.ToString() + typedItem.LastModificationTime.Millisecond.ToString() + typedItem.LastModificationTime.Ticks.ToString()));
+                        System.Runtime.InteropServices.Marshal.ReleaseComObject(typedItem);
+                        typedItem = null;
                     }
-                    else if (item is desktop.TaskRequestItem)
+                    else if (item is Outlook.TaskRequestItem)
                     {
-                        var item1 = item as desktop.TaskRequestItem;
-                        checkForExistingHashes.Add(CheckSumSHA(item1.LastModificationTime.ToString() + item1.LastModificationTime.Second.ToString() + item1.LastModificationTime.Millisecond.ToString() + item1.LastModificationTime.Ticks.ToString()));
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(item1);
-                        item1 = null;
+                        var typedItem = item as Outlook.TaskRequestItem;
+                        checkForExistingHashes.Add(CheckSumSHA(typedItem.LastModificationTime.ToString() + typedItem.LastModificationTime.Second.ToString() + typedItem.LastModificationTime.Millisecond.ToString() + typedItem.LastModificationTime.Ticks.ToString()));
+                        System.Runtime.InteropServices.Marshal.ReleaseComObject(typedItem);
+                        typedItem = null;
                     }
-                    else if (item is desktop.TaskRequestUpdateItem)
+                    else if (item is Outlook.TaskRequestUpdateItem)
                     {
-                        var item1 = item as desktop.TaskRequestUpdateItem;
-                        checkForExistingHashes.Add(CheckSumSHA(item1.LastModificationTime.ToString() + item1.LastModificationTime.Second.ToString() + item1.LastModificationTime.Millisecond.ToString() + item1.LastModificationTime.Ticks.ToString()));
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(item1);
-                        item1 = null;
+                        var typedItem = item as Outlook.TaskRequestUpdateItem;
+                        checkForExistingHashes.Add(CheckSumSHA(typedItem.LastModificationTime.ToString() + typedItem.LastModificationTime.Second.ToString() + typedItem.LastModificationTime.Millisecond.ToString() + typedItem.LastModificationTime.Ticks.ToString()));
+                        System.Runtime.InteropServices.Marshal.ReleaseComObject(typedItem);
+                        typedItem = null;
                     }
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(item);
                     item = null;
@@ -351,7 +351,7 @@ namespace PST_Mover_for_Outlook
         {
             try
             {
-                if (checkForExistingHashes.Where(item => checkForExistingHashes.Contains(hash)).Count() > 0)
+                if (checkForExistingHashes.Contains(hash))
                 {
                     return true;
                 }
@@ -370,7 +370,7 @@ namespace PST_Mover_for_Outlook
         {
             try
             {
-                string wndToastPowerShell =
+                string toastScript =
                 " [Windows.UI.Notifications.ToastNotificationManager, Windows.UI.Notifications, ContentType = WindowsRuntime] > $null; " +
                 "$Template = [Windows.UI.Notifications.ToastNotificationManager]::GetTemplateContent([Windows.UI.Notifications.ToastTemplateType]::ToastText02);" +
                 "$RawXml = [xml] $Template.GetXml();" +
@@ -385,7 +385,7 @@ namespace PST_Mover_for_Outlook
                 "$Toast.ExpirationTime = [DateTimeOffset]::Now.AddMinutes(1); " +
                 "$Notifier = [Windows.UI.Notifications.ToastNotificationManager]::CreateToastNotifier(\"" + "PST Migration Complete" + "\");" +
                 "$Notifier.Show($Toast);";
-                File.WriteAllText(executingFolder + @"\Notify.ps1", wndToastPowerShell);
+                File.WriteAllText(executingFolder + @"\Notify.ps1", toastScript);
                 ProcessStartInfo powerShellProcessInfo = new ProcessStartInfo();
                 powerShellProcessInfo.FileName = @"powershell.exe";
                 powerShellProcessInfo.Arguments = " -File \"" + executingFolder + @"\Notify.ps1" + "\"";
@@ -423,7 +423,7 @@ namespace PST_Mover_for_Outlook
                     {
                         if (currentCountTrackPST.ItemsCopied > 0)
                         {
-                            var percentDone = System.Math.Round((double)(currentCountTrackPST.ItemsCopied / currentCountTrackPST.ItemsDiscovered * 100f), 0);
+                            var percentDone = System.Math.Round(currentCountTrackPST.ItemsCopied / currentCountTrackPST.ItemsDiscovered * 100f, 0);
                             if ((percentDone > 0) && (percentDone <= 100))
                             {
                                 currentPSTPercentDone = Int32.Parse(percentDone.ToString());
@@ -432,7 +432,7 @@ namespace PST_Mover_for_Outlook
                         }
                         else if (currentCountTrackPST.ItemsMoved > 0)
                         {
-                            var percentDone = System.Math.Round((double)(currentCountTrackPST.ItemsMoved / currentCountTrackPST.ItemsDiscovered * 100f), 0);
+                            var percentDone = System.Math.Round(currentCountTrackPST.ItemsMoved / currentCountTrackPST.ItemsDiscovered * 100f, 0);
                             if ((percentDone > 0) && (percentDone <= 100))
                             {
                                 currentPSTPercentDone = Int32.Parse(percentDone.ToString());
@@ -455,11 +455,11 @@ namespace PST_Mover_for_Outlook
                 {
                     if (dupCheckPST.ConnectionType == "Disconnected")
                     {
-                        foreach (var line in pstTrack.obraroTrackPSTs)
+                        foreach (var trackedPST in pstTrack.obraroTrackPSTs)
                         {
-                            if (line.ConnectionType == "Connected" && line.Path != dupCheckPST.Path && line.NameSizeHash == dupCheckPST.NameSizeHash)
+                            if (trackedPST.ConnectionType == "Connected" && trackedPST.Path != dupCheckPST.Path && trackedPST.NameSizeHash == dupCheckPST.NameSizeHash)
                             {
-                                WriteLogEntry(logFilePath, "NameSizeHashes in if.", line.NameSizeHash.ToString() + " - " + dupCheckPST.NameSizeHash.ToString(), 0);
+                                WriteLogEntry(logFilePath, "NameSizeHashes in if.", trackedPST.NameSizeHash.ToString() + " - " + dupCheckPST.NameSizeHash.ToString(), 0);
                                 dupCheckPST.Excluded = true;
                                 dupCheckPST.ExcludedBy = ExcludedText(dupCheckPST.ExcludedBy, "Duplicate found");
                             }
@@ -467,9 +467,9 @@ namespace PST_Mover_for_Outlook
                     }
                     if (excludeDetachedDuplicates == true && dupCheckPST.ConnectionType == "Disconnected")
                     {
-                        foreach (var line in pstTrack.obraroTrackPSTs)
+                        foreach (var trackedPST in pstTrack.obraroTrackPSTs)
                         {
-                            if (line.ConnectionType == "Disconnected" && line.Path != dupCheckPST.Path && line.SizeModifiedHash == dupCheckPST.SizeModifiedHash && !line.ExcludedBy.Contains("Duplicate found"))
+                            if (trackedPST.ConnectionType == "Disconnected" && trackedPST.Path != dupCheckPST.Path && trackedPST.SizeModifiedHash == dupCheckPST.SizeModifiedHash && !trackedPST.ExcludedBy.Contains("Duplicate found"))
                             {
                                 dupCheckPST.Excluded = true;
                                 dupCheckPST.ExcludedBy = ExcludedText(dupCheckPST.ExcludedBy, "Duplicate found");

@@ -21,28 +21,25 @@ namespace PST_Mover_for_Outlook
         {
             Registry reg = new Registry();
             reg.LogFilePath = logFilePath;
-            XML_Tasks xt = new XML_Tasks();
+            XML_Tasks xmlTasks = new XML_Tasks();
 
             try
             {
-                pstFileRoot = xt.DeSerializePSTFiles(reg.RegReadString(pstFilesRegPath, pstFilesRegText));
+                pstFileRoot = xmlTasks.DeSerializePSTFiles(reg.RegReadString(pstFilesRegPath, pstFilesRegText));
             }
             catch (Exception e)
             {
                 try
                 {
                     Program.CheckFSFolder(statusMessagePath);
-                    string fileText = "";
-                    string fq_data_file = "";
-                    fq_data_file = statusMessagePath + @"\" + computer + "." + loggedInUser + ".PSTFiles" + ".xml";
+                    string dataFilePath = statusMessagePath + @"\" + computer + "." + loggedInUser + ".PSTFiles" + ".xml";
                     if (statusMessagePath.Length >= 2)
                     {
-                        fileText = File.ReadAllText(fq_data_file);
-                        pstFileRoot = xt.DeSerializePSTFiles(fileText);
+                        pstFileRoot = xmlTasks.DeSerializePSTFiles(File.ReadAllText(dataFilePath));
                     }
                     else
                     {
-                        Program.WriteLogEntry(Program.logFilePath, "Tracking data file path too short.", fq_data_file, 6);
+                        Program.WriteLogEntry(Program.logFilePath, "Tracking data file path too short.", dataFilePath, 6);
                     }
                     
                 }
@@ -52,7 +49,7 @@ namespace PST_Mover_for_Outlook
                     try
                     {
                         pstFileRoot = new PSTFiles();
-                        reg.RegWriteString(pstFilesRegPath, pstFilesRegText, xt.SerializeObject(pstFileRoot));
+                        reg.RegWriteString(pstFilesRegPath, pstFilesRegText, xmlTasks.SerializeObject(pstFileRoot));
                     }
                     catch (Exception pe)
                     {
@@ -70,8 +67,8 @@ namespace PST_Mover_for_Outlook
             {
                 Registry reg = new Registry();
                 reg.LogFilePath = logFilePath;
-                XML_Tasks xt = new XML_Tasks();
-                reg.RegWriteString(statusMessageRegPath, statusMessageRegText, xt.SerializeObject(status));
+                XML_Tasks xmlTasks = new XML_Tasks();
+                reg.RegWriteString(statusMessageRegPath, statusMessageRegText, xmlTasks.SerializeObject(status));
 
             }
             catch (Exception e)
@@ -87,11 +84,11 @@ namespace PST_Mover_for_Outlook
 
             Registry reg = new Registry();
             reg.LogFilePath = logFilePath;
-            XML_Tasks xt = new XML_Tasks();
+            XML_Tasks xmlTasks = new XML_Tasks();
 
             try
             {
-                StatusMessage tempStatus = xt.DeSerializeStatusMessage(reg.RegReadString(statusMessageRegPath, statusMessageRegText));
+                StatusMessage tempStatus = xmlTasks.DeSerializeStatusMessage(reg.RegReadString(statusMessageRegPath, statusMessageRegText));
 
                 status.FileSystemSearchCompleted = tempStatus.FileSystemSearchCompleted;
                 status.FirstProcessCompletion = tempStatus.FirstProcessCompletion;
@@ -117,13 +114,10 @@ namespace PST_Mover_for_Outlook
                 try
                 {
                     Program.CheckFSFolder(statusMessagePath);
-                    string fileText = "";
-                    string fq_data_file = "";
-                    fq_data_file = statusMessagePath + @"\" + primarySMTP + ".xml";
+                    string dataFilePath = statusMessagePath + @"\" + primarySMTP + ".xml";
                     if (statusMessagePath.Length >= 2)
                     {
-                        fileText = File.ReadAllText(fq_data_file);
-                        StatusMessage tempStatus = xt.DeSerializeStatusMessage(fileText);
+                        StatusMessage tempStatus = xmlTasks.DeSerializeStatusMessage(File.ReadAllText(dataFilePath));
                         
                         status.FileSystemSearchCompleted = tempStatus.FileSystemSearchCompleted;
                         status.FirstProcessCompletion = tempStatus.FirstProcessCompletion;
@@ -145,7 +139,7 @@ namespace PST_Mover_for_Outlook
                     }
                     else
                     {
-                        Program.WriteLogEntry(Program.logFilePath, "Tracking data file path too short.", fq_data_file, 8);
+                        Program.WriteLogEntry(Program.logFilePath, "Tracking data file path too short.", dataFilePath, 8);
                     }
                 }
                 catch
@@ -163,28 +157,25 @@ namespace PST_Mover_for_Outlook
         {
             Registry reg = new Registry();
             reg.LogFilePath = logFilePath;
-            XML_Tasks xt = new XML_Tasks();
+            XML_Tasks xmlTasks = new XML_Tasks();
 
             try
             {
-                addIns = xt.DeSerializeAddIns(reg.RegReadString(statusMessageRegPath, addinsRegText));
+                addIns = xmlTasks.DeSerializeAddIns(reg.RegReadString(statusMessageRegPath, addinsRegText));
             }
             catch (Exception e)
             {
                 try
                 {
                     Program.CheckFSFolder(statusMessagePath);
-                    string fileText = "";
-                    string fq_data_file = "";
-                    fq_data_file = statusMessagePath + @"\" + computer + "." + loggedInUser + ".AddIns" + ".xml";
+                    string dataFilePath = statusMessagePath + @"\" + computer + "." + loggedInUser + ".AddIns" + ".xml";
                     if (statusMessagePath.Length >= 2)
                     {
-                        fileText = File.ReadAllText(fq_data_file);
-                        addIns = xt.DeSerializeAddIns(fileText);
+                        addIns = xmlTasks.DeSerializeAddIns(File.ReadAllText(dataFilePath));
                     }
                     else
                     {
-                        Program.WriteLogEntry(Program.logFilePath, "Addin data file path too short.", fq_data_file, 8);
+                        Program.WriteLogEntry(Program.logFilePath, "Addin data file path too short.", dataFilePath, 8);
                     }
                 }
                 catch
@@ -199,28 +190,25 @@ namespace PST_Mover_for_Outlook
         {
             Registry reg = new Registry();
             reg.LogFilePath = logFilePath;
-            XML_Tasks xt = new XML_Tasks();
+            XML_Tasks xmlTasks = new XML_Tasks();
 
             try
             {
-                newOutIssues = xt.DeSerializeNewOutlookIssues(reg.RegReadString(statusMessageRegPath, issuesRegText));
+                newOutIssues = xmlTasks.DeSerializeNewOutlookIssues(reg.RegReadString(statusMessageRegPath, issuesRegText));
             }
             catch (Exception e)
             {
                 try
                 {
                     Program.CheckFSFolder(statusMessagePath);
-                    string fileText = "";
-                    string fq_data_file = "";
-                    fq_data_file = statusMessagePath + @"\" + computer + "." + loggedInUser + ".NewOutlookIssues" + ".xml";
+                    string dataFilePath = statusMessagePath + @"\" + computer + "." + loggedInUser + ".NewOutlookIssues" + ".xml";
                     if (statusMessagePath.Length >= 2)
                     {
-                        fileText = File.ReadAllText(fq_data_file);
-                        newOutIssues = xt.DeSerializeNewOutlookIssues(fileText);
+                        newOutIssues = xmlTasks.DeSerializeNewOutlookIssues(File.ReadAllText(dataFilePath));
                     }
                     else
                     {
-                        Program.WriteLogEntry(Program.logFilePath, "New Outlook data file path too short.", fq_data_file, 8);
+                        Program.WriteLogEntry(Program.logFilePath, "New Outlook data file path too short.", dataFilePath, 8);
                     }
                 }
                 catch
@@ -255,7 +243,7 @@ namespace PST_Mover_for_Outlook
                     try
                     {
                         //could return an error if the user has more than one account and one is set incorrectly.
-                        _Account acc = (_Account)session.Accounts[i];
+                        _Account acc = session.Accounts[i];
                         if (acc.AutoDiscoverXml != null)
                         {
                             if (acc.AutoDiscoverXml.ToUpper().Contains(System.Configuration.ConfigurationManager.AppSettings["MicrosoftOnlineDiscoverXMLText"].ToUpper()))
@@ -296,8 +284,7 @@ namespace PST_Mover_for_Outlook
                     FileInfo fileInfo = new FileInfo(file);
                     if (Regex.IsMatch(fileInfo.Name, logName, RegexOptions.IgnoreCase))
                     {
-                        DateTime fileAge = fileInfo.LastWriteTime;
-                        if (fileAge < DateTime.Now.AddDays(-logCleanupDays))
+                        if (fileInfo.LastWriteTime < DateTime.Now.AddDays(-logCleanupDays))
                         {
                             fileInfo.Delete();
                         }
@@ -418,9 +405,9 @@ namespace PST_Mover_for_Outlook
                                             && (RemoveViewUpdateText(archiveView.XML) != RemoveViewUpdateText(pstView.XML).Replace(pstView.Name, pstView.Name + " - " + pstSubFold.Name))))
                                         {
                                             bool exists = false;
-                                            foreach (Outlook.View a in archiveCurrentFold.Views)
+                                            foreach (Outlook.View existingView in archiveCurrentFold.Views)
                                             {
-                                                if (a.Name == pstView.Name + " - " + pstSubFold.Name) { exists = true; }
+                                                if (existingView.Name == pstView.Name + " - " + pstSubFold.Name) { exists = true; }
                                             }
                                             if (!exists)
                                             {
@@ -520,10 +507,10 @@ namespace PST_Mover_for_Outlook
             string returnText = text;
             if (text.Contains("<viewtime>") && text.Contains("</viewtime>"))
             {
-                string[] splitText1 = Regex.Split(text, "<viewtime>");
-                string[] splitText2 = Regex.Split(splitText1[1], "</viewtime>");
+                string[] splitAtViewTimeStart = Regex.Split(text, "<viewtime>");
+                string[] splitAtViewTimeEnd = Regex.Split(splitAtViewTimeStart[1], "</viewtime>");
 
-                returnText = splitText1[0] + splitText2[1];
+                returnText = splitAtViewTimeStart[0] + splitAtViewTimeEnd[1];
             }
             return returnText;
 
@@ -541,18 +528,18 @@ namespace PST_Mover_for_Outlook
             {
                 if (foundFold == null)
                 {
-                    foreach (MAPIFolder s in subFold.Folders)
+                    foreach (MAPIFolder childFold in subFold.Folders)
                     {
                         if (itemDebug)
                         {
-                            Program.WriteLogEntry(logFilePath, "Searching Folder.", s.FullFolderPath, 0);
+                            Program.WriteLogEntry(logFilePath, "Searching Folder.", childFold.FullFolderPath, 0);
                         }
-                        if (s.FullFolderPath == fullFolderPath)
+                        if (childFold.FullFolderPath == fullFolderPath)
                         {
-                            foundFold = s;
+                            foundFold = childFold;
                             return;
                         }
-                        Program.GetFolder(s, fullFolderPath, ref foundFold);
+                        Program.GetFolder(childFold, fullFolderPath, ref foundFold);
                     }
                 }
             }
@@ -605,7 +592,7 @@ namespace PST_Mover_for_Outlook
                                 {
                                     if (itemDebug)
                                     {
-                                        if (itemDebug && mItem.Subject != null && mItem.MessageClass != null)
+                                        if (mItem.Subject != null && mItem.MessageClass != null)
                                         {
                                             Program.WriteLogEntry(Program.logFilePath, "Item Debug", mItem.Subject + @" - " + mItem.MessageClass, 0);
                                         }
@@ -617,10 +604,7 @@ namespace PST_Mover_for_Outlook
                                             }
                                             catch (Exception fe)
                                             {
-                                                if (itemDebug)
-                                                {
-                                                    Program.WriteLogEntry(Program.logFilePath, "Error in setting current message size.", fe.Message, 8);
-                                                }
+                                                Program.WriteLogEntry(Program.logFilePath, "Error in setting current message size.", fe.Message, 8);
                                             }
                                         }
                                     }
@@ -762,7 +746,7 @@ namespace PST_Mover_for_Outlook
                                 {
                                     if (itemDebug)
                                     {
-                                        if (itemDebug && mItem.Subject != null && mItem.MessageClass != null)
+                                        if (mItem.Subject != null && mItem.MessageClass != null)
                                         {
                                             WriteLogEntry(logFilePath, "Item Debug", mItem.Subject + "-" + mItem.MessageClass, 0);
                                         }
@@ -868,7 +852,7 @@ namespace PST_Mover_for_Outlook
                             {
                                 if (itemDebug)
                                 {
-                                    if (itemDebug && mItem.FileAs != null)
+                                    if (mItem.FileAs != null)
                                     {
                                         WriteLogEntry(logFilePath, "Item Debug", mItem.FileAs, 0);
                                     }
@@ -985,7 +969,7 @@ namespace PST_Mover_for_Outlook
                                 {
                                     if (itemDebug)
                                     {
-                                        if (itemDebug && mItem.Subject != null && mItem.MessageClass != null)
+                                        if (mItem.Subject != null && mItem.MessageClass != null)
                                         {
                                             WriteLogEntry(logFilePath, "Item Debug", mItem.Subject + "-" + mItem.MessageClass, 0);
                                         }

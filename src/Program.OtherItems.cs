@@ -4,15 +4,13 @@ using System.DirectoryServices.AccountManagement;
 using System.Runtime.InteropServices;
 using System.Runtime.InteropServices.ComTypes;
 
-using OL = Microsoft.Office.Interop.Outlook;
-using MSOut = Microsoft.Office.Interop.Outlook;
+using Outlook = Microsoft.Office.Interop.Outlook;
 using System.Diagnostics;
 using System.Data.OleDb;
 using System.Windows.Forms;
 using System.Security.Cryptography;
 using Microsoft.Office;
 using System.Drawing;
-using System.Data.OleDb;
 using System.Data.SqlClient;
 using System.Management;
 using Microsoft.VisualBasic;
@@ -23,7 +21,7 @@ namespace PST_Mover_for_Outlook
     {
         #region Process Items Methods
 
-        static void CheckItem(MSOut._MeetingItem mItem, ref MSOut.MAPIFolder archiveCurrentFold, ref MSOut.MAPIFolder pstSubFold)
+        static void CheckItem(Outlook._MeetingItem mItem, ref Outlook.MAPIFolder archiveCurrentFold, ref Outlook.MAPIFolder pstSubFold)
         {
             try
             {
@@ -47,22 +45,21 @@ namespace PST_Mover_for_Outlook
                     if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
                     {
                         LoadCheckForExistingHashes(ref archiveCurrentFold);
-                        var hash1 = CheckSumSHA(mItem.ReceivedTime.ToString() + mItem.ReceivedTime.Second.ToString() 
-                            + mItem.ReceivedTime.Millisecond.ToString() + mItem.ReceivedTime.Ticks.ToString());
-                        itemExists = CheckIfExists(hash1);
+                        itemExists = CheckIfExists(CheckSumSHA(mItem.ReceivedTime.ToString() + mItem.ReceivedTime.Second.ToString() 
+                            + mItem.ReceivedTime.Millisecond.ToString() + mItem.ReceivedTime.Ticks.ToString()));
                         if (itemExists)
                         {
                             hashItemSleep = hashItemSleepDefault;
                             skipCopyStatusWrite = true;
                         }
                     }
-                    if (!itemExists && (mItem.MessageClass != null && CheckRestrictForms(mItem.MessageClass)) && mItem != null)
+                    if (!itemExists && (mItem.MessageClass != null && CheckRestrictForms(mItem.MessageClass)))
                     {
                         try
                         {
                             if (itemDebug)
                             {
-                                if (itemDebug && mItem.Subject != null && mItem.MessageClass != null)
+                                if (mItem.Subject != null && mItem.MessageClass != null)
                                     WriteLogEntry(logFilePath, "Item Debug", (mItem.Subject + "-" + mItem.MessageClass), 0);
 
                                 if (mItem.Size >= 0)
@@ -97,7 +94,7 @@ namespace PST_Mover_for_Outlook
                                 break;
 
                             case "COPY":
-                                OL._MeetingItem copiedItem = (OL._MeetingItem)mItem.Copy();
+                                Outlook._MeetingItem copiedItem = (Outlook._MeetingItem)mItem.Copy();
                                 copiedItem.ReminderSet = false;
                                 Marshal.ReleaseComObject(copiedItem.Move(archiveCurrentFold));
 
@@ -130,7 +127,7 @@ namespace PST_Mover_for_Outlook
 
         
 
-        static void CheckItem(MSOut._DistListItem mItem, ref MSOut.MAPIFolder archiveCurrentFold, ref MSOut.MAPIFolder pstSubFold)
+        static void CheckItem(Outlook._DistListItem mItem, ref Outlook.MAPIFolder archiveCurrentFold, ref Outlook.MAPIFolder pstSubFold)
         {
             try
             {
@@ -163,13 +160,13 @@ namespace PST_Mover_for_Outlook
                             skipCopyStatusWrite = true;
                         }
                     }
-                    if (!itemExists && (mItem.MessageClass != null && CheckRestrictForms(mItem.MessageClass)) && mItem != null)
+                    if (!itemExists && (mItem.MessageClass != null && CheckRestrictForms(mItem.MessageClass)))
                     {
                         try
                         {
                             if (itemDebug)
                             {
-                                if (itemDebug && mItem.Subject != null && mItem.MessageClass != null)
+                                if (mItem.Subject != null && mItem.MessageClass != null)
                                     WriteLogEntry(logFilePath, "Item Debug", (mItem.Subject + "-" + mItem.MessageClass), 0);
 
                                 if (mItem.Size >= 0)
@@ -203,7 +200,7 @@ namespace PST_Mover_for_Outlook
                                 break;
 
                             case "COPY":
-                                OL._DistListItem copiedItem = mItem.Copy() as OL._DistListItem;
+                                Outlook._DistListItem copiedItem = mItem.Copy() as Outlook._DistListItem;
                                 Marshal.ReleaseComObject(copiedItem.Move(archiveCurrentFold));
 
                                 if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
@@ -235,7 +232,7 @@ namespace PST_Mover_for_Outlook
             }
         }
 
-        static void CheckItem(MSOut._DocumentItem mItem, ref MSOut.MAPIFolder archiveCurrentFold, ref MSOut.MAPIFolder pstSubFold)
+        static void CheckItem(Outlook._DocumentItem mItem, ref Outlook.MAPIFolder archiveCurrentFold, ref Outlook.MAPIFolder pstSubFold)
         {
             try
             {
@@ -269,13 +266,13 @@ namespace PST_Mover_for_Outlook
                             skipCopyStatusWrite = true;
                         }
                     }
-                    if (!itemExists && (mItem.MessageClass != null && CheckRestrictForms(mItem.MessageClass)) && mItem != null)
+                    if (!itemExists && (mItem.MessageClass != null && CheckRestrictForms(mItem.MessageClass)))
                     {
                         try
                         {
                             if (itemDebug)
                             {
-                                if (itemDebug && mItem.Subject != null && mItem.MessageClass != null)
+                                if (mItem.Subject != null && mItem.MessageClass != null)
                                     WriteLogEntry(logFilePath, "Item Debug", (mItem.Subject + "-" + mItem.MessageClass), 0);
 
                                 if (mItem.Size >= 0)
@@ -309,7 +306,7 @@ namespace PST_Mover_for_Outlook
                                 break;
 
                             case "COPY":
-                                OL._DocumentItem copiedItem = mItem.Copy() as OL._DocumentItem;
+                                Outlook._DocumentItem copiedItem = mItem.Copy() as Outlook._DocumentItem;
                                 Marshal.ReleaseComObject(copiedItem.Move(archiveCurrentFold));
 
                                 if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
@@ -340,7 +337,7 @@ namespace PST_Mover_for_Outlook
         }
 
         
-        static void CheckItem(MSOut._JournalItem mItem, ref MSOut.MAPIFolder archiveCurrentFold, ref MSOut.MAPIFolder pstSubFold)
+        static void CheckItem(Outlook._JournalItem mItem, ref Outlook.MAPIFolder archiveCurrentFold, ref Outlook.MAPIFolder pstSubFold)
         {
             try
             {
@@ -373,13 +370,13 @@ namespace PST_Mover_for_Outlook
                             skipCopyStatusWrite = true;
                         }
                     }
-                    if (!itemExists && (mItem.MessageClass != null && CheckRestrictForms(mItem.MessageClass)) && mItem != null)
+                    if (!itemExists && (mItem.MessageClass != null && CheckRestrictForms(mItem.MessageClass)))
                     {
                         try
                         {
                             if (itemDebug)
                             {
-                                if (itemDebug && mItem.Subject != null && mItem.MessageClass != null)
+                                if (mItem.Subject != null && mItem.MessageClass != null)
                                     WriteLogEntry(logFilePath, "Item Debug", (mItem.Subject + "-" + mItem.MessageClass), 0);
 
                                 if (mItem.Size >= 0)
@@ -413,7 +410,7 @@ namespace PST_Mover_for_Outlook
                                 break;
 
                             case "COPY":
-                                OL._JournalItem copiedItem = mItem.Copy() as OL._JournalItem;
+                                Outlook._JournalItem copiedItem = mItem.Copy() as Outlook._JournalItem;
                                 Marshal.ReleaseComObject(copiedItem.Move(archiveCurrentFold));
 
                                 if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
@@ -443,7 +440,7 @@ namespace PST_Mover_for_Outlook
             }
         }
 
-        static void CheckItem(MSOut._MobileItem mItem, ref MSOut.MAPIFolder archiveCurrentFold, ref MSOut.MAPIFolder pstSubFold)
+        static void CheckItem(Outlook._MobileItem mItem, ref Outlook.MAPIFolder archiveCurrentFold, ref Outlook.MAPIFolder pstSubFold)
         {
             try
             {
@@ -475,13 +472,13 @@ namespace PST_Mover_for_Outlook
                             skipCopyStatusWrite = true;
                         }
                     }
-                    if (!itemExists && (mItem.MessageClass != null && CheckRestrictForms(mItem.MessageClass)) && mItem != null)
+                    if (!itemExists && (mItem.MessageClass != null && CheckRestrictForms(mItem.MessageClass)))
                     {
                         try
                         {
                             if (itemDebug)
                             {
-                                if (itemDebug && mItem.Subject != null && mItem.MessageClass != null)
+                                if (mItem.Subject != null && mItem.MessageClass != null)
                                     WriteLogEntry(logFilePath, "Item Debug", (mItem.Subject + "-" + mItem.MessageClass), 0);
 
                                 if (mItem.Size >= 0)
@@ -515,7 +512,7 @@ namespace PST_Mover_for_Outlook
                                 break;
 
                             case "COPY":
-                                OL._MobileItem copiedItem = mItem.Copy() as OL._MobileItem;
+                                Outlook._MobileItem copiedItem = mItem.Copy() as Outlook._MobileItem;
                                 Marshal.ReleaseComObject(copiedItem.Move(archiveCurrentFold));
 
                                 if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
@@ -545,7 +542,7 @@ namespace PST_Mover_for_Outlook
             }
         }
 
-        static void CheckItem(MSOut._NoteItem mItem, ref MSOut.MAPIFolder archiveCurrentFold, ref MSOut.MAPIFolder pstSubFold)
+        static void CheckItem(Outlook._NoteItem mItem, ref Outlook.MAPIFolder archiveCurrentFold, ref Outlook.MAPIFolder pstSubFold)
         {
             try
             {
@@ -580,13 +577,13 @@ namespace PST_Mover_for_Outlook
                         }
                     }
 
-                    if (!itemExists && (mItem.MessageClass != null && CheckRestrictForms(mItem.MessageClass)) && mItem != null)
+                    if (!itemExists && (mItem.MessageClass != null && CheckRestrictForms(mItem.MessageClass)))
                     {
                         try
                         {
                             if (itemDebug)
                             {
-                                if (itemDebug && mItem.Subject != null && mItem.MessageClass != null)
+                                if (mItem.Subject != null && mItem.MessageClass != null)
                                     WriteLogEntry(logFilePath, "Item Debug", (mItem.Subject + "-" + mItem.MessageClass), 0);
 
                                 if (mItem.Size >= 0)
@@ -627,7 +624,7 @@ namespace PST_Mover_for_Outlook
                                 break;
 
                             case "COPY":
-                                OL._NoteItem copiedItem = (OL._NoteItem)mItem.Copy();
+                                Outlook._NoteItem copiedItem = (Outlook._NoteItem)mItem.Copy();
                                 Marshal.ReleaseComObject(copiedItem.Move(archiveCurrentFold));
 
                                 if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
@@ -660,7 +657,7 @@ namespace PST_Mover_for_Outlook
         }
 
 
-        static void CheckItem(MSOut._RemoteItem mItem, ref MSOut.MAPIFolder archiveCurrentFold, ref MSOut.MAPIFolder pstSubFold)
+        static void CheckItem(Outlook._RemoteItem mItem, ref Outlook.MAPIFolder archiveCurrentFold, ref Outlook.MAPIFolder pstSubFold)
         {
             try
             {
@@ -694,13 +691,13 @@ namespace PST_Mover_for_Outlook
                             skipCopyStatusWrite = true;
                         }
                     }
-                    if (!itemExists && (mItem.MessageClass != null && CheckRestrictForms(mItem.MessageClass)) && mItem != null)
+                    if (!itemExists && (mItem.MessageClass != null && CheckRestrictForms(mItem.MessageClass)))
                     {
                         try
                         {
                             if (itemDebug)
                             {
-                                if (itemDebug && mItem.Subject != null && mItem.MessageClass != null)
+                                if (mItem.Subject != null && mItem.MessageClass != null)
                                     WriteLogEntry(logFilePath, "Item Debug", (mItem.Subject + "-" + mItem.MessageClass), 0);
 
                                 if (mItem.Size >= 0)
@@ -734,7 +731,7 @@ namespace PST_Mover_for_Outlook
                                 break;
 
                             case "COPY":
-                                OL._RemoteItem copiedItem = mItem.Copy() as OL._RemoteItem;
+                                Outlook._RemoteItem copiedItem = mItem.Copy() as Outlook._RemoteItem;
                                 Marshal.ReleaseComObject(copiedItem.Move(archiveCurrentFold));
 
                                 if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
@@ -765,7 +762,7 @@ namespace PST_Mover_for_Outlook
         }
 
         
-        static void CheckItem(MSOut._ReportItem mItem, ref MSOut.MAPIFolder archiveCurrentFold, ref MSOut.MAPIFolder pstSubFold)
+        static void CheckItem(Outlook._ReportItem mItem, ref Outlook.MAPIFolder archiveCurrentFold, ref Outlook.MAPIFolder pstSubFold)
         {
             try
             {
@@ -798,13 +795,13 @@ namespace PST_Mover_for_Outlook
                             skipCopyStatusWrite = true;
                         }
                     }
-                    if (!itemExists && (mItem.MessageClass != null && CheckRestrictForms(mItem.MessageClass)) && mItem != null)
+                    if (!itemExists && (mItem.MessageClass != null && CheckRestrictForms(mItem.MessageClass)))
                     {
                         try
                         {
                             if (itemDebug)
                             {
-                                if (itemDebug && mItem.Subject != null && mItem.MessageClass != null)
+                                if (mItem.Subject != null && mItem.MessageClass != null)
                                     WriteLogEntry(logFilePath, "Item Debug", (mItem.Subject + "-" + mItem.MessageClass), 0);
 
                                 if (mItem.Size >= 0)
@@ -838,7 +835,7 @@ namespace PST_Mover_for_Outlook
                                 break;
 
                             case "COPY":
-                                OL._ReportItem copiedItem = (OL._ReportItem)mItem.Copy();
+                                Outlook._ReportItem copiedItem = (Outlook._ReportItem)mItem.Copy();
                                 Marshal.ReleaseComObject(copiedItem.Move(archiveCurrentFold));
 
                                 if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
@@ -867,7 +864,7 @@ namespace PST_Mover_for_Outlook
         }
 
 
-        static void CheckItem(MSOut._SharingItem mItem, ref MSOut.MAPIFolder archiveCurrentFold, ref MSOut.MAPIFolder pstSubFold)
+        static void CheckItem(Outlook._SharingItem mItem, ref Outlook.MAPIFolder archiveCurrentFold, ref Outlook.MAPIFolder pstSubFold)
         {
             try
             {
@@ -902,13 +899,13 @@ namespace PST_Mover_for_Outlook
                         }
                     }
 
-                    if (!itemExists && (mItem.MessageClass != null && CheckRestrictForms(mItem.MessageClass)) && mItem != null)
+                    if (!itemExists && (mItem.MessageClass != null && CheckRestrictForms(mItem.MessageClass)))
                     {
                         try
                         {
                             if (itemDebug)
                             {
-                                if (itemDebug && mItem.Subject != null && mItem.MessageClass != null)
+                                if (mItem.Subject != null && mItem.MessageClass != null)
                                     WriteLogEntry(logFilePath, "Item Debug", (mItem.Subject + "-" + mItem.MessageClass), 0);
 
                                 if (mItem.Size >= 0)
@@ -941,7 +938,7 @@ namespace PST_Mover_for_Outlook
                                 break;
 
                             case "COPY":
-                                OL._SharingItem copiedItem = mItem.Copy() as OL._SharingItem;
+                                Outlook._SharingItem copiedItem = mItem.Copy() as Outlook._SharingItem;
                                 Marshal.ReleaseComObject(copiedItem.Move(archiveCurrentFold));
 
                                 if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)

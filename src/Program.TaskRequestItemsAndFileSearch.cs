@@ -2,7 +2,6 @@ using Microsoft.VisualBasic;
 using Microsoft.Win32;
 using Microsoft.Office.Interop.Outlook;
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.DirectoryServices.AccountManagement;
@@ -22,8 +21,7 @@ namespace PST_Mover_for_Outlook
                 {
                     if (mItem.MessageClass != null && CheckClass(mItem.MessageClass))
                     {
-                        string classText = classAction.ToUpper();
-                        if (classText == "DELETE")
+                        if (classAction.ToUpper() == "DELETE")
                         {
                             mItem.Delete();
                         }
@@ -46,7 +44,7 @@ namespace PST_Mover_for_Outlook
                         {
                             if (itemDebug)
                             {
-                                if (itemDebug && mItem.Subject != null && mItem.MessageClass != null)
+                                if (mItem.Subject != null && mItem.MessageClass != null)
                                 {
                                     WriteLogEntry(logFilePath, "Item Debug", mItem.Subject + "-" + mItem.MessageClass, 0);
                                 }
@@ -63,9 +61,9 @@ namespace PST_Mover_for_Outlook
                                 }
                             }
                         }
-                        catch (Exception ex2)
+                        catch (Exception ex)
                         {
-                            WriteLogEntry(logFilePath, "Error in reading subject or message class.", ex2.Message, 8);
+                            WriteLogEntry(logFilePath, "Error in reading subject or message class.", ex.Message, 8);
                         }
                         string action = moveOrCopy.ToUpper();
                         if (action == "MOVE")
@@ -82,7 +80,7 @@ namespace PST_Mover_for_Outlook
                             UpdateTrackingStatistics(1f, 0f, 0f);
                             return;
                         }
-                        if (!(action == "COPY"))
+                        if (action != "COPY")
                         {
                             return;
                         }
@@ -101,9 +99,9 @@ namespace PST_Mover_for_Outlook
                     }
                 }
             }
-            catch (Exception ex3)
+            catch (Exception ex)
             {
-                WriteLogEntry(logFilePath, "Error processing PostItem item", ex3.Message, 6);
+                WriteLogEntry(logFilePath, "Error processing PostItem item", ex.Message, 6);
                 errorCount++;
                 UpdateTrackingStatistics(0f, 1f, 0f);
             }
@@ -117,8 +115,7 @@ namespace PST_Mover_for_Outlook
                 {
                     if (mItem.MessageClass != null && CheckClass(mItem.MessageClass))
                     {
-                        string classText = classAction.ToUpper();
-                        if (classText == "DELETE")
+                        if (classAction.ToUpper() == "DELETE")
                         {
                             mItem.Delete();
                         }
@@ -141,7 +138,7 @@ namespace PST_Mover_for_Outlook
                         {
                             if (itemDebug)
                             {
-                                if (itemDebug && mItem.Subject != null && mItem.MessageClass != null)
+                                if (mItem.Subject != null && mItem.MessageClass != null)
                                 {
                                     WriteLogEntry(logFilePath, "Item Debug", mItem.Subject + "-" + mItem.MessageClass, 0);
                                 }
@@ -158,9 +155,9 @@ namespace PST_Mover_for_Outlook
                                 }
                             }
                         }
-                        catch (Exception ex2)
+                        catch (Exception ex)
                         {
-                            WriteLogEntry(logFilePath, "Error in reading subject or message class.", ex2.Message, 8);
+                            WriteLogEntry(logFilePath, "Error in reading subject or message class.", ex.Message, 8);
                         }
                         string action = moveOrCopy.ToUpper();
                         if (action == "MOVE")
@@ -176,7 +173,7 @@ namespace PST_Mover_for_Outlook
                             UpdateTrackingStatistics(1f, 0f, 0f);
                             return;
                         }
-                        if (!(action == "COPY"))
+                        if (action != "COPY")
                         {
                             return;
                         }
@@ -194,9 +191,9 @@ namespace PST_Mover_for_Outlook
                     }
                 }
             }
-            catch (Exception ex3)
+            catch (Exception ex)
             {
-                WriteLogEntry(logFilePath, "Error processing TaskRequestAcceptItem item", ex3.Message, 6);
+                WriteLogEntry(logFilePath, "Error processing TaskRequestAcceptItem item", ex.Message, 6);
                 errorCount++;
                 UpdateTrackingStatistics(0f, 1f, 0f);
             }
@@ -210,8 +207,7 @@ namespace PST_Mover_for_Outlook
                 {
                     if (mItem.MessageClass != null && CheckClass(mItem.MessageClass))
                     {
-                        string classText = classAction.ToUpper();
-                        if (classText == "DELETE")
+                        if (classAction.ToUpper() == "DELETE")
                         {
                             mItem.Delete();
                         }
@@ -220,7 +216,7 @@ namespace PST_Mover_for_Outlook
                     bool exists = false;
                     if (checkForExisting.ToUpper() == "YES" || tempCheckForExisting)
                     {
-                        foreach (object folderItem in (IEnumerable)archiveCurrentFold.Items)
+                        foreach (object folderItem in archiveCurrentFold.Items)
                         {
                             LoadCheckForExistingHashes(ref archiveCurrentFold);
                             exists = CheckIfExists(CheckSumSHA(mItem.LastModificationTime.ToString() + mItem.LastModificationTime.Second + mItem.LastModificationTime.Millisecond + mItem.LastModificationTime.Ticks));
@@ -237,7 +233,7 @@ namespace PST_Mover_for_Outlook
                         {
                             if (itemDebug)
                             {
-                                if (itemDebug && mItem.Subject != null && mItem.MessageClass != null)
+                                if (mItem.Subject != null && mItem.MessageClass != null)
                                 {
                                     WriteLogEntry(logFilePath, "Item Debug", mItem.Subject + "-" + mItem.MessageClass, 0);
                                 }
@@ -254,9 +250,9 @@ namespace PST_Mover_for_Outlook
                                 }
                             }
                         }
-                        catch (Exception ex2)
+                        catch (Exception ex)
                         {
-                            WriteLogEntry(logFilePath, "Error in reading subject or message class.", ex2.Message, 8);
+                            WriteLogEntry(logFilePath, "Error in reading subject or message class.", ex.Message, 8);
                         }
                         string action = moveOrCopy.ToUpper();
                         if (action == "MOVE")
@@ -272,7 +268,7 @@ namespace PST_Mover_for_Outlook
                             UpdateTrackingStatistics(1f, 0f, 0f);
                             return;
                         }
-                        if (!(action == "COPY"))
+                        if (action != "COPY")
                         {
                             return;
                         }
@@ -290,9 +286,9 @@ namespace PST_Mover_for_Outlook
                     }
                 }
             }
-            catch (Exception ex3)
+            catch (Exception ex)
             {
-                WriteLogEntry(logFilePath, "Error in TaskRequestDeclineItem item processing", ex3.Message, 6);
+                WriteLogEntry(logFilePath, "Error in TaskRequestDeclineItem item processing", ex.Message, 6);
                 errorCount++;
                 UpdateTrackingStatistics(0f, 1f, 0f);
             }
@@ -306,8 +302,7 @@ namespace PST_Mover_for_Outlook
                 {
                     if (mItem.MessageClass != null && CheckClass(mItem.MessageClass))
                     {
-                        string classText = classAction.ToUpper();
-                        if (classText == "DELETE")
+                        if (classAction.ToUpper() == "DELETE")
                         {
                             mItem.Delete();
                         }
@@ -330,7 +325,7 @@ namespace PST_Mover_for_Outlook
                         {
                             if (itemDebug)
                             {
-                                if (itemDebug && mItem.Subject != null && mItem.MessageClass != null)
+                                if (mItem.Subject != null && mItem.MessageClass != null)
                                 {
                                     WriteLogEntry(logFilePath, "Item Debug", mItem.Subject + "-" + mItem.MessageClass, 0);
                                 }
@@ -347,9 +342,9 @@ namespace PST_Mover_for_Outlook
                                 }
                             }
                         }
-                        catch (Exception ex2)
+                        catch (Exception ex)
                         {
-                            WriteLogEntry(logFilePath, "Error in reading subject or message class.", ex2.Message, 8);
+                            WriteLogEntry(logFilePath, "Error in reading subject or message class.", ex.Message, 8);
                         }
                         string action = moveOrCopy.ToUpper();
                         if (action == "MOVE")
@@ -366,7 +361,7 @@ namespace PST_Mover_for_Outlook
                             UpdateTrackingStatistics(1f, 0f, 0f);
                             return;
                         }
-                        if (!(action == "COPY"))
+                        if (action != "COPY")
                         {
                             return;
                         }
@@ -384,9 +379,9 @@ namespace PST_Mover_for_Outlook
                     }
                 }
             }
-            catch (Exception ex3)
+            catch (Exception ex)
             {
-                WriteLogEntry(logFilePath, "Error in TaskRequestItem item processing", ex3.Message, 6);
+                WriteLogEntry(logFilePath, "Error in TaskRequestItem item processing", ex.Message, 6);
                 errorCount++;
                 UpdateTrackingStatistics(0f, 1f, 0f);
             }
@@ -400,8 +395,7 @@ namespace PST_Mover_for_Outlook
                 {
                     if (mItem.MessageClass != null && CheckClass(mItem.MessageClass))
                     {
-                        string classText = classAction.ToUpper();
-                        if (classText == "DELETE")
+                        if (classAction.ToUpper() == "DELETE")
                         {
                             mItem.Delete();
                         }
@@ -424,7 +418,7 @@ namespace PST_Mover_for_Outlook
                         {
                             if (itemDebug)
                             {
-                                if (itemDebug && mItem.Subject != null && mItem.MessageClass != null)
+                                if (mItem.Subject != null && mItem.MessageClass != null)
                                 {
                                     WriteLogEntry(logFilePath, "Item Debug", mItem.Subject + "-" + mItem.MessageClass, 0);
                                 }
@@ -441,9 +435,9 @@ namespace PST_Mover_for_Outlook
                                 }
                             }
                         }
-                        catch (Exception ex2)
+                        catch (Exception ex)
                         {
-                            WriteLogEntry(logFilePath, "Error in reading subject or message class.", ex2.Message, 8);
+                            WriteLogEntry(logFilePath, "Error in reading subject or message class.", ex.Message, 8);
                         }
                         string action = moveOrCopy.ToUpper();
                         if (action == "MOVE")
@@ -459,7 +453,7 @@ namespace PST_Mover_for_Outlook
                             UpdateTrackingStatistics(1f, 0f, 0f);
                             return;
                         }
-                        if (!(action == "COPY"))
+                        if (action != "COPY")
                         {
                             return;
                         }
@@ -477,9 +471,9 @@ namespace PST_Mover_for_Outlook
                     }
                 }
             }
-            catch (Exception ex3)
+            catch (Exception ex)
             {
-                WriteLogEntry(logFilePath, "Error in TaskRequestUpdateItem item processing", ex3.Message, 6);
+                WriteLogEntry(logFilePath, "Error in TaskRequestUpdateItem item processing", ex.Message, 6);
                 errorCount++;
                 UpdateTrackingStatistics(0f, 1f, 0f);
             }
@@ -514,8 +508,7 @@ namespace PST_Mover_for_Outlook
         {
             try
             {
-                bool missing = !Directory.Exists(path);
-                if (missing)
+                if (!Directory.Exists(path))
                 {
                     Directory.CreateDirectory(path);
                 }
@@ -532,8 +525,7 @@ namespace PST_Mover_for_Outlook
             try
             {
                 CheckPause();
-                bool pathAllowed = !CheckIgnorePSTFilePaths(path);
-                if (pathAllowed)
+                if (!CheckIgnorePSTFilePaths(path))
                 {
                     DirectoryInfo dirPath = new DirectoryInfo(path);
                     FileInfo[] files = dirPath.GetFiles("*.pst");
@@ -541,51 +533,42 @@ namespace PST_Mover_for_Outlook
                     {
                         try
                         {
-                            bool validExtension = fileInfo.Extension.Length == 4;
-                            if (validExtension)
+                            if (fileInfo.Extension.Length == 4)
                             {
                                 bool samePath = false;
                                 if (checkForSamePathPSTs)
                                 {
                                     samePath = CheckForSamePathPST(fileInfo);
                                 }
-                                else
-                                {
-                                    samePath = false;
-                                }
                                 if (!samePath)
                                 {
-                                    OBRARO_PST_Track obraRo_PST_Track = CurrentTracking(fileInfo.FullName);
-                                    obraRo_PST_Track.LoggedInUser = loggedInUser;
-                                    obraRo_PST_Track.Computer = computer;
-                                    obraRo_PST_Track.LastFileSize = fileInfo.Length;
-                                    obraRo_PST_Track.FileTimeStamp = fileInfo.LastWriteTime;
-                                    obraRo_PST_Track.FAttributes = fileInfo.Attributes;
-                                    obraRo_PST_Track.SetAttributeList();
-                                    obraRo_PST_Track.ExcludedBy = RemoveExcludedText(obraRo_PST_Track.ExcludedBy, "ModifiedTimeStamp too new");
-                                    obraRo_PST_Track.ExcludedBy = RemoveExcludedText(obraRo_PST_Track.ExcludedBy, "ModifiedTimeStamp too old");
-                                    obraRo_PST_Track.ExcludedBy = RemoveExcludedText(obraRo_PST_Track.ExcludedBy, "Addressing not found");
-                                    obraRo_PST_Track.ExcludedBy = RemoveExcludedText(obraRo_PST_Track.ExcludedBy, "Read Items Error");
-                                    obraRo_PST_Track.ExcludedBy = RemoveExcludedText(obraRo_PST_Track.ExcludedBy, "PST Open Error");
-                                    obraRo_PST_Track.ExcludedBy = RemoveExcludedText(obraRo_PST_Track.ExcludedBy, "PST Name");
-                                    obraRo_PST_Track.ExcludedBy = RemoveExcludedText(obraRo_PST_Track.ExcludedBy, "Network PST");
-                                    bool noExclusions = obraRo_PST_Track.ExcludedBy.Length < 4;
-                                    if (noExclusions)
+                                    OBRARO_PST_Track track = CurrentTracking(fileInfo.FullName);
+                                    track.LoggedInUser = loggedInUser;
+                                    track.Computer = computer;
+                                    track.LastFileSize = fileInfo.Length;
+                                    track.FileTimeStamp = fileInfo.LastWriteTime;
+                                    track.FAttributes = fileInfo.Attributes;
+                                    track.SetAttributeList();
+                                    track.ExcludedBy = RemoveExcludedText(track.ExcludedBy, "ModifiedTimeStamp too new");
+                                    track.ExcludedBy = RemoveExcludedText(track.ExcludedBy, "ModifiedTimeStamp too old");
+                                    track.ExcludedBy = RemoveExcludedText(track.ExcludedBy, "Addressing not found");
+                                    track.ExcludedBy = RemoveExcludedText(track.ExcludedBy, "Read Items Error");
+                                    track.ExcludedBy = RemoveExcludedText(track.ExcludedBy, "PST Open Error");
+                                    track.ExcludedBy = RemoveExcludedText(track.ExcludedBy, "PST Name");
+                                    track.ExcludedBy = RemoveExcludedText(track.ExcludedBy, "Network PST");
+                                    if (track.ExcludedBy.Length < 4)
                                     {
-                                        obraRo_PST_Track.Excluded = false;
-                                        obraRo_PST_Track.ExcludedBy = "";
+                                        track.Excluded = false;
+                                        track.ExcludedBy = "";
                                     }
-                                    bool noConnectionType = obraRo_PST_Track.ConnectionType == "";
-                                    if (noConnectionType)
+                                    if (track.ConnectionType == "")
                                     {
-                                        obraRo_PST_Track.ConnectionType = "Disconnected";
+                                        track.ConnectionType = "Disconnected";
                                     }
-                                    bool shouldScan = fileInfo.Extension.ToUpper() == ".PST" && !CheckIgnorePSTFileNames(fileInfo.Name, ref obraRo_PST_Track) && !obraRo_PST_Track.Processed;
-                                    if (shouldScan)
+                                    if (fileInfo.Extension.ToUpper() == ".PST" && !CheckIgnorePSTFileNames(fileInfo.Name, ref track) && !track.Processed)
                                     {
                                         string pstPath = fileInfo.FullName;
-                                        bool networkPath = IsNetworkPath(pstPath);
-                                        if (networkPath)
+                                        if (IsNetworkPath(pstPath))
                                         {
                                             pstPath = GetRealPath(pstPath);
                                         }
@@ -596,13 +579,12 @@ namespace PST_Mover_for_Outlook
                                         foundPST.LastAccessTimeStamp = fileInfo.LastAccessTime;
                                         foundPST.Size = fileInfo.Length;
                                         foundPST.FilePath = pstPath;
-                                        bool notTooNew = fileInfo.LastWriteTime <= ignoreNewerDate;
-                                        if (notTooNew)
+                                        if (fileInfo.LastWriteTime <= ignoreNewerDate)
                                         {
                                             try
                                             {
                                                 string mostUsedEmail = "";
-                                                GetEmailFromPST(pstPath, ref mostUsedEmail, ref obraRo_PST_Track);
+                                                GetEmailFromPST(pstPath, ref mostUsedEmail, ref track);
                                                 foundPST.MostUsedEmail = mostUsedEmail;
                                             }
                                             catch (Exception ex)
@@ -615,26 +597,24 @@ namespace PST_Mover_for_Outlook
                                         {
                                             WriteLogEntry(logFilePath, "PST offline scan skipped due to file being too new.", fileInfo.FullName, 0);
                                         }
-                                        bool tooNew = fileInfo.LastWriteTime > ignoreNewerDate && obraRo_PST_Track.ConnectionType == "Disconnected";
-                                        if (tooNew)
+                                        if (fileInfo.LastWriteTime > ignoreNewerDate && track.ConnectionType == "Disconnected")
                                         {
-                                            obraRo_PST_Track.Excluded = true;
-                                            obraRo_PST_Track.ExcludedBy = ExcludedText(obraRo_PST_Track.ExcludedBy, "ModifiedTimeStamp too new");
+                                            track.Excluded = true;
+                                            track.ExcludedBy = ExcludedText(track.ExcludedBy, "ModifiedTimeStamp too new");
                                         }
-                                        bool tooOld = fileInfo.LastWriteTime <= ignoreOlderDate;
-                                        if (tooOld)
+                                        if (fileInfo.LastWriteTime <= ignoreOlderDate)
                                         {
-                                            obraRo_PST_Track.Excluded = true;
-                                            obraRo_PST_Track.ExcludedBy = ExcludedText(obraRo_PST_Track.ExcludedBy, "ModifiedTimeStamp too old");
+                                            track.Excluded = true;
+                                            track.ExcludedBy = ExcludedText(track.ExcludedBy, "ModifiedTimeStamp too old");
                                         }
                                         if (itemDebug)
                                         {
-                                            WriteLogEntry(logFilePath, "Adding PST information to file system list.", obraRo_PST_Track.Path, 0);
+                                            WriteLogEntry(logFilePath, "Adding PST information to file system list.", track.Path, 0);
                                         }
                                         pstsInFileSystem.Add(foundPST);
                                         if (itemDebug)
                                         {
-                                            WriteLogEntry(logFilePath, "Adding PST to store list.", obraRo_PST_Track.Path, 0);
+                                            WriteLogEntry(logFilePath, "Adding PST to store list.", track.Path, 0);
                                         }
                                         Store store = CurrentStore(FixPath(pstPath));
                                         store.Computer = computer;
@@ -648,16 +628,15 @@ namespace PST_Mover_for_Outlook
                                 WriteLogEntry(logFilePath, "File extension longer than 3 characters.", fileInfo.FullName, 10);
                             }
                         }
-                        catch (Exception ex2)
+                        catch (Exception ex)
                         {
-                            WriteLogEntry(logFilePath, "Error Processing File.", ex2.Message, 8);
+                            WriteLogEntry(logFilePath, "Error Processing File.", ex.Message, 8);
                         }
                     }
                     DirectoryInfo[] directories = dirPath.GetDirectories("*.*");
                     foreach (DirectoryInfo directoryInfo in directories)
                     {
-                        bool hasName = directoryInfo.FullName.Length >= 1;
-                        if (hasName)
+                        if (directoryInfo.FullName.Length >= 1)
                         {
                             if (itemDebug)
                             {
@@ -668,10 +647,10 @@ namespace PST_Mover_for_Outlook
                     }
                 }
             }
-            catch (Exception ex3)
+            catch (Exception ex)
             {
-                WriteLogEntry(logFilePath, "Error Processing Folder", ex3.Message, 5);
-                Console.WriteLine(ex3.Message);
+                WriteLogEntry(logFilePath, "Error Processing Folder", ex.Message, 5);
+                Console.WriteLine(ex.Message);
             }
             return false;
         }
@@ -687,8 +666,7 @@ namespace PST_Mover_for_Outlook
                 {
                     try
                     {
-                        bool nameMatches = fileInfo.Name.ToUpper() == fileName.ToUpper();
-                        if (nameMatches)
+                        if (fileInfo.Name.ToUpper() == fileName.ToUpper())
                         {
                             WriteLogEntry(logFilePath, "File found: ", fileInfo.FullName, 0);
                             foundPath = fileInfo.FullName;
@@ -700,14 +678,12 @@ namespace PST_Mover_for_Outlook
                         WriteLogEntry(logFilePath, "Error searching for file.", ex.Message, 8);
                     }
                 }
-                bool notFound = foundPath == "";
-                if (notFound)
+                if (foundPath == "")
                 {
                     DirectoryInfo[] directories = dirPath.GetDirectories("*.*");
                     foreach (DirectoryInfo directoryInfo in directories)
                     {
-                        bool hasName = directoryInfo.FullName.Length >= 1;
-                        if (hasName)
+                        if (directoryInfo.FullName.Length >= 1)
                         {
                             if (itemDebug)
                             {
@@ -719,10 +695,10 @@ namespace PST_Mover_for_Outlook
                     }
                 }
             }
-            catch (Exception ex2)
+            catch (Exception ex)
             {
-                WriteLogEntry(logFilePath, "Error Processing Folder", ex2.Message, 5);
-                Console.WriteLine(ex2.Message);
+                WriteLogEntry(logFilePath, "Error Processing Folder", ex.Message, 5);
+                Console.WriteLine(ex.Message);
             }
         }
 
@@ -731,8 +707,7 @@ namespace PST_Mover_for_Outlook
             try
             {
                 CheckPause();
-                bool pathAllowed = !CheckIgnorePSTFilePaths(path);
-                if (pathAllowed)
+                if (!CheckIgnorePSTFilePaths(path))
                 {
                     DirectoryInfo dirPath = new DirectoryInfo(path);
                     FileInfo[] files = dirPath.GetFiles("*.pst");
@@ -740,38 +715,33 @@ namespace PST_Mover_for_Outlook
                     {
                         try
                         {
-                            bool validExtension = fileInfo.Extension.Length == 4;
-                            if (validExtension)
+                            if (fileInfo.Extension.Length == 4)
                             {
-                                OBRARO_PST_Track obraRo_PST_Track = CurrentTracking(fileInfo.FullName);
-                                obraRo_PST_Track.LoggedInUser = loggedInUser;
-                                obraRo_PST_Track.Computer = computer;
-                                obraRo_PST_Track.LastFileSize = fileInfo.Length;
-                                obraRo_PST_Track.FileTimeStamp = fileInfo.LastWriteTime;
-                                obraRo_PST_Track.FAttributes = fileInfo.Attributes;
-                                obraRo_PST_Track.SetAttributeList();
-                                obraRo_PST_Track.ExcludedBy = RemoveExcludedText(obraRo_PST_Track.ExcludedBy, "ModifiedTimeStamp too new");
-                                obraRo_PST_Track.ExcludedBy = RemoveExcludedText(obraRo_PST_Track.ExcludedBy, "ModifiedTimeStamp too old");
-                                obraRo_PST_Track.ExcludedBy = RemoveExcludedText(obraRo_PST_Track.ExcludedBy, "Addressing not found");
-                                obraRo_PST_Track.ExcludedBy = RemoveExcludedText(obraRo_PST_Track.ExcludedBy, "Read Items Error");
-                                obraRo_PST_Track.ExcludedBy = RemoveExcludedText(obraRo_PST_Track.ExcludedBy, "PST Open Error");
-                                obraRo_PST_Track.ExcludedBy = RemoveExcludedText(obraRo_PST_Track.ExcludedBy, "PST Name");
-                                bool noExclusions = obraRo_PST_Track.ExcludedBy.Length < 4;
-                                if (noExclusions)
+                                OBRARO_PST_Track track = CurrentTracking(fileInfo.FullName);
+                                track.LoggedInUser = loggedInUser;
+                                track.Computer = computer;
+                                track.LastFileSize = fileInfo.Length;
+                                track.FileTimeStamp = fileInfo.LastWriteTime;
+                                track.FAttributes = fileInfo.Attributes;
+                                track.SetAttributeList();
+                                track.ExcludedBy = RemoveExcludedText(track.ExcludedBy, "ModifiedTimeStamp too new");
+                                track.ExcludedBy = RemoveExcludedText(track.ExcludedBy, "ModifiedTimeStamp too old");
+                                track.ExcludedBy = RemoveExcludedText(track.ExcludedBy, "Addressing not found");
+                                track.ExcludedBy = RemoveExcludedText(track.ExcludedBy, "Read Items Error");
+                                track.ExcludedBy = RemoveExcludedText(track.ExcludedBy, "PST Open Error");
+                                track.ExcludedBy = RemoveExcludedText(track.ExcludedBy, "PST Name");
+                                if (track.ExcludedBy.Length < 4)
                                 {
-                                    obraRo_PST_Track.Excluded = false;
+                                    track.Excluded = false;
                                 }
-                                bool noConnectionType = obraRo_PST_Track.ConnectionType == "";
-                                if (noConnectionType)
+                                if (track.ConnectionType == "")
                                 {
-                                    obraRo_PST_Track.ConnectionType = "Disconnected";
+                                    track.ConnectionType = "Disconnected";
                                 }
-                                bool shouldScan = fileInfo.Extension.ToUpper() == ".PST" && !CheckIgnorePSTFileNames(fileInfo.Name, ref obraRo_PST_Track) && !obraRo_PST_Track.Processed;
-                                if (shouldScan)
+                                if (fileInfo.Extension.ToUpper() == ".PST" && !CheckIgnorePSTFileNames(fileInfo.Name, ref track) && !track.Processed)
                                 {
                                     string pstPath = fileInfo.FullName;
-                                    bool networkPath = IsNetworkPath(pstPath);
-                                    if (networkPath)
+                                    if (IsNetworkPath(pstPath))
                                     {
                                         pstPath = GetRealPath(pstPath);
                                     }
@@ -782,13 +752,12 @@ namespace PST_Mover_for_Outlook
                                     foundPST.LastAccessTimeStamp = fileInfo.LastAccessTime;
                                     foundPST.Size = fileInfo.Length;
                                     foundPST.FilePath = pstPath;
-                                    bool notTooNew = fileInfo.LastWriteTime <= ignoreNewerDate;
-                                    if (notTooNew)
+                                    if (fileInfo.LastWriteTime <= ignoreNewerDate)
                                     {
                                         try
                                         {
                                             string mostUsedEmail = "";
-                                            GetEmailFromPST(pstPath, ref mostUsedEmail, ref obraRo_PST_Track);
+                                            GetEmailFromPST(pstPath, ref mostUsedEmail, ref track);
                                             foundPST.MostUsedEmail = mostUsedEmail;
                                         }
                                         catch (Exception ex)
@@ -801,26 +770,24 @@ namespace PST_Mover_for_Outlook
                                     {
                                         WriteLogEntry(logFilePath, "PST offline scan skipped due to file being too new.", fileInfo.FullName, 0);
                                     }
-                                    bool tooNew = fileInfo.LastWriteTime > ignoreNewerDate && obraRo_PST_Track.ConnectionType == "Disconnected";
-                                    if (tooNew)
+                                    if (fileInfo.LastWriteTime > ignoreNewerDate && track.ConnectionType == "Disconnected")
                                     {
-                                        obraRo_PST_Track.Excluded = true;
-                                        obraRo_PST_Track.ExcludedBy = ExcludedText(obraRo_PST_Track.ExcludedBy, "ModifiedTimeStamp too new");
+                                        track.Excluded = true;
+                                        track.ExcludedBy = ExcludedText(track.ExcludedBy, "ModifiedTimeStamp too new");
                                     }
-                                    bool tooOld = fileInfo.LastWriteTime <= ignoreOlderDate;
-                                    if (tooOld)
+                                    if (fileInfo.LastWriteTime <= ignoreOlderDate)
                                     {
-                                        obraRo_PST_Track.Excluded = true;
-                                        obraRo_PST_Track.ExcludedBy = ExcludedText(obraRo_PST_Track.ExcludedBy, "ModifiedTimeStamp too old");
+                                        track.Excluded = true;
+                                        track.ExcludedBy = ExcludedText(track.ExcludedBy, "ModifiedTimeStamp too old");
                                     }
                                     if (itemDebug)
                                     {
-                                        WriteLogEntry(logFilePath, "Adding PST information to file system list.", obraRo_PST_Track.Path, 0);
+                                        WriteLogEntry(logFilePath, "Adding PST information to file system list.", track.Path, 0);
                                     }
                                     pstsInFileSystem.Add(foundPST);
                                     if (itemDebug)
                                     {
-                                        WriteLogEntry(logFilePath, "Adding PST to store list.", obraRo_PST_Track.Path, 0);
+                                        WriteLogEntry(logFilePath, "Adding PST to store list.", track.Path, 0);
                                     }
                                     Store store = CurrentStore(FixPath(pstPath));
                                     store.Computer = computer;
@@ -833,17 +800,17 @@ namespace PST_Mover_for_Outlook
                                 WriteLogEntry(logFilePath, "File extension longer than 3 characters.", fileInfo.FullName, 10);
                             }
                         }
-                        catch (Exception ex2)
+                        catch (Exception ex)
                         {
-                            WriteLogEntry(logFilePath, "Error Processing File.", ex2.Message, 8);
+                            WriteLogEntry(logFilePath, "Error Processing File.", ex.Message, 8);
                         }
                     }
                 }
             }
-            catch (Exception ex3)
+            catch (Exception ex)
             {
-                WriteLogEntry(logFilePath, "Error Processing Folder", ex3.Message, 5);
-                Console.WriteLine(ex3.Message);
+                WriteLogEntry(logFilePath, "Error Processing Folder", ex.Message, 5);
+                Console.WriteLine(ex.Message);
             }
         }
     }
