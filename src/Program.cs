@@ -3095,8 +3095,7 @@ namespace PST_Mover_for_Outlook
                                 changesSaved = false;
                             }
                             runStatus = "Processing";
-                            string migrationType = ConfigurationManager.AppSettings["MigrationType"];
-                            switch (migrationType)
+                            switch (ConfigurationManager.AppSettings["MigrationType"])
                             {
                                 case "DirectItem":
                                     WriteLogEntry(logFilePath, @"Processing as DirectItem.", "", 0);
