@@ -1942,16 +1942,16 @@ namespace PST_Mover_for_Outlook
                         {
                             if (allowedRunSchedule.Contains(@"|"))
                             {
-                                foreach (string x in (Regex.Split(allowedRunSchedule, Regex.Escape(@"|"))))
+                                foreach (string scheduleEntry in (Regex.Split(allowedRunSchedule, Regex.Escape(@"|"))))
                                 {
                                     try
                                     {
-                                        AllowedRunTime art = new AllowedRunTime();
-                                        art.ProcessString(x);
-                                        allowedRunTimeList.Add(art);
+                                        AllowedRunTime allowedRunTime = new AllowedRunTime();
+                                        allowedRunTime.ProcessString(scheduleEntry);
+                                        allowedRunTimeList.Add(allowedRunTime);
                                         if (itemDebug)
                                         {
-                                            WriteLogEntry(logFilePath, @"Added allowed run time.", x, 0);
+                                            WriteLogEntry(logFilePath, @"Added allowed run time.", scheduleEntry, 0);
                                         }
                                     }
                                     catch (Exception ex)
@@ -1964,9 +1964,9 @@ namespace PST_Mover_for_Outlook
                             {
                                 try
                                 {
-                                    AllowedRunTime art = new AllowedRunTime();
-                                    art.ProcessString(allowedRunSchedule);
-                                    allowedRunTimeList.Add(art);
+                                    AllowedRunTime allowedRunTime = new AllowedRunTime();
+                                    allowedRunTime.ProcessString(allowedRunSchedule);
+                                    allowedRunTimeList.Add(allowedRunTime);
                                     if (itemDebug)
                                     {
                                         WriteLogEntry(logFilePath, @"Added allowed run time.", allowedRunSchedule, 0);
@@ -2769,18 +2769,18 @@ namespace PST_Mover_for_Outlook
                                     (from x in pstTrack.obraroTrackPSTs where x.Deleted == true select x).Count<OBRARO_PST_Track>()
                             );
                             List<LAEPSTFile> removeList = new List<LAEPSTFile>();
-                            foreach (LAEPSTFile obraroPST in pstFileRoot.pstFiles)
+                            foreach (LAEPSTFile pstFile in pstFileRoot.pstFiles)
                             {
                                 CheckPause();
-                                OBRARO_PST_Track currentTrackingPST = CurrentTracking(FixPath(obraroPST.Path));
-                                if (obraroPST.DisconnectTimeStamp.AddDays(deleteDisconnectedDays) <= DateTime.Now && currentTrackingPST.Disconnected == true && obraroPST.Deleted == false && obraroPST.FileMove == false)
+                                OBRARO_PST_Track currentTrackingPST = CurrentTracking(FixPath(pstFile.Path));
+                                if (pstFile.DisconnectTimeStamp.AddDays(deleteDisconnectedDays) <= DateTime.Now && currentTrackingPST.Disconnected == true && pstFile.Deleted == false && pstFile.FileMove == false)
                                 {
                                     try
                                     {
-                                        WriteLogEntry(logFilePath, @"Deleting disconnected PST file.", obraroPST.Path, 0);
-                                        File.Delete((FixPath(obraroPST.Path)));
-                                        obraroPST.Deleted = true;
-                                        obraroPST.DeleteTimeStamp = DateTime.Now;
+                                        WriteLogEntry(logFilePath, @"Deleting disconnected PST file.", pstFile.Path, 0);
+                                        File.Delete((FixPath(pstFile.Path)));
+                                        pstFile.Deleted = true;
+                                        pstFile.DeleteTimeStamp = DateTime.Now;
                                         currentTrackingPST.Deleted = true;
                                         currentTrackingPST.DeleteTimeStamp = DateTime.Now;
                                         pstListUpdated = true;
@@ -2790,16 +2790,16 @@ namespace PST_Mover_for_Outlook
                                         WriteLogEntry(logFilePath, @"Error deleting disconnected PST file.", ex.Message + ex.StackTrace, 8);
                                     }
                                 }
-                                if (obraroPST.FileMove == true)
+                                if (pstFile.FileMove == true)
                                 {
                                     try
                                     {
-                                        WriteLogEntry(logFilePath, @"Attempting move or copy of PST", (FixPath(obraroPST.Path)), 0);
+                                        WriteLogEntry(logFilePath, @"Attempting move or copy of PST", (FixPath(pstFile.Path)), 0);
                                         bool actionCompleted = false;
                                         while (actionCompleted == false && currentTrackingPST.FileActionCompleted == false)
                                         {
                                             CheckPause();
-                                            PSTAction((FixPath(obraroPST.Path)), ref actionCompleted, ref currentTrackingPST);
+                                            PSTAction((FixPath(pstFile.Path)), ref actionCompleted, ref currentTrackingPST);
                                             if (actionCompleted == false && currentTrackingPST.FileActionCompleted == false)
                                             {
                                                 double retryMin = 1;
@@ -2815,7 +2815,7 @@ namespace PST_Mover_for_Outlook
                                         {
                                             if (actionCompleted == true)
                                             {
-                                                removeList.Add(obraroPST);
+                                                removeList.Add(pstFile);
                                             }
                                         }
                                     }
@@ -3123,7 +3123,7 @@ namespace PST_Mover_for_Outlook
                                                     }
                                                     if (archiveFolder != null)
                                                     {
-                                                        MAPIFolder ogArchiveFolder = archiveFolder;
+                                                        MAPIFolder originalArchiveFolder = archiveFolder;
                                                         if (stores != null)
                                                         {
                                                             WriteLogEntry(logFilePath, @"Currently connected PST stores count.", stores.Count.ToString(), 0);
@@ -3231,9 +3231,9 @@ namespace PST_Mover_for_Outlook
                                                                     }
                                                                     WriteLogEntry(logFilePath, @"Starting store", store.DisplayName, 0);
                                                                     runStatus = "DirectItem";
-                                                                    MAPIFolder olFolder = store.GetRootFolder();
+                                                                    MAPIFolder rootFolder = store.GetRootFolder();
                                                                     currentCountTrackPST.ErrorCount = 0;
-                                                                    CopyToArchive(olFolder, archiveFolder, true, FixPath(currentPath));
+                                                                    CopyToArchive(rootFolder, archiveFolder, true, FixPath(currentPath));
                                                                     if (allowedErrorCount > errorCount && o365Store != null && !criticalErrorFound && !outlookProcessingError)
                                                                     {
                                                                         pstProcessed = true;
@@ -3245,11 +3245,11 @@ namespace PST_Mover_for_Outlook
                                                                         }
                                                                         if (calculateTotalCounts)
                                                                         {
-                                                                            int itemFolderCountTemp = 0;
-                                                                            int itemItemCountTemp = 0;
-                                                                            CalculateCounts(store.GetRootFolder(), ref itemFolderCountTemp, ref itemItemCountTemp);
-                                                                            currentCountTrackPST.FoldersDiscoveredAfterProcessed = itemFolderCountTemp;
-                                                                            currentCountTrackPST.ItemsDiscoveredAfterProcessed = itemItemCountTemp;
+                                                                            int foldersDiscovered = 0;
+                                                                            int itemsDiscovered = 0;
+                                                                            CalculateCounts(store.GetRootFolder(), ref foldersDiscovered, ref itemsDiscovered);
+                                                                            currentCountTrackPST.FoldersDiscoveredAfterProcessed = foldersDiscovered;
+                                                                            currentCountTrackPST.ItemsDiscoveredAfterProcessed = itemsDiscovered;
                                                                         }
                                                                     }
                                                                     else
@@ -3265,10 +3265,10 @@ namespace PST_Mover_for_Outlook
                                                                     WriteIssues();
                                                                     WriteNOIDMIFNewOutlookIssues();
                                                                     WriteCustomForms();
-                                                                    Marshal.ReleaseComObject(olFolder);
+                                                                    Marshal.ReleaseComObject(rootFolder);
                                                                     if (usePSTNameAsSubFolder || usePSTFileNameAsSubFolder)
                                                                     {
-                                                                        archiveFolder = ogArchiveFolder;
+                                                                        archiveFolder = originalArchiveFolder;
                                                                     }
                                                                     archiveFolder = archiveFolderNoUserChange;
                                                                 }
@@ -3453,9 +3453,9 @@ namespace PST_Mover_for_Outlook
                                                                                                         }
                                                                                                     }
                                                                                                     WriteLogEntry(logFilePath, @"Starting store.", storedPST.DisplayName, 0);
-                                                                                                    MAPIFolder olFolder = storedPST.GetRootFolder();
+                                                                                                    MAPIFolder rootFolder = storedPST.GetRootFolder();
                                                                                                     currentCountTrackPST.ErrorCount = 0;
-                                                                                                    CopyToArchive(olFolder, archiveFolder, true, FixPath(storedPST.FilePath));
+                                                                                                    CopyToArchive(rootFolder, archiveFolder, true, FixPath(storedPST.FilePath));
                                                                                                     if (allowedErrorCount >= errorCount && o365Store != null && !criticalErrorFound && !outlookProcessingError)
                                                                                                     {
                                                                                                         pstProcessed = true;
@@ -3467,11 +3467,11 @@ namespace PST_Mover_for_Outlook
                                                                                                         }
                                                                                                         if (calculateTotalCounts)
                                                                                                         {
-                                                                                                            int itemFolderCountTemp = 0;
-                                                                                                            int itemItemCountTemp = 0;
-                                                                                                            CalculateCounts(storedPST.GetRootFolder(), ref itemFolderCountTemp, ref itemItemCountTemp);
-                                                                                                            currentCountTrackPST.FoldersDiscoveredAfterProcessed = itemFolderCountTemp;
-                                                                                                            currentCountTrackPST.ItemsDiscoveredAfterProcessed = itemItemCountTemp;
+                                                                                                            int foldersDiscovered = 0;
+                                                                                                            int itemsDiscovered = 0;
+                                                                                                            CalculateCounts(storedPST.GetRootFolder(), ref foldersDiscovered, ref itemsDiscovered);
+                                                                                                            currentCountTrackPST.FoldersDiscoveredAfterProcessed = foldersDiscovered;
+                                                                                                            currentCountTrackPST.ItemsDiscoveredAfterProcessed = itemsDiscovered;
                                                                                                         }
                                                                                                     }
                                                                                                     WriteRegLAEPSTTrack(obraroPSTTrackRegPath);
@@ -3480,10 +3480,10 @@ namespace PST_Mover_for_Outlook
                                                                                                     WriteNOIDMIF();
                                                                                                     WriteNOIDMIFPSTs();
                                                                                                     stores.Add(storedPST);
-                                                                                                    Marshal.ReleaseComObject(olFolder);
+                                                                                                    Marshal.ReleaseComObject(rootFolder);
                                                                                                     if (usePSTNameAsSubFolder || usePSTFileNameAsSubFolder)
                                                                                                     {
-                                                                                                        archiveFolder = ogArchiveFolder;
+                                                                                                        archiveFolder = originalArchiveFolder;
                                                                                                     }
                                                                                                     archiveFolder = archiveFolderNoUserChange;
                                                                                                 }
@@ -3574,12 +3574,12 @@ namespace PST_Mover_for_Outlook
                                                         WriteLogEntry(logFilePath, @"Disconnecting store.", storedPSTRootFolder.Name, 0);
                                                         storedPST.Session.RemoveStore(storedPSTRootFolder);
                                                         pstDisconnected = true;
-                                                        LAEPSTFile obraroPST = new LAEPSTFile();
+                                                        LAEPSTFile pstFile = new LAEPSTFile();
                                                         currentTrackingPST.DisconnectTimeStamp = DateTime.Now;
-                                                        obraroPST.DisconnectTimeStamp = DateTime.Now;
+                                                        pstFile.DisconnectTimeStamp = DateTime.Now;
                                                         currentTrackingPST.Disconnected = true;
-                                                        obraroPST.Path = FixPath(storedPSTPath);
-                                                        pstFileRoot.pstFiles.Add(obraroPST);
+                                                        pstFile.Path = FixPath(storedPSTPath);
+                                                        pstFileRoot.pstFiles.Add(pstFile);
                                                         pstPaths.Add(FixPath(storedPSTPath));
                                                         Thread.Sleep(1000);
                                                     }
@@ -3710,15 +3710,15 @@ namespace PST_Mover_for_Outlook
                                                         storedPST.Session.RemoveStore(storedPSTRootFolder);
                                                         pstDisconnected = true;
                                                         WriteLogEntry(logFilePath, @"Adding PST objects.", "", 0);
-                                                        LAEPSTFile obraroPST = new LAEPSTFile();
-                                                        OBRARO_PST_Track currentCountTrackPST = CurrentTracking(FixPath(storedPST.FilePath));
-                                                        obraroPST.DisconnectTimeStamp = DateTime.Now;
-                                                        currentCountTrackPST.DisconnectTimeStamp = DateTime.Now;
-                                                        currentCountTrackPST.Disconnected = true;
-                                                        obraroPST.Path = FixPath(storedPSTPath);
-                                                        obraroPST.FileMove = true;
+                                                        LAEPSTFile pstFile = new LAEPSTFile();
+                                                        OBRARO_PST_Track currentTrackingPST = CurrentTracking(FixPath(storedPST.FilePath));
+                                                        pstFile.DisconnectTimeStamp = DateTime.Now;
+                                                        currentTrackingPST.DisconnectTimeStamp = DateTime.Now;
+                                                        currentTrackingPST.Disconnected = true;
+                                                        pstFile.Path = FixPath(storedPSTPath);
+                                                        pstFile.FileMove = true;
                                                         WriteLogEntry(logFilePath, @"Adding PST objects to root list.", "", 0);
-                                                        pstFileRoot.pstFiles.Add(obraroPST);
+                                                        pstFileRoot.pstFiles.Add(pstFile);
                                                         pstListUpdated = true;
                                                         WriteRegPSTFiles();
                                                         WritePSTFiles();
@@ -3787,18 +3787,18 @@ namespace PST_Mover_for_Outlook
                                             }
                                             try
                                             {
-                                                List<LAEPSTFile> removeList2 = new List<LAEPSTFile>();
-                                                foreach (LAEPSTFile obraroPST in pstFileRoot.pstFiles)
+                                                List<LAEPSTFile> removeList = new List<LAEPSTFile>();
+                                                foreach (LAEPSTFile pstFile in pstFileRoot.pstFiles)
                                                 {
-                                                    if (obraroPST.FileMove == true)
+                                                    if (pstFile.FileMove == true)
                                                     {
-                                                        WriteLogEntry(logFilePath, @"Attempting move or copy of PST", obraroPST.Path, 0);
+                                                        WriteLogEntry(logFilePath, @"Attempting move or copy of PST", pstFile.Path, 0);
                                                         bool actionCompleted = false;
-                                                        OBRARO_PST_Track currentTrackingPST = CurrentTracking(FixPath(obraroPST.Path));
+                                                        OBRARO_PST_Track currentTrackingPST = CurrentTracking(FixPath(pstFile.Path));
                                                         while (actionCompleted == false && currentTrackingPST.FileActionCompleted == false)
                                                         {
                                                             CheckPause();
-                                                            PSTAction((FixPath(obraroPST.Path)), ref actionCompleted, ref currentTrackingPST);
+                                                            PSTAction((FixPath(pstFile.Path)), ref actionCompleted, ref currentTrackingPST);
                                                             if (actionCompleted == false && currentTrackingPST.FileActionCompleted == false)
                                                             {
                                                                 double retryMin = 1;
@@ -3813,7 +3813,7 @@ namespace PST_Mover_for_Outlook
                                                             {
                                                                 if (currentTrackingPST.FileActionCompleted)
                                                                 {
-                                                                    removeList2.Add(obraroPST);
+                                                                    removeList.Add(pstFile);
                                                                 }
                                                             }
                                                         }
@@ -3827,7 +3827,7 @@ namespace PST_Mover_for_Outlook
                                                     WriteNOIDMIFPSTs();
                                                     WriteStatus();
                                                 }
-                                                foreach (LAEPSTFile removePST in removeList2)
+                                                foreach (LAEPSTFile removePST in removeList)
                                                 {
                                                     pstFileRoot.pstFiles.Remove(removePST);
                                                     pstListUpdated = true;
@@ -3972,18 +3972,18 @@ namespace PST_Mover_for_Outlook
                     else
                     {
                         runStatus = "KeepActive";
-                        DateTime kaStart = DateTime.Now;
+                        DateTime keepActiveStart = DateTime.Now;
                         WriteLogEntry(logFilePath, @"Keeping process alive for user reporting, user verify selection changes and SCCM MIF refreshes.", @"KeepActive setting controls this feature.", 0);
-                        bool KeepProcessAlive = true;
-                        while (KeepProcessAlive == true)
+                        bool keepProcessAlive = true;
+                        while (keepProcessAlive == true)
                         {
                             CheckExit();
                             Thread.Sleep(10000);
                             if (changesSaved == true)
                             {
-                                KeepProcessAlive = false;
+                                keepProcessAlive = false;
                             }
-                            if (kaStart.AddHours(72) <= DateTime.Now)
+                            if (keepActiveStart.AddHours(72) <= DateTime.Now)
                             {
                                 if (writeConfigurationManagerNOIDMIF)
                                 {
@@ -3992,7 +3992,7 @@ namespace PST_Mover_for_Outlook
                                     WriteNOIDMIFPSTs();
                                     WriteNOIDMIFErrorTracking();
                                 }
-                                kaStart = DateTime.Now;
+                                keepActiveStart = DateTime.Now;
                             }
                         }
                     }
@@ -4018,18 +4018,18 @@ namespace PST_Mover_for_Outlook
                 if (restartOnInterval == true)
                 {
                     runStatus = "RestartInterval";
-                    DateTime kaStart = DateTime.Now;
+                    DateTime restartIntervalStart = DateTime.Now;
                     nextRestart = DateTime.Now.AddHours(restartHours);
                     WriteLogEntry(logFilePath, @"Restarting based on configuration at " + nextRestart.ToString() + @".", @"RestartOnInterval setting controls this feature.", 0);
-                    bool KeepProcessAlive = true;
-                    while (KeepProcessAlive == true)
+                    bool keepProcessAlive = true;
+                    while (keepProcessAlive == true)
                     {
                         CheckExit();
                         Thread.Sleep(10000);
-                        if (kaStart.AddHours(restartHours) <= DateTime.Now)
+                        if (restartIntervalStart.AddHours(restartHours) <= DateTime.Now)
                         {
                             WriteLogEntry(logFilePath, @"Restarting.", "", 0);
-                            KeepProcessAlive = false;
+                            keepProcessAlive = false;
                             mainLoop = true;
                         }
                     }
