@@ -347,7 +347,7 @@ namespace PST_Mover_for_Outlook
                         {
                             copyTrackingRegistryPath = ConfigurationManager.AppSettings["CopyTrackingRegistryPath"];
                         }
-                        WriteLogEntry(logFilePath, @"CopyTrackingRegistryPath configured.", @"Set to " + copyTrackingRegistryPath.ToString(), 0);
+                        WriteLogEntry(logFilePath, @"CopyTrackingRegistryPath configured.", @"Set to " + copyTrackingRegistryPath, 0);
                     }
                     catch (Exception ex)
                     {
@@ -1123,7 +1123,7 @@ namespace PST_Mover_for_Outlook
                     {
                         if (ConfigurationManager.AppSettings["StatusMessagePath"] != null)
                         {
-                            if (ConfigurationManager.AppSettings["StatusMessagePath"].ToString().Length >= 2)
+                            if (ConfigurationManager.AppSettings["StatusMessagePath"].Length >= 2)
                             {
                                 statusMessagePath = ConfigurationManager.AppSettings["StatusMessagePath"];
                                 statusMessagePath = ReplaceEnvironmentVariables(statusMessagePath);
@@ -1144,7 +1144,7 @@ namespace PST_Mover_for_Outlook
                     {
                         if (ConfigurationManager.AppSettings["SearchPath"] != null)
                         {
-                            if (ConfigurationManager.AppSettings["SearchPath"].ToString().Length >= 2)
+                            if (ConfigurationManager.AppSettings["SearchPath"].Length >= 2)
                             {
                                 searchPath = ConfigurationManager.AppSettings["SearchPath"];
                                 searchPath = ReplaceEnvironmentVariables(searchPath);
@@ -1477,7 +1477,7 @@ namespace PST_Mover_for_Outlook
                     {
                         if (ConfigurationManager.AppSettings["VerifyOwnerAccount"] != null)
                         {
-                            if (ConfigurationManager.AppSettings["VerifyOwnerAccount"].ToString().Length >= 2)
+                            if (ConfigurationManager.AppSettings["VerifyOwnerAccount"].Length >= 2)
                             {
                                 verifyOwnerAccount = ConfigurationManager.AppSettings["VerifyOwnerAccount"];
                             }
@@ -1497,7 +1497,7 @@ namespace PST_Mover_for_Outlook
                     {
                         if (ConfigurationManager.AppSettings["UserValidateMessage"] != null)
                         {
-                            if (ConfigurationManager.AppSettings["UserValidateMessage"].ToString().Length >= 2)
+                            if (ConfigurationManager.AppSettings["UserValidateMessage"].Length >= 2)
                             {
                                 userValidateMessage = ConfigurationManager.AppSettings["UserValidateMessage"] + "\r\n\r\n";
                             }
@@ -1533,7 +1533,7 @@ namespace PST_Mover_for_Outlook
                     {
                         if (ConfigurationManager.AppSettings["VerifyOwnerTypeConnected"] != null)
                         {
-                            if (ConfigurationManager.AppSettings["VerifyOwnerTypeConnected"].ToString().Length >= 2)
+                            if (ConfigurationManager.AppSettings["VerifyOwnerTypeConnected"].Length >= 2)
                             {
                                 verifyOwnerTypeConnected = ConfigurationManager.AppSettings["VerifyOwnerTypeConnected"];
                             }
@@ -1553,7 +1553,7 @@ namespace PST_Mover_for_Outlook
                     {
                         if (ConfigurationManager.AppSettings["VerifyOwnerTypeDisconnected"] != null)
                         {
-                            if (ConfigurationManager.AppSettings["VerifyOwnerTypeDisconnected"].ToString().Length >= 2)
+                            if (ConfigurationManager.AppSettings["VerifyOwnerTypeDisconnected"].Length >= 2)
                             {
                                 verifyOwnerTypeDisconnected = ConfigurationManager.AppSettings["VerifyOwnerTypeDisconnected"];
                             }
@@ -1654,7 +1654,7 @@ namespace PST_Mover_for_Outlook
                     {
                         if (ConfigurationManager.AppSettings["MoveOrCopy"] != null)
                         {
-                            if (ConfigurationManager.AppSettings["MoveOrCopy"].ToString().Length >= 2)
+                            if (ConfigurationManager.AppSettings["MoveOrCopy"].Length >= 2)
                             {
                                 moveOrCopy = ConfigurationManager.AppSettings["MoveOrCopy"].ToUpper();
                                 moveOrCopyConfigSetting = ConfigurationManager.AppSettings["MoveOrCopy"].ToUpper();
@@ -1748,7 +1748,7 @@ namespace PST_Mover_for_Outlook
                     {
                         if (ConfigurationManager.AppSettings["SingleComputerName"] != null)
                         {
-                            if (ConfigurationManager.AppSettings["SingleComputerName"].ToString().Length >= 1)
+                            if (ConfigurationManager.AppSettings["SingleComputerName"].Length >= 1)
                             {
                                 singleComputerName = ConfigurationManager.AppSettings["SingleComputerName"];
                                 singleComputerName = ReplaceEnvironmentVariables(singleComputerName);
@@ -1859,7 +1859,7 @@ namespace PST_Mover_for_Outlook
                     {
                         if (ConfigurationManager.AppSettings["RetentionTagPolicyID"] != null)
                         {
-                            if (ConfigurationManager.AppSettings["RetentionTagPolicyID"].ToString().Length >= 2)
+                            if (ConfigurationManager.AppSettings["RetentionTagPolicyID"].Length >= 2)
                             {
                                 retentionTagPolicyID = ConfigurationManager.AppSettings["RetentionTagPolicyID"];
                             }
@@ -2012,7 +2012,7 @@ namespace PST_Mover_for_Outlook
                     {
                         if (ConfigurationManager.AppSettings["RelocateFrom"] != null)
                         {
-                            if (ConfigurationManager.AppSettings["RelocateFrom"].ToString().Length >= 2)
+                            if (ConfigurationManager.AppSettings["RelocateFrom"].Length >= 2)
                             {
                                 relocateFrom = ConfigurationManager.AppSettings["RelocateFrom"] ?? "";
                                 relocateFrom = ReplaceEnvironmentVariables(relocateFrom);
@@ -2032,7 +2032,7 @@ namespace PST_Mover_for_Outlook
                     {
                         if (ConfigurationManager.AppSettings["RelocateTo"] != null)
                         {
-                            if (ConfigurationManager.AppSettings["RelocateTo"].ToString().Length >= 2)
+                            if (ConfigurationManager.AppSettings["RelocateTo"].Length >= 2)
                             {
                                 relocateTo = ConfigurationManager.AppSettings["RelocateTo"];
                                 relocateTo = ReplaceEnvironmentVariables(relocateTo);
@@ -2072,9 +2072,9 @@ namespace PST_Mover_for_Outlook
                     {
                         if (ConfigurationManager.AppSettings["RelocateKeepFreePercentage"] != null)
                         {
-                            if (double.Parse(ConfigurationManager.AppSettings["RelocateKeepFreePercentage"].ToString()) > 0 && double.Parse(ConfigurationManager.AppSettings["RelocateKeepFreePercentage"].ToString()) < 100)
+                            if (double.Parse(ConfigurationManager.AppSettings["RelocateKeepFreePercentage"]) > 0 && double.Parse(ConfigurationManager.AppSettings["RelocateKeepFreePercentage"]) < 100)
                             {
-                                relocateKeepFreePercentage = double.Parse(ConfigurationManager.AppSettings["RelocateKeepFreePercentage"].ToString()) / 100;
+                                relocateKeepFreePercentage = double.Parse(ConfigurationManager.AppSettings["RelocateKeepFreePercentage"]) / 100;
                             }
                             else
                             {
@@ -2290,7 +2290,7 @@ namespace PST_Mover_for_Outlook
                         if (ConfigurationManager.AppSettings["WS1StatusRegistryPath"] != null & ConfigurationManager.AppSettings["WS1StatusRegistryPath"].Length > 1)
                         {
                             wS1StatusRegistryPath = ConfigurationManager.AppSettings["WS1StatusRegistryPath"];
-                            WriteLogEntry(logFilePath, @"WS1StatusRegistryPath configured.", @"Set to " + wS1StatusRegistryPath.ToString(), 0);
+                            WriteLogEntry(logFilePath, @"WS1StatusRegistryPath configured.", @"Set to " + wS1StatusRegistryPath, 0);
                         }
                     }
                     catch (Exception ex)
@@ -2507,7 +2507,7 @@ namespace PST_Mover_for_Outlook
                     {
                         if (ConfigurationManager.AppSettings["SupersedePaths"] != null)
                         {
-                            if (ConfigurationManager.AppSettings["SupersedePaths"].ToString().Length >= 2)
+                            if (ConfigurationManager.AppSettings["SupersedePaths"].Length >= 2)
                             {
                                 supersedePaths = ConfigurationManager.AppSettings["SupersedePaths"];
                                 supersedePaths = ReplaceEnvironmentVariables(supersedePaths);
@@ -2688,7 +2688,7 @@ namespace PST_Mover_for_Outlook
                     {
                         if (ConfigurationManager.AppSettings["IgnoreAddIns"] != null)
                         {
-                            if (ConfigurationManager.AppSettings["IgnoreAddIns"].ToString().Length >= 2)
+                            if (ConfigurationManager.AppSettings["IgnoreAddIns"].Length >= 2)
                             {
                                 ignoreAddIns = ConfigurationManager.AppSettings["IgnoreAddIns"];
                             }
