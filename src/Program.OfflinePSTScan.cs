@@ -28,7 +28,7 @@ namespace PST_Mover_for_Outlook
                     {
                         foreach (pstExtract.Message msg in fold.GetMessagesList())
                         {
-                            bool exfound = false;
+                            bool addressFound = false;
                             if (devTesting == true)
                             {
                                 if (msg.GetProperty(pstExtract.MAPIProperties.PidTagSenderEmailAddress).HasValue)
@@ -60,38 +60,38 @@ namespace PST_Mover_for_Outlook
                                         {
                                             try
                                             {
-                                                FoundEmail fndx = sentFoundSMTP.Where(a => a.Email.ToString() == msg.GetProperty(pstExtract.MAPIProperties.PidTagSenderEmailAddress).Value.Value.ToUnicode()).FirstOrDefault();
-                                                if (fndx != null)
+                                                FoundEmail foundEmail = sentFoundSMTP.Where(a => a.Email.ToString() == msg.GetProperty(pstExtract.MAPIProperties.PidTagSenderEmailAddress).Value.Value.ToUnicode()).FirstOrDefault();
+                                                if (foundEmail != null)
                                                 {
-                                                    if (fndx.FoundCount >= sentFromCount)
+                                                    if (foundEmail.FoundCount >= sentFromCount)
                                                     {
                                                         countExceeded = true;
-                                                        WriteLogEntry(logFilePath, "Sent Count Exceeded", fndx.Email, 0);
+                                                        WriteLogEntry(logFilePath, "Sent Count Exceeded", foundEmail.Email, 0);
                                                         return;
                                                     }
                                                     else
                                                     {
-                                                        fndx.FoundCount += 1;
+                                                        foundEmail.FoundCount += 1;
                                                     }
                                                 }
                                                 else
                                                 {
-                                                    FoundEmail fnd = new FoundEmail()
+                                                    FoundEmail addEmail = new FoundEmail()
                                                     {
                                                         Email = msg.GetProperty(pstExtract.MAPIProperties.PidTagSenderEmailAddress).Value.Value.ToUnicode()
                                                     };
-                                                    fnd.FoundCount += 1;
-                                                    sentFoundSMTP.Add(fnd);
+                                                    addEmail.FoundCount += 1;
+                                                    sentFoundSMTP.Add(addEmail);
                                                 }
                                             }
                                             catch
                                             {
-                                                FoundEmail fnd = new FoundEmail()
+                                                FoundEmail addEmail = new FoundEmail()
                                                 {
                                                     Email = msg.GetProperty(pstExtract.MAPIProperties.PidTagSenderEmailAddress).Value.Value.ToUnicode()
                                                 };
-                                                fnd.FoundCount += 1;
-                                                sentFoundSMTP.Add(fnd);
+                                                addEmail.FoundCount += 1;
+                                                sentFoundSMTP.Add(addEmail);
                                             }
                                         }
                                     }
@@ -99,81 +99,81 @@ namespace PST_Mover_for_Outlook
                                     {
                                         if (msg.GetProperty(pstExtract.MAPIProperties.PidTagSenderEmailAddress).Value.Value.ToUnicode().ToUpper().Contains("Microsoft Exchange".ToUpper()) == false)
                                         {
-                                            exfound = true;
+                                            addressFound = true;
                                             if (msg.GetProperty(pstExtract.MAPIProperties.PidTagSenderEmailAddress).Value.Value.ToUnicode().ToUpper().Contains("O="))
                                             {
                                                 try
                                                 {
-                                                    FoundEmail fndx = sentFoundx500.Where(a => a.Email.ToString() == msg.GetProperty(pstExtract.MAPIProperties.PidTagSenderEmailAddress).Value.Value.ToUnicode()).FirstOrDefault();
-                                                    if (fndx != null)
+                                                    FoundEmail foundEmail = sentFoundx500.Where(a => a.Email.ToString() == msg.GetProperty(pstExtract.MAPIProperties.PidTagSenderEmailAddress).Value.Value.ToUnicode()).FirstOrDefault();
+                                                    if (foundEmail != null)
                                                     {
-                                                        if (fndx.FoundCount >= sentFromCount)
+                                                        if (foundEmail.FoundCount >= sentFromCount)
                                                         {
                                                             countExceeded = true;
-                                                            WriteLogEntry(logFilePath, "Sent Count Exceeded", fndx.Email, 0);
+                                                            WriteLogEntry(logFilePath, "Sent Count Exceeded", foundEmail.Email, 0);
                                                             return;
                                                         }
                                                         else
                                                         {
-                                                            fndx.FoundCount += 1;
+                                                            foundEmail.FoundCount += 1;
                                                         }
                                                     }
                                                     else
                                                     {
-                                                        FoundEmail fnd = new FoundEmail()
+                                                        FoundEmail addEmail = new FoundEmail()
                                                         {
                                                             Email = msg.GetProperty(pstExtract.MAPIProperties.PidTagSenderEmailAddress).Value.Value.ToUnicode()
                                                         };
-                                                        fnd.FoundCount += 1;
-                                                        sentFoundx500.Add(fnd);
+                                                        addEmail.FoundCount += 1;
+                                                        sentFoundx500.Add(addEmail);
                                                     }
                                                 }
                                                 catch
                                                 {
-                                                    FoundEmail fnd = new FoundEmail()
+                                                    FoundEmail addEmail = new FoundEmail()
                                                     {
                                                         Email = msg.GetProperty(pstExtract.MAPIProperties.PidTagSenderEmailAddress).Value.Value.ToUnicode()
                                                     };
-                                                    fnd.FoundCount += 1;
-                                                    sentFoundx500.Add(fnd);
+                                                    addEmail.FoundCount += 1;
+                                                    sentFoundx500.Add(addEmail);
                                                 }
                                             }
                                             else
                                             {
                                                 try
                                                 {
-                                                    FoundEmail fndx = sentFoundNonSMTP.Where(a => a.Email.ToString() == msg.GetProperty(pstExtract.MAPIProperties.PidTagSenderEmailAddress).Value.Value.ToUnicode()).FirstOrDefault();
-                                                    if (fndx != null)
+                                                    FoundEmail foundEmail = sentFoundNonSMTP.Where(a => a.Email.ToString() == msg.GetProperty(pstExtract.MAPIProperties.PidTagSenderEmailAddress).Value.Value.ToUnicode()).FirstOrDefault();
+                                                    if (foundEmail != null)
                                                     {
-                                                        if (fndx.FoundCount >= sentFromCount)
+                                                        if (foundEmail.FoundCount >= sentFromCount)
                                                         {
                                                             countExceeded = true;
-                                                            WriteLogEntry(logFilePath, "Sent Count Exceeded", fndx.Email, 0);
+                                                            WriteLogEntry(logFilePath, "Sent Count Exceeded", foundEmail.Email, 0);
                                                             return;
                                                         }
                                                         else
                                                         {
-                                                            fndx.FoundCount += 1;
+                                                            foundEmail.FoundCount += 1;
                                                         }
                                                     }
                                                     else
                                                     {
-                                                        FoundEmail fnd = new FoundEmail()
+                                                        FoundEmail addEmail = new FoundEmail()
                                                         {
                                                             Email = msg.GetProperty(pstExtract.MAPIProperties.PidTagSenderEmailAddress).Value.Value.ToUnicode()
                                                         };
-                                                        fnd.FoundCount += 1;
-                                                        sentFoundNonSMTP.Add(fnd);
+                                                        addEmail.FoundCount += 1;
+                                                        sentFoundNonSMTP.Add(addEmail);
                                                     }
                                                 }
                                                 catch
                                                 {
-                                                    FoundEmail fnd = new FoundEmail()
+                                                    FoundEmail addEmail = new FoundEmail()
                                                     {
                                                         Email = msg.GetProperty(pstExtract.MAPIProperties.PidTagSenderEmailAddress).Value.Value.ToUnicode()
                                                     };
-                                                    fnd.FoundCount += 1;
-                                                    sentFoundNonSMTP.Add(fnd);
+                                                    addEmail.FoundCount += 1;
+                                                    sentFoundNonSMTP.Add(addEmail);
                                                 }
                                             }
                                         }
@@ -185,41 +185,41 @@ namespace PST_Mover_for_Outlook
                                     {
                                         if (msg.GetProperty(pstExtract.MAPIProperties.PidLidInternetAccountName).Value.Value.ToUnicode().Contains("@"))
                                         {
-                                            exfound = true;
+                                            addressFound = true;
                                             try
                                             {
-                                                FoundEmail fndx = receivedFoundSMTP.Where(a => a.Email.ToString() == msg.GetProperty(pstExtract.MAPIProperties.PidLidInternetAccountName).Value.Value.ToUnicode()).FirstOrDefault();
-                                                if (fndx != null)
+                                                FoundEmail foundEmail = receivedFoundSMTP.Where(a => a.Email.ToString() == msg.GetProperty(pstExtract.MAPIProperties.PidLidInternetAccountName).Value.Value.ToUnicode()).FirstOrDefault();
+                                                if (foundEmail != null)
                                                 {
-                                                    if (fndx.FoundCount >= receivedByCount)
+                                                    if (foundEmail.FoundCount >= receivedByCount)
                                                     {
                                                         countExceeded = true;
-                                                        WriteLogEntry(logFilePath, "Received Count Exceeded", fndx.Email, 0);
+                                                        WriteLogEntry(logFilePath, "Received Count Exceeded", foundEmail.Email, 0);
                                                         return;
                                                     }
                                                     else
                                                     {
-                                                        fndx.FoundCount += 1;
+                                                        foundEmail.FoundCount += 1;
                                                     }
                                                 }
                                                 else
                                                 {
-                                                    FoundEmail fnd = new FoundEmail()
+                                                    FoundEmail addEmail = new FoundEmail()
                                                     {
                                                         Email = msg.GetProperty(pstExtract.MAPIProperties.PidLidInternetAccountName).Value.Value.ToUnicode()
                                                     };
-                                                    fnd.FoundCount += 1;
-                                                    receivedFoundSMTP.Add(fnd);
+                                                    addEmail.FoundCount += 1;
+                                                    receivedFoundSMTP.Add(addEmail);
                                                 }
                                             }
                                             catch
                                             {
-                                                FoundEmail fnd = new FoundEmail()
+                                                FoundEmail addEmail = new FoundEmail()
                                                 {
                                                     Email = msg.GetProperty(pstExtract.MAPIProperties.PidLidInternetAccountName).Value.Value.ToUnicode()
                                                 };
-                                                fnd.FoundCount += 1;
-                                                receivedFoundSMTP.Add(fnd);
+                                                addEmail.FoundCount += 1;
+                                                receivedFoundSMTP.Add(addEmail);
                                             }
                                         }
                                         if (msg.GetProperty(pstExtract.MAPIProperties.PidLidInternetAccountName).Value.Value.ToUnicode().Contains("@") == false)
@@ -230,78 +230,78 @@ namespace PST_Mover_for_Outlook
                                                 {
                                                     try
                                                     {
-                                                        exfound = true;
-                                                        FoundEmail fndx = receivedFoundx500.Where(a => a.Email.ToString() == msg.GetProperty(pstExtract.MAPIProperties.PidLidInternetAccountName).Value.Value.ToUnicode()).FirstOrDefault();
-                                                        if (fndx != null)
+                                                        addressFound = true;
+                                                        FoundEmail foundEmail = receivedFoundx500.Where(a => a.Email.ToString() == msg.GetProperty(pstExtract.MAPIProperties.PidLidInternetAccountName).Value.Value.ToUnicode()).FirstOrDefault();
+                                                        if (foundEmail != null)
                                                         {
-                                                            if (fndx.FoundCount >= receivedByCount)
+                                                            if (foundEmail.FoundCount >= receivedByCount)
                                                             {
                                                                 countExceeded = true;
-                                                                WriteLogEntry(logFilePath, "Received Count Exceeded", fndx.Email, 0);
+                                                                WriteLogEntry(logFilePath, "Received Count Exceeded", foundEmail.Email, 0);
                                                                 return;
                                                             }
                                                             else
                                                             {
-                                                                fndx.FoundCount += 1;
+                                                                foundEmail.FoundCount += 1;
                                                             }
                                                         }
                                                         else
                                                         {
-                                                            FoundEmail fnd = new FoundEmail()
+                                                            FoundEmail addEmail = new FoundEmail()
                                                             {
                                                                 Email = msg.GetProperty(pstExtract.MAPIProperties.PidLidInternetAccountName).Value.Value.ToUnicode()
                                                             };
-                                                            fnd.FoundCount += 1;
-                                                            receivedFoundx500.Add(fnd);
+                                                            addEmail.FoundCount += 1;
+                                                            receivedFoundx500.Add(addEmail);
                                                         }
                                                     }
                                                     catch
                                                     {
-                                                        FoundEmail fnd = new FoundEmail()
+                                                        FoundEmail addEmail = new FoundEmail()
                                                         {
                                                             Email = msg.GetProperty(pstExtract.MAPIProperties.PidLidInternetAccountName).Value.Value.ToUnicode()
                                                         };
-                                                        fnd.FoundCount += 1;
-                                                        receivedFoundx500.Add(fnd);
+                                                        addEmail.FoundCount += 1;
+                                                        receivedFoundx500.Add(addEmail);
                                                     }
                                                 }
                                                 else
                                                 {
                                                     try
                                                     {
-                                                        exfound = true;
-                                                        FoundEmail fndx = receivedFoundNonSMTP.Where(a => a.Email.ToString() == msg.GetProperty(pstExtract.MAPIProperties.PidLidInternetAccountName).Value.Value.ToUnicode()).FirstOrDefault();
-                                                        if (fndx != null)
+                                                        addressFound = true;
+                                                        FoundEmail foundEmail = receivedFoundNonSMTP.Where(a => a.Email.ToString() == msg.GetProperty(pstExtract.MAPIProperties.PidLidInternetAccountName).Value.Value.ToUnicode()).FirstOrDefault();
+                                                        if (foundEmail != null)
                                                         {
-                                                            if (fndx.FoundCount >= receivedByCount)
+                                                            if (foundEmail.FoundCount >= receivedByCount)
                                                             {
                                                                 countExceeded = true;
-                                                                WriteLogEntry(logFilePath, "Received Count Exceeded", fndx.Email, 0);
+                                                                WriteLogEntry(logFilePath, "Received Count Exceeded", foundEmail.Email, 0);
                                                                 return;
                                                             }
                                                             else
                                                             {
-                                                                fndx.FoundCount += 1;
+                                                                foundEmail.FoundCount += 1;
                                                             }
                                                         }
                                                         else
                                                         {
-                                                            FoundEmail fnd = new FoundEmail()
+                                                            FoundEmail addEmail = new FoundEmail()
                                                             {
                                                                 Email = msg.GetProperty(pstExtract.MAPIProperties.PidLidInternetAccountName).Value.Value.ToUnicode()
                                                             };
-                                                            fnd.FoundCount += 1;
-                                                            receivedFoundNonSMTP.Add(fnd);
+                                                            addEmail.FoundCount += 1;
+                                                            receivedFoundNonSMTP.Add(addEmail);
                                                         }
                                                     }
                                                     catch
                                                     {
-                                                        FoundEmail fnd = new FoundEmail()
+                                                        FoundEmail addEmail = new FoundEmail()
                                                         {
                                                             Email = msg.GetProperty(pstExtract.MAPIProperties.PidLidInternetAccountName).Value.Value.ToUnicode()
                                                         };
-                                                        fnd.FoundCount += 1;
-                                                        receivedFoundNonSMTP.Add(fnd);
+                                                        addEmail.FoundCount += 1;
+                                                        receivedFoundNonSMTP.Add(addEmail);
                                                     }
                                                 }
                                             }
@@ -311,41 +311,41 @@ namespace PST_Mover_for_Outlook
                                     {
                                         if (msg.GetProperty(pstExtract.MAPIProperties.PidTagReceivedByEmailAddress).Value.Value.ToUnicode().Contains("@"))
                                         {
-                                            exfound = true;
+                                            addressFound = true;
                                             try
                                             {
-                                                FoundEmail fndx = receivedFoundSMTP.Where(a => a.Email.ToString() == msg.GetProperty(pstExtract.MAPIProperties.PidTagReceivedByEmailAddress).Value.Value.ToUnicode()).FirstOrDefault();
-                                                if (fndx != null)
+                                                FoundEmail foundEmail = receivedFoundSMTP.Where(a => a.Email.ToString() == msg.GetProperty(pstExtract.MAPIProperties.PidTagReceivedByEmailAddress).Value.Value.ToUnicode()).FirstOrDefault();
+                                                if (foundEmail != null)
                                                 {
-                                                    if (fndx.FoundCount >= receivedByCount)
+                                                    if (foundEmail.FoundCount >= receivedByCount)
                                                     {
                                                         countExceeded = true;
-                                                        WriteLogEntry(logFilePath, "Received Count Exceeded", fndx.Email, 0);
+                                                        WriteLogEntry(logFilePath, "Received Count Exceeded", foundEmail.Email, 0);
                                                         return;
                                                     }
                                                     else
                                                     {
-                                                        fndx.FoundCount += 1;
+                                                        foundEmail.FoundCount += 1;
                                                     }
                                                 }
                                                 else
                                                 {
-                                                    FoundEmail fnd = new FoundEmail()
+                                                    FoundEmail addEmail = new FoundEmail()
                                                     {
                                                         Email = msg.GetProperty(pstExtract.MAPIProperties.PidTagReceivedByEmailAddress).Value.Value.ToUnicode()
                                                     };
-                                                    fnd.FoundCount += 1;
-                                                    receivedFoundSMTP.Add(fnd);
+                                                    addEmail.FoundCount += 1;
+                                                    receivedFoundSMTP.Add(addEmail);
                                                 }
                                             }
                                             catch
                                             {
-                                                FoundEmail fnd = new FoundEmail()
+                                                FoundEmail addEmail = new FoundEmail()
                                                 {
                                                     Email = msg.GetProperty(pstExtract.MAPIProperties.PidTagReceivedByEmailAddress).Value.Value.ToUnicode()
                                                 };
-                                                fnd.FoundCount += 1;
-                                                receivedFoundSMTP.Add(fnd);
+                                                addEmail.FoundCount += 1;
+                                                receivedFoundSMTP.Add(addEmail);
                                             }
                                         }
                                         if (msg.GetProperty(pstExtract.MAPIProperties.PidTagReceivedByEmailAddress).Value.Value.ToUnicode().Contains("@") == false)
@@ -356,113 +356,113 @@ namespace PST_Mover_for_Outlook
                                                 {
                                                     try
                                                     {
-                                                        exfound = true;
-                                                        FoundEmail fndx = receivedFoundx500.Where(a => a.Email.ToString() == msg.GetProperty(pstExtract.MAPIProperties.PidTagReceivedByEmailAddress).Value.Value.ToUnicode()).FirstOrDefault();
-                                                        if (fndx != null)
+                                                        addressFound = true;
+                                                        FoundEmail foundEmail = receivedFoundx500.Where(a => a.Email.ToString() == msg.GetProperty(pstExtract.MAPIProperties.PidTagReceivedByEmailAddress).Value.Value.ToUnicode()).FirstOrDefault();
+                                                        if (foundEmail != null)
                                                         {
-                                                            if (fndx.FoundCount >= receivedByCount)
+                                                            if (foundEmail.FoundCount >= receivedByCount)
                                                             {
                                                                 countExceeded = true;
-                                                                WriteLogEntry(logFilePath, "Received Count Exceeded", fndx.Email, 0);
+                                                                WriteLogEntry(logFilePath, "Received Count Exceeded", foundEmail.Email, 0);
                                                                 return;
                                                             }
                                                             else
                                                             {
-                                                                fndx.FoundCount += 1;
+                                                                foundEmail.FoundCount += 1;
                                                             }
                                                         }
                                                         else
                                                         {
-                                                            FoundEmail fnd = new FoundEmail()
+                                                            FoundEmail addEmail = new FoundEmail()
                                                             {
                                                                 Email = msg.GetProperty(pstExtract.MAPIProperties.PidTagReceivedByEmailAddress).Value.Value.ToUnicode()
                                                             };
-                                                            fnd.FoundCount += 1;
-                                                            receivedFoundx500.Add(fnd);
+                                                            addEmail.FoundCount += 1;
+                                                            receivedFoundx500.Add(addEmail);
                                                         }
                                                     }
                                                     catch
                                                     {
-                                                        FoundEmail fnd = new FoundEmail()
+                                                        FoundEmail addEmail = new FoundEmail()
                                                         {
                                                             Email = msg.GetProperty(pstExtract.MAPIProperties.PidTagReceivedByEmailAddress).Value.Value.ToUnicode()
                                                         };
-                                                        fnd.FoundCount += 1;
-                                                        receivedFoundx500.Add(fnd);
+                                                        addEmail.FoundCount += 1;
+                                                        receivedFoundx500.Add(addEmail);
                                                     }
                                                 }
                                                 else
                                                 {
                                                     try
                                                     {
-                                                        exfound = true;
-                                                        FoundEmail fndx = receivedFoundNonSMTP.Where(a => a.Email.ToString() == msg.GetProperty(pstExtract.MAPIProperties.PidTagReceivedByEmailAddress).Value.Value.ToUnicode()).FirstOrDefault();
-                                                        if (fndx != null)
+                                                        addressFound = true;
+                                                        FoundEmail foundEmail = receivedFoundNonSMTP.Where(a => a.Email.ToString() == msg.GetProperty(pstExtract.MAPIProperties.PidTagReceivedByEmailAddress).Value.Value.ToUnicode()).FirstOrDefault();
+                                                        if (foundEmail != null)
                                                         {
-                                                            if (fndx.FoundCount >= receivedByCount)
+                                                            if (foundEmail.FoundCount >= receivedByCount)
                                                             {
                                                                 countExceeded = true;
-                                                                WriteLogEntry(logFilePath, "Received Count Exceeded", fndx.Email, 0);
+                                                                WriteLogEntry(logFilePath, "Received Count Exceeded", foundEmail.Email, 0);
                                                                 return;
                                                             }
                                                             else
                                                             {
-                                                                fndx.FoundCount += 1;
+                                                                foundEmail.FoundCount += 1;
                                                             }
                                                         }
                                                         else
                                                         {
-                                                            FoundEmail fnd = new FoundEmail()
+                                                            FoundEmail addEmail = new FoundEmail()
                                                             {
                                                                 Email = msg.GetProperty(pstExtract.MAPIProperties.PidTagReceivedByEmailAddress).Value.Value.ToUnicode()
                                                             };
-                                                            fnd.FoundCount += 1;
-                                                            receivedFoundNonSMTP.Add(fnd);
+                                                            addEmail.FoundCount += 1;
+                                                            receivedFoundNonSMTP.Add(addEmail);
                                                         }
                                                     }
                                                     catch
                                                     {
-                                                        FoundEmail fnd = new FoundEmail()
+                                                        FoundEmail addEmail = new FoundEmail()
                                                         {
                                                             Email = msg.GetProperty(pstExtract.MAPIProperties.PidTagReceivedByEmailAddress).Value.Value.ToUnicode()
                                                         };
-                                                        fnd.FoundCount += 1;
-                                                        receivedFoundNonSMTP.Add(fnd);
+                                                        addEmail.FoundCount += 1;
+                                                        receivedFoundNonSMTP.Add(addEmail);
                                                     }
                                                 }
                                             }
                                         }
                                     }
-                                    if (exfound == false)
+                                    if (addressFound == false)
                                     {
                                         if (msg.GetProperty(pstExtract.MAPIProperties.PidTagSenderEmailAddress).HasValue == true)
                                         {
-                                            exfound = true;
+                                            addressFound = true;
                                             try
                                             {
-                                                FoundEmail fndx = sentFoundNonSentItemsFolder.Where(a => a.Email.ToString() == msg.GetProperty(pstExtract.MAPIProperties.PidTagSenderEmailAddress).Value.Value.ToUnicode()).FirstOrDefault();
-                                                if (fndx != null)
+                                                FoundEmail foundEmail = sentFoundNonSentItemsFolder.Where(a => a.Email.ToString() == msg.GetProperty(pstExtract.MAPIProperties.PidTagSenderEmailAddress).Value.Value.ToUnicode()).FirstOrDefault();
+                                                if (foundEmail != null)
                                                 {
-                                                    fndx.FoundCount += 1;
+                                                    foundEmail.FoundCount += 1;
                                                 }
                                                 else
                                                 {
-                                                    FoundEmail fnd = new FoundEmail()
+                                                    FoundEmail addEmail = new FoundEmail()
                                                     {
                                                         Email = msg.GetProperty(pstExtract.MAPIProperties.PidTagSenderEmailAddress).Value.Value.ToUnicode()
                                                     };
-                                                    fnd.FoundCount += 1;
-                                                    sentFoundNonSentItemsFolder.Add(fnd);
+                                                    addEmail.FoundCount += 1;
+                                                    sentFoundNonSentItemsFolder.Add(addEmail);
                                                 }
                                             }
                                             catch
                                             {
-                                                FoundEmail fnd = new FoundEmail()
+                                                FoundEmail addEmail = new FoundEmail()
                                                 {
                                                     Email = msg.GetProperty(pstExtract.MAPIProperties.PidTagSenderEmailAddress).Value.Value.ToUnicode()
                                                 };
-                                                fnd.FoundCount += 1;
-                                                sentFoundNonSentItemsFolder.Add(fnd);
+                                                addEmail.FoundCount += 1;
+                                                sentFoundNonSentItemsFolder.Add(addEmail);
                                             }
                                         }
                                     }
@@ -516,30 +516,30 @@ namespace PST_Mover_for_Outlook
                                     {
                                         if (msg.GetProperty(pstExtract.MAPIProperties.PidTagBody).Value.Value.ToUnicode().Length > 5)
                                         {
-                                            string subj = msg.GetProperty(pstExtract.MAPIProperties.PidTagBody).Value.Value.ToUnicode();
+                                            string body = msg.GetProperty(pstExtract.MAPIProperties.PidTagBody).Value.Value.ToUnicode();
                                             if (searchForSensitiveInformationStrict)
                                             {
-                                                if (Regex.IsMatch(subj, SSNPattern))
+                                                if (Regex.IsMatch(body, SSNPattern))
                                                 {
                                                     SSNFound = true;
                                                 }
                                             } else
                                             {
-                                                if (Regex.IsMatch(subj, SSNPattern) |
-                                                Regex.IsMatch(subj, SSNPatternSpaces) |
-                                                Regex.IsMatch(subj, SSNPatternAllNum) |
-                                                Regex.IsMatch(subj, SSNPatternWhiteSpace))
+                                                if (Regex.IsMatch(body, SSNPattern) |
+                                                Regex.IsMatch(body, SSNPatternSpaces) |
+                                                Regex.IsMatch(body, SSNPatternAllNum) |
+                                                Regex.IsMatch(body, SSNPatternWhiteSpace))
                                                 {
                                                     SSNFound = true;
                                                 }
                                             }
                                             
 
-                                            if (Regex.IsMatch(subj, CreditCardPattern) |
-                                            Regex.IsMatch(subj, CreditCardSpacesPattern) |
-                                            Regex.IsMatch(subj, CreditCardDashesPattern) |
-                                            Regex.IsMatch(subj, AMEXCreditCardSpacesPattern) |
-                                            Regex.IsMatch(subj, AMEXCreditCardDashesPattern))
+                                            if (Regex.IsMatch(body, CreditCardPattern) |
+                                            Regex.IsMatch(body, CreditCardSpacesPattern) |
+                                            Regex.IsMatch(body, CreditCardDashesPattern) |
+                                            Regex.IsMatch(body, AMEXCreditCardSpacesPattern) |
+                                            Regex.IsMatch(body, AMEXCreditCardDashesPattern))
                                             {
                                                 CCFound = true;
                                             }
