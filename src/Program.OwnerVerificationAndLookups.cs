@@ -63,13 +63,13 @@ namespace PST_Mover_for_Outlook
                 var countExceeded = false;
 
                 // get the root folder of the PST file.
-                var subFolder = subStore.GetRootFolder();
+                var rootFolder = subStore.GetRootFolder();
 
                 // enumerate the top level folders
                 try
                 {
                     // ReSharper disable once PossibleNullReferenceException
-                    foreach (MAPIFolder folder in subFolder.Folders)
+                    foreach (MAPIFolder folder in rootFolder.Folders)
                     {
                         if (folder.Name.ToUpper().Contains("SENT ITEMS") & !countExceeded)
                         {
@@ -87,7 +87,7 @@ namespace PST_Mover_for_Outlook
                 try
                 {
                     // ReSharper disable once PossibleNullReferenceException
-                    foreach (MAPIFolder folder in subFolder.Folders)
+                    foreach (MAPIFolder folder in rootFolder.Folders)
                     {
                         if (!folder.Name.ToUpper().Contains("SENT") & !countExceeded)
                         {
@@ -101,8 +101,8 @@ namespace PST_Mover_for_Outlook
                 }
 
 
-                Marshal.ReleaseComObject(subFolder);
-                subFolder = null;
+                Marshal.ReleaseComObject(rootFolder);
+                rootFolder = null;
 
                 if (countExceeded)
                 {
@@ -203,18 +203,18 @@ namespace PST_Mover_for_Outlook
                                     case "RECEIVED":
                                         if (msg.Recipients.Count >= 1)
                                         {
-                                            foreach (Recipient sendAddress in msg.Recipients)
+                                            foreach (Recipient recipient in msg.Recipients)
                                             {
-                                                PropertyAccessor pa = sendAddress.PropertyAccessor;
-                                                var subSmtpAddress = pa.GetProperty(PR_SMTP_ADDRESS).ToString();
-                                                if (subSmtpAddress.Contains("@"))
+                                                PropertyAccessor pa = recipient.PropertyAccessor;
+                                                var recipientSmtpAddress = pa.GetProperty(PR_SMTP_ADDRESS).ToString();
+                                                if (recipientSmtpAddress.Contains("@"))
                                                 {
                                                     try
                                                     {
                                                         var foundEmail =
                                                             receivedFoundSMTP.Where(
                                                                 // ReSharper disable once ReplaceWithSingleCallToFirstOrDefault
-                                                                a => a.Email.ToString() == subSmtpAddress)
+                                                                a => a.Email.ToString() == recipientSmtpAddress)
                                                                 .FirstOrDefault();
                                                         if (foundEmail != null)
                                                         {
@@ -233,7 +233,7 @@ namespace PST_Mover_for_Outlook
                                                         {
                                                             var addEmail = new FoundEmail
                                                             {
-                                                                Email = subSmtpAddress,
+                                                                Email = recipientSmtpAddress,
                                                                 FoundCount = 1
                                                             };
                                                             receivedFoundSMTP.Add(addEmail);
@@ -243,7 +243,7 @@ namespace PST_Mover_for_Outlook
                                                     {
                                                         var addEmail = new FoundEmail
                                                         {
-                                                            Email = subSmtpAddress,
+                                                            Email = recipientSmtpAddress,
                                                             FoundCount = 1
                                                         };
                                                         receivedFoundSMTP.Add(addEmail);
@@ -545,13 +545,13 @@ namespace PST_Mover_for_Outlook
         {
             try
             {
-                var unique = errorTrack.errorList.Where(a => a.ErrorMessage == errorMessage
+                var found = errorTrack.errorList.Where(a => a.ErrorMessage == errorMessage
                                                              && a.ErrorDetail == errorDetail &&
                                                              a.ErrorLevel == errorLevel)
                     .FirstOrDefault();
-                if (unique != null)
+                if (found != null)
                 {
-                    return unique;
+                    return found;
                 }
                 if (itemDebug) WriteLogEntry(logFilePath, "Error tracking data not found.  Adding new.", errorMessage);
                 var newTrack = new ErrorTrack
@@ -592,31 +592,31 @@ namespace PST_Mover_for_Outlook
                 }
                 if (subFilePath.Length >= 3) currentPSTPath = subFilePath.ToLower();
                 if (itemDebug) WriteLogEntry(logFilePath, "Checking path", FixPath(subFilePath));
-                var track = copyStatusList.statusList.Where(a => a.SourceFolderPath == sourceFolder
+                var copyStatus = copyStatusList.statusList.Where(a => a.SourceFolderPath == sourceFolder
                                                                  && a.PSTFilePath == subFilePath).FirstOrDefault();
-                if (track != null)
+                if (copyStatus != null)
                 {
-                    return track;
+                    return copyStatus;
                 }
                 WriteLogEntry(logFilePath, "Copy status not found.  Adding new.", sourceFolder);
-                var newTrack = new CopyStatus
+                var newCopyStatus = new CopyStatus
                 {
                     PSTFilePath = subFilePath,
                     SourceFolderPath = sourceFolder
                 };
 
-                copyStatusList.statusList.Add(newTrack);
+                copyStatusList.statusList.Add(newCopyStatus);
                 return CurrentCopyStatus(subFilePath, sourceFolder);
             }
             catch
             {
-                var newTrack = new CopyStatus
+                var newCopyStatus = new CopyStatus
                 {
                     SourceFolderPath = sourceFolder,
                     PSTFilePath = subFilePath,
                 };
 
-                copyStatusList.statusList.Add(newTrack);
+                copyStatusList.statusList.Add(newCopyStatus);
                 return CurrentCopyStatus(subFilePath, sourceFolder);
             }
         }
@@ -632,28 +632,28 @@ namespace PST_Mover_for_Outlook
                 }
                 if (subFilePath.Length >= 3) currentPSTPath = subFilePath.ToLower();
                 if (itemDebug) WriteLogEntry(logFilePath, "Checking path", FixPath(subFilePath));
-                var track = relocateList.relocatePSTs.Where(a => a.SourcePath == subFilePath).FirstOrDefault();
-                if (track != null)
+                var relocate = relocateList.relocatePSTs.Where(a => a.SourcePath == subFilePath).FirstOrDefault();
+                if (relocate != null)
                 {
-                    return track;
+                    return relocate;
                 }
                 WriteLogEntry(logFilePath, "Relocate status not found.  Adding new.", subFilePath);
-                var newTrack = new RelocatePST()
+                var newRelocate = new RelocatePST()
                 {
                     SourcePath = subFilePath,
                 };
 
-                relocateList.relocatePSTs.Add(newTrack);
+                relocateList.relocatePSTs.Add(newRelocate);
                 return CurrentRelocateStatus(subFilePath);
             }
             catch
             {
-                var newTrack = new RelocatePST
+                var newRelocate = new RelocatePST
                 {
                     SourcePath = subFilePath,
                 };
 
-                relocateList.relocatePSTs.Add(newTrack);
+                relocateList.relocatePSTs.Add(newRelocate);
                 return CurrentRelocateStatus(subFilePath);
             }
         }
@@ -669,15 +669,15 @@ namespace PST_Mover_for_Outlook
                 }
                 if (subFilePath.Length >= 3) currentPSTPath = subFilePath.ToLower();
                 if (itemDebug) WriteLogEntry(logFilePath, "Checking path", FixPath(subFilePath));
-                var track = storeList.Where(a => a.FilePath == FixPath(subFilePath)).FirstOrDefault();
-                if (track != null) return track;
+                var store = storeList.Where(a => a.FilePath == FixPath(subFilePath)).FirstOrDefault();
+                if (store != null) return store;
                 WriteLogEntry(logFilePath, "Store not found in store list.  Adding.", FixPath(subFilePath));
-                var newTrack = new Store
+                var newStore = new Store
                 {
                     FilePath = FixPath(subFilePath)
                 };
 
-                storeList.Add(newTrack);
+                storeList.Add(newStore);
                 WriteRegLAEPSTTrack(obraroPSTTrackRegPath);
 
                 WriteNOIDMIF();
@@ -686,12 +686,12 @@ namespace PST_Mover_for_Outlook
             }
             catch
             {
-                var newTrack = new Store
+                var newStore = new Store
                 {
                     FilePath = FixPath(subFilePath)
                 };
                 WriteLogEntry(logFilePath, "Store not found in store list.  Adding.", FixPath(subFilePath));
-                storeList.Add(newTrack);
+                storeList.Add(newStore);
                 return CurrentStore(FixPath(subFilePath));
             }
         }

@@ -389,7 +389,7 @@ namespace PST_Mover_for_Outlook
             }
         }
 
-        static private bool CheckUserValidateDisconnected(string filePath)
+        static private bool CheckUserVerifyDisconnected(string filePath)
         {
             try
             {
@@ -846,18 +846,18 @@ namespace PST_Mover_for_Outlook
                             }
                         }
 
-                        foreach (string item2 in Microsoft.Win32.Registry.CurrentUser.CreateSubKey(subKey + "\\" + item).GetSubKeyNames())
+                        foreach (string subKeyName in Microsoft.Win32.Registry.CurrentUser.CreateSubKey(subKey + "\\" + item).GetSubKeyNames())
                         {
                             if (itemDebug == true)
                             {
-                                WriteLogEntry(logFilePath, "Form Search CLSID subkeys", item2, 0);
+                                WriteLogEntry(logFilePath, "Form Search CLSID subkeys", subKeyName, 0);
                             }
 
 
-                            if (item2.ToUpper() == "MSGCLS")
+                            if (subKeyName.ToUpper() == "MSGCLS")
                             {
                                 string formNamePersonal = "";
-                                formNamePersonal = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(subKey + "\\" + item + "\\" + item2).GetValue("").ToString();
+                                formNamePersonal = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(subKey + "\\" + item + "\\" + subKeyName).GetValue("").ToString();
                                 if (!formList.Contains(formNamePersonal))
                                 {
                                     formList.Add(formNamePersonal);

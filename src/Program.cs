@@ -3300,7 +3300,7 @@ namespace PST_Mover_for_Outlook
                                                                     if (CheckOwnerDisconnected(currentTrackingPST))
                                                                     {
                                                                         CheckPause();
-                                                                        if (CheckUserValidateDisconnected(FixPath(currentTrackingPST.Path)))
+                                                                        if (CheckUserVerifyDisconnected(FixPath(currentTrackingPST.Path)))
                                                                         {
                                                                             runStatus = "Running";
                                                                             bool storeFoundInSession = false;
