@@ -8,7 +8,6 @@ using Microsoft.Win32;
 using System.Data;
 using System.Linq;
 using System.Net.Mail;
-using Mapi = Microsoft.Office.Interop.Outlook.Application;
 using System.Data.SqlClient;
 using System.DirectoryServices;
 using System.DirectoryServices.AccountManagement;
