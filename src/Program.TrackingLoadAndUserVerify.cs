@@ -490,9 +490,7 @@ namespace PST_Mover_for_Outlook
             {
                 if (smtpAddress.Contains("@"))
                 {
-                    string[] emailText = Regex.Split(smtpAddress, Regex.Escape("@"));
-
-                    return emailText[0];
+                    return Regex.Split(smtpAddress, Regex.Escape("@"))[0];
                 }
 
                 WriteLogEntry(logFilePath, "SMTP doesn't contain @ symbol.", smtpAddress, 0);
@@ -539,8 +537,7 @@ namespace PST_Mover_for_Outlook
                     regUpdateCount = regUpdateCount + 1;
                 }
 
-                DateTime outlookCheckDateCreate = System.DateTime.Now.AddMinutes(-30);
-                if (lastOutlookConnection < outlookCheckDateCreate)
+                if (lastOutlookConnection < System.DateTime.Now.AddMinutes(-30))
                 {
                     RefreshOutlookConnection();
                 }
