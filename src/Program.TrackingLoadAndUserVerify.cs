@@ -39,8 +39,7 @@ namespace PST_Mover_for_Outlook
 
                         CheckFSFolder(statusMessagePath);
 
-                        string trackPath = "";
-                        trackPath = statusMessagePath + "\\" + computer + "." + loggedInUser + ".PSTTracking.xml";
+                        string trackPath = statusMessagePath + "\\" + computer + "." + loggedInUser + ".PSTTracking.xml";
                         if(statusMessagePath.Length >= 2)
                         {
                             pstTrack = xmlTasks.DeSerializeLAEPSTTracking(File.ReadAllText(trackPath));
@@ -108,8 +107,7 @@ namespace PST_Mover_for_Outlook
 
                         CheckFSFolder(statusMessagePath);
 
-                        string trackPath = "";
-                        trackPath = statusMessagePath + "\\" + computer + "." + loggedInUser + ".ErrorTracking.xml";
+                        string trackPath = statusMessagePath + "\\" + computer + "." + loggedInUser + ".ErrorTracking.xml";
                         if(statusMessagePath.Length >= 2)
                         {
                             errorTrack = xmlTasks.DeSerializeErrorTracking(File.ReadAllText(trackPath));
@@ -178,8 +176,7 @@ namespace PST_Mover_for_Outlook
 
                         CheckFSFolder(statusMessagePath);
 
-                        string trackPath = "";
-                        trackPath = statusMessagePath + "\\" + computer + "." + loggedInUser + ".CopyStatus.xml";
+                        string trackPath = statusMessagePath + "\\" + computer + "." + loggedInUser + ".CopyStatus.xml";
                         if (statusMessagePath.Length >= 2)
                         {
                             copyStatusList = xmlTasks.DeSerializeOBRAROCopyStatus(File.ReadAllText(trackPath));
@@ -244,8 +241,7 @@ namespace PST_Mover_for_Outlook
 
                         CheckFSFolder(statusMessagePath);
 
-                        string trackPath = "";
-                        trackPath = statusMessagePath + "\\" + computer + "." + loggedInUser + ".RelocatePSTStatus.xml";
+                        string trackPath = statusMessagePath + "\\" + computer + "." + loggedInUser + ".RelocatePSTStatus.xml";
                         if (statusMessagePath.Length >= 2)
                         {
                             relocateList = xmlTasks.DeSerializeRelocatePST_List(File.ReadAllText(trackPath));
@@ -852,8 +848,7 @@ namespace PST_Mover_for_Outlook
 
                             if (subKeyName.ToUpper() == "MSGCLS")
                             {
-                                string formNamePersonal = "";
-                                formNamePersonal = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(subKey + "\\" + item + "\\" + subKeyName).GetValue("").ToString();
+                                string formNamePersonal = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(subKey + "\\" + item + "\\" + subKeyName).GetValue("").ToString();
                                 if (!formList.Contains(formNamePersonal))
                                 {
                                     formList.Add(formNamePersonal);
