@@ -570,8 +570,7 @@ namespace PST_Mover_for_Outlook
                     {
                         if (countExceeded == false & searchSubs)
                         {
-                            List<pstExtract.Folder> subFolders = fold.GetSubFolders();
-                            foreach (pstExtract.Folder subFold in subFolders)
+                            foreach (pstExtract.Folder subFold in fold.GetSubFolders())
                             {
                                 ProcessEmailFolder(subFold, isSentItems, ref countExceeded, ref elementCount, searchSubs, ref dPSTTrack);
                             }
