@@ -60,7 +60,7 @@ namespace PST_Mover_for_Outlook
                                         {
                                             try
                                             {
-                                                FoundEmail foundEmail = sentFoundSMTP.Where(a => a.Email.ToString() == msg.GetProperty(pstExtract.MAPIProperties.PidTagSenderEmailAddress).Value.Value.ToUnicode()).FirstOrDefault();
+                                                FoundEmail foundEmail = sentFoundSMTP.Where(a => a.Email == msg.GetProperty(pstExtract.MAPIProperties.PidTagSenderEmailAddress).Value.Value.ToUnicode()).FirstOrDefault();
                                                 if (foundEmail != null)
                                                 {
                                                     if (foundEmail.FoundCount >= sentFromCount)
@@ -104,7 +104,7 @@ namespace PST_Mover_for_Outlook
                                             {
                                                 try
                                                 {
-                                                    FoundEmail foundEmail = sentFoundx500.Where(a => a.Email.ToString() == msg.GetProperty(pstExtract.MAPIProperties.PidTagSenderEmailAddress).Value.Value.ToUnicode()).FirstOrDefault();
+                                                    FoundEmail foundEmail = sentFoundx500.Where(a => a.Email == msg.GetProperty(pstExtract.MAPIProperties.PidTagSenderEmailAddress).Value.Value.ToUnicode()).FirstOrDefault();
                                                     if (foundEmail != null)
                                                     {
                                                         if (foundEmail.FoundCount >= sentFromCount)
@@ -142,7 +142,7 @@ namespace PST_Mover_for_Outlook
                                             {
                                                 try
                                                 {
-                                                    FoundEmail foundEmail = sentFoundNonSMTP.Where(a => a.Email.ToString() == msg.GetProperty(pstExtract.MAPIProperties.PidTagSenderEmailAddress).Value.Value.ToUnicode()).FirstOrDefault();
+                                                    FoundEmail foundEmail = sentFoundNonSMTP.Where(a => a.Email == msg.GetProperty(pstExtract.MAPIProperties.PidTagSenderEmailAddress).Value.Value.ToUnicode()).FirstOrDefault();
                                                     if (foundEmail != null)
                                                     {
                                                         if (foundEmail.FoundCount >= sentFromCount)
@@ -188,7 +188,7 @@ namespace PST_Mover_for_Outlook
                                             addressFound = true;
                                             try
                                             {
-                                                FoundEmail foundEmail = receivedFoundSMTP.Where(a => a.Email.ToString() == msg.GetProperty(pstExtract.MAPIProperties.PidLidInternetAccountName).Value.Value.ToUnicode()).FirstOrDefault();
+                                                FoundEmail foundEmail = receivedFoundSMTP.Where(a => a.Email == msg.GetProperty(pstExtract.MAPIProperties.PidLidInternetAccountName).Value.Value.ToUnicode()).FirstOrDefault();
                                                 if (foundEmail != null)
                                                 {
                                                     if (foundEmail.FoundCount >= receivedByCount)
@@ -231,7 +231,7 @@ namespace PST_Mover_for_Outlook
                                                     try
                                                     {
                                                         addressFound = true;
-                                                        FoundEmail foundEmail = receivedFoundx500.Where(a => a.Email.ToString() == msg.GetProperty(pstExtract.MAPIProperties.PidLidInternetAccountName).Value.Value.ToUnicode()).FirstOrDefault();
+                                                        FoundEmail foundEmail = receivedFoundx500.Where(a => a.Email == msg.GetProperty(pstExtract.MAPIProperties.PidLidInternetAccountName).Value.Value.ToUnicode()).FirstOrDefault();
                                                         if (foundEmail != null)
                                                         {
                                                             if (foundEmail.FoundCount >= receivedByCount)
@@ -270,7 +270,7 @@ namespace PST_Mover_for_Outlook
                                                     try
                                                     {
                                                         addressFound = true;
-                                                        FoundEmail foundEmail = receivedFoundNonSMTP.Where(a => a.Email.ToString() == msg.GetProperty(pstExtract.MAPIProperties.PidLidInternetAccountName).Value.Value.ToUnicode()).FirstOrDefault();
+                                                        FoundEmail foundEmail = receivedFoundNonSMTP.Where(a => a.Email == msg.GetProperty(pstExtract.MAPIProperties.PidLidInternetAccountName).Value.Value.ToUnicode()).FirstOrDefault();
                                                         if (foundEmail != null)
                                                         {
                                                             if (foundEmail.FoundCount >= receivedByCount)
@@ -314,7 +314,7 @@ namespace PST_Mover_for_Outlook
                                             addressFound = true;
                                             try
                                             {
-                                                FoundEmail foundEmail = receivedFoundSMTP.Where(a => a.Email.ToString() == msg.GetProperty(pstExtract.MAPIProperties.PidTagReceivedByEmailAddress).Value.Value.ToUnicode()).FirstOrDefault();
+                                                FoundEmail foundEmail = receivedFoundSMTP.Where(a => a.Email == msg.GetProperty(pstExtract.MAPIProperties.PidTagReceivedByEmailAddress).Value.Value.ToUnicode()).FirstOrDefault();
                                                 if (foundEmail != null)
                                                 {
                                                     if (foundEmail.FoundCount >= receivedByCount)
@@ -357,7 +357,7 @@ namespace PST_Mover_for_Outlook
                                                     try
                                                     {
                                                         addressFound = true;
-                                                        FoundEmail foundEmail = receivedFoundx500.Where(a => a.Email.ToString() == msg.GetProperty(pstExtract.MAPIProperties.PidTagReceivedByEmailAddress).Value.Value.ToUnicode()).FirstOrDefault();
+                                                        FoundEmail foundEmail = receivedFoundx500.Where(a => a.Email == msg.GetProperty(pstExtract.MAPIProperties.PidTagReceivedByEmailAddress).Value.Value.ToUnicode()).FirstOrDefault();
                                                         if (foundEmail != null)
                                                         {
                                                             if (foundEmail.FoundCount >= receivedByCount)
@@ -396,7 +396,7 @@ namespace PST_Mover_for_Outlook
                                                     try
                                                     {
                                                         addressFound = true;
-                                                        FoundEmail foundEmail = receivedFoundNonSMTP.Where(a => a.Email.ToString() == msg.GetProperty(pstExtract.MAPIProperties.PidTagReceivedByEmailAddress).Value.Value.ToUnicode()).FirstOrDefault();
+                                                        FoundEmail foundEmail = receivedFoundNonSMTP.Where(a => a.Email == msg.GetProperty(pstExtract.MAPIProperties.PidTagReceivedByEmailAddress).Value.Value.ToUnicode()).FirstOrDefault();
                                                         if (foundEmail != null)
                                                         {
                                                             if (foundEmail.FoundCount >= receivedByCount)
@@ -440,7 +440,7 @@ namespace PST_Mover_for_Outlook
                                             addressFound = true;
                                             try
                                             {
-                                                FoundEmail foundEmail = sentFoundNonSentItemsFolder.Where(a => a.Email.ToString() == msg.GetProperty(pstExtract.MAPIProperties.PidTagSenderEmailAddress).Value.Value.ToUnicode()).FirstOrDefault();
+                                                FoundEmail foundEmail = sentFoundNonSentItemsFolder.Where(a => a.Email == msg.GetProperty(pstExtract.MAPIProperties.PidTagSenderEmailAddress).Value.Value.ToUnicode()).FirstOrDefault();
                                                 if (foundEmail != null)
                                                 {
                                                     foundEmail.FoundCount += 1;

@@ -164,7 +164,7 @@ namespace PST_Mover_for_Outlook
                                                             // ReSharper disable once ReplaceWithSingleCallToFirstOrDefault
                                                             a =>
                                                                 // ReSharper disable once PossibleNullReferenceException
-                                                                a.Email.ToString() == msg.SenderEmailAddress)
+                                                                a.Email == msg.SenderEmailAddress)
                                                         .FirstOrDefault();
                                                 if (foundEmail != null)
                                                 {
@@ -214,7 +214,7 @@ namespace PST_Mover_for_Outlook
                                                         var foundEmail =
                                                             receivedFoundSMTP.Where(
                                                                 // ReSharper disable once ReplaceWithSingleCallToFirstOrDefault
-                                                                a => a.Email.ToString() == recipientSmtpAddress)
+                                                                a => a.Email == recipientSmtpAddress)
                                                                 .FirstOrDefault();
                                                         if (foundEmail != null)
                                                         {
