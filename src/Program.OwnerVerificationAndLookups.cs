@@ -284,20 +284,14 @@ namespace PST_Mover_for_Outlook
             var track = CurrentTracking(FixPath(subStore.FilePath));
             try
             {
-#pragma warning disable 1718
                 if (verifyOwner == false || track.OverrideExclusions == true)
-#pragma warning restore 1718
                 {
-#pragma warning disable 1718
                     if (verifyOwner == false)
-#pragma warning restore 1718
                     {
                         WriteLogEntry(logFilePath, "Owner verification turned off for connected PSTs.",
                             "Setting value = " + verifyOwner);
                     }
-#pragma warning disable 1718
                     if (track.OverrideExclusions == true)
-#pragma warning restore 1718
                     {
                         WriteLogEntry(logFilePath, "Owner verification ignored by user override.", track.Path);
                     }
@@ -352,26 +346,18 @@ namespace PST_Mover_for_Outlook
             {
                 var track = CurrentTracking(subTrack.Path);
 
-#pragma warning disable 1718
                 if (verifyOwnerDisconnected == false || emptyOverride == true || subTrack.OverrideExclusions == true)
-#pragma warning restore 1718
                 {
-#pragma warning disable 1718
                     if (verifyOwnerDisconnected == false)
-#pragma warning restore 1718
                     {
                         WriteLogEntry(logFilePath, "Owner verification turned off for disconnected PSTs.",
                             subTrack.Path);
                     }
-#pragma warning disable 1718
                     if (emptyOverride == true)
-#pragma warning restore 1718
                     {
                         WriteLogEntry(logFilePath, "Owner check ignored by empty override.", subTrack.Path);
                     }
-#pragma warning disable 1718
                     if (subTrack.OverrideExclusions == true)
-#pragma warning restore 1718
                     {
                         WriteLogEntry(logFilePath, "Owner check ignored by override.", subTrack.Path);
                     }
