@@ -24,37 +24,34 @@ namespace PST_Mover_for_Outlook
                     // We only want a log when it has changed.  This may not be good running threaded.     
                     if (int.Parse(ConfigurationManager.AppSettings["ItemSleepMilliseconds"]) != itemSleep)
                     {
-                        if (itemSleep != int.Parse(ConfigurationManager.AppSettings["ItemSleepMilliseconds"]))
-                        {
-                            itemSleep = int.Parse(ConfigurationManager.AppSettings["ItemSleepMilliseconds"]);
+                        itemSleep = int.Parse(ConfigurationManager.AppSettings["ItemSleepMilliseconds"]);
 
-                            if (useOnlineArchive)
+                        if (useOnlineArchive)
+                        {
+                            if (itemSleep < 1200)
                             {
-                                if (itemSleep < 1200)
-                                {
-                                    itemSleep = 1200;
-                                    WriteLogEntry(Program.logFilePath, "Item Sleep Configured - Setting too high using online archive migration value.", itemSleep.ToString(), 0);
-                                }
-                                else
-                                {
-                                    WriteLogEntry(Program.logFilePath, "Item Sleep Configured", itemSleep.ToString(), 0);
-                                }
+                                itemSleep = 1200;
+                                WriteLogEntry(Program.logFilePath, "Item Sleep Configured - Setting too high using online archive migration value.", itemSleep.ToString(), 0);
                             }
                             else
                             {
-                                if (itemSleep < 400)
-                                {
-                                    itemSleep = 400;
-                                    WriteLogEntry(Program.logFilePath, "Item Sleep Configured - Setting too high using default value.", itemSleep.ToString(), 0);
-                                }
-                                else
-                                {
-                                    WriteLogEntry(Program.logFilePath, "Item Sleep Configured", itemSleep.ToString(), 0);
-                                }
-
+                                WriteLogEntry(Program.logFilePath, "Item Sleep Configured", itemSleep.ToString(), 0);
+                            }
+                        }
+                        else
+                        {
+                            if (itemSleep < 400)
+                            {
+                                itemSleep = 400;
+                                WriteLogEntry(Program.logFilePath, "Item Sleep Configured - Setting too high using default value.", itemSleep.ToString(), 0);
+                            }
+                            else
+                            {
+                                WriteLogEntry(Program.logFilePath, "Item Sleep Configured", itemSleep.ToString(), 0);
                             }
 
                         }
+
                     }
                 }
 
