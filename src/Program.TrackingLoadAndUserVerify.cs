@@ -8,7 +8,6 @@ using Microsoft.Win32;
 using System.Data;
 using System.Linq;
 using System.Net.Mail;
-using Mapi = Microsoft.Office.Interop.Outlook.Application;
 using System.Data.SqlClient;
 using System.DirectoryServices;
 using System.DirectoryServices.AccountManagement;
@@ -40,8 +39,7 @@ namespace PST_Mover_for_Outlook
 
                         CheckFSFolder(statusMessagePath);
 
-                        string trackPath = "";
-                        trackPath = statusMessagePath + "\\" + computer + "." + loggedInUser + ".PSTTracking.xml";
+                        string trackPath = statusMessagePath + "\\" + computer + "." + loggedInUser + ".PSTTracking.xml";
                         if(statusMessagePath.Length >= 2)
                         {
                             pstTrack = xmlTasks.DeSerializeLAEPSTTracking(File.ReadAllText(trackPath));
@@ -109,8 +107,7 @@ namespace PST_Mover_for_Outlook
 
                         CheckFSFolder(statusMessagePath);
 
-                        string trackPath = "";
-                        trackPath = statusMessagePath + "\\" + computer + "." + loggedInUser + ".ErrorTracking.xml";
+                        string trackPath = statusMessagePath + "\\" + computer + "." + loggedInUser + ".ErrorTracking.xml";
                         if(statusMessagePath.Length >= 2)
                         {
                             errorTrack = xmlTasks.DeSerializeErrorTracking(File.ReadAllText(trackPath));
@@ -179,8 +176,7 @@ namespace PST_Mover_for_Outlook
 
                         CheckFSFolder(statusMessagePath);
 
-                        string trackPath = "";
-                        trackPath = statusMessagePath + "\\" + computer + "." + loggedInUser + ".CopyStatus.xml";
+                        string trackPath = statusMessagePath + "\\" + computer + "." + loggedInUser + ".CopyStatus.xml";
                         if (statusMessagePath.Length >= 2)
                         {
                             copyStatusList = xmlTasks.DeSerializeOBRAROCopyStatus(File.ReadAllText(trackPath));
@@ -245,8 +241,7 @@ namespace PST_Mover_for_Outlook
 
                         CheckFSFolder(statusMessagePath);
 
-                        string trackPath = "";
-                        trackPath = statusMessagePath + "\\" + computer + "." + loggedInUser + ".RelocatePSTStatus.xml";
+                        string trackPath = statusMessagePath + "\\" + computer + "." + loggedInUser + ".RelocatePSTStatus.xml";
                         if (statusMessagePath.Length >= 2)
                         {
                             relocateList = xmlTasks.DeSerializeRelocatePST_List(File.ReadAllText(trackPath));
@@ -389,7 +384,7 @@ namespace PST_Mover_for_Outlook
             }
         }
 
-        static private bool CheckUserValidateDisconnected(string filePath)
+        static private bool CheckUserVerifyDisconnected(string filePath)
         {
             try
             {
@@ -491,9 +486,7 @@ namespace PST_Mover_for_Outlook
             {
                 if (smtpAddress.Contains("@"))
                 {
-                    string[] emailText = Regex.Split(smtpAddress, Regex.Escape("@"));
-
-                    return emailText[0];
+                    return Regex.Split(smtpAddress, Regex.Escape("@"))[0];
                 }
 
                 WriteLogEntry(logFilePath, "SMTP doesn't contain @ symbol.", smtpAddress, 0);
@@ -540,8 +533,7 @@ namespace PST_Mover_for_Outlook
                     regUpdateCount = regUpdateCount + 1;
                 }
 
-                DateTime outlookCheckDateCreate = System.DateTime.Now.AddMinutes(-30);
-                if (lastOutlookConnection < outlookCheckDateCreate)
+                if (lastOutlookConnection < System.DateTime.Now.AddMinutes(-30))
                 {
                     RefreshOutlookConnection();
                 }
@@ -846,18 +838,17 @@ namespace PST_Mover_for_Outlook
                             }
                         }
 
-                        foreach (string item2 in Microsoft.Win32.Registry.CurrentUser.CreateSubKey(subKey + "\\" + item).GetSubKeyNames())
+                        foreach (string subKeyName in Microsoft.Win32.Registry.CurrentUser.CreateSubKey(subKey + "\\" + item).GetSubKeyNames())
                         {
                             if (itemDebug == true)
                             {
-                                WriteLogEntry(logFilePath, "Form Search CLSID subkeys", item2, 0);
+                                WriteLogEntry(logFilePath, "Form Search CLSID subkeys", subKeyName, 0);
                             }
 
 
-                            if (item2.ToUpper() == "MSGCLS")
+                            if (subKeyName.ToUpper() == "MSGCLS")
                             {
-                                string formNamePersonal = "";
-                                formNamePersonal = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(subKey + "\\" + item + "\\" + item2).GetValue("").ToString();
+                                string formNamePersonal = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(subKey + "\\" + item + "\\" + subKeyName).GetValue("").ToString();
                                 if (!formList.Contains(formNamePersonal))
                                 {
                                     formList.Add(formNamePersonal);
