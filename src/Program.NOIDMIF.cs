@@ -9,8 +9,8 @@ namespace PST_Mover_for_Outlook {
             try {
                 if (writeConfigurationManagerNOIDMIF) {
                     // Determine estimated time remaining from last process run for PSTs to be connected
-                    IEnumerable<OBRARO_PST_Track> pstsToConnect = pstTrack.obraroTrackPSTs.Where(a => a.ConnectionType == "Connected");
-                    IEnumerable<OBRARO_PST_Track> pstsToDisconnect = pstTrack.obraroTrackPSTs.Where(a => a.ConnectionType == "Disconnected");
+                    IEnumerable<OBRARO_PST_Track> connectedPsts = pstTrack.obraroTrackPSTs.Where(a => a.ConnectionType == "Connected");
+                    IEnumerable<OBRARO_PST_Track> disconnectedPsts = pstTrack.obraroTrackPSTs.Where(a => a.ConnectionType == "Disconnected");
                     double secondsLeft = 0;
 
                     try {
@@ -20,8 +20,8 @@ namespace PST_Mover_for_Outlook {
                         } else {
                             timePerItem = perItemTransferTimeStandard;
                         }
-                        if (pstsToConnect.Sum(x => x.ItemsToGo) > 0) {
-                            secondsLeft = Math.Round(pstsToConnect.Sum(x => x.ItemsToGo) * timePerItem, 0);
+                        if (connectedPsts.Sum(x => x.ItemsToGo) > 0) {
+                            secondsLeft = Math.Round(connectedPsts.Sum(x => x.ItemsToGo) * timePerItem, 0);
                             if (secondsLeft > 0 & secondsLeft < 3153600000) { // 100 years
                                 TimeSpan t = TimeSpan.FromSeconds(secondsLeft);
                                 timeLeft = string.Format("{0:D2}h:{1:D2}m:{2:D2}s:{3:D3}ms", (int)t.TotalHours, t.Minutes, t.Seconds, t.Milliseconds);
@@ -83,9 +83,9 @@ namespace PST_Mover_for_Outlook {
 
                     // If there was no existing MIF file, then create a single group for this user
                     if (!existingMIF) {
-                        string nOIDMIFString2 = "";
+                        string version2Attributes = "";
                         if (nOIDMIFVersion >= 2) {
-                            nOIDMIFString2 =
+                            version2Attributes =
                                 "Start Attribute\r\n" +
                                 "Name = \"ActiveDirectorySite\"\r\n" +
                                 "ID = 40\r\n" +
@@ -112,9 +112,9 @@ namespace PST_Mover_for_Outlook {
                                 "End Attribute\r\n";
                         }
 
-                        string nOIDMIFString3 = "";
+                        string version3Attributes = "";
                         if (nOIDMIFVersion >= 3) {
-                            nOIDMIFString3 =
+                            version3Attributes =
                                 "Start Attribute\r\n" +
                                 "Name = \"ReadyForNewOutlook\"\r\n" +
                                 "ID = 44\r\n" +
@@ -276,49 +276,49 @@ namespace PST_Mover_for_Outlook {
                             "Name = \"TotalErrorsConnected\"\r\n" +
                             "ID = 19\r\n" +
                             "Type = String(25)\r\n" +
-                            "Value = \"" + pstsToConnect.Sum(x => x.ErrorCount) + "\"\r\n" +
+                            "Value = \"" + connectedPsts.Sum(x => x.ErrorCount) + "\"\r\n" +
                             "End Attribute\r\n" +
                             "Start Attribute\r\n" +
                             "Name = \"TotalErrorsDisconnected\"\r\n" +
                             "ID = 20\r\n" +
                             "Type = String(25)\r\n" +
-                            "Value = \"" + pstsToDisconnect.Sum(x => x.ErrorCount) + "\"\r\n" +
+                            "Value = \"" + disconnectedPsts.Sum(x => x.ErrorCount) + "\"\r\n" +
                             "End Attribute\r\n" +
                             "Start Attribute\r\n" +
                             "Name = \"TotalItemsDiscoveredConnected\"\r\n" +
                             "ID = 21\r\n" +
                             "Type = String(25)\r\n" +
-                            "Value = \"" + pstsToConnect.Sum(x => x.ItemsDiscovered) + "\"\r\n" +
+                            "Value = \"" + connectedPsts.Sum(x => x.ItemsDiscovered) + "\"\r\n" +
                             "End Attribute\r\n" +
                             "Start Attribute\r\n" +
                             "Name = \"TotalItemsDiscoveredDisconnected\"\r\n" +
                             "ID = 22\r\n" +
                             "Type = String(25)\r\n" +
-                            "Value = \"" + pstsToDisconnect.Sum(x => x.ItemsDiscovered) + "\"\r\n" +
+                            "Value = \"" + disconnectedPsts.Sum(x => x.ItemsDiscovered) + "\"\r\n" +
                             "End Attribute\r\n" +
                             "Start Attribute\r\n" +
                             "Name = \"TotalItemsMovedConnected\"\r\n" +
                             "ID = 23\r\n" +
                             "Type = String(25)\r\n" +
-                            "Value = \"" + pstsToConnect.Sum(x => x.ItemsMoved) + "\"\r\n" +
+                            "Value = \"" + connectedPsts.Sum(x => x.ItemsMoved) + "\"\r\n" +
                             "End Attribute\r\n" +
                             "Start Attribute\r\n" +
                             "Name = \"TotalItemsMovedDisconnected\"\r\n" +
                             "ID = 24\r\n" +
                             "Type = String(25)\r\n" +
-                            "Value = \"" + pstsToDisconnect.Sum(x => x.ItemsMoved) + "\"\r\n" +
+                            "Value = \"" + disconnectedPsts.Sum(x => x.ItemsMoved) + "\"\r\n" +
                             "End Attribute\r\n" +
                             "Start Attribute\r\n" +
                             "Name = \"TotalItemsToGoConnected\"\r\n" +
                             "ID = 25\r\n" +
                             "Type = String(25)\r\n" +
-                            "Value = \"" + pstsToConnect.Sum(x => x.ItemsToGo) + "\"\r\n" +
+                            "Value = \"" + connectedPsts.Sum(x => x.ItemsToGo) + "\"\r\n" +
                             "End Attribute\r\n" +
                             "Start Attribute\r\n" +
                             "Name = \"TotalItemsToGoDisconnected\"\r\n" +
                             "ID = 26\r\n" +
                             "Type = String(25)\r\n" +
-                            "Value = \"" + pstsToDisconnect.Sum(x => x.ItemsToGo) + "\"\r\n" +
+                            "Value = \"" + disconnectedPsts.Sum(x => x.ItemsToGo) + "\"\r\n" +
                             "End Attribute\r\n" +
                             "Start Attribute\r\n" +
                             "Name = \"TotalPSTFolders\"\r\n" +
@@ -398,8 +398,8 @@ namespace PST_Mover_for_Outlook {
                             "Type = String(25)\r\n" +
                             "Value = \"" + pstTrack.obraroTrackPSTs.Where(x => (x.Excluded == true && x.OverrideExclusions == false && x.Processed == false && x.ExcludedBy.Contains("Read Count Error")) | (x.Excluded == true && x.OverrideExclusions == false && x.Processed == false && x.ExcludedBy.Contains("Read Items Error"))).Count().ToString() + "\"\r\n" +
                             "End Attribute\r\n" +
-                        nOIDMIFString2 +
-                        nOIDMIFString3 +
+                        version2Attributes +
+                        version3Attributes +
                         "End Group\r\n";
                     } else {
 
@@ -410,9 +410,9 @@ namespace PST_Mover_for_Outlook {
                             // Let's see if it is the version of this group matching the logged in user
                             if (groupStats.UserName == loggedInUser) {
                                 existingGroupNumber = groupStats.GroupNumber;
-                                string nOIDMIFString2 = "";
+                                string version2Attributes = "";
                                 if (nOIDMIFVersion >= 2) {
-                                    nOIDMIFString2 =
+                                    version2Attributes =
                                         "Start Attribute\r\n" +
                                         "Name = \"ActiveDirectorySite\"\r\n" +
                                         "ID = 40\r\n" +
@@ -439,9 +439,9 @@ namespace PST_Mover_for_Outlook {
                                         "End Attribute\r\n";
                                 }
 
-                                string nOIDMIFString3 = "";
+                                string version3Attributes = "";
                                 if (nOIDMIFVersion >= 3) {
-                                    nOIDMIFString3 =
+                                    version3Attributes =
                                         "Start Attribute\r\n" +
                                         "Name = \"ReadyForNewOutlook\"\r\n" +
                                         "ID = 44\r\n" +
@@ -603,49 +603,49 @@ namespace PST_Mover_for_Outlook {
                                     "Name = \"TotalErrorsConnected\"\r\n" +
                                     "ID = 19\r\n" +
                                     "Type = String(25)\r\n" +
-                                    "Value = \"" + pstsToConnect.Sum(x => x.ErrorCount) + "\"\r\n" +
+                                    "Value = \"" + connectedPsts.Sum(x => x.ErrorCount) + "\"\r\n" +
                                     "End Attribute\r\n" +
                                     "Start Attribute\r\n" +
                                     "Name = \"TotalErrorsDisconnected\"\r\n" +
                                     "ID = 20\r\n" +
                                     "Type = String(25)\r\n" +
-                                    "Value = \"" + pstsToDisconnect.Sum(x => x.ErrorCount) + "\"\r\n" +
+                                    "Value = \"" + disconnectedPsts.Sum(x => x.ErrorCount) + "\"\r\n" +
                                     "End Attribute\r\n" +
                                     "Start Attribute\r\n" +
                                     "Name = \"TotalItemsDiscoveredConnected\"\r\n" +
                                     "ID = 21\r\n" +
                                     "Type = String(25)\r\n" +
-                                    "Value = \"" + pstsToConnect.Sum(x => x.ItemsDiscovered) + "\"\r\n" +
+                                    "Value = \"" + connectedPsts.Sum(x => x.ItemsDiscovered) + "\"\r\n" +
                                     "End Attribute\r\n" +
                                     "Start Attribute\r\n" +
                                     "Name = \"TotalItemsDiscoveredDisconnected\"\r\n" +
                                     "ID = 22\r\n" +
                                     "Type = String(25)\r\n" +
-                                    "Value = \"" + pstsToDisconnect.Sum(x => x.ItemsDiscovered) + "\"\r\n" +
+                                    "Value = \"" + disconnectedPsts.Sum(x => x.ItemsDiscovered) + "\"\r\n" +
                                     "End Attribute\r\n" +
                                     "Start Attribute\r\n" +
                                     "Name = \"TotalItemsMovedConnected\"\r\n" +
                                     "ID = 23\r\n" +
                                     "Type = String(25)\r\n" +
-                                    "Value = \"" + pstsToConnect.Sum(x => x.ItemsMoved) + "\"\r\n" +
+                                    "Value = \"" + connectedPsts.Sum(x => x.ItemsMoved) + "\"\r\n" +
                                     "End Attribute\r\n" +
                                     "Start Attribute\r\n" +
                                     "Name = \"TotalItemsMovedDisconnected\"\r\n" +
                                     "ID = 24\r\n" +
                                     "Type = String(25)\r\n" +
-                                    "Value = \"" + pstsToDisconnect.Sum(x => x.ItemsMoved) + "\"\r\n" +
+                                    "Value = \"" + disconnectedPsts.Sum(x => x.ItemsMoved) + "\"\r\n" +
                                     "End Attribute\r\n" +
                                     "Start Attribute\r\n" +
                                     "Name = \"TotalItemsToGoConnected\"\r\n" +
                                     "ID = 25\r\n" +
                                     "Type = String(25)\r\n" +
-                                    "Value = \"" + pstsToConnect.Sum(x => x.ItemsToGo) + "\"\r\n" +
+                                    "Value = \"" + connectedPsts.Sum(x => x.ItemsToGo) + "\"\r\n" +
                                     "End Attribute\r\n" +
                                     "Start Attribute\r\n" +
                                     "Name = \"TotalItemsToGoDisconnected\"\r\n" +
                                     "ID = 26\r\n" +
                                     "Type = String(25)\r\n" +
-                                    "Value = \"" + pstsToDisconnect.Sum(x => x.ItemsToGo) + "\"\r\n" +
+                                    "Value = \"" + disconnectedPsts.Sum(x => x.ItemsToGo) + "\"\r\n" +
                                     "End Attribute\r\n" +
                                     "Start Attribute\r\n" +
                                     "Name = \"TotalPSTFolders\"\r\n" +
@@ -725,8 +725,8 @@ namespace PST_Mover_for_Outlook {
                                     "Type = String(25)\r\n" +
                                     "Value = \"" + pstTrack.obraroTrackPSTs.Where(x => (x.Excluded == true && x.OverrideExclusions == false && x.Processed == false && x.ExcludedBy.Contains("Read Count Error")) | (x.Excluded == true && x.OverrideExclusions == false && x.Processed == false && x.ExcludedBy.Contains("Read Items Error"))).Count().ToString() + "\"\r\n" +
                                     "End Attribute\r\n" +
-                                    nOIDMIFString2 +
-                                    nOIDMIFString3 +
+                                    version2Attributes +
+                                    version3Attributes +
                                     "End Group\r\n";
                             } else {
                                 newMIFString = newMIFString + groupStats.GroupMIFText;
@@ -736,10 +736,10 @@ namespace PST_Mover_for_Outlook {
                         // If we did not find a group where the username matched the logged in user, then create one
                         if (existingGroupNumber == 0) {
                             // It wasn't found, so append a new record for this user
-                            string nOIDMIFString2 = "";
+                            string version2Attributes = "";
                             if (nOIDMIFVersion >= 2)
                             {
-                                nOIDMIFString2 =
+                                version2Attributes =
                                     "Start Attribute\r\n" +
                                     "Name = \"ActiveDirectorySite\"\r\n" +
                                     "ID = 40\r\n" +
@@ -766,10 +766,10 @@ namespace PST_Mover_for_Outlook {
                                     "End Attribute\r\n";
                             }
 
-                            string nOIDMIFString3 = "";
+                            string version3Attributes = "";
                             if (nOIDMIFVersion >= 3)
                             {
-                                nOIDMIFString3 =
+                                version3Attributes =
                                     "Start Attribute\r\n" +
                                     "Name = \"ReadyForNewOutlook\"\r\n" +
                                     "ID = 44\r\n" +
@@ -931,49 +931,49 @@ namespace PST_Mover_for_Outlook {
                             "Name = \"TotalErrorsConnected\"\r\n" +
                             "ID = 19\r\n" +
                             "Type = String(25)\r\n" +
-                            "Value = \"" + pstsToConnect.Sum(x => x.ErrorCount) + "\"\r\n" +
+                            "Value = \"" + connectedPsts.Sum(x => x.ErrorCount) + "\"\r\n" +
                             "End Attribute\r\n" +
                             "Start Attribute\r\n" +
                             "Name = \"TotalErrorsDisconnected\"\r\n" +
                             "ID = 20\r\n" +
                             "Type = String(25)\r\n" +
-                            "Value = \"" + pstsToDisconnect.Sum(x => x.ErrorCount) + "\"\r\n" +
+                            "Value = \"" + disconnectedPsts.Sum(x => x.ErrorCount) + "\"\r\n" +
                             "End Attribute\r\n" +
                             "Start Attribute\r\n" +
                             "Name = \"TotalItemsDiscoveredConnected\"\r\n" +
                             "ID = 21\r\n" +
                             "Type = String(25)\r\n" +
-                            "Value = \"" + pstsToConnect.Sum(x => x.ItemsDiscovered) + "\"\r\n" +
+                            "Value = \"" + connectedPsts.Sum(x => x.ItemsDiscovered) + "\"\r\n" +
                             "End Attribute\r\n" +
                             "Start Attribute\r\n" +
                             "Name = \"TotalItemsDiscoveredDisconnected\"\r\n" +
                             "ID = 22\r\n" +
                             "Type = String(25)\r\n" +
-                            "Value = \"" + pstsToDisconnect.Sum(x => x.ItemsDiscovered) + "\"\r\n" +
+                            "Value = \"" + disconnectedPsts.Sum(x => x.ItemsDiscovered) + "\"\r\n" +
                             "End Attribute\r\n" +
                             "Start Attribute\r\n" +
                             "Name = \"TotalItemsMovedConnected\"\r\n" +
                             "ID = 23\r\n" +
                             "Type = String(25)\r\n" +
-                            "Value = \"" + pstsToConnect.Sum(x => x.ItemsMoved) + "\"\r\n" +
+                            "Value = \"" + connectedPsts.Sum(x => x.ItemsMoved) + "\"\r\n" +
                             "End Attribute\r\n" +
                             "Start Attribute\r\n" +
                             "Name = \"TotalItemsMovedDisconnected\"\r\n" +
                             "ID = 24\r\n" +
                             "Type = String(25)\r\n" +
-                            "Value = \"" + pstsToDisconnect.Sum(x => x.ItemsMoved) + "\"\r\n" +
+                            "Value = \"" + disconnectedPsts.Sum(x => x.ItemsMoved) + "\"\r\n" +
                             "End Attribute\r\n" +
                             "Start Attribute\r\n" +
                             "Name = \"TotalItemsToGoConnected\"\r\n" +
                             "ID = 25\r\n" +
                             "Type = String(25)\r\n" +
-                            "Value = \"" + pstsToConnect.Sum(x => x.ItemsToGo) + "\"\r\n" +
+                            "Value = \"" + connectedPsts.Sum(x => x.ItemsToGo) + "\"\r\n" +
                             "End Attribute\r\n" +
                             "Start Attribute\r\n" +
                             "Name = \"TotalItemsToGoDisconnected\"\r\n" +
                             "ID = 26\r\n" +
                             "Type = String(25)\r\n" +
-                            "Value = \"" + pstsToDisconnect.Sum(x => x.ItemsToGo) + "\"\r\n" +
+                            "Value = \"" + disconnectedPsts.Sum(x => x.ItemsToGo) + "\"\r\n" +
                             "End Attribute\r\n" +
                             "Start Attribute\r\n" +
                             "Name = \"TotalPSTFolders\"\r\n" +
@@ -1054,8 +1054,8 @@ namespace PST_Mover_for_Outlook {
                             "Type = String(25)\r\n" +
                             "Value = \"" + pstTrack.obraroTrackPSTs.Where(x => (x.Excluded == true && x.OverrideExclusions == false && x.Processed == false && x.ExcludedBy.Contains("Read Count Error")) | (x.Excluded == true && x.OverrideExclusions == false && x.Processed == false && x.ExcludedBy.Contains("Read Items Error"))).Count().ToString() + "\"\r\n" +
                             "End Attribute\r\n" +
-                            nOIDMIFString2 +
-                            nOIDMIFString3 +
+                            version2Attributes +
+                            version3Attributes +
                             "End Group\r\n";
                         }
                     }
