@@ -4,7 +4,6 @@ using System.IO.Compression;
 using System.Linq;
 using System.Management;
 using System.Diagnostics;
-using mx = System.Runtime.InteropServices.Marshal;
 
 namespace PST_Mover_for_Outlook
 {
@@ -22,8 +21,8 @@ namespace PST_Mover_for_Outlook
 						LogFilePath = logFilePath
 					};
 					//write out the object xml to the registry
-					var oXML = new XML_Tasks();
-					myReg.RegWriteString(obraroPSTTrackRegPathSub, obraroPSTTrackRegText, oXML.SerializeObject(pstTrack));
+					var xmlTasks = new XML_Tasks();
+					myReg.RegWriteString(obraroPSTTrackRegPathSub, obraroPSTTrackRegText, xmlTasks.SerializeObject(pstTrack));
 					WriteOBRARO_PST_Track();
 					myReg.RegWriteString(obraroPSTTrackRegPathSub, "PerItemTransferTime", perItemTransferTimeStandard.ToString());
 
@@ -40,13 +39,12 @@ namespace PST_Mover_for_Outlook
 					try
 					{
 						//This is the number in seconds it takes to process one item.
-						var ratio =
-							perItemTransferTimeStandard == 2.26 ? perItemTransferTimeStandard : perItemTransferTimeStandard;
+						var timePerItem = perItemTransferTimeStandard;
 
 						//This is our sum we use to compare to zero.
 						if (connectedPsts.Sum(x => x.ItemsToGo) > 0)
 						{
-							seconds = Math.Round(connectedPsts.Sum(x => x.ItemsToGo) * ratio, 0);
+							seconds = Math.Round(connectedPsts.Sum(x => x.ItemsToGo) * timePerItem, 0);
 							if (seconds > 0 && seconds < 3.1536E+09)
 							{
 								var t = TimeSpan.FromSeconds(seconds);
@@ -134,8 +132,8 @@ namespace PST_Mover_for_Outlook
 						LogFilePath = logFilePath
 					};
 					//write out the object xml to the registry
-					var oXML = new XML_Tasks();
-					myReg.RegWriteStringHKLM(obraroPSTTrackRegPathSub, obraroPSTTrackRegText, oXML.SerializeObject(pstTrack));
+					var xmlTasks = new XML_Tasks();
+					myReg.RegWriteStringHKLM(obraroPSTTrackRegPathSub, obraroPSTTrackRegText, xmlTasks.SerializeObject(pstTrack));
 					myReg.RegWriteStringHKLM(obraroPSTTrackRegPathSub, "PerItemTransferTime", perItemTransferTimeStandard.ToString());
 
 					var connectedPsts = pstTrack.obraroTrackPSTs.Where(a => a.ConnectionType == "Connected");
@@ -151,13 +149,12 @@ namespace PST_Mover_for_Outlook
 					try
 					{
 						//This is the number in seconds it takes to process one item.
-						var ratio =
-							perItemTransferTimeStandard == 2.26 ? perItemTransferTimeStandard : perItemTransferTimeStandard;
+						var timePerItem = perItemTransferTimeStandard;
 
 						//This is our sum we use to compare to zero.
 						if (connectedPsts.Sum(x => x.ItemsToGo) > 0)
 						{
-							seconds = Math.Round(connectedPsts.Sum(x => x.ItemsToGo) * ratio, 0);
+							seconds = Math.Round(connectedPsts.Sum(x => x.ItemsToGo) * timePerItem, 0);
 							if (seconds > 0 && seconds < 3.1536E+09)
 							{
 								var t = TimeSpan.FromSeconds(seconds);
@@ -242,15 +239,15 @@ namespace PST_Mover_for_Outlook
 				if (pstTrack.obraroTrackPSTs.Count >= 0)
 				{
 					ourList = "";
-					string temps;
+					string lastState;
 					foreach (var a in pstTrack.obraroTrackPSTs)
 					{
-						temps = "Found";
-						if (a.Excluded) { temps = "Excluded by " + a.ExcludedBy; }
-						if (a.Processed) { temps = "Migrated"; }
-						if (a.Disconnected) { temps = "Detached"; }
-						if (a.Deleted) { temps = "Deleted " + a.DeleteTimeStamp.ToString(); }
-						ourList = ourList + a.Name + " - Last Size - " + a.LastFileSize.ToString() + " -- Last State - " + temps + "\r\n";
+						lastState = "Found";
+						if (a.Excluded) { lastState = "Excluded by " + a.ExcludedBy; }
+						if (a.Processed) { lastState = "Migrated"; }
+						if (a.Disconnected) { lastState = "Detached"; }
+						if (a.Deleted) { lastState = "Deleted " + a.DeleteTimeStamp.ToString(); }
+						ourList = ourList + a.Name + " - Last Size - " + a.LastFileSize.ToString() + " -- Last State - " + lastState + "\r\n";
 					}
 				}
 
