@@ -10,7 +10,6 @@ using System.Management;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using System.Xml.Serialization;
-using _Outlook = Microsoft.Office.Interop.Outlook;
 
 namespace PST_Mover_for_Outlook
 {
@@ -22,26 +21,26 @@ namespace PST_Mover_for_Outlook
             {
                 if (writeConfigurationManagerNOIDMIF)
                 {
-                    XML_Tasks x = new XML_Tasks();
+                    XML_Tasks xmlTasks = new XML_Tasks();
                     string output = "";
                     string start = "Start Component\r\nName = \"System_InformationInventory\"\r\n";
                     string end = "End Component";
-                    int gIDCtr = 0;
-                    foreach (string no in Directory.GetFiles(statusMessagePath, "*NewOutlookIssues.xml"))
+                    int groupNumber = 0;
+                    foreach (string issuesFile in Directory.GetFiles(statusMessagePath, "*NewOutlookIssues.xml"))
                     {
-                        foreach (NewOutlookIssue i in x.DeSerializeNewOutlookIssues(File.ReadAllText(no)).obraroNewOutlookIssues)
+                        foreach (NewOutlookIssue issue in xmlTasks.DeSerializeNewOutlookIssues(File.ReadAllText(issuesFile)).obraroNewOutlookIssues)
                         {
-                            gIDCtr += 1;
+                            groupNumber += 1;
                             output += "Start Group\r\n" +
                             "Name = \"PST Migrator New Outlook Issues\"\r\n" +
-                            "ID = " + gIDCtr + "\r\n" +
+                            "ID = " + groupNumber + "\r\n" +
                             "Class = \"PSTMigratorNewOutlookIssuesClass\"\r\n" +
                             "Start Attribute\r\n" +
                             "Name = \"ComputerName\"\r\n" + "ID = 1\r\n" + "Type = String(100)\r\n" + "Value = \"" + computer + "\"\r\n" + "End Attribute\r\n" +
                             "Start Attribute\r\n" + "Name = \"UserName\"\r\n" + "ID = 2\r\n" + "Type = String(100)\r\n" + "Value = \"" + loggedInUser + "\"\r\n" + "End Attribute\r\n" +
-                            "Start Attribute\r\n" + "Name = \"IssueName\"\r\n" + "ID = 3\r\n" + "Type = String(150)\r\n" + "Value = \"" + i.Name.Replace("\\", "\\\\") + "\"\r\n" + "End Attribute\r\n" +
-                            "Start Attribute\r\n" + "Name = \"IssueType\"\r\n" + "ID = 4\r\n" + "Type = String(25)\r\n" + "Value = \"" + i.Type + "\"\r\n" + "End Attribute\r\n" +
-                            "Start Attribute\r\n" + "Name = \"Notes\"\r\n" + "ID = 5\r\n" + "Type = String(100)\r\n" + "Value = \"" + i.Notes.Replace("\\", "\\\\") + "\"\r\n" + "End Attribute\r\n" +
+                            "Start Attribute\r\n" + "Name = \"IssueName\"\r\n" + "ID = 3\r\n" + "Type = String(150)\r\n" + "Value = \"" + issue.Name.Replace("\\", "\\\\") + "\"\r\n" + "End Attribute\r\n" +
+                            "Start Attribute\r\n" + "Name = \"IssueType\"\r\n" + "ID = 4\r\n" + "Type = String(25)\r\n" + "Value = \"" + issue.Type + "\"\r\n" + "End Attribute\r\n" +
+                            "Start Attribute\r\n" + "Name = \"Notes\"\r\n" + "ID = 5\r\n" + "Type = String(100)\r\n" + "Value = \"" + issue.Notes.Replace("\\", "\\\\") + "\"\r\n" + "End Attribute\r\n" +
                         "End Group\r\n";
                         }
                     }
@@ -114,63 +113,63 @@ namespace PST_Mover_for_Outlook
                     string output = "";
                     string start = "Start Component\r\nName = \"System_InformationInventory\"\r\n";
                     string end = "End Component";
-                    string gFileUnformatted = "";
-                    int gIDCtr = 0;
-                    int gIDCtrCheck = 0;
-                    bool fileExistsMIFContainsEntry = false;
+                    string mifText = "";
+                    int groupNumber = 0;
+                    int lastGroupNumber = 0;
+                    bool existingMIF = false;
                     bool wipeOut = false;
                     List<MifPSTDetail> mifPSTDetailList = new List<MifPSTDetail>();
                     if (File.Exists(nOIDMIFFolder + "\\PSTMigratorPSTs.mif"))
                     {
-                        fileExistsMIFContainsEntry = true;
-                        gFileUnformatted = File.ReadAllText(nOIDMIFFolder + "\\PSTMigratorPSTs.mif");
-                        if (gFileUnformatted.Contains("Start Group"))
+                        existingMIF = true;
+                        mifText = File.ReadAllText(nOIDMIFFolder + "\\PSTMigratorPSTs.mif");
+                        if (mifText.Contains("Start Group"))
                         {
-                            foreach (string formattedData in Regex.Split(gFileUnformatted, "Start Group\r\n"))
+                            foreach (string existingGroup in Regex.Split(mifText, "Start Group\r\n"))
                             {
-                                if (Regex.IsMatch(formattedData, "Name = \"UserName\""))
+                                if (Regex.IsMatch(existingGroup, "Name = \"UserName\""))
                                 {
-                                    if (Regex.IsMatch(formattedData, "Class = \"PSTMigratorPSTDetailClass\"") &&
-                                        GetGroupNumberFromMIFGroup(formattedData, "\r\nClass = \"PSTMigratorPSTDetailClass\"") > 0)
+                                    if (Regex.IsMatch(existingGroup, "Class = \"PSTMigratorPSTDetailClass\"") &&
+                                        GetGroupNumberFromMIFGroup(existingGroup, "\r\nClass = \"PSTMigratorPSTDetailClass\"") > 0)
                                     {
-                                        gIDCtr = GetGroupNumberFromMIFGroup(formattedData, "\r\nClass = \"PSTMigratorPSTDetailClass\"");
+                                        groupNumber = GetGroupNumberFromMIFGroup(existingGroup, "\r\nClass = \"PSTMigratorPSTDetailClass\"");
                                     }
-                                    string[] gFileData = Regex.Split(formattedData, "End Group\r\n");
-                                    var currentPSTDetail = CurrentPSTDetails(gIDCtr, GetAttributeValueFromMIFGroup(formattedData, "Name = \"UserName\""), ref mifPSTDetailList);
-                                    currentPSTDetail.GroupMIFText = "Start Group\r\n" + gFileData[0] + "End Group\r\n";
-                                    currentPSTDetail.PstPath = GetAttributeValueFromMIFGroup(formattedData, "Name = \"FilePath\"");
+                                    string[] groupParts = Regex.Split(existingGroup, "End Group\r\n");
+                                    var currentPSTDetail = CurrentPSTDetails(groupNumber, GetAttributeValueFromMIFGroup(existingGroup, "Name = \"UserName\""), ref mifPSTDetailList);
+                                    currentPSTDetail.GroupMIFText = "Start Group\r\n" + groupParts[0] + "End Group\r\n";
+                                    currentPSTDetail.PstPath = GetAttributeValueFromMIFGroup(existingGroup, "Name = \"FilePath\"");
                                 }
                             }
                         }
                     }
                     if (File.Exists(statusMessagePath + "\\" + computer + ".PSTMigratorPSTs.mif"))
                     {
-                        fileExistsMIFContainsEntry = true;
-                        gFileUnformatted = File.ReadAllText(statusMessagePath + "\\" + computer + ".PSTMigratorPSTs.mif");
-                        if (gFileUnformatted.Contains("Start Group"))
+                        existingMIF = true;
+                        mifText = File.ReadAllText(statusMessagePath + "\\" + computer + ".PSTMigratorPSTs.mif");
+                        if (mifText.Contains("Start Group"))
                         {
-                            foreach (string formattedData in Regex.Split(gFileUnformatted, "Start Group\r\n"))
+                            foreach (string existingGroup in Regex.Split(mifText, "Start Group\r\n"))
                             {
-                                if (Regex.IsMatch(formattedData, "Name = \"UserName\""))
+                                if (Regex.IsMatch(existingGroup, "Name = \"UserName\""))
                                 {
-                                    if (Regex.IsMatch(formattedData, "Class = \"PSTMigratorPSTDetailClass\"") &&
-                                        GetGroupNumberFromMIFGroup(formattedData, "\r\nClass = \"PSTMigratorPSTDetailClass\"") > 0)
+                                    if (Regex.IsMatch(existingGroup, "Class = \"PSTMigratorPSTDetailClass\"") &&
+                                        GetGroupNumberFromMIFGroup(existingGroup, "\r\nClass = \"PSTMigratorPSTDetailClass\"") > 0)
                                     {
-                                        gIDCtr = GetGroupNumberFromMIFGroup(formattedData, "\r\nClass = \"PSTMigratorPSTDetailClass\"");
+                                        groupNumber = GetGroupNumberFromMIFGroup(existingGroup, "\r\nClass = \"PSTMigratorPSTDetailClass\"");
                                     }
-                                    string[] gFileData = Regex.Split(formattedData, "End Group\r\n");
-                                    var currentPSTDetail = CurrentPSTDetails(gIDCtr, GetAttributeValueFromMIFGroup(formattedData, "Name = \"UserName\""), ref mifPSTDetailList);
-                                    currentPSTDetail.GroupMIFText = "Start Group\r\n" + gFileData[0] + "End Group\r\n";
-                                    currentPSTDetail.PstPath = GetAttributeValueFromMIFGroup(formattedData, "Name = \"FilePath\"");
+                                    string[] groupParts = Regex.Split(existingGroup, "End Group\r\n");
+                                    var currentPSTDetail = CurrentPSTDetails(groupNumber, GetAttributeValueFromMIFGroup(existingGroup, "Name = \"UserName\""), ref mifPSTDetailList);
+                                    currentPSTDetail.GroupMIFText = "Start Group\r\n" + groupParts[0] + "End Group\r\n";
+                                    currentPSTDetail.PstPath = GetAttributeValueFromMIFGroup(existingGroup, "Name = \"FilePath\"");
                                 }
                             }
                         }
                     }
 
-                    if (!fileExistsMIFContainsEntry)
+                    if (!existingMIF)
                     {
-                        gIDCtr = 0;
-                        gIDCtrCheck = 0;
+                        groupNumber = 0;
+                        lastGroupNumber = 0;
                     }
                     else
                     {
@@ -182,12 +181,12 @@ namespace PST_Mover_for_Outlook
                         int groupCount = 0;
                         UsersInPSTDetailMif(mifPSTDetailList, ref sameUserAll, ref groupCount);
 
-                        gIDCtrCheck = 0;
+                        lastGroupNumber = 0;
                         if ((sameUserAll && groupCount >= 2) || (!sameUserAll && groupCount >= 1))
                         {
                             foreach (var m in mifPSTDetailList.OrderBy(m => m.GroupNumber))
                             {
-                                gIDCtrCheck = m.GroupNumber;
+                                lastGroupNumber = m.GroupNumber;
                                 //Write the MIF Data as it was since it's not loggedInUser's.
                                 if (m.UserName == loggedInUser)
                                 {
@@ -255,51 +254,51 @@ namespace PST_Mover_for_Outlook
                         }
                     }
                     //See there, it will wipe it out now
-                    gIDCtr = gIDCtrCheck;
-                    foreach (var x in pstTrack.obraroTrackPSTs)
+                    groupNumber = lastGroupNumber;
+                    foreach (var trackedPST in pstTrack.obraroTrackPSTs)
                     {
-                        if (x.LoggedInUser.Length > 1 && (!InDetailMIFList(x.LoggedInUser, x.Path, mifPSTDetailList) | wipeOut))
+                        if (trackedPST.LoggedInUser.Length > 1 && (!InDetailMIFList(trackedPST.LoggedInUser, trackedPST.Path, mifPSTDetailList) | wipeOut))
                         {
                             //Newer configuration manager versions take extra attributes
                             string version1806Update = "";
                             if (nOIDMIFVersion >= 2)
                             {
-                                version1806Update = "Start Attribute\r\nName = \"ItemsDiscoveredPostProcess\"\r\nID = 26\r\nType = String(25)\r\nValue = \"" + x.ItemsDiscoveredAfterProcessed + "\"\r\nEnd Attribute\r\n" +
+                                version1806Update = "Start Attribute\r\nName = \"ItemsDiscoveredPostProcess\"\r\nID = 26\r\nType = String(25)\r\nValue = \"" + trackedPST.ItemsDiscoveredAfterProcessed + "\"\r\nEnd Attribute\r\n" +
                                                         "Start Attribute\r\nName = \"TimeKey\"\r\nID = 27\r\nType = Date\r\nValue = \"" + FormatSCCMDateTimeString(DateTime.Now) + "\"\r\nEnd Attribute\r\n";
                             }
 
                             //We Write PST updates here
-                            gIDCtr += 1;
+                            groupNumber += 1;
                             output += "Start Group\r\n" +
                             "Name = \"PST Migrator PST Detail\"\r\n" +
-                            "ID = " + gIDCtr + "\r\n" +
+                            "ID = " + groupNumber + "\r\n" +
                             "Class = \"PSTMigratorPSTDetailClass\"\r\n" +
                             "Start Attribute\r\n" +
-                            "Name = \"ComputerName\"\r\n" + "ID = 1\r\n" + "Type = String(100)\r\n" + "Value = \"" + x.Computer + "\"\r\n" + "End Attribute\r\n" +
-                            "Start Attribute\r\n" + "Name = \"UserName\"\r\n" + "ID = 2\r\n" + "Type = String(100)\r\n" + "Value = \"" + x.LoggedInUser + "\"\r\n" + "End Attribute\r\n" +
-                            "Start Attribute\r\n" + "Name = \"FilePath\"\r\n" + "ID = 3\r\n" + "Type = String(255)\r\n" + "Value = \"" + TruncateLongString(x.Path.Replace("\\", "\\\\"), 254) + "\"\r\n" + "End Attribute\r\n" +
-                            "Start Attribute\r\n" + "Name = \"ConnectionType\"\r\n" + "ID = 4\r\n" + "Type = String(25)\r\n" + "Value = \"" + x.ConnectionType + "\"\r\n" + "End Attribute\r\n" +
-                            "Start Attribute\r\n" + "Name = \"Processed\"\r\n" + "ID = 5\r\n" + "Type = String(5)\r\n" + "Value = \"" + x.Processed + "\"\r\n" + "End Attribute\r\n" +
-                            "Start Attribute\r\n" + "Name = \"Disconnected\"\r\n" + "ID = 6\r\n" + "Type = String(5)\r\n" + "Value = \"" + x.Disconnected + "\"\r\n" + "End Attribute\r\n" +
-                            "Start Attribute\r\n" + "Name = \"DisconnectTimeStamp\"\r\n" + "ID = 7\r\n" + "Type = Date\r\n" + "Value = \"" + FormatSCCMDateTimeString(x.DisconnectTimeStamp) + "\"\r\n" + "End Attribute\r\n" +
-                            "Start Attribute\r\n" + "Name = \"Deleted\"\r\n" + "ID = 8\r\n" + "Type = String(5)\r\n" + "Value = \"" + x.Deleted + "\"\r\n" + "End Attribute\r\n" +
-                            "Start Attribute\r\n" + "Name = \"DeleteTimeStamp\"\r\n" + "ID = 9\r\n" + "Type = Date\r\n" + "Value = \"" + FormatSCCMDateTimeString(x.DeleteTimeStamp) + "\"\r\n" + "End Attribute\r\n" +
-                            "Start Attribute\r\n" + "Name = \"Name\"\r\n" + "ID = 10\r\n" + "Type = String(125)\r\n" + "Value = \"" + x.Name + "\"\r\n" + "End Attribute\r\n" +
-                            "Start Attribute\r\n" + "Name = \"DisconnectedElementCount\"\r\n" + "ID = 11\r\n" + "Type = String(25)\r\n" + "Value = \"" + x.DisconnectedElementCount + "\"\r\n" + "End Attribute\r\n" +
-                            "Start Attribute\r\n" + "Name = \"DisconnectReadable\"\r\n" + "ID = 12\r\n" + "Type = String(5)\r\n" + "Value = \"" + x.DisconnectReadable + "\"\r\n" + "End Attribute\r\n" +
-                            "Start Attribute\r\n" + "Name = \"EmailMatched\"\r\n" + "ID = 13\r\n" + "Type = String(5)\r\n" + "Value = \"" + x.EmailMatched + "\"\r\n" + "End Attribute\r\n" +
-                            "Start Attribute\r\n" + "Name = \"MatchedEmail\"\r\n" + "ID = 14\r\n" + "Type = String(125)\r\n" + "Value = \"" + x.MatchedEmail + "\"\r\n" + "End Attribute\r\n" +
-                            "Start Attribute\r\n" + "Name = \"Excluded\"\r\n" + "ID = 15\r\n" + "Type = String(5)\r\n" + "Value = \"" + x.Excluded + "\"\r\n" + "End Attribute\r\n" +
-                            "Start Attribute\r\n" + "Name = \"ExcludedBy\"\r\n" + "ID = 16\r\n" + "Type = String(125)\r\n" + "Value = \"" + x.ExcludedBy + "\"\r\n" + "End Attribute\r\n" +
-                            "Start Attribute\r\n" + "Name = \"FileTimeStamp\"\r\n" + "ID = 17\r\n" + "Type = Date\r\n" + "Value = \"" + FormatSCCMDateTimeString(x.FileTimeStamp) + "\"\r\n" + "End Attribute\r\n" +
-                            "Start Attribute\r\n" + "Name = \"InitialFileSize\"\r\n" + "ID = 18\r\n" + "Type = String(25)\r\n" + "Value = \"" + x.InitialFileSize + "\"\r\n" + "End Attribute\r\n" +
-                            "Start Attribute\r\n" + "Name = \"LastFileSize\"\r\n" + "ID = 19\r\n" + "Type = String(25)\r\n" + "Value = \"" + x.LastFileSize + "\"\r\n" + "End Attribute\r\n" +
-                            "Start Attribute\r\n" + "Name = \"ItemsDiscovered\"\r\n" + "ID = 20\r\n" + "Type = String(25)\r\n" + "Value = \"" + x.ItemsDiscovered + "\"\r\n" + "End Attribute\r\n" +
-                            "Start Attribute\r\n" + "Name = \"ItemsCopied\"\r\n" + "ID = 21\r\n" + "Type = String(25)\r\n" + "Value = \"" + x.ItemsCopied + "\"\r\n" + "End Attribute\r\n" +
-                            "Start Attribute\r\n" + "Name = \"ItemsMoved\"\r\n" + "ID = 22\r\n" + "Type = String(25)\r\n" + "Value = \"" + x.ItemsMoved + "\"\r\n" + "End Attribute\r\n" +
-                            "Start Attribute\r\n" + "Name = \"ItemsToGo\"\r\n" + "ID = 23\r\n" + "Type = String(25)\r\n" + "Value = \"" + x.ItemsToGo + "\"\r\n" + "End Attribute\r\n" +
-                            "Start Attribute\r\n" + "Name = \"Notes\"\r\n" + "ID = 24\r\n" + "Type = String(125)\r\n" + "Value = \"" + x.Notes + "\"\r\n" + "End Attribute\r\n" +
-                            "Start Attribute\r\n" + "Name = \"UserAccepted\"\r\n" + "ID = 25\r\n" + "Type = String(10)\r\n" + "Value = \"" + x.UserAccepted + "\"\r\n" + "End Attribute\r\n" +
+                            "Name = \"ComputerName\"\r\n" + "ID = 1\r\n" + "Type = String(100)\r\n" + "Value = \"" + trackedPST.Computer + "\"\r\n" + "End Attribute\r\n" +
+                            "Start Attribute\r\n" + "Name = \"UserName\"\r\n" + "ID = 2\r\n" + "Type = String(100)\r\n" + "Value = \"" + trackedPST.LoggedInUser + "\"\r\n" + "End Attribute\r\n" +
+                            "Start Attribute\r\n" + "Name = \"FilePath\"\r\n" + "ID = 3\r\n" + "Type = String(255)\r\n" + "Value = \"" + TruncateLongString(trackedPST.Path.Replace("\\", "\\\\"), 254) + "\"\r\n" + "End Attribute\r\n" +
+                            "Start Attribute\r\n" + "Name = \"ConnectionType\"\r\n" + "ID = 4\r\n" + "Type = String(25)\r\n" + "Value = \"" + trackedPST.ConnectionType + "\"\r\n" + "End Attribute\r\n" +
+                            "Start Attribute\r\n" + "Name = \"Processed\"\r\n" + "ID = 5\r\n" + "Type = String(5)\r\n" + "Value = \"" + trackedPST.Processed + "\"\r\n" + "End Attribute\r\n" +
+                            "Start Attribute\r\n" + "Name = \"Disconnected\"\r\n" + "ID = 6\r\n" + "Type = String(5)\r\n" + "Value = \"" + trackedPST.Disconnected + "\"\r\n" + "End Attribute\r\n" +
+                            "Start Attribute\r\n" + "Name = \"DisconnectTimeStamp\"\r\n" + "ID = 7\r\n" + "Type = Date\r\n" + "Value = \"" + FormatSCCMDateTimeString(trackedPST.DisconnectTimeStamp) + "\"\r\n" + "End Attribute\r\n" +
+                            "Start Attribute\r\n" + "Name = \"Deleted\"\r\n" + "ID = 8\r\n" + "Type = String(5)\r\n" + "Value = \"" + trackedPST.Deleted + "\"\r\n" + "End Attribute\r\n" +
+                            "Start Attribute\r\n" + "Name = \"DeleteTimeStamp\"\r\n" + "ID = 9\r\n" + "Type = Date\r\n" + "Value = \"" + FormatSCCMDateTimeString(trackedPST.DeleteTimeStamp) + "\"\r\n" + "End Attribute\r\n" +
+                            "Start Attribute\r\n" + "Name = \"Name\"\r\n" + "ID = 10\r\n" + "Type = String(125)\r\n" + "Value = \"" + trackedPST.Name + "\"\r\n" + "End Attribute\r\n" +
+                            "Start Attribute\r\n" + "Name = \"DisconnectedElementCount\"\r\n" + "ID = 11\r\n" + "Type = String(25)\r\n" + "Value = \"" + trackedPST.DisconnectedElementCount + "\"\r\n" + "End Attribute\r\n" +
+                            "Start Attribute\r\n" + "Name = \"DisconnectReadable\"\r\n" + "ID = 12\r\n" + "Type = String(5)\r\n" + "Value = \"" + trackedPST.DisconnectReadable + "\"\r\n" + "End Attribute\r\n" +
+                            "Start Attribute\r\n" + "Name = \"EmailMatched\"\r\n" + "ID = 13\r\n" + "Type = String(5)\r\n" + "Value = \"" + trackedPST.EmailMatched + "\"\r\n" + "End Attribute\r\n" +
+                            "Start Attribute\r\n" + "Name = \"MatchedEmail\"\r\n" + "ID = 14\r\n" + "Type = String(125)\r\n" + "Value = \"" + trackedPST.MatchedEmail + "\"\r\n" + "End Attribute\r\n" +
+                            "Start Attribute\r\n" + "Name = \"Excluded\"\r\n" + "ID = 15\r\n" + "Type = String(5)\r\n" + "Value = \"" + trackedPST.Excluded + "\"\r\n" + "End Attribute\r\n" +
+                            "Start Attribute\r\n" + "Name = \"ExcludedBy\"\r\n" + "ID = 16\r\n" + "Type = String(125)\r\n" + "Value = \"" + trackedPST.ExcludedBy + "\"\r\n" + "End Attribute\r\n" +
+                            "Start Attribute\r\n" + "Name = \"FileTimeStamp\"\r\n" + "ID = 17\r\n" + "Type = Date\r\n" + "Value = \"" + FormatSCCMDateTimeString(trackedPST.FileTimeStamp) + "\"\r\n" + "End Attribute\r\n" +
+                            "Start Attribute\r\n" + "Name = \"InitialFileSize\"\r\n" + "ID = 18\r\n" + "Type = String(25)\r\n" + "Value = \"" + trackedPST.InitialFileSize + "\"\r\n" + "End Attribute\r\n" +
+                            "Start Attribute\r\n" + "Name = \"LastFileSize\"\r\n" + "ID = 19\r\n" + "Type = String(25)\r\n" + "Value = \"" + trackedPST.LastFileSize + "\"\r\n" + "End Attribute\r\n" +
+                            "Start Attribute\r\n" + "Name = \"ItemsDiscovered\"\r\n" + "ID = 20\r\n" + "Type = String(25)\r\n" + "Value = \"" + trackedPST.ItemsDiscovered + "\"\r\n" + "End Attribute\r\n" +
+                            "Start Attribute\r\n" + "Name = \"ItemsCopied\"\r\n" + "ID = 21\r\n" + "Type = String(25)\r\n" + "Value = \"" + trackedPST.ItemsCopied + "\"\r\n" + "End Attribute\r\n" +
+                            "Start Attribute\r\n" + "Name = \"ItemsMoved\"\r\n" + "ID = 22\r\n" + "Type = String(25)\r\n" + "Value = \"" + trackedPST.ItemsMoved + "\"\r\n" + "End Attribute\r\n" +
+                            "Start Attribute\r\n" + "Name = \"ItemsToGo\"\r\n" + "ID = 23\r\n" + "Type = String(25)\r\n" + "Value = \"" + trackedPST.ItemsToGo + "\"\r\n" + "End Attribute\r\n" +
+                            "Start Attribute\r\n" + "Name = \"Notes\"\r\n" + "ID = 24\r\n" + "Type = String(125)\r\n" + "Value = \"" + trackedPST.Notes + "\"\r\n" + "End Attribute\r\n" +
+                            "Start Attribute\r\n" + "Name = \"UserAccepted\"\r\n" + "ID = 25\r\n" + "Type = String(10)\r\n" + "Value = \"" + trackedPST.UserAccepted + "\"\r\n" + "End Attribute\r\n" +
                             version1806Update +
                             "End Group\r\n";
                         }
