@@ -25,14 +25,14 @@ namespace PST_Mover_for_Outlook
             {
                 if (writeConfigurationManagerNOIDMIF && trackErrors)
                 {
-                    string row = "";
+                    string output = "";
                     string mifHeader = "Start Component\r\nName = \"System_InformationInventory\"\r\n";
                     string mifFooter = "End Component";
 
                     string mifText = "";
                     int lastGroupNumber = 0;
                     int groupNumber = 0;
-                    int count = 0;
+                    int groupCounter = 0;
                     bool fileExists = false;
                     bool newEntryAdded = false;
 
@@ -75,22 +75,22 @@ namespace PST_Mover_for_Outlook
                         if (mifText.Contains("Start Group"))
                         {
                             var mifTextSplits = System.Text.RegularExpressions.Regex.Split(mifText, "Start Group\r\n");
-                            foreach (string str in mifTextSplits)
+                            foreach (string existingGroup in mifTextSplits)
                             {
-                                if (System.Text.RegularExpressions.Regex.IsMatch(str, "Name = \"UserName\""))
+                                if (System.Text.RegularExpressions.Regex.IsMatch(existingGroup, "Name = \"UserName\""))
                                 {
                                     //---Added so logic can work correctly with or without the class declaration
-                                    if (System.Text.RegularExpressions.Regex.IsMatch(str, "Class = \"PSTMigratorErrorTrackClass\"") && GetGroupNumberFromMIFGroup(str, "\r\nClass = \"PSTMigratorErrorTrackClass\"") > 0)
+                                    if (System.Text.RegularExpressions.Regex.IsMatch(existingGroup, "Class = \"PSTMigratorErrorTrackClass\"") && GetGroupNumberFromMIFGroup(existingGroup, "\r\nClass = \"PSTMigratorErrorTrackClass\"") > 0)
                                     {
-                                        groupNumber = GetGroupNumberFromMIFGroup(str, "\r\nClass = \"PSTMigratorErrorTrackClass\"");
+                                        groupNumber = GetGroupNumberFromMIFGroup(existingGroup, "\r\nClass = \"PSTMigratorErrorTrackClass\"");
                                     }
-                                    string[] mifGroups = System.Text.RegularExpressions.Regex.Split(str, "End Group\r\n");
+                                    string[] groupParts = System.Text.RegularExpressions.Regex.Split(existingGroup, "End Group\r\n");
 
-                                    MifErrorTrack mifErrorTrack = CurrentMifErrorTrack(groupNumber, GetAttributeValueFromMIFGroup(str, "Name = \"UserName\""), ref mifErrorTrackList);
-                                    mifErrorTrack.GroupMIFText = "Start Group\r\n" + mifGroups[0] + "End Group\r\n";
-                                    mifErrorTrack.ErrorMessage = GetAttributeValueFromMIFGroup(str, "Name = \"ErrorMessage\"");
-                                    mifErrorTrack.ErrorDetail = GetAttributeValueFromMIFGroup(str, "Name = \"ErrorDetail\"");
-                                    mifErrorTrack.ErrorLevel = Int32.Parse(GetAttributeValueFromMIFGroup(str, "Name = \"ErrorLevel\""));
+                                    MifErrorTrack mifErrorTrack = CurrentMifErrorTrack(groupNumber, GetAttributeValueFromMIFGroup(existingGroup, "Name = \"UserName\""), ref mifErrorTrackList);
+                                    mifErrorTrack.GroupMIFText = "Start Group\r\n" + groupParts[0] + "End Group\r\n";
+                                    mifErrorTrack.ErrorMessage = GetAttributeValueFromMIFGroup(existingGroup, "Name = \"ErrorMessage\"");
+                                    mifErrorTrack.ErrorDetail = GetAttributeValueFromMIFGroup(existingGroup, "Name = \"ErrorDetail\"");
+                                    mifErrorTrack.ErrorLevel = Int32.Parse(GetAttributeValueFromMIFGroup(existingGroup, "Name = \"ErrorLevel\""));
                                 }
                             }
                         }
@@ -103,22 +103,22 @@ namespace PST_Mover_for_Outlook
                         if (mifText.Contains("Start Group"))
                         {
                             var mifTextSplits = System.Text.RegularExpressions.Regex.Split(mifText, "Start Group\r\n");
-                            foreach (string str in mifTextSplits)
+                            foreach (string existingGroup in mifTextSplits)
                             {
-                                if (System.Text.RegularExpressions.Regex.IsMatch(str, "Name = \"UserName\""))
+                                if (System.Text.RegularExpressions.Regex.IsMatch(existingGroup, "Name = \"UserName\""))
                                 {
                                     //---Added so logic can work correctly with or without the class declaration
-                                    if (System.Text.RegularExpressions.Regex.IsMatch(str, "Class = \"PSTMigratorErrorTrackClass\"") && GetGroupNumberFromMIFGroup(str, "\r\nClass = \"PSTMigratorErrorTrackClass\"") > 0)
+                                    if (System.Text.RegularExpressions.Regex.IsMatch(existingGroup, "Class = \"PSTMigratorErrorTrackClass\"") && GetGroupNumberFromMIFGroup(existingGroup, "\r\nClass = \"PSTMigratorErrorTrackClass\"") > 0)
                                     {
-                                        groupNumber = GetGroupNumberFromMIFGroup(str, "\r\nClass = \"PSTMigratorErrorTrackClass\"");
+                                        groupNumber = GetGroupNumberFromMIFGroup(existingGroup, "\r\nClass = \"PSTMigratorErrorTrackClass\"");
                                     }
-                                    string[] mifGroups = System.Text.RegularExpressions.Regex.Split(str, "End Group\r\n");
+                                    string[] groupParts = System.Text.RegularExpressions.Regex.Split(existingGroup, "End Group\r\n");
 
-                                    MifErrorTrack mifErrorTrack = CurrentMifErrorTrack(groupNumber, GetAttributeValueFromMIFGroup(str, "Name = \"UserName\""), ref mifErrorTrackList);
-                                    mifErrorTrack.GroupMIFText = "Start Group\r\n" + mifGroups[0] + "End Group\r\n";
-                                    mifErrorTrack.ErrorMessage = GetAttributeValueFromMIFGroup(str, "Name = \"ErrorMessage\"");
-                                    mifErrorTrack.ErrorDetail = GetAttributeValueFromMIFGroup(str, "Name = \"ErrorDetail\"");
-                                    mifErrorTrack.ErrorLevel = Int32.Parse(GetAttributeValueFromMIFGroup(str, "Name = \"ErrorLevel\""));
+                                    MifErrorTrack mifErrorTrack = CurrentMifErrorTrack(groupNumber, GetAttributeValueFromMIFGroup(existingGroup, "Name = \"UserName\""), ref mifErrorTrackList);
+                                    mifErrorTrack.GroupMIFText = "Start Group\r\n" + groupParts[0] + "End Group\r\n";
+                                    mifErrorTrack.ErrorMessage = GetAttributeValueFromMIFGroup(existingGroup, "Name = \"ErrorMessage\"");
+                                    mifErrorTrack.ErrorDetail = GetAttributeValueFromMIFGroup(existingGroup, "Name = \"ErrorDetail\"");
+                                    mifErrorTrack.ErrorLevel = Int32.Parse(GetAttributeValueFromMIFGroup(existingGroup, "Name = \"ErrorLevel\""));
                                 }
                             }
                         }
@@ -128,17 +128,17 @@ namespace PST_Mover_for_Outlook
 
                     if (!fileExists) 
                     { 
-                        count = 0;
+                        groupCounter = 0;
                         lastGroupNumber = 0;
                     }
                     else
                     {
-                        bool of5 = false;
-                        int numUserNames = 0;
-                        UsersInErrorTrackMif(mifErrorTrackList, ref of5, ref numUserNames);
+                        bool sameUserAll = false;
+                        int groupCount = 0;
+                        UsersInErrorTrackMif(mifErrorTrackList, ref sameUserAll, ref groupCount);
                         lastGroupNumber = 0;
 
-                        if ((of5 && numUserNames >= 2) || (!of5 && numUserNames >= 1))
+                        if ((sameUserAll && groupCount >= 2) || (!sameUserAll && groupCount >= 1))
                         {
                             var listSorted = mifErrorTrackList.OrderBy(m => m.GroupNumber); //---Added to sort groups by group number
 
@@ -152,7 +152,7 @@ namespace PST_Mover_for_Outlook
 
                                     if (GetErrorTrackObject(mifErrorTrack.UserName, mifErrorTrack.ErrorMessage, mifErrorTrack.ErrorDetail, mifErrorTrack.ErrorLevel, ref currentErrorTrack, ref errorTrack.errorList))
                                     {
-                                        row = row + "Start Group\r\nName = \"PST Migrator Error Track\"\r\nID = " + mifErrorTrack.GroupNumber +
+                                        output = output + "Start Group\r\nName = \"PST Migrator Error Track\"\r\nID = " + mifErrorTrack.GroupNumber +
 
 
                                             "\r\nClass = \"PSTMigratorErrorTrackClass\"\r\nStart Attribute\r\nName = \"ComputerName\"\r\nID = 1\r\nType = String(100)\r\nValue = \"" + computer + "\"\r\nEnd Attribute" +
@@ -166,12 +166,12 @@ namespace PST_Mover_for_Outlook
                                     }
                                     else
                                     {
-                                        row = row + mifErrorTrack.GroupMIFText;
+                                        output = output + mifErrorTrack.GroupMIFText;
                                     }
                                 }
                                 else
                                 {
-                                    row = row + mifErrorTrack.GroupMIFText; ;
+                                    output = output + mifErrorTrack.GroupMIFText; ;
                                 }
 
                             }
@@ -179,18 +179,18 @@ namespace PST_Mover_for_Outlook
                         else
                         {
                             newEntryAdded = true;
-                            if (itemDebug) WriteLogEntry(logFilePath, "Existing MIF entry skipped.", of5.ToString() + " - " + numUserNames.ToString(), 0);
+                            if (itemDebug) WriteLogEntry(logFilePath, "Existing MIF entry skipped.", sameUserAll.ToString() + " - " + groupCount.ToString(), 0);
                         }
                     }
 
-                    count = lastGroupNumber;
+                    groupCounter = lastGroupNumber;
 
                     foreach(ErrorTrack trackedError in errorTrack.errorList)
                     {
                         if(trackedError.LoggedInUser.Length > 1 && (!InErrorTrackMIFList(trackedError.LoggedInUser, trackedError.ErrorMessage, trackedError.ErrorDetail, trackedError.ErrorLevel, ref mifErrorTrackList) || newEntryAdded))
                         {
-                            count = count + 1;
-                            row = row + "Start Group\r\nName = \"PST Migrator Error Track\"\r\nID = " + count +
+                            groupCounter = groupCounter + 1;
+                            output = output + "Start Group\r\nName = \"PST Migrator Error Track\"\r\nID = " + groupCounter +
                                 "\r\nClass = \"PSTMigratorErrorTrackClass\"\r\nStart Attribute\r\nName = \"ComputerName\"\r\nID = 1\r\nType = String(100)\r\nValue = \"" + trackedError.Computer + "\"\r\nEnd Attribute" +
                                 "\r\nStart Attribute\r\nName = \"UserName\"\r\nID = 2\r\nType = String(100)\r\nValue = \"" + trackedError.LoggedInUser.Replace("\\", "\\\\") + "\"\r\nEnd Attribute" +
                                 "\r\nStart Attribute\r\nName = \"ErrorMessage\"\r\nID = 3\r\nType = String(255)\r\nValue = \"" + TruncateLongString(trackedError.ErrorMessage.Replace("\\", "\\\\"), 254) + "\"\r\nEnd Attribute" +
@@ -202,12 +202,12 @@ namespace PST_Mover_for_Outlook
                     }
 
 
-                    row = mifHeader + row + mifFooter;
+                    output = mifHeader + output + mifFooter;
 
                     FileDelete(nOIDMIFFolder + "\\ErrorTrack.mif");
                     FileDelete(statusMessagePath + "\\" + computer + ".ErrorTrack.mif");
-                    FileWriteAll(nOIDMIFFolder + "\\ErrorTrack.mif", row);
-                    FileWriteAll(statusMessagePath + "\\" + computer + ".ErrorTrack.mif", row);
+                    FileWriteAll(nOIDMIFFolder + "\\ErrorTrack.mif", output);
+                    FileWriteAll(statusMessagePath + "\\" + computer + ".ErrorTrack.mif", output);
 
                 }
             }
@@ -220,42 +220,42 @@ namespace PST_Mover_for_Outlook
 
         private static string ToLongString(double input) //MARK120421
         {
-            string str = input.ToString();
+            string originalText = input.ToString();
 
-            string str2 = str.ToUpper();
+            string upperText = originalText.ToUpper();
 
-            if (!str2.Contains("E"))
+            if (!upperText.Contains("E"))
             {
-                return str;
+                return originalText;
             }
 
             bool bNegativeNumber = false;
-            if (str2[0] == '-')
+            if (upperText[0] == '-')
             {
-                str2 = str2.Remove(0, 1);
+                upperText = upperText.Remove(0, 1);
                 bNegativeNumber = true;
             }
 
             char sDecimalSeparator = System.Threading.Thread.CurrentThread.CurrentCulture.NumberFormat.NumberDecimalSeparator.ToCharArray()[0];
-            string[] s2 = str2.Split('E');
+            string[] exponentParts = upperText.Split('E');
 
-            var s3 = s2[0].Split(sDecimalSeparator);
-            if (s3.Length == 1)
+            var decimalParts = exponentParts[0].Split(sDecimalSeparator);
+            if (decimalParts.Length == 1)
             {
-                s3 = new string[] { s2[0], "0" };
+                decimalParts = new string[] { exponentParts[0], "0" };
             }
 
-            int exponent = int.Parse(s2[1]);
-            string s4 = s3[0] + s3[1];
+            int exponent = int.Parse(exponentParts[1]);
+            string newNumber = decimalParts[0] + decimalParts[1];
             string res;
 
             if (exponent > 0)
             {
-                res = s4 + GetZeros(exponent - s3[1].Length);
+                res = newNumber + GetZeros(exponent - decimalParts[1].Length);
             }
             else
             {
-                res = "0" + sDecimalSeparator + GetZeros(exponent + s3[0].Length) + s4;
+                res = "0" + sDecimalSeparator + GetZeros(exponent + decimalParts[0].Length) + newNumber;
                 res = res.TrimEnd('0'); // remove tailing zeros
             }
 
@@ -283,19 +283,19 @@ namespace PST_Mover_for_Outlook
             return sb.ToString();
         }
 
-        private static bool IgnoreFolder(string foldName) //MARK121521
+        private static bool IgnoreFolder(string folderName) //MARK121521
         {
             try
             {
-                if (foldName.ToUpper() == "SUGGESTED CONTACTS")
+                if (folderName.ToUpper() == "SUGGESTED CONTACTS")
                 {
-                    WriteLogEntry(logFilePath, "Folder ignored.", foldName, 0);
+                    WriteLogEntry(logFilePath, "Folder ignored.", folderName, 0);
                     return true;
                 }
                 if (!ignoreDraftsFolder) return false;
-                if (foldName.ToUpper() == "DRAFTS")
+                if (folderName.ToUpper() == "DRAFTS")
                 {
-                    WriteLogEntry(logFilePath, "Folder ignored due to configuration.", foldName, 0);
+                    WriteLogEntry(logFilePath, "Folder ignored due to configuration.", folderName, 0);
                     return true;
                 }
 
@@ -417,24 +417,24 @@ namespace PST_Mover_for_Outlook
             try
             {
                 CheckFSFolder(statusMessagePath);
-                string pstTrackPath = "";
-                pstTrackPath = statusMessagePath + "\\" + computer + "." + loggedInUser + ".PSTList.csv";
+                string pstListCsvPath = "";
+                pstListCsvPath = statusMessagePath + "\\" + computer + "." + loggedInUser + ".PSTList.csv";
 
                 //---Write the file to the export directory
                 if (statusMessagePath.Length >= 2)
                 {
                     if (pstTrack.obraroTrackPSTs.Count > 0)
                     {
-                        WritePSTData("Header", "", pstTrackPath);
-                        foreach (OBRARO_PST_Track lpt in pstTrack.obraroTrackPSTs)
+                        WritePSTData("Header", "", pstListCsvPath);
+                        foreach (OBRARO_PST_Track trackedPST in pstTrack.obraroTrackPSTs)
                         {
                             string stat = "Not Started";
-                            if (lpt.Excluded) stat = "Excluded by " + lpt.ExcludedBy;
-                            if (lpt.Processed) stat = "Processed By PST Migrator";
-                            if (lpt.Disconnected) stat = "Disconnected By PST Migrator";
-                            if (lpt.Deleted) stat = "Deleted By PST Migrator";
-                            string line = lpt.Path + ", " + stat + ", " + lpt.ConnectionType + ", " + lpt.MatchedEmail + ", " + lpt.LastFileSize.ToString() + ", " + lpt.FileTimeStamp.ToString() + ", " + lpt.Notes;
-                            WritePSTData("Data", line, pstTrackPath);
+                            if (trackedPST.Excluded) stat = "Excluded by " + trackedPST.ExcludedBy;
+                            if (trackedPST.Processed) stat = "Processed By PST Migrator";
+                            if (trackedPST.Disconnected) stat = "Disconnected By PST Migrator";
+                            if (trackedPST.Deleted) stat = "Deleted By PST Migrator";
+                            string line = trackedPST.Path + ", " + stat + ", " + trackedPST.ConnectionType + ", " + trackedPST.MatchedEmail + ", " + trackedPST.LastFileSize.ToString() + ", " + trackedPST.FileTimeStamp.ToString() + ", " + trackedPST.Notes;
+                            WritePSTData("Data", line, pstListCsvPath);
                         }
                     }
                     else
@@ -480,7 +480,7 @@ namespace PST_Mover_for_Outlook
             return false;
         }
 
-        public static bool SetRetentionTags(MAPIFolder fold)
+        public static bool SetRetentionTags(MAPIFolder folder)
         {
             bool matchExisting = false;
             try
@@ -488,16 +488,16 @@ namespace PST_Mover_for_Outlook
                 if (tagPSTImportFolderWithPolicy && retentionTagPolicyID != null && retentionFlags != 0)
                 {
                     //---Added to check for existing tags and only set if not set
-                    PropertyAccessor PA = fold.PropertyAccessor;
+                    PropertyAccessor propertyAccessor = folder.PropertyAccessor;
                     try
                     {
                         //---Get the Archive Period
-                        string ap = PA.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x301E0003").ToString();
+                        string currentArchivePeriod = propertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x301E0003").ToString();
                         //---Get the Tag ID
-                        string rt = PA.BinaryToString(PA.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x30180102"));
+                        string currentTagID = propertyAccessor.BinaryToString(propertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x30180102"));
                         //---Get the Retention Flags
-                        string rf = PA.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x301D0003").ToString();
-                        if (ap == archivePeriod.ToString() && rt == retentionTagPolicyID && rf == retentionFlags.ToString())
+                        string currentRetentionFlags = propertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x301D0003").ToString();
+                        if (currentArchivePeriod == archivePeriod.ToString() && currentTagID == retentionTagPolicyID && currentRetentionFlags == retentionFlags.ToString())
                         {
                             matchExisting = true;
                         }
@@ -511,10 +511,10 @@ namespace PST_Mover_for_Outlook
                     {
                         try
                         {
-                            WriteLogEntry(logFilePath, "Setting retention tags for PST File Name.", fold.Name, 0);
-                            PA.SetProperty("http://schemas.microsoft.com/mapi/proptag/0x301E0003", archivePeriod);
-                            PA.SetProperty("http://schemas.microsoft.com/mapi/proptag/0x30180102", PA.StringToBinary(retentionTagPolicyID));
-                            PA.SetProperty("http://schemas.microsoft.com/mapi/proptag/0x301D0003", retentionFlags);
+                            WriteLogEntry(logFilePath, "Setting retention tags for PST File Name.", folder.Name, 0);
+                            propertyAccessor.SetProperty("http://schemas.microsoft.com/mapi/proptag/0x301E0003", archivePeriod);
+                            propertyAccessor.SetProperty("http://schemas.microsoft.com/mapi/proptag/0x30180102", propertyAccessor.StringToBinary(retentionTagPolicyID));
+                            propertyAccessor.SetProperty("http://schemas.microsoft.com/mapi/proptag/0x301D0003", retentionFlags);
                         }
                         catch (Exception ex)
                         {
@@ -525,9 +525,9 @@ namespace PST_Mover_for_Outlook
                     try
                     {
                         //---Check the values on the folder to verify retest results
-                        WriteLogEntry(logFilePath, "Retention Archive Period", PA.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x301E0003").ToString(), 0);
-                        WriteLogEntry(logFilePath, "Retention Archive Tag", PA.BinaryToString(PA.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x30180102")), 0);
-                        WriteLogEntry(logFilePath, "Retention Flag", PA.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x301D0003").ToString(), 0);
+                        WriteLogEntry(logFilePath, "Retention Archive Period", propertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x301E0003").ToString(), 0);
+                        WriteLogEntry(logFilePath, "Retention Archive Tag", propertyAccessor.BinaryToString(propertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x30180102")), 0);
+                        WriteLogEntry(logFilePath, "Retention Flag", propertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x301D0003").ToString(), 0);
                     }
                     catch (Exception ex)
                     {
@@ -549,13 +549,13 @@ namespace PST_Mover_for_Outlook
                 if (verifyOwnerDisconnected)
                 {
                     WriteLogEntry(logFilePath, "Checking detached PSTs for ownership.", "", 0);
-                    foreach (OBRARO_PST_Track pl in pstTrack.obraroTrackPSTs.Where(d => !d.Processed && !d.Deleted && !d.Connected && d.ConnectionType.ToUpper() != "Connected".ToUpper()))
+                    foreach (OBRARO_PST_Track trackedPST in pstTrack.obraroTrackPSTs.Where(d => !d.Processed && !d.Deleted && !d.Connected && d.ConnectionType.ToUpper() != "Connected".ToUpper()))
                     {
-                        if (!pl.Processed && !CheckOwnerDisconnected(pl))
+                        if (!trackedPST.Processed && !CheckOwnerDisconnected(trackedPST))
                         {
-                            OBRARO_PST_Track track = CurrentTracking(pl.Path);
+                            OBRARO_PST_Track track = CurrentTracking(trackedPST.Path);
                             track.Excluded = true;
-                            track.ExcludedBy = ExcludedText(pl.ExcludedBy, "Ownership Not Matched");
+                            track.ExcludedBy = ExcludedText(trackedPST.ExcludedBy, "Ownership Not Matched");
                         }
                     }
                 }
@@ -574,21 +574,21 @@ namespace PST_Mover_for_Outlook
                 if (supersedeDetachedChecks)
                 {
                     WriteLogEntry(logFilePath, "Checking detached PSTs for superseded paths.", "", 0);
-                    foreach (OBRARO_PST_Track pl in pstTrack.obraroTrackPSTs.Where(d => !d.Processed && !d.Deleted && !d.Connected && d.ConnectionType.ToUpper() != "Connected".ToUpper() && !d.ExcludedBy.Contains("ModifiedTimeStamp too new") && !d.ExcludedBy.Contains("Duplicate found") && !d.ExcludedBy.Contains("VPN Network Drive") && !d.ExcludedBy.Contains("Network PST") && !d.ExcludedBy.Contains("OneDrive Not Scannable") && !d.ExcludedBy.Contains("PST Name") && !d.ExcludedBy.Contains("Could not find file") && !d.ExcludedBy.Contains("Read Items Error") && !d.ExcludedBy.Contains("PST Open Error")))
+                    foreach (OBRARO_PST_Track trackedPST in pstTrack.obraroTrackPSTs.Where(d => !d.Processed && !d.Deleted && !d.Connected && d.ConnectionType.ToUpper() != "Connected".ToUpper() && !d.ExcludedBy.Contains("ModifiedTimeStamp too new") && !d.ExcludedBy.Contains("Duplicate found") && !d.ExcludedBy.Contains("VPN Network Drive") && !d.ExcludedBy.Contains("Network PST") && !d.ExcludedBy.Contains("OneDrive Not Scannable") && !d.ExcludedBy.Contains("PST Name") && !d.ExcludedBy.Contains("Could not find file") && !d.ExcludedBy.Contains("Read Items Error") && !d.ExcludedBy.Contains("PST Open Error")))
                     {
-                        if (pl.ExcludedBy.Contains("Addressing not found") | pl.ExcludedBy.Contains("Ownership Not Matched") | pl.ExcludedBy.Contains("Ownership Verify Failure") | pl.ExcludedBy.Contains("ModifiedTimeStamp too old"))
+                        if (trackedPST.ExcludedBy.Contains("Addressing not found") | trackedPST.ExcludedBy.Contains("Ownership Not Matched") | trackedPST.ExcludedBy.Contains("Ownership Verify Failure") | trackedPST.ExcludedBy.Contains("ModifiedTimeStamp too old"))
                         {
-                            if (ContainsPath(FixPath(pl.Path), supersedePaths))
+                            if (ContainsPath(FixPath(trackedPST.Path), supersedePaths))
                             {
-                                OBRARO_PST_Track track = CurrentTracking(pl.Path);
+                                OBRARO_PST_Track track = CurrentTracking(trackedPST.Path);
                                 track.OverrideExclusions = true;
 
-                                track.ExcludedBy = RemoveExcludedText(pl.ExcludedBy, "Ownership Not Matched");
-                                track.ExcludedBy = RemoveExcludedText(pl.ExcludedBy, "Addressing not found");
-                                track.ExcludedBy = RemoveExcludedText(pl.ExcludedBy, "Ownership Verify Failure");
-                                track.ExcludedBy = RemoveExcludedText(pl.ExcludedBy, "ModifiedTimeStamp too old");
+                                track.ExcludedBy = RemoveExcludedText(trackedPST.ExcludedBy, "Ownership Not Matched");
+                                track.ExcludedBy = RemoveExcludedText(trackedPST.ExcludedBy, "Addressing not found");
+                                track.ExcludedBy = RemoveExcludedText(trackedPST.ExcludedBy, "Ownership Verify Failure");
+                                track.ExcludedBy = RemoveExcludedText(trackedPST.ExcludedBy, "ModifiedTimeStamp too old");
 
-                                if (pl.ExcludedBy.Replace(" ", "").Length < 2)
+                                if (trackedPST.ExcludedBy.Replace(" ", "").Length < 2)
                                 {
                                     track.Excluded = false;
                                     track.ExcludedBy = "";
@@ -612,11 +612,11 @@ namespace PST_Mover_for_Outlook
                 if (autoRepair)
                 {
                     WriteLogEntry(logFilePath, "Checking detached PSTs for automatic repair.  PSTs excluded for reasons other than corruption errors will not be evaluated.", "", 0);
-                    foreach (OBRARO_PST_Track pl in pstTrack.obraroTrackPSTs.Where(d => !d.Processed && !d.Deleted && !d.Connected && d.ConnectionType.ToUpper() != "Connected".ToUpper() && !d.ExcludedBy.Contains("ModifiedTimeStamp too new") && !d.ExcludedBy.Contains("Duplicate found") && !d.ExcludedBy.Contains("VPN Network Drive") && !d.ExcludedBy.Contains("Network PST") && !d.ExcludedBy.Contains("OneDrive Not Scannable") && !d.ExcludedBy.Contains("PST Name") && !d.ExcludedBy.Contains("Could not find file")  && !d.ExcludedBy.Contains("ModifiedTimeStamp too old")))
+                    foreach (OBRARO_PST_Track trackedPST in pstTrack.obraroTrackPSTs.Where(d => !d.Processed && !d.Deleted && !d.Connected && d.ConnectionType.ToUpper() != "Connected".ToUpper() && !d.ExcludedBy.Contains("ModifiedTimeStamp too new") && !d.ExcludedBy.Contains("Duplicate found") && !d.ExcludedBy.Contains("VPN Network Drive") && !d.ExcludedBy.Contains("Network PST") && !d.ExcludedBy.Contains("OneDrive Not Scannable") && !d.ExcludedBy.Contains("PST Name") && !d.ExcludedBy.Contains("Could not find file")  && !d.ExcludedBy.Contains("ModifiedTimeStamp too old")))
                     {
-                        if (pl.ExcludedBy.Contains("Read Items Error") | pl.ExcludedBy.Contains("PST Open Error") | pl.ExcludedBy.Contains("Ownership Verify Failure") | !pl.DisconnectReadable | pl.LikelyCorrupted)
+                        if (trackedPST.ExcludedBy.Contains("Read Items Error") | trackedPST.ExcludedBy.Contains("PST Open Error") | trackedPST.ExcludedBy.Contains("Ownership Verify Failure") | !trackedPST.DisconnectReadable | trackedPST.LikelyCorrupted)
                         {
-                            OBRARO_PST_Track track = CurrentTracking(pl.Path);
+                            OBRARO_PST_Track track = CurrentTracking(trackedPST.Path);
                             DateTime priorFileTimeStamp = track.FileTimeStamp;
                             if (IsNetworkPath(track.Path.ToUpper()))
                             {
