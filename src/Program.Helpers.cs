@@ -74,8 +74,7 @@ namespace PST_Mover_for_Outlook
                         mifText = File.ReadAllText(nOIDMIFFolder + "\\ErrorTrack.mif");
                         if (mifText.Contains("Start Group"))
                         {
-                            var mifTextSplits = System.Text.RegularExpressions.Regex.Split(mifText, "Start Group\r\n");
-                            foreach (string existingGroup in mifTextSplits)
+                            foreach (string existingGroup in System.Text.RegularExpressions.Regex.Split(mifText, "Start Group\r\n"))
                             {
                                 if (System.Text.RegularExpressions.Regex.IsMatch(existingGroup, "Name = \"UserName\""))
                                 {
@@ -102,8 +101,7 @@ namespace PST_Mover_for_Outlook
                         mifText = File.ReadAllText(statusMessagePath + "\\" + computer + ".ErrorTrack.mif");
                         if (mifText.Contains("Start Group"))
                         {
-                            var mifTextSplits = System.Text.RegularExpressions.Regex.Split(mifText, "Start Group\r\n");
-                            foreach (string existingGroup in mifTextSplits)
+                            foreach (string existingGroup in System.Text.RegularExpressions.Regex.Split(mifText, "Start Group\r\n"))
                             {
                                 if (System.Text.RegularExpressions.Regex.IsMatch(existingGroup, "Name = \"UserName\""))
                                 {
@@ -140,9 +138,7 @@ namespace PST_Mover_for_Outlook
 
                         if ((sameUserAll && groupCount >= 2) || (!sameUserAll && groupCount >= 1))
                         {
-                            var listSorted = mifErrorTrackList.OrderBy(m => m.GroupNumber); //---Added to sort groups by group number
-
-                            foreach (MifErrorTrack mifErrorTrack in listSorted)
+                            foreach (MifErrorTrack mifErrorTrack in mifErrorTrackList.OrderBy(m => m.GroupNumber)) //---Added to sort groups by group number
                             {
                                 lastGroupNumber = mifErrorTrack.GroupNumber;
 
@@ -171,7 +167,7 @@ namespace PST_Mover_for_Outlook
                                 }
                                 else
                                 {
-                                    output = output + mifErrorTrack.GroupMIFText; ;
+                                    output = output + mifErrorTrack.GroupMIFText;
                                 }
 
                             }
@@ -417,8 +413,7 @@ namespace PST_Mover_for_Outlook
             try
             {
                 CheckFSFolder(statusMessagePath);
-                string pstListCsvPath = "";
-                pstListCsvPath = statusMessagePath + "\\" + computer + "." + loggedInUser + ".PSTList.csv";
+                string pstListCsvPath = statusMessagePath + "\\" + computer + "." + loggedInUser + ".PSTList.csv";
 
                 //---Write the file to the export directory
                 if (statusMessagePath.Length >= 2)
@@ -668,9 +663,7 @@ namespace PST_Mover_for_Outlook
                 string ret = string.Format("{0:D4}{1:D2}{2:D2}{3:D2}{4:D2}{5:D2}", t.Year, t.Month, t.Day, t.Hour, t.Minute, t.Second) + ".000000+***";
                 if (ret.Substring(0, 3) == "000")
                 {
-                    DateTime dtMinValue = new DateTime();
-                    dtMinValue = DateTime.MinValue;
-                    return dtMinValue.ToString("yyyyMMddHHmmss.000000+***");
+                    return DateTime.MinValue.ToString("yyyyMMddHHmmss.000000+***");
                 }
                 else
                 {
