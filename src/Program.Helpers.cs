@@ -693,7 +693,7 @@ namespace PST_Mover_for_Outlook
                     {
                         if (currentMessageSize > 0)
                         {
-                            int newSleep = int.Parse(Math.Round((double)((currentMessageSize * 8) / (desiredBandwidthKbps * 1024) * 1000), 0).ToString());
+                            int newSleep = int.Parse(Math.Round((currentMessageSize * 8) / (desiredBandwidthKbps * 1024) * 1000, 0).ToString());
                             if (newSleep > itemSleep)
                             {
                                 if (itemDebug) WriteLogEntry(logFilePath, "Timeout changed due to message size.", newSleep.ToString() + " ms", 0);
@@ -708,7 +708,7 @@ namespace PST_Mover_for_Outlook
                 {
                     if (currentMessageSize > 0)
                     {
-                        int newSleep = int.Parse(Math.Round((double)((currentMessageSize * 8) / (desiredBandwidthKbps * 1024) * 1000), 0).ToString());
+                        int newSleep = int.Parse(Math.Round((currentMessageSize * 8) / (desiredBandwidthKbps * 1024) * 1000, 0).ToString());
                         if (newSleep > itemSleep)
                         {
                             if (itemDebug) WriteLogEntry(logFilePath, "Timeout changed due to message size.", newSleep.ToString() + " ms", 0);
