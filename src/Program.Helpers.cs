@@ -19,7 +19,7 @@ namespace PST_Mover_for_Outlook
 {
     internal partial class Program
     {
-        static bool WriteNOIDMIFErrorTracking() //MARK_WriteNOIDSCCMErrorTracking
+        static bool WriteNOIDMIFErrorTracking()
         {
             try
             {
@@ -214,7 +214,7 @@ namespace PST_Mover_for_Outlook
             return false;
         }
 
-        private static string ToLongString(double input) //MARK120421
+        private static string ToLongString(double input)
         {
             string originalText = input.ToString();
 
@@ -279,7 +279,7 @@ namespace PST_Mover_for_Outlook
             return sb.ToString();
         }
 
-        private static bool IgnoreFolder(string folderName) //MARK121521
+        private static bool IgnoreFolder(string folderName)
         {
             try
             {
@@ -537,7 +537,7 @@ namespace PST_Mover_for_Outlook
             }
             return false;
         }
-        public static bool CheckDisconnectedOwners() //MARK10202
+        public static bool CheckDisconnectedOwners()
         {
             try
             {
@@ -657,7 +657,7 @@ namespace PST_Mover_for_Outlook
 
         private static string FormatSCCMDateTimeString(DateTime dt)
         {
-            try //MARK_Fix_Formatting_of_Dates
+            try
             {
                 DateTime t = dt.ToUniversalTime();
                 string ret = string.Format("{0:D4}{1:D2}{2:D2}{3:D2}{4:D2}{5:D2}", t.Year, t.Month, t.Day, t.Hour, t.Minute, t.Second) + ".000000+***";
