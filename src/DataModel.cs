@@ -132,14 +132,14 @@ namespace PST_Mover_for_Outlook
             try
             {
                 TimeSpan currentTime = DateTime.Now.TimeOfDay;
-                List<AllowedRunTime> tempList = allowedList.Where(a => a.AllowedDay.ToString().ToUpper() == DateTime.Now.DayOfWeek.ToString().ToUpper()).ToList();
-                if (tempList!=null)
+                List<AllowedRunTime> todaysRunTimes = allowedList.Where(a => a.AllowedDay.ToString().ToUpper() == DateTime.Now.DayOfWeek.ToString().ToUpper()).ToList();
+                if (todaysRunTimes!=null)
                 {
                     
-                    foreach (AllowedRunTime temp in tempList)
+                    foreach (AllowedRunTime runTime in todaysRunTimes)
                     {
-                        TimeSpan startTime = new TimeSpan(temp.allowedStartHour, temp.allowedStartMinute, 0);
-                        TimeSpan endTime = new TimeSpan(temp.allowedEndHour, temp.allowedEndMinute, 0);
+                        TimeSpan startTime = new TimeSpan(runTime.allowedStartHour, runTime.allowedStartMinute, 0);
+                        TimeSpan endTime = new TimeSpan(runTime.allowedEndHour, runTime.allowedEndMinute, 0);
                         if (currentTime > startTime && currentTime<endTime)
                             return true;
                     }
@@ -417,7 +417,7 @@ namespace PST_Mover_for_Outlook
     public class Diag : IDisposable
     {
         private bool disposedValue;
-        System.Diagnostics.Process[] pName;
+        System.Diagnostics.Process[] outlookProcesses;
         protected virtual void Dispose(bool disposing)
         {
             if (!disposedValue)
@@ -426,25 +426,25 @@ namespace PST_Mover_for_Outlook
             }
         }
 
-        public void OutlookFound(ref bool oFound)
+        public void OutlookFound(ref bool found)
         {
             try
             {
-                pName = System.Diagnostics.Process.GetProcessesByName("outlook");
+                outlookProcesses = System.Diagnostics.Process.GetProcessesByName("outlook");
 
-                if (pName != null && pName.Length != 0)
+                if (outlookProcesses != null && outlookProcesses.Length != 0)
                 {
-                    oFound = true;
+                    found = true;
                 }
                 else
                 {
-                    oFound = false;
+                    found = false;
                 }
             }
-            catch (Exception outExcept)
+            catch (Exception ex)
             {
-                Program.WriteLogEntry(Program.logFilePath, "Error checking for Outlook process.", outExcept.Message, 5);
-                oFound = false;
+                Program.WriteLogEntry(Program.logFilePath, "Error checking for Outlook process.", ex.Message, 5);
+                found = false;
             }
         }
 
