@@ -132,7 +132,7 @@ namespace PST_Mover_for_Outlook
             try
             {
                 TimeSpan currentTime = DateTime.Now.TimeOfDay;
-                List<AllowedRunTime> todaysRunTimes = allowedList.Where(a => a.AllowedDay.ToString().ToUpper() == DateTime.Now.DayOfWeek.ToString().ToUpper()).ToList();
+                List<AllowedRunTime> todaysRunTimes = allowedList.Where(a => a.AllowedDay.ToUpper() == DateTime.Now.DayOfWeek.ToString().ToUpper()).ToList();
                 if (todaysRunTimes!=null)
                 {
                     
