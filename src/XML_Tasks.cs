@@ -22,9 +22,9 @@ namespace PST_Mover_for_Outlook
         {
             XmlSerializer xmlSerializer = new XmlSerializer(typeof(PSTFiles));
             StringReader textReader = new StringReader(xml);
-            PSTFiles pSTs = (PSTFiles)xmlSerializer.Deserialize(textReader);
+            PSTFiles pstFiles = (PSTFiles)xmlSerializer.Deserialize(textReader);
             textReader.Close();
-            return pSTs;
+            return pstFiles;
         }
 
         public Stores DeSerializeStores(string xml)
@@ -55,9 +55,9 @@ namespace PST_Mover_for_Outlook
         {
             XmlSerializer xmlSerializer = new XmlSerializer(typeof(RelocatePST_List));
             StringReader textReader = new StringReader(xml);
-            RelocatePST_List tracking = (RelocatePST_List)xmlSerializer.Deserialize(textReader);
+            RelocatePST_List relocateList = (RelocatePST_List)xmlSerializer.Deserialize(textReader);
             textReader.Close();
-            return tracking;
+            return relocateList;
         }
         public StatusMessage DeSerializeStatusMessage(string xml)
         {
@@ -79,9 +79,9 @@ namespace PST_Mover_for_Outlook
         {
             XmlSerializer xmlSerializer = new XmlSerializer(typeof(NewOutlookIssue_List));
             StringReader textReader = new StringReader(xml);
-            NewOutlookIssue_List itemList = (NewOutlookIssue_List)xmlSerializer.Deserialize(textReader);
+            NewOutlookIssue_List issueList = (NewOutlookIssue_List)xmlSerializer.Deserialize(textReader);
             textReader.Close();
-            return itemList;
+            return issueList;
         }
         public OutlookAddin_List DeSerializeAddIns(string xml)
         {
