@@ -1,21 +1,8 @@
 using System;
-using System.Windows.Forms;
-using Outlook = Microsoft.Office.Interop.Outlook;
-using System.IO;
-using System.Management;
-using System.Diagnostics.Eventing.Reader;
 using System.Collections.Generic;
-using System.Security.Cryptography.X509Certificates;
-using System.Security.Principal;
-using System.DirectoryServices.AccountManagement;
-using pst;
 
 namespace PST_Mover_for_Outlook
 {
-    partial class Program
-    {
-    }
-
     // Extended Classes
     public class LAEPSTFile
     {
