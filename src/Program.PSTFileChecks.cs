@@ -594,9 +594,9 @@ namespace PST_Mover_for_Outlook
                                 {
                                     try
                                     {
-                                        string rString = "";
+                                        string mostUsedEmail = "";
                                         //4.3.9.5.2.25 Change to pass by ref
-                                        GetEmailFromPST(tPST.Path, ref rString, ref tPST);
+                                        GetEmailFromPST(tPST.Path, ref mostUsedEmail, ref tPST);
                                     }
                                     catch (Exception e)
                                     {
@@ -674,9 +674,9 @@ namespace PST_Mover_for_Outlook
                             {
                                 try
                                 {
-                                    string rString = "";
+                                    string mostUsedEmail = "";
                                     //4.3.9.5.2.25 Change to pass by ref
-                                    GetEmailFromPST(dPSTTrack.Path, ref rString, ref dPSTTrack);
+                                    GetEmailFromPST(dPSTTrack.Path, ref mostUsedEmail, ref dPSTTrack);
                                 }
                                 catch (Exception e)
                                 {
@@ -983,7 +983,7 @@ namespace PST_Mover_for_Outlook
 
                 WriteLogEntry(logFilePath, "ScanPST command line.", scanPSTArgs, 0);
 
-                ProcessStartInfo procScanPSTn = new ProcessStartInfo
+                ProcessStartInfo procScanPST = new ProcessStartInfo
                 {
                     FileName = scanPSTPath,
                     Arguments = scanPSTArgs,
@@ -994,7 +994,7 @@ namespace PST_Mover_for_Outlook
                 };
 
                 Process process = new Process();
-                process.StartInfo = procScanPSTn;
+                process.StartInfo = procScanPST;
                 process.Start();
                 string notificationOutput = process.StandardOutput.ReadToEnd();
                 string notificationError = process.StandardError.ReadToEnd();
@@ -1104,17 +1104,17 @@ namespace PST_Mover_for_Outlook
         {
             try
             {
-                bool igFound = false;
+                bool ignoredAddInFound = false;
                 if (ignoreAddIns.Length >= 1)
                 {
                     if (ignoreAddIns.Contains("|"))
                     {
-                        string[] ai = Regex.Split(ignoreAddIns, Regex.Escape("|"));
-                        foreach (string s in ai)
+                        string[] ignoreAddInNames = Regex.Split(ignoreAddIns, Regex.Escape("|"));
+                        foreach (string s in ignoreAddInNames)
                         {
                             if (description.ToUpper() == s.ToUpper())
                             {
-                                igFound = true;
+                                ignoredAddInFound = true;
                             }
                         }
                     }
@@ -1122,12 +1122,12 @@ namespace PST_Mover_for_Outlook
                     {
                         if (description.ToUpper() == ignoreAddIns.ToUpper())
                         {
-                            igFound = true;
+                            ignoredAddInFound = true;
                         }
                     }
                 }
 
-                if (igFound == false)
+                if (ignoredAddInFound == false)
                 {
                     status.AddInIssueCount += 1;
                     AddIssue(description, "Connected COM AddIn", progID);
