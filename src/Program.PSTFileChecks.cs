@@ -286,8 +286,7 @@ namespace PST_Mover_for_Outlook
 
                     if (vpnFound)
                     {
-                        IEnumerable<OBRARO_PST_Track> trackpsts = pstTrack.obraroTrackPSTs.Where(p => p.Excluded == false && p.Processed == false);
-                        foreach (OBRARO_PST_Track d in trackpsts)
+                        foreach (OBRARO_PST_Track d in pstTrack.obraroTrackPSTs.Where(p => p.Excluded == false && p.Processed == false))
                         {
                             if (IsNetworkPath(d.Path))
                             {
@@ -334,8 +333,7 @@ namespace PST_Mover_for_Outlook
                                 DirectoryInfo di = new DirectoryInfo(srcPath);
                                 string rest = Path.GetFullPath(srcPath).Substring(
                                     Path.GetPathRoot(srcPath).Length);
-                                string finalPath = Path.Combine(sb.ToString().TrimEnd(), rest);
-                                return finalPath;
+                                return Path.Combine(sb.ToString().TrimEnd(), rest);
                             }
                         }
                     }
@@ -886,8 +884,7 @@ namespace PST_Mover_for_Outlook
                 try
                 {
                     FileInfo fi1 = new System.IO.FileInfo(filePath);
-                    DateTime minuteCheck = DateTime.Now.AddMinutes(-20);
-                    if (fi1.LastWriteTime < minuteCheck)
+                    if (fi1.LastWriteTime < DateTime.Now.AddMinutes(-20))
                     {
                         return false;
                     }
