@@ -163,13 +163,13 @@ namespace PST_Mover_for_Outlook
                     {
                         if (calculateTotalCounts)
                         {
-                            int counter2 = 0;
-                            int counter = 0;
-                            CalculateCounts(store.GetRootFolder(), ref counter2, ref counter);
-                            audit.FolderCount = counter2;
-                            audit.ItemCount = counter;
-                            trackPST.FoldersDiscovered = counter2;
-                            trackPST.ItemsDiscovered = counter;
+                            int foldersDiscovered = 0;
+                            int itemsDiscovered = 0;
+                            CalculateCounts(store.GetRootFolder(), ref foldersDiscovered, ref itemsDiscovered);
+                            audit.FolderCount = foldersDiscovered;
+                            audit.ItemCount = itemsDiscovered;
+                            trackPST.FoldersDiscovered = foldersDiscovered;
+                            trackPST.ItemsDiscovered = itemsDiscovered;
                         }
                     }
                     else
@@ -197,7 +197,7 @@ namespace PST_Mover_for_Outlook
             {
                 if (File.Exists(filePath))
                 {
-                    string PSTAction = ConfigurationManager.AppSettings["PSTAction"].ToUpper();
+                    string pstAction = ConfigurationManager.AppSettings["PSTAction"].ToUpper();
                     bool overWriteDuplicate = false;
                     if (ConfigurationManager.AppSettings["Overwrite_Existing"].ToUpper() == "YES")
                     {
@@ -210,30 +210,30 @@ namespace PST_Mover_for_Outlook
 
                     //Set File Names for renaming and assessing -
                     string fileName = "";
-                    string[] stringSeparators = Regex.Split(FixPath(filePath), Regex.Escape("\\"));
-                    string PSTName = stringSeparators.Last();
-                    var sectionNames = stringSeparators.Take(stringSeparators.Length - 1);
+                    string[] pathParts = Regex.Split(FixPath(filePath), Regex.Escape("\\"));
+                    string pstName = pathParts.Last();
+                    var folderNames = pathParts.Take(pathParts.Length - 1);
                     string fileLocationPath = "";
-                    foreach (var sectionN in sectionNames)
+                    foreach (var folderName in folderNames)
                     {
-                        fileLocationPath = fileLocationPath + sectionN + "\\";
+                        fileLocationPath = fileLocationPath + folderName + "\\";
                     }
 
                     if ((primarySMTP == null || primarySMTP.Length < 4) && trackPST.PrimarySMTP.Length >= 4)
                     {
-                        fileName = trackPST.PrimarySMTP + ConfigurationManager.AppSettings["File_Name_Separator"] + stringSeparators.Last();
+                        fileName = trackPST.PrimarySMTP + ConfigurationManager.AppSettings["File_Name_Separator"] + pathParts.Last();
                     }
                     if (primarySMTP != null && primarySMTP.Length >= 4)
                     {
-                        fileName = primarySMTP + ConfigurationManager.AppSettings["File_Name_Separator"] + stringSeparators.Last();
+                        fileName = primarySMTP + ConfigurationManager.AppSettings["File_Name_Separator"] + pathParts.Last();
                     }
                     else if (secondarySMTP != null && secondarySMTP.Length >= 4)
                     {
-                        fileName = secondarySMTP + ConfigurationManager.AppSettings["File_Name_Separator"] + stringSeparators.Last();
+                        fileName = secondarySMTP + ConfigurationManager.AppSettings["File_Name_Separator"] + pathParts.Last();
                     }
                     else if (status.Email != null && status.Email.Length >= 4)
                     {
-                        fileName = status.Email + ConfigurationManager.AppSettings["File_Name_Separator"] + stringSeparators.Last();
+                        fileName = status.Email + ConfigurationManager.AppSettings["File_Name_Separator"] + pathParts.Last();
                     }
 
 
@@ -243,12 +243,12 @@ namespace PST_Mover_for_Outlook
                         {
                             int exitCode = 99;
                             bool moveFile = false;
-                            if (PSTAction.ToUpper() == "MOVE")
+                            if (pstAction.ToUpper() == "MOVE")
                             {
                                 trackPST.FileAction = "MOVE";
                                 moveFile = true;
                             }
-                            if (PSTAction.ToUpper() == "COPY")
+                            if (pstAction.ToUpper() == "COPY")
                             {
                                 trackPST.FileAction = "COPY";
                                 moveFile = false;
@@ -271,7 +271,7 @@ namespace PST_Mover_for_Outlook
                             Program.runStatus = "Transfering File Using RoboCopy";
                             WriteOBRARO_PST_Track();
                             WriteRegLAEPSTTrack(obraroPSTTrackRegPath);
-                            RoboPST(fileLocationPath, pstFileStorePath, PSTName, ref exitCode, moveFile);
+                            RoboPST(fileLocationPath, pstFileStorePath, pstName, ref exitCode, moveFile);
                             trackPST.RoboInProcess = false;
                             if (fileName.Length > 4 && exitCode == 1)
                             { // Take the existing located file and change the name to the Primary SMTP - Checking to verify primary SMTP and named PST don't already exist.
@@ -279,7 +279,7 @@ namespace PST_Mover_for_Outlook
                                 {
                                     WriteLogEntry(Program.logFilePath, "Renaming file after transfer.", "New name: " + pstFileStorePath + "\\" + fileName, 0);
                                     Program.runStatus = "Renaming File After Transfer";
-                                    File.Move(pstFileStorePath + "\\" + PSTName, pstFileStorePath + "\\" + fileName);
+                                    File.Move(pstFileStorePath + "\\" + pstName, pstFileStorePath + "\\" + fileName);
                                 }
                                 else
                                 {
@@ -292,19 +292,19 @@ namespace PST_Mover_for_Outlook
                                 completed = false;
                                 trackPST.FileActionCompleted = false;
                                 trackPST.Processed = false;
-                                WriteLogEntry(Program.logFilePath, "Removing failed robocopy file.", pstFileStorePath + "\\" + PSTName, 0);
+                                WriteLogEntry(Program.logFilePath, "Removing failed robocopy file.", pstFileStorePath + "\\" + pstName, 0);
                                 if (File.Exists(filePath))
                                 {
 
-                                    if (File.Exists(pstFileStorePath + "\\" + PSTName))
+                                    if (File.Exists(pstFileStorePath + "\\" + pstName))
                                     {
                                         try
                                         {
-                                            File.Delete(pstFileStorePath + "\\" + PSTName);
+                                            File.Delete(pstFileStorePath + "\\" + pstName);
                                         }
                                         catch
                                         {
-                                            WriteLogEntry(Program.logFilePath, "Error removing failed robocopy file.", pstFileStorePath + "\\" + PSTName, 0);
+                                            WriteLogEntry(Program.logFilePath, "Error removing failed robocopy file.", pstFileStorePath + "\\" + pstName, 0);
                                         }
                                     }
                                 }
@@ -323,7 +323,7 @@ namespace PST_Mover_for_Outlook
                         }
                         else
                         {
-                            switch (PSTAction)
+                            switch (pstAction)
                             {
                                 case "MOVE":
                                     trackPST.FileAction = "MOVE";
