@@ -644,7 +644,7 @@ namespace PST_Mover_for_Outlook
                 }
                 else
                 {
-                    current = current + " & " + addText; ;
+                    current = current + " & " + addText;
                 }
 
                 return current;

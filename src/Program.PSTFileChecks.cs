@@ -360,8 +360,8 @@ namespace PST_Mover_for_Outlook
                     //5.2.1 Updated to correct move and copy and delete
                     if (!IsNetworkPath(tPST.Path))
                     {
-                        System.IO.File.Move(tPST.Path, localTemp + @"\" + tPST.FileName().ToString());
-                        FileSystem.DeleteFile(localTemp + @"\" + tPST.FileName().ToString(), UIOption.OnlyErrorDialogs, RecycleOption.SendToRecycleBin);
+                        System.IO.File.Move(tPST.Path, localTemp + @"\" + tPST.FileName());
+                        FileSystem.DeleteFile(localTemp + @"\" + tPST.FileName(), UIOption.OnlyErrorDialogs, RecycleOption.SendToRecycleBin);
                         tPST.Deleted = true;
                         tPST.DeleteTimeStamp = DateTime.Now;
                     }

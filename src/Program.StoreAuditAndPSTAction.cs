@@ -59,8 +59,8 @@ namespace PST_Mover_for_Outlook
                 {
                     if (store.DisplayName != null)
                     {
-                        audit.DisplayName = store.DisplayName.ToString();
-                        trackPST.Name = store.DisplayName.ToString();
+                        audit.DisplayName = store.DisplayName;
+                        trackPST.Name = store.DisplayName;
                     }
                 }
                 catch (System.Exception ex)
@@ -85,7 +85,7 @@ namespace PST_Mover_for_Outlook
                 {
                     if (Program.FixPath(store.FilePath) != null)
                     {
-                        audit.FilePath = Program.FixPath(store.FilePath.ToString());
+                        audit.FilePath = Program.FixPath(store.FilePath);
                         audit.FileSize = GetStoreFileSize(FixPath(audit.FilePath));
                         trackPST.LastFileSize = GetStoreFileSize(FixPath(audit.FilePath));
                     }
@@ -148,7 +148,7 @@ namespace PST_Mover_for_Outlook
                 {
                     if (store.StoreID != null)
                     {
-                        audit.StoreID = store.StoreID.ToString();
+                        audit.StoreID = store.StoreID;
                     }
                 }
                 catch (System.Exception ex)
@@ -869,7 +869,7 @@ namespace PST_Mover_for_Outlook
                                     {
                                         WriteLogEntry(logFilePath, "Folder Name.", f.Name.ToString(), 0);
                                     }
-                                    if (f.Name.ToString().ToUpper() == subFolderName.ToUpper())
+                                    if (f.Name.ToUpper() == subFolderName.ToUpper())
                                     {
                                         WriteLogEntry(logFilePath, "Target Folder Set", f.Name, 0);
                                         return f; //we found our match return it as the folder to put items into.
