@@ -309,15 +309,15 @@ namespace PST_Mover_for_Outlook
         {
             get
             {
-                string folderList1 = "";
+                string folderList = "";
                 if (topFolders.Count > 0)
                 {
                     foreach (string folder in topFolders)
                     {
-                        folderList1 = folderList1 + folder + "\r\n";
+                        folderList = folderList + folder + "\r\n";
                     }
                 }
-                return folderList1;
+                return folderList;
 
             }
             set
@@ -710,7 +710,7 @@ namespace PST_Mover_for_Outlook
         {
             try
             {
-                List<string> alist = new List<string>();
+                List<string> attributeNames = new List<string>();
                 FileAttributesEx[] values = (FileAttributesEx[])Enum.GetValues(typeof(FileAttributesEx));
                 foreach (FileAttributesEx value in values)
                 {
@@ -718,16 +718,16 @@ namespace PST_Mover_for_Outlook
                     {
                         if ((fileAttributes & (FileAttributes)value) == (FileAttributes)value)
                         {
-                            alist.Add(value.ToString());
+                            attributeNames.Add(value.ToString());
                         }
                     }
                     catch
                     {
                     }
                 }
-                if (alist.Count >= 1)
+                if (attributeNames.Count >= 1)
                 {
-                    attributeList = String.Join("-", alist.ToArray());
+                    attributeList = String.Join("-", attributeNames.ToArray());
                 }
                 else
                 {
