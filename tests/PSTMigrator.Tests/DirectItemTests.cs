@@ -45,65 +45,65 @@ namespace PSTMigrator.Tests
         // The settings Main reads for DirectItem, as the shipped settings file gives them.
         static void Settings(string moveOrCopy)
         {
-            P.Set("moveOrCopy", moveOrCopy);
-            P.Set("checkForExisting", "NO");
-            P.Set("classList", "");
-            P.Set("classAction", "Ignore");
-            P.Set("outlookRecallMsgAction", "Ignore");
-            P.Set("ignoreDraftsFolder", true);
-            P.Set("useOnlineArchive", false);
-            P.Set("usePSTNameAsSubFolder", false);
-            P.Set("usePSTFileNameAsSubFolder", false);
-            P.Set("subFolderName", "");
-            P.Set("verifyOwner", false);
-            P.Set("userVerifyConnected", false);
-            P.Set("quotaCheck", true);
-            P.Set("quotaCheckPercent", .9);
-            P.Set("targetLimit", 107374182400d);
-            P.Set("totalPSTSizeToConnect", 0L);
+            ProgramMembers.Set("moveOrCopy", moveOrCopy);
+            ProgramMembers.Set("checkForExisting", "NO");
+            ProgramMembers.Set("classList", "");
+            ProgramMembers.Set("classAction", "Ignore");
+            ProgramMembers.Set("outlookRecallMsgAction", "Ignore");
+            ProgramMembers.Set("ignoreDraftsFolder", true);
+            ProgramMembers.Set("useOnlineArchive", false);
+            ProgramMembers.Set("usePSTNameAsSubFolder", false);
+            ProgramMembers.Set("usePSTFileNameAsSubFolder", false);
+            ProgramMembers.Set("subFolderName", "");
+            ProgramMembers.Set("verifyOwner", false);
+            ProgramMembers.Set("userVerifyConnected", false);
+            ProgramMembers.Set("quotaCheck", true);
+            ProgramMembers.Set("quotaCheckPercent", .9);
+            ProgramMembers.Set("targetLimit", 107374182400d);
+            ProgramMembers.Set("totalPSTSizeToConnect", 0L);
         }
 
         // What Main calls before the licence check (from ConnectOutlook on) and UpdateTargetStores after it.
         internal static void Connect()
         {
-            P.Call("ConnectOutlook", "Connecting to Outlook.");
-            P.Call("GetStoreInformation");
-            P.Call("LoadAccountAddresses");
-            P.Call("UpdateTargetStores");
+            ProgramMembers.Call("ConnectOutlook", "Connecting to Outlook.");
+            ProgramMembers.Call("GetStoreInformation");
+            ProgramMembers.Call("LoadAccountAddresses");
+            ProgramMembers.Call("UpdateTargetStores");
         }
 
         // Main's DirectItem case for the one attached PST (Program.cs, "case DirectItem"): the calls it makes, in order.
         static OBRARO_PST_Track MigrateAttachedPst()
         {
             Connect();
-            Assert.True((bool)P.Call("QuotaGood"));
-            var target = (MAPIFolder)P.Call("CheckArchiveFolder", P.Get<_Store>("o365Store"));
-            var store = P.Get<List<_Store>>("stores").Single();
-            var track = (OBRARO_PST_Track)P.Call("CurrentTracking", store.FilePath);
-            P.Set("currentCountTrackPST", track);
-            P.Call("UpdateTrackingCounts", store.GetRootFolder(), track);
-            Assert.True((bool)P.Call("CheckOwnerConnected", store) && (bool)P.Call("CheckUserVerifyConnected", store.FilePath));
+            Assert.True((bool)ProgramMembers.Call("QuotaGood"));
+            var target = (MAPIFolder)ProgramMembers.Call("CheckArchiveFolder", ProgramMembers.Get<_Store>("o365Store"));
+            var store = ProgramMembers.Get<List<_Store>>("stores").Single();
+            var track = (OBRARO_PST_Track)ProgramMembers.Call("CurrentTracking", store.FilePath);
+            ProgramMembers.Set("currentCountTrackPST", track);
+            ProgramMembers.Call("UpdateTrackingCounts", store.GetRootFolder(), track);
+            Assert.True((bool)ProgramMembers.Call("CheckOwnerConnected", store) && (bool)ProgramMembers.Call("CheckUserVerifyConnected", store.FilePath));
             var redirect = new object[] { target, track };
-            P.Call("CheckTargetRedirect", redirect);
+            ProgramMembers.Call("CheckTargetRedirect", redirect);
             target = (MAPIFolder)redirect[0];
-            if (P.Get<bool>("usePSTNameAsSubFolder"))
-                target = (MAPIFolder)P.Call("CheckPSTNameInArchiveFolder", target, store.DisplayName);
-            if (P.Get<bool>("usePSTFileNameAsSubFolder"))
-                target = (MAPIFolder)P.Call("CheckPSTNameInArchiveFolder", target, Path.GetFileNameWithoutExtension(store.FilePath));
-            P.Call("CopyToArchive", store.GetRootFolder(), target, true, store.FilePath);
+            if (ProgramMembers.Get<bool>("usePSTNameAsSubFolder"))
+                target = (MAPIFolder)ProgramMembers.Call("CheckPSTNameInArchiveFolder", target, store.DisplayName);
+            if (ProgramMembers.Get<bool>("usePSTFileNameAsSubFolder"))
+                target = (MAPIFolder)ProgramMembers.Call("CheckPSTNameInArchiveFolder", target, Path.GetFileNameWithoutExtension(store.FilePath));
+            ProgramMembers.Call("CopyToArchive", store.GetRootFolder(), target, true, store.FilePath);
             return track;
         }
 
         // ProcessItems over the whole Inbox of the PST into the mailbox's Inbox, as CopyToArchive's COPY pass calls it.
         static CopyStatus CopyInbox(string pst)
         {
-            P.Call("ConnectOutlook", "Connecting to Outlook.");
-            P.Set("currentCountTrackPST", P.Call("CurrentTracking", pst));
-            var session = P.Get<NameSpace>("session");
+            ProgramMembers.Call("ConnectOutlook", "Connecting to Outlook.");
+            ProgramMembers.Set("currentCountTrackPST", ProgramMembers.Call("CurrentTracking", pst));
+            var session = ProgramMembers.Get<NameSpace>("session");
             MAPIFolder source = session.Stores[2].GetRootFolder().Folders.Cast<MAPIFolder>().Single(f => f.Name == "Inbox");
             MAPIFolder target = session.Stores[1].GetRootFolder().Folders.Cast<MAPIFolder>().Single(f => f.Name == "Inbox");
             var args = new object[] { source, target, 1, source.Items.Count + 1, new CopyStatus() };
-            P.Call("ProcessItems", args);
+            ProgramMembers.Call("ProcessItems", args);
             return (CopyStatus)args[4];
         }
 
@@ -123,14 +123,14 @@ namespace PSTMigrator.Tests
                 var pst = box.Store("personal.pst", "Personal Folders", Sandbox.Folder("Inbox", ItemClasses.Select((c, n) => Item(c, c, n)), compact, messages));
                 box.Profile(mailbox, pst);
                 Settings("COPY");
-                P.Set("usePSTNameAsSubFolder", true);
-                P.Set("copyFolderViews", true);
+                ProgramMembers.Set("usePSTNameAsSubFolder", true);
+                ProgramMembers.Set("copyFolderViews", true);
 
                 var track = MigrateAttachedPst();
 
                 Assert.Equal(ItemClasses, Subjects(mailbox, @"Personal Folders\Inbox"));
                 Assert.Equal(ItemClasses, Subjects(pst, "Inbox"));
-                var copyStatus = P.Get<CopyStatusList>("copyStatusList").statusList.Single(s => s.PSTFilePath == pst && s.SourceFolderPath == @"\\Personal Folders\Inbox");
+                var copyStatus = ProgramMembers.Get<CopyStatusList>("copyStatusList").statusList.Single(s => s.PSTFilePath == pst && s.SourceFolderPath == @"\\Personal Folders\Inbox");
                 Assert.True(copyStatus.Completed);
                 Assert.Equal(ItemClasses.Length, copyStatus.CopiedCount);
                 Assert.Equal(ItemClasses.Length, track.ItemsDiscovered);
@@ -141,9 +141,9 @@ namespace PSTMigrator.Tests
                 Assert.Equal(compact.Value, views.Single(v => (string)v.Attribute("Name") == "Compact").Value);
 
                 // Counting an item over a connection to Outlook older than 30 minutes connects afresh.
-                P.Set("lastOutlookConnection", System.DateTime.Now.AddHours(-1));
-                P.Call("UpdateTrackingStatistics", 0f, 0f, 1f);
-                Assert.True(P.Get<System.DateTime>("lastOutlookConnection") > System.DateTime.Now.AddMinutes(-1));
+                ProgramMembers.Set("lastOutlookConnection", System.DateTime.Now.AddHours(-1));
+                ProgramMembers.Call("UpdateTrackingStatistics", 0f, 0f, 1f);
+                Assert.True(ProgramMembers.Get<System.DateTime>("lastOutlookConnection") > System.DateTime.Now.AddMinutes(-1));
             }
         }
 
@@ -161,8 +161,8 @@ namespace PSTMigrator.Tests
                 var pst = box.Store("old-mail.pst", "Personal Folders", Sandbox.Folder("Inbox", items));
                 box.Profile(mailbox, archive, pst);
                 Settings("MOVE");
-                P.Set("useOnlineArchive", true);
-                P.Set("usePSTFileNameAsSubFolder", true);
+                ProgramMembers.Set("useOnlineArchive", true);
+                ProgramMembers.Set("usePSTFileNameAsSubFolder", true);
 
                 var track = MigrateAttachedPst();
 
@@ -183,9 +183,9 @@ namespace PSTMigrator.Tests
                 Settings("COPY");
                 Connect();
                 var track = new OBRARO_PST_Track { TargetFolderPath = @"\\jane.doe@contoso.com\Projects" };
-                var args = new object[] { P.Call("CheckArchiveFolder", P.Get<_Store>("o365Store")), track };
+                var args = new object[] { ProgramMembers.Call("CheckArchiveFolder", ProgramMembers.Get<_Store>("o365Store")), track };
 
-                P.Call("CheckTargetRedirect", args);
+                ProgramMembers.Call("CheckTargetRedirect", args);
 
                 Assert.Equal(@"\\jane.doe@contoso.com\Projects", ((MAPIFolder)args[0]).FullFolderPath);
             }
@@ -200,12 +200,12 @@ namespace PSTMigrator.Tests
                 var pst = box.Store("personal.pst", "Personal Folders", Sandbox.Folder("Inbox", Item("IPM.Note", "first", 1), Item("IPM.Note", "second", 2)));
                 box.Profile(mailbox, pst);
                 Settings("COPY");
-                P.Set("checkForExisting", "YES");
+                ProgramMembers.Set("checkForExisting", "YES");
 
                 // CopyToArchive ends each folder by clearing the loaded target, so each pass reads the target afresh.
-                P.Set("checkForExistingTargetFolder", "");
+                ProgramMembers.Set("checkForExistingTargetFolder", "");
                 Assert.Equal(2, CopyInbox(pst).CopiedCount);
-                P.Set("checkForExistingTargetFolder", "");
+                ProgramMembers.Set("checkForExistingTargetFolder", "");
                 Assert.Equal(0, CopyInbox(pst).CopiedCount);
 
                 Assert.Equal(new[] { "first", "second" }, Subjects(mailbox, "Inbox"));
@@ -227,13 +227,13 @@ namespace PSTMigrator.Tests
                 Settings("COPY");
                 Connect();
 
-                P.Set("totalPSTSizeToConnect", 8500L);
-                Assert.False((bool)P.Call("QuotaGood"));
-                Assert.Equal(StatusMessage.QuotaState.Over_Quota, P.Get<StatusMessage>("status").Quota_State);
+                ProgramMembers.Set("totalPSTSizeToConnect", 8500L);
+                Assert.False((bool)ProgramMembers.Call("QuotaGood"));
+                Assert.Equal(StatusMessage.QuotaState.Over_Quota, ProgramMembers.Get<StatusMessage>("status").Quota_State);
 
-                P.Set("totalPSTSizeToConnect", 8000L);
-                Assert.True((bool)P.Call("QuotaGood"));
-                Assert.Equal(StatusMessage.QuotaState.Under_Quota, P.Get<StatusMessage>("status").Quota_State);
+                ProgramMembers.Set("totalPSTSizeToConnect", 8000L);
+                Assert.True((bool)ProgramMembers.Call("QuotaGood"));
+                Assert.Equal(StatusMessage.QuotaState.Under_Quota, ProgramMembers.Get<StatusMessage>("status").Quota_State);
             }
         }
 
@@ -247,9 +247,9 @@ namespace PSTMigrator.Tests
                     Item("IPM.Note", "first", 2), Item("IPM.Note.Special", "special", 3), Item("IPM.Note", "second", 4)));
                 box.Profile(mailbox, pst);
                 Settings("COPY");
-                P.Set("classList", "IPM.Note.Special|IPM.Note.Other");
-                P.Set("classAction", "DELETE");
-                P.Set("outlookRecallMsgAction", "DELETE");
+                ProgramMembers.Set("classList", "IPM.Note.Special|IPM.Note.Other");
+                ProgramMembers.Set("classAction", "DELETE");
+                ProgramMembers.Set("outlookRecallMsgAction", "DELETE");
 
                 CopyInbox(pst);
 

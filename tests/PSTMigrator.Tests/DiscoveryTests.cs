@@ -15,10 +15,10 @@ namespace PSTMigrator.Tests
             {
                 var found = box.SearchPST("old-mail.pst", 30, SentByJane);
                 var named = box.SearchPST("old-mail-copy.pst", 30, Sandbox.Folder("Inbox"));
-                P.Set("ignorePSTFiles", true);
-                P.Set("arrignorePSTFileNames", new[] { "copy" });
+                ProgramMembers.Set("ignorePSTFiles", true);
+                ProgramMembers.Set("arrignorePSTFileNames", new[] { "copy" });
 
-                P.Call("FindFileSystemPSTs");
+                ProgramMembers.Call("FindFileSystemPSTs");
 
                 var track = Sandbox.Tracked(found);
                 Assert.Equal("Disconnected", track.ConnectionType);
@@ -38,16 +38,16 @@ namespace PSTMigrator.Tests
                 var tooNew = box.SearchPST("new.pst", 0, SentByJane);
                 var tooOld = box.SearchPST("old.pst", 400, SentByJane);
                 var ignored = box.SearchPST(Path.Combine("archive", "kept.pst"), 30, SentByJane);
-                P.Set("ignorePSTPaths", true);
-                P.Set("arrignorePSTFilePaths", new[] { "/archive" });
+                ProgramMembers.Set("ignorePSTPaths", true);
+                ProgramMembers.Set("arrignorePSTFilePaths", new[] { "/archive" });
 
-                P.Call("FindFileSystemPSTs");
+                ProgramMembers.Call("FindFileSystemPSTs");
 
                 Assert.Equal("ModifiedTimeStamp too new", Sandbox.Tracked(tooNew).ExcludedBy);
                 Assert.Equal("", Sandbox.Tracked(tooNew).MatchedEmail);  // a file still in use is not read
                 Assert.Equal("ModifiedTimeStamp too old", Sandbox.Tracked(tooOld).ExcludedBy);
                 Assert.Equal("jane.doe@contoso.com", Sandbox.Tracked(tooOld).MatchedEmail);
-                Assert.DoesNotContain(P.Get<PST_Mover_for_Outlook.OBRARO_PST_Track_List>("pstTrack").obraroTrackPSTs, t => t.Path == ignored);
+                Assert.DoesNotContain(ProgramMembers.Get<PST_Mover_for_Outlook.OBRARO_PST_Track_List>("pstTrack").obraroTrackPSTs, t => t.Path == ignored);
             }
         }
     }

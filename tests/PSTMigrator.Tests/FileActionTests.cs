@@ -19,11 +19,11 @@ namespace PSTMigrator.Tests
             {
                 // PSTAction takes the file name after the last "\" of the PST's (Windows) path; here a file named so.
                 var pst = box.Store(@"data\personal.pst", "Personal Folders", Sandbox.Folder("Inbox", Sandbox.Mail("Hello", "jane.doe@contoso.com", "2021-03-04T10:00:00")));
-                P.Set("primarySMTP", "jane.doe@contoso.com");
-                P.Set("pstFileStorePath", box.File("store"));
-                var args = new object[] { pst, false, P.Call("CurrentTracking", pst) };
+                ProgramMembers.Set("primarySMTP", "jane.doe@contoso.com");
+                ProgramMembers.Set("pstFileStorePath", box.File("store"));
+                var args = new object[] { pst, false, ProgramMembers.Call("CurrentTracking", pst) };
 
-                P.Call("PSTAction", args);
+                ProgramMembers.Call("PSTAction", args);
 
                 var track = (OBRARO_PST_Track)args[2];
                 Assert.True((bool)args[1]);
@@ -32,9 +32,9 @@ namespace PSTMigrator.Tests
                 Assert.True(track.FileActionCompleted && track.Processed);
 
                 // A later transfer through robocopy that fails (there is none here) leaves that copy in place.
-                P.Set("useRobocopy", true);
+                ProgramMembers.Set("useRobocopy", true);
                 args = new object[] { pst, true, track };
-                P.Call("PSTAction", args);
+                ProgramMembers.Call("PSTAction", args);
                 Assert.False((bool)args[1] || track.FileActionCompleted);
                 Assert.Equal(File.ReadAllText(pst), File.ReadAllText(box.File("store") + @"\jane.doe@contoso.com_personal.pst"));
             }
@@ -50,20 +50,20 @@ namespace PSTMigrator.Tests
                 var pst = box.Store("from/personal.pst", "Personal Folders", Sandbox.Folder("Inbox"));
                 var moved = box.File("to/personal.pst");
                 box.Profile(mailbox, pst);
-                P.Set("relocateFrom", box.File("from"));
-                P.Set("relocateTo", box.File("to"));
-                P.Set("relocateCheckSpace", true);
-                P.Set("relocateExclude", false);
-                P.Set("useRobocopy", false);
+                ProgramMembers.Set("relocateFrom", box.File("from"));
+                ProgramMembers.Set("relocateTo", box.File("to"));
+                ProgramMembers.Set("relocateCheckSpace", true);
+                ProgramMembers.Set("relocateExclude", false);
+                ProgramMembers.Set("useRobocopy", false);
                 DirectItemTests.Connect();
-                var args = new object[] { P.Get<OBRARO_PST_Track_List>("pstTrack").obraroTrackPSTs, false };
+                var args = new object[] { ProgramMembers.Get<OBRARO_PST_Track_List>("pstTrack").obraroTrackPSTs, false };
 
-                P.Call("CheckRelocate", args);
-                P.Call("WriteCurrentRelocateStatus");
+                ProgramMembers.Call("CheckRelocate", args);
+                ProgramMembers.Call("WriteCurrentRelocateStatus");
 
                 Assert.True((bool)args[1]);
                 Assert.False(File.Exists(pst));
-                Assert.Equal(moved, P.Get<OBRARO_PST_Track_List>("pstTrack").obraroTrackPSTs.Single().Path);
+                Assert.Equal(moved, ProgramMembers.Get<OBRARO_PST_Track_List>("pstTrack").obraroTrackPSTs.Single().Path);
                 Assert.Equal(new[] { mailbox, moved }, XDocument.Load(box.File("profile.xml")).Root.Elements("Store").Select(s => (string)s.Attribute("Path")));
                 var status = XDocument.Parse(File.ReadAllText(box.Output("statusMessagePath", Environment.MachineName + "." + Environment.UserName + ".RelocatePSTStatus.xml")))
                     .Descendants("RelocatePST").Single(r => (string)r.Element("SourcePath") == pst);
@@ -78,11 +78,11 @@ namespace PSTMigrator.Tests
             using (var box = new Sandbox())
             {
                 var pst = box.Store("sharepoint lists.pst", "SharePoint Lists");
-                var track = (OBRARO_PST_Track)P.Call("CurrentTracking", pst);
+                var track = (OBRARO_PST_Track)ProgramMembers.Call("CurrentTracking", pst);
                 Environment.SetEnvironmentVariable("XDG_DATA_HOME", box.File("data"));
                 try
                 {
-                    P.Call("RecycleFile", pst, box.File("temp"), track);
+                    ProgramMembers.Call("RecycleFile", pst, box.File("temp"), track);
                 }
                 finally
                 {
@@ -101,13 +101,13 @@ namespace PSTMigrator.Tests
             using (var box = new Sandbox())
             {
                 var pst = box.Store("personal.pst", "Personal Folders", Sandbox.Folder("Inbox"));
-                var track = (OBRARO_PST_Track)P.Call("CurrentTracking", pst);
-                var status = P.Get<StatusMessage>("status");
+                var track = (OBRARO_PST_Track)ProgramMembers.Call("CurrentTracking", pst);
+                var status = ProgramMembers.Get<StatusMessage>("status");
                 status.ScanPSTPath = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs/scanpst/bin/Debug/net48/scanpst.exe"));
                 // As CheckRepairPSTs calls it (ScanPSTBackup=YES, rescan count as shipped).
                 var args = new object[] { track.Path, status.ScanPSTPath, track.FileName(), true, Path.ChangeExtension(track.Path, ".bak"), true, "", 10, true };
 
-                Assert.True((bool)P.Call("ScanPST", args));
+                Assert.True((bool)ProgramMembers.Call("ScanPST", args));
 
                 Assert.False((bool)args[8]);
                 Assert.Contains("Finished Repairing", (string)args[6]);
@@ -117,7 +117,7 @@ namespace PSTMigrator.Tests
                 Directory.CreateDirectory(box.File("old.pst files"));
                 var inFolder = box.Store("old.pst files/personal.pst", "Personal Folders", Sandbox.Folder("Inbox"));
                 args = new object[] { inFolder, status.ScanPSTPath, "personal.pst", false, "", true, "", 10, true };
-                Assert.True((bool)P.Call("ScanPST", args));
+                Assert.True((bool)ProgramMembers.Call("ScanPST", args));
                 Assert.False((bool)args[8]);
                 Assert.Contains("Finished Repairing", (string)args[6]);
             }

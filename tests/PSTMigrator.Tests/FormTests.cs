@@ -14,9 +14,9 @@ namespace PSTMigrator.Tests
     {
         static UserStatusForm ShowForm(string tab)
         {
-            P.Set("formClosed", false);
-            P.Set("paused", false);
-            P.Set("minimizeUserStatusAtStart", false);
+            ProgramMembers.Set("formClosed", false);
+            ProgramMembers.Set("paused", false);
+            ProgramMembers.Set("minimizeUserStatusAtStart", false);
             var form = new UserStatusForm();
             form.Show();
             ((TabControl)Find(form, "tabControl1")).SelectedTab = (TabPage)Find(form, tab);
@@ -38,12 +38,12 @@ namespace PSTMigrator.Tests
                 var profile = XDocument.Load(box.File("profile.xml"));
                 profile.Root.SetAttributeValue("CurrentFolder", @"\\jane.doe@contoso.com\Inbox\Old PSTs");
                 profile.Save(box.File("profile.xml"));
-                P.Call("ConnectOutlook", "Connecting to Outlook.");
-                P.Get<OBRARO_PST_Track_List>("pstTrack").obraroTrackPSTs.Add(new OBRARO_PST_Track { Path = box.File("old.pst"), ConnectionType = "Disconnected" });
-                P.Set("userVerifyDisconnected", true);
-                P.Set("AllowChangeFolder", true);
-                P.Call("CheckUserInteraction");
-                Assert.True(P.Get<bool>("needUserInteraction"));
+                ProgramMembers.Call("ConnectOutlook", "Connecting to Outlook.");
+                ProgramMembers.Get<OBRARO_PST_Track_List>("pstTrack").obraroTrackPSTs.Add(new OBRARO_PST_Track { Path = box.File("old.pst"), ConnectionType = "Disconnected" });
+                ProgramMembers.Set("userVerifyDisconnected", true);
+                ProgramMembers.Set("AllowChangeFolder", true);
+                ProgramMembers.Call("CheckUserInteraction");
+                Assert.True(ProgramMembers.Get<bool>("needUserInteraction"));
 
                 using (var form = ShowForm("tabPagePSTs"))
                 {
@@ -54,17 +54,17 @@ namespace PSTMigrator.Tests
                         .Invoke(grid, new object[] { new DataGridViewCellEventArgs(grid.Columns["columnChangeTarget"].Index, 0) });
                     Click(form, "buttonSave");
 
-                    Assert.True(P.Get<bool>("changesSaved"));
-                    Assert.False(P.Get<bool>("needUserInteraction"));
+                    Assert.True(ProgramMembers.Get<bool>("changesSaved"));
+                    Assert.False(ProgramMembers.Get<bool>("needUserInteraction"));
                 }
-                P.Set("pstTrack", new OBRARO_PST_Track_List());
-                P.Call("LoadLAEPSTTrack");
-                var track = P.Get<OBRARO_PST_Track_List>("pstTrack").obraroTrackPSTs.Single();
+                ProgramMembers.Set("pstTrack", new OBRARO_PST_Track_List());
+                ProgramMembers.Call("LoadLAEPSTTrack");
+                var track = ProgramMembers.Get<OBRARO_PST_Track_List>("pstTrack").obraroTrackPSTs.Single();
                 Assert.Equal("TRUE", track.UserAccepted);
                 Assert.Equal(@"\\jane.doe@contoso.com\Inbox\Old PSTs", track.TargetFolderPath);
-                P.Set("changesSaved", false);
-                P.Set("userVerifyDisconnected", false);
-                P.Set("AllowChangeFolder", false);
+                ProgramMembers.Set("changesSaved", false);
+                ProgramMembers.Set("userVerifyDisconnected", false);
+                ProgramMembers.Set("AllowChangeFolder", false);
             }
         }
 
@@ -75,7 +75,7 @@ namespace PSTMigrator.Tests
             using (var form = ShowForm("tabPageStatus"))
             {
                 Click(form, "buttonPause");
-                var check = new Thread(() => P.Call("CheckPause")) { IsBackground = true };
+                var check = new Thread(() => ProgramMembers.Call("CheckPause")) { IsBackground = true };
                 check.Start();
                 Assert.False(check.Join(2500));
                 Click(form, "buttonPause");
@@ -89,16 +89,16 @@ namespace PSTMigrator.Tests
             using (new Sandbox())
             using (var form = ShowForm("tabPageStatus"))
             {
-                P.Set("allowExit", false);
+                ProgramMembers.Set("allowExit", false);
                 form.Close();
                 Application.DoEvents();
-                Assert.False(P.Get<bool>("formClosed"));
+                Assert.False(ProgramMembers.Get<bool>("formClosed"));
 
-                P.Set("allowExit", true);
+                ProgramMembers.Set("allowExit", true);
                 form.Close();
                 Application.DoEvents();
-                Assert.True(P.Get<bool>("formClosed"));
-                P.Set("formClosed", false);
+                Assert.True(ProgramMembers.Get<bool>("formClosed"));
+                ProgramMembers.Set("formClosed", false);
             }
         }
     }

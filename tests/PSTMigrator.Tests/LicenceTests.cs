@@ -9,11 +9,11 @@ namespace PSTMigrator.Tests
     {
         static bool CheckRegistration(Sandbox box)
         {
-            P.Set("registrationFilePath", box.File("registration.txt"));
-            P.Set("registrationLines", new List<string>());
-            P.Set("emailAddresses", new List<string> { "jane.doe@contoso.com" });
-            P.Set("licenseFound", "No");
-            return (bool)P.Call("CheckRegistration");
+            ProgramMembers.Set("registrationFilePath", box.File("registration.txt"));
+            ProgramMembers.Set("registrationLines", new List<string>());
+            ProgramMembers.Set("emailAddresses", new List<string> { "jane.doe@contoso.com" });
+            ProgramMembers.Set("licenseFound", "No");
+            return (bool)ProgramMembers.Call("CheckRegistration");
         }
 
         [Fact]
@@ -22,7 +22,7 @@ namespace PSTMigrator.Tests
             using (var box = new Sandbox())
             {
                 Assert.False(CheckRegistration(box));
-                Assert.Equal("No", Microsoft.Win32.Registry.CurrentUser.OpenSubKey(P.Get<string>("pstFilesRegPath")).GetValue("LicenseFound"));
+                Assert.Equal("No", Microsoft.Win32.Registry.CurrentUser.OpenSubKey(ProgramMembers.Get<string>("pstFilesRegPath")).GetValue("LicenseFound"));
                 Assert.Contains("Registration failed for enterprise.", File.ReadAllText(box.File("log.txt")));
             }
         }
@@ -34,7 +34,7 @@ namespace PSTMigrator.Tests
             {
                 File.WriteAllLines(box.File("registration.txt"), new[] { "0123456789abcdef0123456789abcdef", "0123456789abcdef0123456789abcdef0123456789abcdef0123456789abcdef" });
                 Assert.False(CheckRegistration(box));
-                Assert.Equal("No", P.Get<string>("licenseFound"));
+                Assert.Equal("No", ProgramMembers.Get<string>("licenseFound"));
             }
         }
     }

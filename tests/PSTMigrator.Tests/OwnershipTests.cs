@@ -23,9 +23,9 @@ namespace PSTMigrator.Tests
             var profile = XDocument.Load(box.File("profile.xml"));
             profile.Root.Element("Account").SetAttributeValue("CurrentUser", X500);
             profile.Save(box.File("profile.xml"));
-            P.Call("ConnectOutlook", "Connecting to Outlook.");
-            P.Call("GetStoreInformation");
-            P.Call("LoadAccountAddresses");
+            ProgramMembers.Call("ConnectOutlook", "Connecting to Outlook.");
+            ProgramMembers.Call("GetStoreInformation");
+            ProgramMembers.Call("LoadAccountAddresses");
         }
 
         [Fact]
@@ -35,10 +35,10 @@ namespace PSTMigrator.Tests
             {
                 var pst = box.SearchPST("old-mail.pst", 30, SentItems("jane.doe@contoso.com", 2));
                 var oneSent = box.SearchPST("one-sent.pst", 30, SentItems("jane.doe@contoso.com", 1));
-                P.Call("FindFileSystemPSTs");
+                ProgramMembers.Call("FindFileSystemPSTs");
                 ConnectAs(box);
 
-                P.Call("CheckDisconnectedOwners");
+                ProgramMembers.Call("CheckDisconnectedOwners");
 
                 Assert.Equal("jane.doe@contoso.com", Sandbox.Tracked(pst).MatchedEmail);
                 Assert.True(Sandbox.Tracked(pst).EmailMatched);
@@ -54,10 +54,10 @@ namespace PSTMigrator.Tests
             {
                 var other = box.SearchPST("other.pst", 30, SentItems("tom.lee@fabrikam.com", 2));
                 var x500 = box.SearchPST("x500.pst", 30, SentItems(X500, 2));
-                P.Call("FindFileSystemPSTs");
+                ProgramMembers.Call("FindFileSystemPSTs");
                 ConnectAs(box);
 
-                P.Call("CheckDisconnectedOwners");
+                ProgramMembers.Call("CheckDisconnectedOwners");
 
                 Assert.Equal("tom.lee@fabrikam.com", Sandbox.Tracked(other).MatchedEmail);
                 Assert.Equal("Ownership Not Matched", Sandbox.Tracked(other).ExcludedBy);
@@ -72,9 +72,9 @@ namespace PSTMigrator.Tests
             {
                 var pst = box.Store("personal.pst", "Personal Folders",
                     Sandbox.Folder("Inbox", Sandbox.Mail("Q3 budget", "tom.lee@fabrikam.com", "2019-07-02T08:15:00")), SentItems("jane.doe@contoso.com", 3));
-                P.Set("verifyOwner", true);
-                P.Set("verifyOwnerCount", 2);
-                P.Set("calculateTotalCounts", true);
+                ProgramMembers.Set("verifyOwner", true);
+                ProgramMembers.Set("verifyOwnerCount", 2);
+                ProgramMembers.Set("calculateTotalCounts", true);
 
                 ConnectAs(box, pst);
 
@@ -83,7 +83,7 @@ namespace PSTMigrator.Tests
                 Assert.Equal(3, track.FoldersDiscovered);
                 Assert.Equal(4, track.ItemsDiscovered);
                 Assert.Equal("jane.doe@contoso.com", track.MatchedEmail);
-                Assert.True((bool)P.Call("CheckOwnerConnected", P.Get<List<_Store>>("stores").Single()));
+                Assert.True((bool)ProgramMembers.Call("CheckOwnerConnected", ProgramMembers.Get<List<_Store>>("stores").Single()));
             }
         }
 
@@ -93,11 +93,11 @@ namespace PSTMigrator.Tests
             using (var box = new Sandbox())
             {
                 var pst = box.Store("personal.pst", "Personal Folders", SentItems("tom.lee@fabrikam.com", 3));
-                P.Set("verifyOwner", true);
-                P.Set("verifyOwnerCount", 2);
+                ProgramMembers.Set("verifyOwner", true);
+                ProgramMembers.Set("verifyOwnerCount", 2);
                 ConnectAs(box, pst);
 
-                Assert.False((bool)P.Call("CheckOwnerConnected", P.Get<List<_Store>>("stores").Single()));
+                Assert.False((bool)ProgramMembers.Call("CheckOwnerConnected", ProgramMembers.Get<List<_Store>>("stores").Single()));
                 Assert.Equal("Ownership Not Matched", Sandbox.Tracked(pst).ExcludedBy);
             }
         }

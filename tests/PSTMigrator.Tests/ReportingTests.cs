@@ -13,32 +13,32 @@ namespace PSTMigrator.Tests
             {
                 // Folders given with a trailing "/" (as the sample run does): on Linux the program's folder + "\" + name
                 // files then land inside them, where the new-Outlook issues NOIDMIF lists the status folder.
-                P.Set("statusMessagePath", box.File("status") + "/");
-                P.Set("nOIDMIFFolder", Directory.CreateDirectory(box.File("mif")).FullName + "/");  // Main creates it as it reads the setting
-                P.Set("auditLogFolder", box.File("audit") + "/");
-                P.Set("writeConfigurationManagerNOIDMIF", true);
-                P.Set("auditEnabled", "YES");
-                P.Set("primarySMTP", "jane.doe@contoso.com");
-                P.Set("newOutIssues", new NewOutlookIssue_List());
+                ProgramMembers.Set("statusMessagePath", box.File("status") + "/");
+                ProgramMembers.Set("nOIDMIFFolder", Directory.CreateDirectory(box.File("mif")).FullName + "/");  // Main creates it as it reads the setting
+                ProgramMembers.Set("auditLogFolder", box.File("audit") + "/");
+                ProgramMembers.Set("writeConfigurationManagerNOIDMIF", true);
+                ProgramMembers.Set("auditEnabled", "YES");
+                ProgramMembers.Set("primarySMTP", "jane.doe@contoso.com");
+                ProgramMembers.Set("newOutIssues", new NewOutlookIssue_List());
                 var pst = box.SearchPST("old-mail.pst", 30, Sandbox.Folder("Inbox"));
-                P.Call("FindFileSystemPSTs");
+                ProgramMembers.Call("FindFileSystemPSTs");
                 // An attached PST with 100000 items to go at 2 s an item: 55 h 33 min 20 s left.
-                var attached = (OBRARO_PST_Track)P.Call("CurrentTracking", box.File("attached.pst"));
+                var attached = (OBRARO_PST_Track)ProgramMembers.Call("CurrentTracking", box.File("attached.pst"));
                 attached.ConnectionType = "Connected";
                 attached.ItemsDiscovered = 100000;
-                P.Set("perItemTransferTimeStandard", 2.0);
+                ProgramMembers.Set("perItemTransferTimeStandard", 2.0);
 
                 // Main's status updates at the end of a run.
-                P.Call("EvaluatePSTForNewOutlook", pst, "");
-                P.Call("WriteRegLAEPSTTrack", P.Get<string>("obraroPSTTrackRegPath"));
-                P.Call("WriteNOIDMIF");
-                P.Call("WriteNOIDMIFPSTs");
-                P.Call("WriteIssues");
-                P.Call("WriteNOIDMIFNewOutlookIssues");
-                P.Call("WriteStatus");
-                P.Call("WriteAudit");
+                ProgramMembers.Call("EvaluatePSTForNewOutlook", pst, "");
+                ProgramMembers.Call("WriteRegLAEPSTTrack", ProgramMembers.Get<string>("obraroPSTTrackRegPath"));
+                ProgramMembers.Call("WriteNOIDMIF");
+                ProgramMembers.Call("WriteNOIDMIFPSTs");
+                ProgramMembers.Call("WriteIssues");
+                ProgramMembers.Call("WriteNOIDMIFNewOutlookIssues");
+                ProgramMembers.Call("WriteStatus");
+                ProgramMembers.Call("WriteAudit");
 
-                string user = P.Get<string>("computer") + "." + P.Get<string>("loggedInUser");
+                string user = ProgramMembers.Get<string>("computer") + "." + ProgramMembers.Get<string>("loggedInUser");
                 Assert.Contains(pst + ", Not Started, Disconnected", File.ReadAllText(box.Output("statusMessagePath", user + ".PSTList.csv")));
                 Assert.Contains("<FileSystemSearchCompleted>true</FileSystemSearchCompleted>", File.ReadAllText(box.Output("statusMessagePath", "jane.doe@contoso.com.xml")));
                 Assert.Contains("<FilePath>" + pst + "</FilePath>", File.ReadAllText(box.Output("auditLogFolder", user + ".Audit.xml")));
@@ -54,19 +54,19 @@ namespace PSTMigrator.Tests
         {
             using (var box = new Sandbox())
             {
-                P.Set("searchForSensitiveInformation", true);
-                P.Set("writeConfigurationManagerNOIDMIF", true);
-                P.Set("nOIDMIFVersion", 3);
-                P.Set("nOIDMIFFolder", Directory.CreateDirectory(box.File("mif")).FullName + "/");
+                ProgramMembers.Set("searchForSensitiveInformation", true);
+                ProgramMembers.Set("writeConfigurationManagerNOIDMIF", true);
+                ProgramMembers.Set("nOIDMIFVersion", 3);
+                ProgramMembers.Set("nOIDMIFFolder", Directory.CreateDirectory(box.File("mif")).FullName + "/");
                 box.SearchPST("both.pst", 30, Sandbox.Folder("Sent Items", SentWith("SSN 123-45-6789, card 4111 1111 1111 1111")));
                 box.SearchPST("card.pst", 30, Sandbox.Folder("Sent Items", SentWith("card 4111-1111-1111-1111")));
                 box.SearchPST("neither.pst", 30, Sandbox.Folder("Sent Items", SentWith("nothing to see here")));
 
-                P.Call("FindFileSystemPSTs");
-                P.Call("WriteRegLAEPSTTrack", P.Get<string>("obraroPSTTrackRegPath"));
-                P.Call("WriteNOIDMIF");
+                ProgramMembers.Call("FindFileSystemPSTs");
+                ProgramMembers.Call("WriteRegLAEPSTTrack", ProgramMembers.Get<string>("obraroPSTTrackRegPath"));
+                ProgramMembers.Call("WriteNOIDMIF");
 
-                var status = P.Get<StatusMessage>("status");
+                var status = ProgramMembers.Get<StatusMessage>("status");
                 Assert.Equal(1, status.PstsWithSSNInfo);
                 Assert.Equal(2, status.PstsWithCCInfo);
                 string mif = File.ReadAllText(box.Output("nOIDMIFFolder", "PSTMigrator.mif"));

@@ -13,21 +13,21 @@ using Xunit;
 
 namespace PSTMigrator.Tests
 {
-    internal static class P
+    internal static class ProgramMembers
     {
         internal static readonly Type Program = typeof(PST_Mover_for_Outlook.StatusMessage).Assembly.GetType("PST_Mover_for_Outlook.Program");
-        const BindingFlags Any = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
+        const BindingFlags AnyStatic = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
 
         // Calls Program's static method by name; ref/out arguments come back in args.
         internal static object Call(string name, params object[] args)
         {
-            var method = Program.GetMethods(Any).Single(m => m.Name == name && m.GetParameters().Length == args.Length);
+            var method = Program.GetMethods(AnyStatic).Single(m => m.Name == name && m.GetParameters().Length == args.Length);
             try { return method.Invoke(null, args); }
             catch (TargetInvocationException e) { throw e.InnerException; }
         }
 
-        internal static void Set(string field, object value) { Program.GetField(field, Any).SetValue(null, value); }
-        internal static T Get<T>(string field) { return (T)Program.GetField(field, Any).GetValue(null); }
+        internal static void Set(string field, object value) { Program.GetField(field, AnyStatic).SetValue(null, value); }
+        internal static T Get<T>(string field) { return (T)Program.GetField(field, AnyStatic).GetValue(null); }
     }
 
     public class Sandbox : IDisposable
@@ -35,43 +35,43 @@ namespace PSTMigrator.Tests
         public readonly string Dir = Path.Combine(Path.GetTempPath(), "pstmigrator-tests", Guid.NewGuid().ToString("N"));
         readonly string regRoot;
         // Program's settings as they were before the test, put back after it, so that no test's settings reach another.
-        readonly Dictionary<FieldInfo, object> before = P.Program.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)
+        readonly Dictionary<FieldInfo, object> before = ProgramMembers.Program.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)
             .Where(f => !f.IsInitOnly && !f.IsLiteral).ToDictionary(f => f, f => f.GetValue(null));
 
         public Sandbox()
         {
             Directory.CreateDirectory(Dir);
             regRoot = @"Software\PST Migrator Tests\" + Path.GetFileName(Dir);
-            P.Set("logFilePath", Path.Combine(Dir, "log.txt"));
-            P.Set("statusMessagePath", Path.Combine(Dir, "status"));
-            P.Set("nOIDMIFFolder", Path.Combine(Dir, "mif"));
-            P.Set("auditLogFolder", Path.Combine(Dir, "audit"));
-            P.Set("pstFilesRegPath", regRoot);
+            ProgramMembers.Set("logFilePath", Path.Combine(Dir, "log.txt"));
+            ProgramMembers.Set("statusMessagePath", Path.Combine(Dir, "status"));
+            ProgramMembers.Set("nOIDMIFFolder", Path.Combine(Dir, "mif"));
+            ProgramMembers.Set("auditLogFolder", Path.Combine(Dir, "audit"));
+            ProgramMembers.Set("pstFilesRegPath", regRoot);
             foreach (var key in new[] { "obraroPSTTrackRegPath", "obraroErrorTrackRegPath", "obraroCopyStatusRegPath", "relocateStatusRegPath", "statusMessageRegPath" })
-                P.Set(key, regRoot + @"\" + key);
-            P.Set("computer", Environment.MachineName);
-            P.Set("loggedInUser", Environment.UserName);
-            P.Set("trackingLoaded", true);
-            P.Set("itemSleep", 0);
-            P.Set("hashItemSleep", 0);
-            P.Set("auditFolderTimeout", 0);
+                ProgramMembers.Set(key, regRoot + @"\" + key);
+            ProgramMembers.Set("computer", Environment.MachineName);
+            ProgramMembers.Set("loggedInUser", Environment.UserName);
+            ProgramMembers.Set("trackingLoaded", true);
+            ProgramMembers.Set("itemSleep", 0);
+            ProgramMembers.Set("hashItemSleep", 0);
+            ProgramMembers.Set("auditFolderTimeout", 0);
             // What Main's loop resets at its start.
             foreach (var list in new[] { "accountStores", "accountStoreFilePaths", "pstPaths", "emailAddresses", "emailNames", "stores", "pstsInFileSystem", "allAddresses", "storeList" })
-                P.Set(list, Activator.CreateInstance(P.Program.GetField(list, BindingFlags.Static | BindingFlags.NonPublic).FieldType));
-            P.Set("pstTrack", new PST_Mover_for_Outlook.OBRARO_PST_Track_List());
-            P.Set("status", new PST_Mover_for_Outlook.StatusMessage());
-            P.Set("errorCount", 0);
-            P.Set("criticalErrorFound", false);
+                ProgramMembers.Set(list, Activator.CreateInstance(ProgramMembers.Program.GetField(list, BindingFlags.Static | BindingFlags.NonPublic).FieldType));
+            ProgramMembers.Set("pstTrack", new PST_Mover_for_Outlook.OBRARO_PST_Track_List());
+            ProgramMembers.Set("status", new PST_Mover_for_Outlook.StatusMessage());
+            ProgramMembers.Set("errorCount", 0);
+            ProgramMembers.Set("criticalErrorFound", false);
             // A fresh start: no target stores found yet (GetStoreInformation sets the online archive only while none is).
             foreach (var store in new[] { "o365Store", "o365ArchiveStore", "onlineArchiveFolder" })
-                P.Set(store, null);
+                ProgramMembers.Set(store, null);
             Environment.SetEnvironmentVariable("OUTLOOK_PROFILE", null);
         }
 
         public string File(string name) { return Path.Combine(Dir, name); }
 
         // A file that the program writes as folder + "\" + name: on Linux one file beside the folder.
-        public string Output(string folderField, string name) { return P.Get<string>(folderField) + "\\" + name; }
+        public string Output(string folderField, string name) { return ProgramMembers.Get<string>(folderField) + "\\" + name; }
 
         // Writes a store file (see stubs/Outlook/StoreFile.cs) and returns its path; content: folders and attributes.
         public string Store(string fileName, string displayName, params object[] content)
@@ -102,14 +102,14 @@ namespace PSTMigrator.Tests
             Directory.CreateDirectory(Path.GetDirectoryName(File(Path.Combine("search", fileName))));
             var path = Store(Path.Combine("search", fileName), Path.GetFileNameWithoutExtension(fileName), content);
             System.IO.File.SetLastWriteTime(path, DateTime.Now.AddDays(-daysOld));
-            P.Set("searchPath", File("search"));
-            P.Set("ignoreNewerDate", DateTime.Now.AddDays(-2));
-            P.Set("ignoreOlderDate", DateTime.Now.AddDays(-365));
+            ProgramMembers.Set("searchPath", File("search"));
+            ProgramMembers.Set("ignoreNewerDate", DateTime.Now.AddDays(-2));
+            ProgramMembers.Set("ignoreOlderDate", DateTime.Now.AddDays(-365));
             return path;
         }
 
         // The tracking entry of this path.
-        public static PST_Mover_for_Outlook.OBRARO_PST_Track Tracked(string path) { return P.Get<PST_Mover_for_Outlook.OBRARO_PST_Track_List>("pstTrack").obraroTrackPSTs.Single(t => t.Path == path); }
+        public static PST_Mover_for_Outlook.OBRARO_PST_Track Tracked(string path) { return ProgramMembers.Get<PST_Mover_for_Outlook.OBRARO_PST_Track_List>("pstTrack").obraroTrackPSTs.Single(t => t.Path == path); }
 
         public static XElement Folder(string name, params object[] content) { return new XElement("Folder", new XAttribute("Name", name), content); }
 

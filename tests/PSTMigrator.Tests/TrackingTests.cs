@@ -13,13 +13,13 @@ namespace PSTMigrator.Tests
             {
                 var list = new OBRARO_PST_Track_List();
                 list.obraroTrackPSTs.Add(new OBRARO_PST_Track { Path = "/data/old.pst", ConnectionType = "Disconnected", MatchedEmail = "jane.doe@contoso.com" });
-                P.Set("pstTrack", list);
-                P.Call("WriteRegLAEPSTTrack", P.Get<string>("obraroPSTTrackRegPath"));
+                ProgramMembers.Set("pstTrack", list);
+                ProgramMembers.Call("WriteRegLAEPSTTrack", ProgramMembers.Get<string>("obraroPSTTrackRegPath"));
                 Assert.Contains("/data/old.pst", System.IO.File.ReadAllText(box.Output("statusMessagePath", System.Environment.MachineName + "." + System.Environment.UserName + ".PSTTracking.xml")));
 
-                P.Set("pstTrack", new OBRARO_PST_Track_List());
-                P.Call("LoadLAEPSTTrack");
-                var back = P.Get<OBRARO_PST_Track_List>("pstTrack").obraroTrackPSTs.Single();
+                ProgramMembers.Set("pstTrack", new OBRARO_PST_Track_List());
+                ProgramMembers.Call("LoadLAEPSTTrack");
+                var back = ProgramMembers.Get<OBRARO_PST_Track_List>("pstTrack").obraroTrackPSTs.Single();
                 Assert.Equal("/data/old.pst", back.Path);
                 Assert.Equal("jane.doe@contoso.com", back.MatchedEmail);
             }
