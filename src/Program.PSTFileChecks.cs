@@ -286,8 +286,7 @@ namespace PST_Mover_for_Outlook
 
                     if (vpnFound)
                     {
-                        IEnumerable<OBRARO_PST_Track> trackpsts = pstTrack.obraroTrackPSTs.Where(p => p.Excluded == false && p.Processed == false);
-                        foreach (OBRARO_PST_Track d in trackpsts)
+                        foreach (OBRARO_PST_Track d in pstTrack.obraroTrackPSTs.Where(p => p.Excluded == false && p.Processed == false))
                         {
                             if (IsNetworkPath(d.Path))
                             {
@@ -334,8 +333,7 @@ namespace PST_Mover_for_Outlook
                                 DirectoryInfo di = new DirectoryInfo(srcPath);
                                 string rest = Path.GetFullPath(srcPath).Substring(
                                     Path.GetPathRoot(srcPath).Length);
-                                string finalPath = Path.Combine(sb.ToString().TrimEnd(), rest);
-                                return finalPath;
+                                return Path.Combine(sb.ToString().TrimEnd(), rest);
                             }
                         }
                     }
@@ -362,8 +360,8 @@ namespace PST_Mover_for_Outlook
                     //5.2.1 Updated to correct move and copy and delete
                     if (!IsNetworkPath(tPST.Path))
                     {
-                        System.IO.File.Move(tPST.Path, localTemp + @"\" + tPST.FileName().ToString());
-                        FileSystem.DeleteFile(localTemp + @"\" + tPST.FileName().ToString(), UIOption.OnlyErrorDialogs, RecycleOption.SendToRecycleBin);
+                        System.IO.File.Move(tPST.Path, localTemp + @"\" + tPST.FileName());
+                        FileSystem.DeleteFile(localTemp + @"\" + tPST.FileName(), UIOption.OnlyErrorDialogs, RecycleOption.SendToRecycleBin);
                         tPST.Deleted = true;
                         tPST.DeleteTimeStamp = DateTime.Now;
                     }
@@ -594,9 +592,9 @@ namespace PST_Mover_for_Outlook
                                 {
                                     try
                                     {
-                                        string rString = "";
+                                        string mostUsedEmail = "";
                                         //4.3.9.5.2.25 Change to pass by ref
-                                        GetEmailFromPST(tPST.Path, ref rString, ref tPST);
+                                        GetEmailFromPST(tPST.Path, ref mostUsedEmail, ref tPST);
                                     }
                                     catch (Exception e)
                                     {
@@ -674,9 +672,9 @@ namespace PST_Mover_for_Outlook
                             {
                                 try
                                 {
-                                    string rString = "";
+                                    string mostUsedEmail = "";
                                     //4.3.9.5.2.25 Change to pass by ref
-                                    GetEmailFromPST(dPSTTrack.Path, ref rString, ref dPSTTrack);
+                                    GetEmailFromPST(dPSTTrack.Path, ref mostUsedEmail, ref dPSTTrack);
                                 }
                                 catch (Exception e)
                                 {
@@ -886,8 +884,7 @@ namespace PST_Mover_for_Outlook
                 try
                 {
                     FileInfo fi1 = new System.IO.FileInfo(filePath);
-                    DateTime minuteCheck = DateTime.Now.AddMinutes(-20);
-                    if (fi1.LastWriteTime < minuteCheck)
+                    if (fi1.LastWriteTime < DateTime.Now.AddMinutes(-20))
                     {
                         return false;
                     }
@@ -983,7 +980,7 @@ namespace PST_Mover_for_Outlook
 
                 WriteLogEntry(logFilePath, "ScanPST command line.", scanPSTArgs, 0);
 
-                ProcessStartInfo procScanPSTn = new ProcessStartInfo
+                ProcessStartInfo procScanPST = new ProcessStartInfo
                 {
                     FileName = scanPSTPath,
                     Arguments = scanPSTArgs,
@@ -994,7 +991,7 @@ namespace PST_Mover_for_Outlook
                 };
 
                 Process process = new Process();
-                process.StartInfo = procScanPSTn;
+                process.StartInfo = procScanPST;
                 process.Start();
                 string notificationOutput = process.StandardOutput.ReadToEnd();
                 string notificationError = process.StandardError.ReadToEnd();
@@ -1104,17 +1101,17 @@ namespace PST_Mover_for_Outlook
         {
             try
             {
-                bool igFound = false;
+                bool ignoredAddInFound = false;
                 if (ignoreAddIns.Length >= 1)
                 {
                     if (ignoreAddIns.Contains("|"))
                     {
-                        string[] ai = Regex.Split(ignoreAddIns, Regex.Escape("|"));
-                        foreach (string s in ai)
+                        string[] ignoreAddInNames = Regex.Split(ignoreAddIns, Regex.Escape("|"));
+                        foreach (string s in ignoreAddInNames)
                         {
                             if (description.ToUpper() == s.ToUpper())
                             {
-                                igFound = true;
+                                ignoredAddInFound = true;
                             }
                         }
                     }
@@ -1122,12 +1119,12 @@ namespace PST_Mover_for_Outlook
                     {
                         if (description.ToUpper() == ignoreAddIns.ToUpper())
                         {
-                            igFound = true;
+                            ignoredAddInFound = true;
                         }
                     }
                 }
 
-                if (igFound == false)
+                if (ignoredAddInFound == false)
                 {
                     status.AddInIssueCount += 1;
                     AddIssue(description, "Connected COM AddIn", progID);
