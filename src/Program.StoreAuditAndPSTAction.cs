@@ -389,11 +389,11 @@ namespace PST_Mover_for_Outlook
                 if (subTrack.ItemsDiscovered == 0) //Do not recalc counts if a PST contains items.  In certain circumstances items are added to the PST after open and not caught by the audit.
                 {
                     Thread.Sleep(20);
-                    int folderCount = 0;
-                    int itemCount = 0;
-                    CalculateCounts(folder, ref folderCount, ref itemCount);
-                    subTrack.ItemsDiscovered = itemCount;
-                    subTrack.FoldersDiscovered = folderCount;
+                    int foldersDiscovered = 0;
+                    int itemsDiscovered = 0;
+                    CalculateCounts(folder, ref foldersDiscovered, ref itemsDiscovered);
+                    subTrack.ItemsDiscovered = itemsDiscovered;
+                    subTrack.FoldersDiscovered = foldersDiscovered;
                     WriteRegLAEPSTTrack(obraroPSTTrackRegPath);
                     WriteErrorTracking();
                     WriteNOIDMIFErrorTracking();
