@@ -51,7 +51,6 @@ namespace PST_Mover_for_Outlook
                             }
 
                         }
-
                     }
                 }
 
